@@ -1,0 +1,42 @@
+using elralin.Application.Abstractions;
+using elralin.Application.CqrsAbstractions;
+using elralin.Application.Responses;
+using elralin.Shared.Constants;
+using elralin.Shared.Responses;
+using elralin.Shared.Result;
+using System.ComponentModel.DataAnnotations;
+
+namespace elralin.Application.Requests.AdminRequests.LearningPathRequests;
+
+/// <summary>
+/// Paged query for the administrator learning path list.
+/// </summary>
+public class GetLearningPathsRequest : PaginatedQueryRequestBase, IQuery<PagedResult<GetLearningPathsResponse>>
+{
+    public GetLearningPathsRequestQueryType? QueryType { get; set; }
+}
+
+/// <summary>
+/// The columns include the linked assessment name and the assignee type.
+/// </summary>
+public enum GetLearningPathsRequestQueryType
+{
+    All,
+    Title,
+    Description,
+    VisibilityStatus,
+    CreatedBy,
+    CreatedAt,
+    UpdatedAt,
+    AssigneeType,
+    AssessmentName
+}
+/// <summary>
+/// Only the inherited base rules apply to this list.
+/// </summary>
+public class GetLearningPathsRequestValidator : GetRequestValidator<GetLearningPathsRequest>
+{
+    public GetLearningPathsRequestValidator()
+    {
+    }
+}

@@ -1,0 +1,76 @@
+using FluentValidation;
+using elralin.Application.Requests.AdminRequests.LocationRequests;
+using elralin.Shared;
+using elralin.Shared.Messages;
+using elralin.Shared.Requests.LocationRequests;
+
+namespace elralin.Application.Requests.AdminRequests.LocationRequests;
+
+/// <summary>
+/// Same rules as CreateLocationRequest, with a location id in place of OrganizationId.
+/// </summary>
+public class UpdateLocationRequest : BaseRequestWithValidation
+{
+    public Guid? Id { get; set; }
+    public string Name { get; set; }
+    public string AddressLine1 { get; set; } = string.Empty;
+    public string Country { get; set; }
+    public string State { get; set; }
+    public string City { get; set; }
+    public string ZipCode { get; set; }
+
+    public override async Task ValidateAsync()
+    {
+        ValidationResult = await LazyValidator.ValidateAsync<UpdateLocationRequestValidator>(this);
+    }
+}
+
+public class UpdateLocationRequestValidator : AbstractValidator<UpdateLocationRequest>
+{
+    public UpdateLocationRequestValidator()
+    {
+        // Id is nullable, and NotEmpty rejects both null and Guid.Empty.
+        RuleFor(req => req.Id)
+            .NotEmpty()
+            .WithMessage("{PropertyName} is required.")
+            .WithName("location id");
+
+        RuleFor(req => req.Name)
+            .NotEmpty()
+            .WithMessage("{PropertyName} is required.")
+            .MinimumLength(2)
+            .WithMessage("The {PropertyName} length must not be less than {MinLength} characters.")
+            .WithName("name");
+
+        RuleFor(req => req.Country)
+            .MinimumLength(2)
+            .When(req => !string.IsNullOrWhiteSpace(req.Country))
+            .WithMessage("The {PropertyName} length must not be less than {MinLength} characters.")
+            .WithName("country name");
+
+        RuleFor(req => req.State)
+            .MinimumLength(2)
+            .When(req => !string.IsNullOrWhiteSpace(req.State))
+            .WithMessage("The {PropertyName} length must not be less than {MinLength} characters.")
+            .WithName("state name");
+
+        RuleFor(req => req.City)
+            .MinimumLength(2)
+            .When(req => !string.IsNullOrWhiteSpace(req.City))
+            .WithMessage("The {PropertyName} length must not be less than {MinLength} characters.")
+            .WithName("city name");
+
+        RuleFor(req => req.ZipCode)
+            .MinimumLength(2)
+            .When(req => !string.IsNullOrWhiteSpace(req.ZipCode))
+            .WithMessage("The {PropertyName} length must not be less than {MinLength} characters.")
+            .WithName("zip code");
+
+        // AddressLine1 defaults to string.Empty, so leaving it out skips this rule.
+        RuleFor(req => req.AddressLine1)
+            .MinimumLength(2)
+            .When(req => !string.IsNullOrWhiteSpace(req.AddressLine1))
+            .WithMessage("The {PropertyName} length must not be less than {MinLength} characters.")
+            .WithName("address line 1");
+    }
+}

@@ -1,0 +1,23 @@
+using elralin.Application.Contracts;
+using elralin.Domain.Entities;
+using elralin.Shared.Enums.ComplianceManagement;
+using System.ComponentModel;
+
+namespace elralin.Application.Requests.ComplianceManagement.HIPPA_Compliance.Policy;
+
+public class GetUserPolicyRequest : PagedRequest
+{
+    public string? SearchQuery { get; set; } = string.Empty;
+    public PolicyStatus PolicyStatus { get; set; }
+    /// <summary>
+    /// An omitted QueryType gets AllPolicies, and PolicyStatus likewise takes its zero value.
+    /// </summary>
+    public GetUserPolicyRequestQueryType QueryType { get; set; }
+}
+public enum GetUserPolicyRequestQueryType
+{
+    [Description("All")]
+    AllPolicies,
+    Attested,
+    NotAttested
+}

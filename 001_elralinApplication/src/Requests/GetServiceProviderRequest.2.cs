@@ -1,0 +1,43 @@
+using elralin.Application.Abstractions;
+using elralin.Application.CqrsAbstractions;
+using elralin.Application.Responses;
+using elralin.Shared.Responses;
+using elralin.Shared.Result;
+
+
+namespace elralin.Application.Requests
+{
+    /// <summary>
+    /// Paged query for the service provider list. Paging and search text come from the shared base
+    /// class.
+    /// </summary>
+    public class GetServiceProviderRequest : PaginatedQueryRequestBase, IQuery<PagedResult<ServiceProviderListResponse>>
+    {
+        /// <summary>
+        /// Names the single column the search text is matched against. All, the first member, is
+        /// the enum's default.
+        /// </summary>
+        public GetServiceProviderRequestQueryType? QueryType { get; set; }
+    }
+
+    public enum GetServiceProviderRequestQueryType
+    {
+        All,
+        Provider,
+        Type,
+        Agreements,
+        RiskAssessment,
+        RiskLevel
+    }
+
+    /// <summary>
+    /// Only the rules inherited from the shared get-request validator apply. No provider-specific
+    /// rule is added.
+    /// </summary>
+    public class GetServiceProviderRequestValidator : GetRequestValidator<GetServiceProviderRequest>
+    {
+        public GetServiceProviderRequestValidator()
+        {
+        }
+    }
+}

@@ -1,0 +1,13 @@
+using elralin.Application.Contracts;
+
+namespace elralin.Application.Requests.UserRequests.LearningRequests;
+/// <summary>
+/// Unlike the other listings, QueryType and Status are non-nullable, so an omitted value arrives as
+/// the enum default.
+/// </summary>
+public class GetAllLearningPathRequest : PagedRequest
+{
+    public string? SearchQuery {get; set; }
+    public GetAllLearningPathRequestQueryType QueryType { get; set; }
+    public LearningPathStatusFilterEnum Status { get; set; }
+}

@@ -1,0 +1,9 @@
+using Microsoft.AspNetCore.Http;
+
+namespace elralin.Application.Requests
+{
+    public class request
+    {
+
+    }
+}

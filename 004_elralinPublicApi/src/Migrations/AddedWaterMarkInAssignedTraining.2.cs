@@ -1,0 +1,10 @@
+using Microsoft.EntityFrameworkCore.Migrations;
+
+#nullable disable
+
+namespace elralin.PublicApi.Migrations
+{
+    public partial class AddedWaterMarkInAssignedTraining : Migration
+    {
+    }
+}

@@ -1,0 +1,11 @@
+using Microsoft.EntityFrameworkCore.Migrations;
+
+#nullable disable
+
+namespace elralin.PublicApi.Migrations
+{
+    /// <inheritdoc />
+    public partial class RemovedDepricatedQuestionair : Migration
+    {
+    }
+}

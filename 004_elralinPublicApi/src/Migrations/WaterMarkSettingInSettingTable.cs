@@ -1,0 +1,12 @@
+using Microsoft.EntityFrameworkCore.Migrations;
+
+#nullable disable
+
+namespace elralin.PublicApi.Migrations
+{
+    /// <inheritdoc />
+    public partial class WaterMarkSettingInSettingTable : Migration
+    {
+ 
+    }
+}

@@ -1,0 +1,15 @@
+using Microsoft.EntityFrameworkCore.Infrastructure;
+using Microsoft.EntityFrameworkCore.Migrations;
+using elralin.Infrastructure.Data.Context;
+
+#nullable disable
+
+namespace elralin.PublicApi.Migrations
+{
+    /// <inheritdoc />
+    [DbContext(typeof(DatabaseContext))]
+    [Migration("20260107151619_updatedCategoryLookup")]
+    public partial class updatedCategoryLookup : Migration
+    {
+    }
+}
