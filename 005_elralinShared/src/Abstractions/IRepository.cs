@@ -1,0 +1,6 @@
+namespace elralin.Shared.Abstractions;
+
+/// <summary>
+/// Marks a repository.
+/// </summary>
+public interface IRepository;
