@@ -15,7 +15,7 @@ public interface IEmailSender
     /// <param name="subject">The subject of the email.</param>
     /// <param name="body">The body of the email.</param>
     /// <returns>A task that completes when the email has been sent.</returns>
-    Task<ExpandoObject> SendEmailAsync(string to, string subject, string body);
+    Task<dynamic> SendEmailAsync(string to, string subject, string body);
 
     /// <summary>
     /// Sends an email with attachments to the specified recipient.
@@ -26,6 +26,6 @@ public interface IEmailSender
     /// <param name="attachments">List of files to attach to the email.</param>
     /// <param name="replyTo">Optional reply-to address.</param>
     /// <returns>A task that completes when the email has been sent.</returns>
-    Task<ExpandoObject> SendEmailWithAttachmentsAsync(string to, string subject, string body, 
+    Task<dynamic> SendEmailWithAttachmentsAsync(string to, string subject, string body, 
         IEnumerable<EmailAttachmentDto> attachments, string? replyTo = null);
 }

@@ -11,6 +11,7 @@ using elralin.Infrastructure.Data.Context;
 using elralin.Infrastructure.SignalRHub;
 using elralin.Shared.Enums;
 using elralin.Shared.Enums.ComplianceManagement;
+using elralin.Shared.Enums.Training;
 using elralin.Shared.Extensions;
 using System.Net;
 using System.Text;
@@ -96,7 +97,7 @@ public class DailySummaryBackgroundService(
 
             // Get all active users with an email address
             var users = await context.Users
-                .Where(u => u.Status == Domain.Enums.UserStatusEnum.Active && !u.IsDeleted && u.Email != null)
+                .Where(u => u.Status == Shared.Enums.User.UserStatus.Active && !u.IsDeleted && u.Email != null)
                 .ToListAsync();
 
             // Each user is handled in their own try block, so one user's failure is logged and the
@@ -110,14 +111,14 @@ public class DailySummaryBackgroundService(
                             && !at.IsDeleted 
                             && at.ProgressStatus != TrainingProgressStatus.Completed);
 
-                    // A remediation counts only while it is not Closed and the user's link to it
+                    // A remediation counts only while it is not Completed and the user's link to it
                     // is not deleted. AnyAsync answers yes or no, so the Include here has no
                     // effect on the result.
                     var pendingRemediations = await context.ComplianceRemediations
                         .Include(cr => cr.UserRemediations)
                         .Where(cr => cr.UserRemediations.Any(ur => ur.UserId == user.Id && !ur.IsDeleted)
                             && !cr.IsDeleted 
-                            && cr.Status != ComplianceRemediationStatus.Closed)
+                            && cr.Status != ComplianceRemediationStatus.Completed)
                         .AnyAsync();
 
                     // Check if we've already sent all applicable notifications today
@@ -128,7 +129,7 @@ public class DailySummaryBackgroundService(
                         // no duplicates, but the count starts over after midnight UTC.
                         var alreadySentTraining = await context.SystemNotifications
                             .AnyAsync(n => n.UserId == user.Id 
-                                && n.NotificationType == SystemNotificationTypeEnum.DailySummaryTraining
+                                && n.NotificationType == SystemNotificationTypeEnum.DailyPendingCompletionSummary
                                 && n.GeneratedAt.Date == today);
 
                         if (!alreadySentTraining)
@@ -136,8 +137,8 @@ public class DailySummaryBackgroundService(
                             await CreateAndDeliverAsync(
                                 context, emailSender, hubContext, env, configuration, templateLoader,
                                 user.Id,
-                                SystemNotificationTypeEnum.DailySummaryTraining,
-                                NotificationModuleEnum.Training,
+                                SystemNotificationTypeEnum.DailyPendingCompletionSummary,
+                                NotificationModuleEnum.TrainingManagement,
                                 "Daily Summary: Items Pending Completion",
                                 "You have one or more assigned items pending completion. Please log in to your account to review and complete outstanding items.",
                                 NotificationPriorityEnum.Medium,
@@ -151,7 +152,7 @@ public class DailySummaryBackgroundService(
                     {
                         var alreadySentCompliance = await context.SystemNotifications
                             .AnyAsync(n => n.UserId == user.Id 
-                                && n.NotificationType == SystemNotificationTypeEnum.DailySummaryCompliance
+                                && n.NotificationType == SystemNotificationTypeEnum.DailyComplianceActionSummary
                                 && n.GeneratedAt.Date == today);
 
                         if (!alreadySentCompliance)
@@ -159,7 +160,7 @@ public class DailySummaryBackgroundService(
                             await CreateAndDeliverAsync(
                                 context, emailSender, hubContext, env, configuration, templateLoader,
                                 user.Id,
-                                SystemNotificationTypeEnum.DailySummaryCompliance,
+                                SystemNotificationTypeEnum.DailyComplianceActionSummary,
                                 NotificationModuleEnum.ComplianceManagement,
                                 "Daily Compliance Summary: Action Required",
                                 "You have one or more compliance items pending action or completion. Please log in to your account to review outstanding items.",
@@ -208,7 +209,7 @@ public class DailySummaryBackgroundService(
         {
             UserId = userId,
             NotificationType = notificationType,
-            Audience = NotificationAudienceEnum.CommunityUser,
+            Audience = NotificationAudienceEnum.User,
             Module = module,
             Title = title,
             Description = description,
@@ -235,7 +236,7 @@ public class DailySummaryBackgroundService(
         {
             SystemNotificationId = notification.Id,
             DeliveryChannel = DeliveryChannelEnum.InApp,
-            DeliveryStatus = DeliveryStatusEnum.Sent,
+            DeliveryStatus = DeliveryStatusEnum.Delivered,
             DeliveredAt = DateTime.UtcNow,
             CreatedAt = DateTime.UtcNow,
         };
@@ -259,7 +260,7 @@ public class DailySummaryBackgroundService(
             var frontendUrl = env.IsDevelopment() ? localFrontendURL : frontend;
             // The two modules load different template files. The file names are passed exactly as
             // given here, so each must match the name on disk.
-            var body = module == NotificationModuleEnum.Training
+            var body = module == NotificationModuleEnum.TrainingManagement
                     ? await templateLoader.LoadAsync("Training", "DailySumamryNotification.html")
                     : await templateLoader.LoadAsync("Compliance", "DailySummaryNotification.html");
 
@@ -283,7 +284,7 @@ public class DailySummaryBackgroundService(
 
                 await emailSender.SendEmailAsync(to, subject, body);
 
-                emailDelivery.DeliveryStatus = DeliveryStatusEnum.Sent;
+                emailDelivery.DeliveryStatus = DeliveryStatusEnum.Delivered;
                 emailDelivery.DeliveredAt = DateTime.UtcNow;
             }
             else
@@ -333,9 +334,9 @@ public class DailySummaryBackgroundService(
                     .Include(n => n.Deliveries)
                     .CountAsync(n => n.UserId == userId
                         && !n.IsDeleted
-                        && n.Audience == NotificationAudienceEnum.AlgorithmAdmin
+                        && n.Audience == NotificationAudienceEnum.Admin
                         && n.Deliveries.Any(d => d.DeliveryChannel == DeliveryChannelEnum.InApp
-                            && d.DeliveryStatus == DeliveryStatusEnum.Sent
+                            && d.DeliveryStatus == DeliveryStatusEnum.Delivered
                             && d.ReadAt == null
                             && d.DismissedAt == null));
 
@@ -343,9 +344,9 @@ public class DailySummaryBackgroundService(
                     .Include(n => n.Deliveries)
                     .CountAsync(n => n.UserId == userId
                         && !n.IsDeleted
-                        && n.Audience == NotificationAudienceEnum.CommunityUser
+                        && n.Audience == NotificationAudienceEnum.User
                         && n.Deliveries.Any(d => d.DeliveryChannel == DeliveryChannelEnum.InApp
-                            && d.DeliveryStatus == DeliveryStatusEnum.Sent
+                            && d.DeliveryStatus == DeliveryStatusEnum.Delivered
                             && d.ReadAt == null
                             && d.DismissedAt == null));
 
@@ -373,8 +374,8 @@ public class DailySummaryBackgroundService(
         // title.
         var subject = type switch
         {
-            SystemNotificationTypeEnum.DailySummaryTraining => "Daily summary: Items pending completion",
-            SystemNotificationTypeEnum.DailySummaryCompliance => "Daily compliance summary: Action required",
+            SystemNotificationTypeEnum.DailyPendingCompletionSummary => "Daily summary: Items pending completion",
+            SystemNotificationTypeEnum.DailyComplianceActionSummary => "Daily compliance summary: Action required",
             _ => title
         };
 

@@ -98,7 +98,7 @@ namespace elralin.Infrastructure.BackgroundServices
 
                 // Get all organizations
                 var organizations = await context.Users
-                    .Where(u => u.ParentId == null && u.Status == Shared.Enums.GeneralStatusEnum.Active)
+                    .Where(u => u.ParentId == null && u.Status == Shared.Enums.User.UserStatus.Active)
                     .ToListAsync();
 
                 foreach (var organization in organizations)
@@ -151,7 +151,7 @@ namespace elralin.Infrastructure.BackgroundServices
                     .Include(co => co.ComplianceRole)
                     .Where(co => roleIds.Contains(co.ComplianceRoleId) 
                         && co.User.ParentId == organizationId 
-                        && co.User.Status == Shared.Enums.GeneralStatusEnum.Active)
+                        && co.User.Status == Shared.Enums.User.UserStatus.Active)
                     .Select(co => co.User)
                     .Distinct()
                     .ToListAsync();
@@ -171,9 +171,9 @@ namespace elralin.Infrastructure.BackgroundServices
                     .Where(i => i.DateReported >= yesterday && i.DateReported < today)
                     .ToList();
 
-                // Get incidents requiring determination (status = UnderDetermination)
+                // Get incidents requiring determination (status = Investigating)
                 var incidentsRequiringDetermination = allIncidents
-                    .Where(i => i.Status == Shared.Enums.ComplianceManagement.IncidentStatusEnum.UnderDetermination)
+                    .Where(i => i.Status == Shared.Enums.ComplianceManagement.IncidentStatusEnum.Investigating)
                     .ToList();
 
                 // Get deadlines for this organization

@@ -89,7 +89,7 @@ public class SessionTerminationBackgroundService : IHostedService, IDisposable
             // Get holding company users and active sub-users, excluding deleted users
             var users = await dbContext.Users
                 .Include(u => u.Setting)
-                .Where(u => (u.ParentId == null || u.Status == Domain.Enums.UserStatus.ACTIVE) && u.Status != Domain.Enums.UserStatus.DELETED)
+                .Where(u => (u.ParentId == null || u.Status == Shared.Enums.User.UserStatus.Active) && !u.IsDeleted)
                 .ToListAsync();
 
             // Taken once so every user is judged against the same instant, however long the loop

@@ -92,7 +92,7 @@ public class GoogleCloudStorageService : IFileStorageService
 
 
     [Obsolete("Obsolete")]
-    public async Task<ExpandoObject> GetFileUrlAsync(string fileName, int timeOutInMinutes = 30)
+    public async Task<dynamic> GetFileUrlAsync(string fileName, int timeOutInMinutes = 30)
     {
         dynamic response = new ExpandoObject();
 
@@ -141,7 +141,7 @@ public class GoogleCloudStorageService : IFileStorageService
 
     #region Upload image and multipart files methods
 
-    public async Task<ExpandoObject> UploadFileAsync(IFormFile fileContent, string fileName, string? fileContentType = null)
+    public async Task<dynamic> UploadFileAsync(IFormFile fileContent, string fileName, string? fileContentType = null)
     {
         dynamic response = new ExpandoObject();
 
@@ -200,7 +200,7 @@ public class GoogleCloudStorageService : IFileStorageService
     /// The default type is "image/png", but a caller passing null explicitly sends no content type
     /// at all.
     /// </summary>
-    public async Task<ExpandoObject> UploadStreamFileAsync(Stream fileStream, string fileName, string? fileContentType = "image/png")
+    public async Task<dynamic> UploadStreamFileAsync(Stream fileStream, string fileName, string? fileContentType = "image/png")
     {
         dynamic response = new ExpandoObject();
 
@@ -235,7 +235,7 @@ public class GoogleCloudStorageService : IFileStorageService
 
     #region Duplicate and delete methods
 
-    public async Task<ExpandoObject> DuplicateFileAsync(string originalFileName, string newFileName)
+    public async Task<dynamic> DuplicateFileAsync(string originalFileName, string newFileName)
     {
         dynamic response = new ExpandoObject();
 
@@ -267,7 +267,7 @@ public class GoogleCloudStorageService : IFileStorageService
 
     }
 
-    public async Task<ExpandoObject> DeleteFileAsync(string fileName)
+    public async Task<dynamic> DeleteFileAsync(string fileName)
     {
         dynamic response = new ExpandoObject();
 
@@ -303,9 +303,18 @@ public class GoogleCloudStorageService : IFileStorageService
     #endregion
 
 
+    public async Task<byte[]> DownloadAsync(string fileName)
+    {
+        using var storageClient = await StorageClient.CreateAsync(_googleCredential);
+        using var memoryStream = new MemoryStream();
+        await storageClient.DownloadObjectAsync(_bucketName, fileName, memoryStream);
+
+        return memoryStream.ToArray();
+    }
+
     #region Base 64 Methods
 
-    public async Task<ExpandoObject> UploadBase64FileAsync(string base64File, string fileName)
+    public async Task<dynamic> UploadBase64FileAsync(string base64File, string fileName)
     {
         dynamic response = new ExpandoObject();
 

@@ -5,7 +5,6 @@ using elralin.Domain.Entities.UserAggregate;
 using elralin.Infrastructure.Data.Context;
 using elralin.Infrastructure.Services;
 using elralin.Shared.Abstractions;
-using elralin.Shared.Helpers;
 using System.Globalization;
 
 namespace elralin.Infrastructure.Services;

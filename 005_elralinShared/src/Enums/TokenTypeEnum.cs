@@ -18,4 +18,8 @@ public enum TokenTypeEnum
 
     [Display(Name = "Invitation")]
     Invitation,
+
+    Login = Auth,
+    Account = AccountVerification,
+    PasswordReset = ResetPassword,
 }

@@ -1,5 +1,4 @@
 using elralin.Domain.Entities.AssessmentAggregate;
-using elralin.Domain.Entities.VideoAggregate;
 using elralin.Shared.Abstractions;
 using System.Text.Json.Serialization;
 

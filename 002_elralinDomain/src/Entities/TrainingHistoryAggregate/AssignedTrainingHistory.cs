@@ -51,10 +51,10 @@ namespace elralin.Domain.Entities.TrainingHistoryAggregate
         public DateTime? AttestedAt { get; set; }
 
         /// <summary>
-        /// Defaults to NotAttested, so a snapshot created without an explicit value never appears
+        /// Defaults to Pending, so a snapshot created without an explicit value never appears
         /// as attested.
         /// </summary>
-        public AttestationStatusEnum AttestationStatus { get; set; } = AttestationStatusEnum.NotAttested;
+        public AttestationStatusEnum AttestationStatus { get; set; } = AttestationStatusEnum.Pending;
         public string? SignaturePath { get; set; }
         /// <summary>
         /// Duration kept as text exactly as recorded; it is not parsed here.

@@ -53,7 +53,7 @@ namespace elralin.Domain.Entities.TrainingHistoryAggregate
         /// <summary>
         /// Indicates the type of training (simple or advanced).
         /// </summary>
-        public TrainingTypeSimpleAdvncEnum TrainingType { get; set; } = TrainingTypeSimpleAdvncEnum.SimpleTraining;
+        public TrainingTypeSimpleAdvncEnum TrainingType { get; set; } = TrainingTypeSimpleAdvncEnum.Simple;
 
         /// <summary>
         /// Cover image file name or URL representing the training content.
@@ -112,7 +112,7 @@ namespace elralin.Domain.Entities.TrainingHistoryAggregate
         /// Indicates whether the training is being assigned to multiple individuals.
         /// </summary>
         [Column(TypeName = "nvarchar(100)")]
-        public TrainingInitiatedTypeEnum InitiatedType { get; set; } = TrainingInitiatedTypeEnum.Assigned;
+        public TrainingInitiatedTypeEnum InitiatedType { get; set; } = TrainingInitiatedTypeEnum.Created;
 
         /// <summary>
         /// User's progress status for this training.

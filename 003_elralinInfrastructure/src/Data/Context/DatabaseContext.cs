@@ -22,7 +22,6 @@ using elralin.Domain.Entities.PermissionAggregate;
 using elralin.Domain.Entities.ReminderAggregate;
 using elralin.Domain.Entities.RelationshipEntitiesAggregate;
 using elralin.Domain.Entities.ServiceProviderAggregate;
-using elralin.Domain.Entities.TemplateAggregate;
 using elralin.Domain.Entities.TeamAggregate;
 using elralin.Domain.Entities.TrainingAggregate;
 using elralin.Domain.Entities.TrainingHistoryAggregate;

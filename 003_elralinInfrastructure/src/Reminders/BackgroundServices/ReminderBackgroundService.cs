@@ -9,8 +9,6 @@ using elralin.Domain.Entities.ReminderAggregate;
 using elralin.Domain.Entities.ReminderAggregate.Events;
 using elralin.Domain.Entities.TrainingAggregate;
 using elralin.Infrastructure.Data.Context;
-using elralin.Shared.Enums.Assessment;
-using elralin.Shared.Enums.Learning;
 using elralin.Shared.Enums.Training;
 using System;
 using System.Linq;
@@ -121,7 +119,7 @@ namespace elralin.Infrastructure.Reminders.BackgroundServices
                     .Include(at => at.Training)
                     .Where(at => at.TrainingId == reminder.TrainingId!.Value
                         && at.AssignedAt.HasValue
-                        && at.ProgressStatus == ProgressStatusEnum.NotStarted)
+                        && at.ProgressStatus == TrainingProgressStatus.NotStarted)
                     .ToListAsync();
 
                 // Only not-started assignments with an assignment time are loaded, so reminders
@@ -180,7 +178,7 @@ namespace elralin.Infrastructure.Reminders.BackgroundServices
             var reminders = await context.Reminders
                 .Include(r => r.ReminderSettings)
                 .Include(r => r.Assessment)
-                .Where(r => r.ReminderType == ReminderTypeEnum.Assessment && r.AssessmentId.HasValue && !r.IsDeleted)
+                .Where(r => r.ReminderType == ReminderTypeEnum.KnowledgeAssessment && r.AssessmentId.HasValue && !r.IsDeleted)
                 .ToListAsync();
 
             foreach (var reminder in reminders)
@@ -196,7 +194,7 @@ namespace elralin.Infrastructure.Reminders.BackgroundServices
                     .Include(aa => aa.Assessment)
                     .Where(aa => aa.AssessmentId == reminder.AssessmentId!.Value
                         && aa.AssignedAt.HasValue
-                        && aa.ProgressStatus == AssessmentProgressStatusEnum.NotStarted)
+                        && aa.ProgressStatus == TrainingProgressStatus.NotStarted)
                     .ToListAsync();
 
                 foreach (var assignedAssessment in assignedAssessments)
@@ -314,12 +312,12 @@ namespace elralin.Infrastructure.Reminders.BackgroundServices
 
             return reminderTime switch
             {
-                ReminderTimeEnum.OneHourAfter => IsWithinHourWindow(assignedDateLocal, nowLocal, 1),
+                ReminderTimeEnum.AfterHour => IsWithinHourWindow(assignedDateLocal, nowLocal, 1),
                 ReminderTimeEnum.EndOfDay => IsEndOfDay(assignedDateLocal, nowLocal),
-                ReminderTimeEnum.OneDayAfter => IsAfterDay(assignedDateLocal, nowLocal),
+                ReminderTimeEnum.AfterDay => IsAfterDay(assignedDateLocal, nowLocal),
                 ReminderTimeEnum.ComingMonday => IsComingMonday(assignedDateLocal, nowLocal),
-                ReminderTimeEnum.OneWeekAfter => IsAfterWeek(assignedDateLocal, nowLocal),
-                ReminderTimeEnum.Custom => false,
+                ReminderTimeEnum.AfterWeek => IsAfterWeek(assignedDateLocal, nowLocal),
+                ReminderTimeEnum.CustomDateAndTime => false,
                 _ => false
             };
         }

@@ -13,5 +13,6 @@ public enum TrainingProgressStatus
     [Display(Name = "Completed")]
     Completed = 2,
     [Display(Name = "Overdue")]
-    Overdue = 3
+    Overdue = 3,
+    NotStarted = Pending
 }
