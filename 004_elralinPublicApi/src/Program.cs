@@ -1,8 +1,22 @@
 using System.Net.Mail;
+using System.Text;
+using Microsoft.AspNetCore.Authentication.JwtBearer;
+using Microsoft.AspNetCore.Mvc;
+using Microsoft.AspNetCore.Mvc.ApiExplorer;
+using Microsoft.Extensions.FileProviders;
+using Microsoft.IdentityModel.Tokens;
 using Microsoft.EntityFrameworkCore;
 using Microsoft.EntityFrameworkCore.Diagnostics;
 using elralin.Infrastructure.CloudStorage;
+using elralin.Application;
 using elralin.Infrastructure.Data.Context;
+using elralin.Infrastructure.Security.CurrentUserExtract;
+using elralin.Infrastructure.Services;
+using elralin.Infrastructure.BackgroundServices;
+using elralin.Infrastructure.Reminders.BackgroundServices;
+using elralin.Infrastructure.SignalRHub;
+using elralin.PublicApi.Extensions;
+using elralin.PublicApi.Middlewares;
 using elralin.Infrastructure.Persistence.Interceptors;
 using elralin.Shared.Abstractions;
 using elralin.Shared.AppSettings;
@@ -15,7 +29,7 @@ configuration.Sources.Insert(0, new Microsoft.Extensions.Configuration.Json.Json
 {
     Path = "appsettings.json",
     Optional = false,
-    FileProvider = new Microsoft.Extensions.FileProviders.PhysicalFileProvider(AppContext.BaseDirectory)
+    FileProvider = new PhysicalFileProvider(AppContext.BaseDirectory)
 });
 var services = builder.Services;
 
@@ -45,12 +59,11 @@ if (inMemory.Cache)
 else
     services.AddStackExchangeRedisCache(options => options.Configuration = connectionStrings.Cache);
 
-// Services marked IAppService, and the domain-event handlers.
-services.Scan(scan => scan.FromAssemblyOf<DatabaseContext>()
-    .AddClasses(classes => classes.AssignableTo<IAppService>())
-    .AsSelfWithInterfaces()
-    .WithScopedLifetime());
-services.AddMediatR(cfg => cfg.RegisterServicesFromAssemblyContaining<DatabaseContext>());
+// The parts' services (IAppService), MediatR handlers, mapper profiles and validators.
+services.AddApplicationServices();
+services.AddScoped<ICurrentUserProvider, CurrentUserProvider>();
+services.AddScoped<IPathService, PathService>();
+services.AddHubSessionNotifier();
 services.AddHttpContextAccessor();
 
 // Files: the Google Cloud Storage bucket, or the local stand-in when LocalStorage:Folder is set.
@@ -73,14 +86,75 @@ services.AddFluentEmail(configuration["Mail:From"])
             Credentials = new System.Net.NetworkCredential(configuration["Mail:UserName"], configuration["Mail:Password"])
         });
 
-services.AddControllers();
+// Background work: reminders, mails, the incident digest, the daily summary and the MFA and
+// session time-outs.
+services.AddHostedService<ReminderBackgroundService>();
+services.AddHostedService<EmailBackgroundService>();
+services.AddHostedService<IncidentDigestBackgroundService>();
+services.AddHostedService<DailySummaryBackgroundService>();
+services.AddHostedService<MfaTimeoutBackgroundService>();
+services.AddHostedService<SessionTerminationBackgroundService>();
+
+// Bearer tokens signed with JwtOptions; SignalR clients send theirs as access_token.
+var jwtOptions = configuration.GetOptions<JwtOptions>();
+services.AddAuthentication(JwtBearerDefaults.AuthenticationScheme)
+    .AddJwtBearer(options =>
+    {
+        options.TokenValidationParameters = new TokenValidationParameters
+        {
+            ValidIssuer = jwtOptions.Issuer,
+            ValidAudience = jwtOptions.Audience,
+            IssuerSigningKey = new SymmetricSecurityKey(Encoding.UTF8.GetBytes(jwtOptions.Secret)),
+            ClockSkew = TimeSpan.Zero
+        };
+        options.Events = new JwtBearerEvents
+        {
+            OnMessageReceived = context =>
+            {
+                if (context.Request.Path.StartsWithSegments("/hubs"))
+                    context.Token = context.Request.Query["access_token"];
+                return Task.CompletedTask;
+            }
+        };
+    });
+services.AddAuthorization();
+
+services.AddControllers().AddNewtonsoftJson();
+services.AddApiVersioning(options =>
+{
+    options.DefaultApiVersion = new ApiVersion(1, 0);
+    options.AssumeDefaultVersionWhenUnspecified = true;
+    options.ReportApiVersions = true;
+});
+services.AddVersionedApiExplorer(options =>
+{
+    options.GroupNameFormat = "'v'VVV";
+    options.SubstituteApiVersionInUrl = true;
+});
+services.AddOpenApi();
+services.AddSignalR();
 
 var app = builder.Build();
 
 using (var scope = app.Services.CreateScope())
     await scope.ServiceProvider.GetRequiredService<DatabaseContext>().EnsureSeedDataAsync();
 
+app.UseSwaggerAndUI(app.Services.GetRequiredService<IApiVersionDescriptionProvider>());
+if (configuration["LocalStorage:Folder"] is { } storageFolder)
+    app.UseStaticFiles(new StaticFileOptions
+    {
+        FileProvider = new PhysicalFileProvider(Directory.CreateDirectory(storageFolder).FullName),
+        RequestPath = "/storage",
+        ServeUnknownFileTypes = true
+    });
+app.UseAuthentication();
+app.UseAuthorization();
+app.UseMiddleware<InactivityTimeoutMiddleware>();
 app.MapControllers();
+app.MapHub<NotificationsHub>("/hubs/notifications");
+app.MapHub<DashboardHub>("/hubs/dashboard");
+app.MapHub<UserDashboardHub>("/hubs/user-dashboard");
+app.MapHub<ComplianceDashboardHub>("/hubs/compliance-dashboard");
 app.Run();
 
 void AddOptions<TOptions>() where TOptions : class, IAppOptions =>

@@ -14,7 +14,7 @@ public static class ResultExtensions
 
     public static IActionResult ToActionResult(this ApiResult result)
     {
-        if (result.IsSuccess && result.Status == ResultStatus.Success)
+        if (result.IsSuccess && result.Status == ResultStatus.Ok)
         {
             IActionResult okResult = new OkObjectResult(ResponseSuccess(result.Message));
 
@@ -26,7 +26,7 @@ public static class ResultExtensions
 
     public static IActionResult ToActionResult<T>(this ApiResult<T> result)
     {
-        if (!result.IsSuccess || result.Status != ResultStatus.Success)
+        if (!result.IsSuccess || result.Status != ResultStatus.Ok)
         {
             return result.ToHttpNonSuccessResult();
         }
@@ -42,7 +42,7 @@ public static class ResultExtensions
     {
         var errors = result.Errors;
         var validationErrors = new Dictionary<string, List<string>>();
-        if (result.Status == ResultStatus.ValidationFailed && errors.Count != 0)
+        if (result.Status == ResultStatus.BadRequest && errors.Count != 0)
         {
             foreach (ValidationFailure error in errors)
             {
@@ -58,13 +58,13 @@ public static class ResultExtensions
 
         return result.Status switch
         {
-            ResultStatus.Success => new OkObjectResult(ResponseSuccess(result.Message)),
+            ResultStatus.Ok => new OkObjectResult(ResponseSuccess(result.Message)),
             ResultStatus.Created => new ObjectResult(ResponseCreated(result.Message)) { StatusCode = StatusCodes.Status201Created },
             ResultStatus.Accepted => new ObjectResult(ResponseAccepted(result.Message)) { StatusCode = StatusCodes.Status202Accepted },
             ResultStatus.NoContent => new ObjectResult(ResponseNoContent()) { StatusCode = StatusCodes.Status204NoContent },
             ResultStatus.Found => new ObjectResult(ResponseFound(result.Message)) { StatusCode = StatusCodes.Status302Found },
             ResultStatus.NotModified => new ObjectResult(ResponseNotModified(result.Message)) { StatusCode = StatusCodes.Status304NotModified },
-            ResultStatus.ValidationFailed => result.Status == ResultStatus.ValidationFailed && errors.Count != 0 ? new BadRequestObjectResult(ResponseBadRequest(validationErrors)) : new BadRequestObjectResult(ResponseBadRequest(result.Message)),
+            ResultStatus.BadRequest => result.Status == ResultStatus.BadRequest && errors.Count != 0 ? new BadRequestObjectResult(ResponseBadRequest(validationErrors)) : new BadRequestObjectResult(ResponseBadRequest(result.Message)),
             ResultStatus.Unauthorized => new UnauthorizedObjectResult(ResponseUnauthorized(result.Message)),
             ResultStatus.PaymentRequired => new ObjectResult(ResponsePaymentRequired(result.Message)) { StatusCode = StatusCodes.Status402PaymentRequired },
             ResultStatus.Forbidden => new ForbiddenObjectResult(ResponseForbidden(result.Message)),

@@ -71,11 +71,11 @@ public class InactivityTimeoutMiddleware
                 var inactivity = currentTime - user.LastAccessAt.Value;
                 int timeoutMinutes = 0;
                 
-                if (user.LogoutTimeoutType == Shared.Enums.LogoutTimeoutTypeEnum.Minutes)
+                if (user.LogoutTimeoutType == Shared.Enums.LogoutTimeoutTypeEnum.Default)
                 {
                     timeoutMinutes = 30;
                 }
-                else if (user.LogoutTimeoutType == Shared.Enums.LogoutTimeoutTypeEnum.Hours)
+                else if (user.LogoutTimeoutType == Shared.Enums.LogoutTimeoutTypeEnum.Custom)
                 {
                     int hours = int.TryParse(user.LogoutTimeoutHour, out var hRes) ? hRes : 0;
                     int minutes = int.TryParse(user.LogoutTimeoutMinute, out var mRes) ? mRes : 0;
@@ -99,9 +99,9 @@ public class InactivityTimeoutMiddleware
                         if (auditService is not null)
                         {
                             await auditService.LogAsync(
-                                eventType: Shared.Enums.SecurityAuditEventType.LogoutReason,
+                                eventType: Shared.Enums.SecurityAuditEventType.SessionTimeoutExpired,
                                 description: "Session expired due to inactivity",
-                                performedByUserId: user.Id
+                                actorUserId: user.Id
                             );
                         }
                     }
