@@ -10,6 +10,8 @@ using Microsoft.EntityFrameworkCore.Diagnostics;
 using elralin.Infrastructure.CloudStorage;
 using elralin.Application;
 using elralin.Infrastructure.Data.Context;
+using elralin.Infrastructure.Data.Repositories;
+using elralin.Domain.Repositories;
 using elralin.Infrastructure.Security.CurrentUserExtract;
 using elralin.Infrastructure.Services;
 using elralin.Infrastructure.BackgroundServices;
@@ -22,7 +24,8 @@ using elralin.Shared.Abstractions;
 using elralin.Shared.AppSettings;
 using elralin.Shared.Extensions;
 
-var builder = WebApplication.CreateBuilder(args);
+// The web root (wwwroot) is where the services keep generated files; it need not exist yet.
+var builder = WebApplication.CreateBuilder(new WebApplicationOptions { Args = args, WebRootPath = "wwwroot" });
 var configuration = builder.Configuration;
 // The settings beside the start (src/appsettings.json) are copied next to the program.
 configuration.Sources.Insert(0, new Microsoft.Extensions.Configuration.Json.JsonConfigurationSource
@@ -42,13 +45,14 @@ AddOptions<InMemoryOptions>();
 var inMemory = configuration.GetOptions<InMemoryOptions>();
 var connectionStrings = configuration.GetOptions<ConnectionStrings>();
 
-// The database: SQL Server, or EF Core's in-memory provider when InMemoryOptions:Database is on.
+// The database: SQL Server, or EF Core's in-memory provider when InMemoryOptions:Database is on
+// (which, like SQL Server, leaves required-value checks to the database schema).
 services.AddScoped<PublishDomainEventsInterceptor>();
 services.AddScoped<CreateOrUpdateAuditableEntitiesInterceptor>();
 services.AddDbContext<DatabaseContext>(options =>
 {
     if (inMemory.Database)
-        options.UseInMemoryDatabase(connectionStrings.Database)
+        options.UseInMemoryDatabase(connectionStrings.Database, inMemoryOptions => inMemoryOptions.EnableNullChecks(false))
                .ConfigureWarnings(warnings => warnings.Ignore(InMemoryEventId.TransactionIgnoredWarning));
     else
         options.UseSqlServer(connectionStrings.Database);
@@ -63,6 +67,7 @@ else
 services.AddApplicationServices();
 services.AddScoped<ICurrentUserProvider, CurrentUserProvider>();
 services.AddScoped<IPathService, PathService>();
+services.AddScoped<IUserRepository, UserRepository>();
 services.AddHubSessionNotifier();
 services.AddHttpContextAccessor();
 
@@ -119,7 +124,10 @@ services.AddAuthentication(JwtBearerDefaults.AuthenticationScheme)
     });
 services.AddAuthorization();
 
-services.AddControllers().AddNewtonsoftJson();
+// The requests validate themselves (FluentValidation), so a non-nullable property is not made
+// required by model binding.
+services.AddControllers(options => options.SuppressImplicitRequiredAttributeForNonNullableReferenceTypes = true)
+    .AddNewtonsoftJson();
 services.AddApiVersioning(options =>
 {
     options.DefaultApiVersion = new ApiVersion(1, 0);

@@ -1,6 +1,5 @@
 using Microsoft.EntityFrameworkCore;
 using elralin.Shared.Extensions;
-using elralin.Application.Extensions.AutoMapper;
 using elralin.Application.Interfaces;
 using elralin.Application.Interfaces.common;
 using elralin.Application.Requests.AuthRequests.AccountVerification;
@@ -142,7 +141,7 @@ namespace elralin.Application.Services
                     // The failure is recorded against the parent account when one exists, so
                     // attempts on sub-users appear under the owning account.
                     await _securityAuditLogService.LogAsync(
-                        SecurityAuditEventType.LoginFailure,
+                        SecurityAuditEventType.LoginFailed,
                         "Login attempt failed due to invalid credentials",
                         null,
                         null,
@@ -196,7 +195,7 @@ namespace elralin.Application.Services
                     null,
                     null);
 
-                return ApiResult<ApiResult>.ResponseSuccess(new TokenResponse(
+                return ApiResult<TokenResponse>.ResponseSuccess(new TokenResponse(
                     accessToken,
                     accessTokenCreatedAt,
                     accessTokenExpiresAt,
@@ -255,7 +254,7 @@ namespace elralin.Application.Services
                 repository.Update(user);
                 await uow.CommitAsync();
 
-                return ApiResult<ApiResult>.ResponseSuccess(
+                return ApiResult<TokenResponse>.ResponseSuccess(
                     new TokenResponse(
                         regeneratedAccessToken,
                         accessTokenCreatedAt,
@@ -613,8 +612,7 @@ namespace elralin.Application.Services
                         await media.UploadOrReplaceAsync<Domain.Entities.OrganizationAggregate.Organization>(
                             organization.Id,
                             "OrganizationImages",
-                            request.OrganizationLogo,
-                            UploadType.Image);
+                            request.OrganizationLogo);
                     }
                 }
                 else
@@ -739,6 +737,7 @@ namespace elralin.Application.Services
 
                 userInfo.Status = UserStatus.Active;
                 userInfo.AddDomainEvent(new AccountVerified(userInfo));
+                userInfo.AddDomainEvent(new UserRegistered(userInfo));
 
                 // Revoking the token makes the verification link single-use, since IsValid fails
                 // on the next attempt.
@@ -841,7 +840,7 @@ namespace elralin.Application.Services
 
                 // Log the successful password reset event
                 await _securityAuditLogService.LogAsync(
-                    SecurityAuditEventType.PasswordResetSucceeded,
+                    SecurityAuditEventType.PasswordResetCompleted,
                     "Your password has been updated successfully.",
                     userInfo.Id,
                     null,
@@ -880,7 +879,7 @@ namespace elralin.Application.Services
 
                 // Log the logout event
                 await _securityAuditLogService.LogAsync(
-                    SecurityAuditEventType.LogOut,
+                    SecurityAuditEventType.Logout,
                     "You have logged out",
                     userId,
                     null,

@@ -168,7 +168,7 @@ public class SecurityAuditLogService : ISecurityAuditLogService, IAppService
         }
     }
 
-    public async Task<ApiResult<(byte[] fileBytes, string fileName, string contentType)>> ExportSecurityAuditLogsExcelAsync(
+    public async Task<ApiResult<(byte[] Data, string FileName, string ContentType)>> ExportSecurityAuditLogsExcelAsync(
         Guid parentId,
         DateTime? from,
         DateTime? to)
@@ -195,8 +195,6 @@ public class SecurityAuditLogService : ISecurityAuditLogService, IAppService
             // Unlike the list view, the export has no row cap and loads every matching entry.
             var logs = await query.ToListAsync();
 
-            // EPPlus requires a licence setting before any package is created.
-            OfficeOpenXml.ExcelPackage.License.SetNonCommercialPersonal("EzEltaVik");
             using (var package = new OfficeOpenXml.ExcelPackage())
             {
                 var worksheet = package.Workbook.Worksheets.Add("Security Audit Logs");
@@ -223,7 +221,7 @@ public class SecurityAuditLogService : ISecurityAuditLogService, IAppService
                     row++;
                 }
 
-                var fileBytes = await package.GetAsByteArrayAsync();
+                var fileBytes = package.GetAsByteArray();
                 // The file name stamp uses the server's UTC clock, not the user's zone. For
                 // example, 14:05:09 on 3 March 2025 gives SecurityAuditLogs_20250303140509.xlsx.
                 var fileName = $"SecurityAuditLogs_{DateTime.UtcNow:yyyyMMddHHmmss}.xlsx";

@@ -10,6 +10,9 @@ namespace elralin.Shared.Enums
         [Display(Name = "Admin Permission")]
         AdminPermission,
         [Display(Name = "User Permission")]
-        UserPermission
+        UserPermission,
+
+        Admin = AdminPermission,
+        User = UserPermission
     }
 }

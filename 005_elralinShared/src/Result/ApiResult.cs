@@ -34,6 +34,11 @@ public class ApiResult : IApiResult
     public static ApiResult ResponseConflict(string message) => new(ResultStatus.Conflict, message);
     public static ApiResult ResponseUnprocessableEntity(string message) => new(ResultStatus.UnprocessableEntity, message);
     public static ApiResult ResponseServerError(string message) => new(ResultStatus.InternalServerError, message);
+
+    public static ApiResult<T> ResponseBadRequest<T>(string message) => ResponseBadRequest(message);
+    public static ApiResult<T> ResponseUnauthorized<T>(string message) => ResponseUnauthorized(message);
+    public static ApiResult<T> ResponseNotFound<T>(string message) => ResponseNotFound(message);
+    public static ApiResult<T> ResponseServerError<T>(string message) => ResponseServerError(message);
 }
 
 /// <summary>

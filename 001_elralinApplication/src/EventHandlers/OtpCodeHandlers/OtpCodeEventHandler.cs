@@ -31,11 +31,11 @@ namespace elralin.Application.EventHandlers.OtpCodeHandlers
 
             switch (@event.Otp.Type)
             {
-                case OtpType.MfaOtp:
+                case OtpType.TwoFactorAuth:
                     body = await _templateLoader.LoadAsync("Otp", "MfaOtp.html", cancellationToken);
                     subject = "MFA Verification Code";
                     break;
-                case OtpType.Password:
+                case OtpType.PasswordReset:
                     body = await _templateLoader.LoadAsync("Otp", "ChangePasswordOtp.html", cancellationToken);
                     subject = "OTP CODE FOR RESET";
                     break;

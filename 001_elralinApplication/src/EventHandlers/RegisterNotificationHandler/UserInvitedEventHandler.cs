@@ -84,6 +84,6 @@ public class UserInvitedEventHandler : INotificationHandler<UserInvited>
         var response = await _emailSender.SendEmailAsync(to, "You have been invited to join JalreRen", templateContent);
         // Only an HTTP 200 marks the user Active; any other status, including 202, sets Failed.
         // The change is only made on the tracked entity here, not saved.
-        @event.User.Status = response.StatusCode == 200 ? UserStatus.Active : UserStatus.Failed;
+        @event.User.Status = response.StatusCode == 200 ? UserStatus.Active : UserStatus.Uninvited;
     }
 }

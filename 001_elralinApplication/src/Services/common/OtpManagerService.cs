@@ -58,7 +58,7 @@ public class OtpManagerService(
 
             var parentId = await _extractParent.GetParentIdAsync(userInfo.Id);
 
-            var time = request.OtpType == OtpType.MFA ? TimeSpan.FromMinutes(1) : TimeSpan.FromMinutes(5);
+            var time = request.OtpType == OtpType.TwoFactorAuth ? TimeSpan.FromMinutes(1) : TimeSpan.FromMinutes(5);
 
             var otp = await _optCode.GenerateAsync(userInfo.Id, request.TargetType, request.OtpType, time);
 
@@ -97,7 +97,7 @@ public class OtpManagerService(
                 return ApiResult.ResponseBadRequest("The provided OTP code is invalid!");
 
             // ✅ Only update MFA timestamp if verification is for MFA/login
-            if (request.OtpType == OtpType.MFA)
+            if (request.OtpType == OtpType.TwoFactorAuth)
             {
                 user.LastMfaVerifiedAt = _dateTimeService.Now;
                 await _context.SaveChangesAsync();

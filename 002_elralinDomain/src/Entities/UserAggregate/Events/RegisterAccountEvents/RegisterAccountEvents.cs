@@ -31,3 +31,9 @@ public record TrainingCompleted(AssignedTraining trainingCOmpleted, Token token)
 
 [Display(Name = "User Invited")]
 public record UserInvited(User User, Token Token) : IDomainEvent;
+
+[Display(Name = "User Registered")]
+public record UserRegistered(User User) : IDomainEvent;
+
+[Display(Name = "User Verification Email Sent")]
+public record UserVerificationEmailSent(User User, Token Token) : IDomainEvent;

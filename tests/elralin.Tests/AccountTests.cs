@@ -1,0 +1,62 @@
+using System.Net;
+
+namespace elralin.Tests;
+
+public class AccountTests : IDisposable
+{
+    private readonly ProgramFactory _factory = new();
+    private readonly Accounts _accounts;
+
+    public AccountTests() => _accounts = new Accounts(_factory);
+
+    public void Dispose() => _factory.Dispose();
+
+    [Fact]
+    public async Task Register_mails_a_code_that_verifies_the_account_once()
+    {
+        Assert.Equal(HttpStatusCode.OK, (await _accounts.RegisterAsync("ada@clinic.test")).StatusCode);
+        var code = Accounts.Code(await _accounts.MailAsync("ada@clinic.test", "Account Verification"), "Verification code");
+
+        Assert.Equal(HttpStatusCode.OK, (await _accounts.PostAsync("/api/auth/verify-account", new { token = code })).StatusCode);
+        Assert.Equal(HttpStatusCode.Unauthorized, (await _accounts.PostAsync("/api/auth/verify-account", new { token = code })).StatusCode);
+        await _accounts.MailAsync("ada@clinic.test", "Welcome On Board");
+    }
+
+    [Fact]
+    public async Task A_verified_user_logs_in_and_refreshes_the_token_once()
+    {
+        var login = await _accounts.SignUpAsync("grace@clinic.test");
+        var access = (string)login["accessToken"]!;
+        var refresh = (string)login["refreshToken"]!;
+
+        var refreshed = await Accounts.DataAsync(await _accounts.PostAsync("/api/auth/refresh-token", new { token = refresh }, access));
+        Assert.NotEqual(refresh, (string)refreshed["refreshToken"]!);
+        Assert.Equal(HttpStatusCode.Unauthorized, (await _accounts.PostAsync("/api/auth/refresh-token", new { token = refresh }, access)).StatusCode);
+    }
+
+    [Fact]
+    public async Task A_forgotten_password_is_reset_with_the_mailed_code()
+    {
+        await _accounts.SignUpAsync("joan@clinic.test");
+
+        Assert.Equal(HttpStatusCode.OK, (await _accounts.PostAsync("/api/auth/forgot-password", new { email = "joan@clinic.test" })).StatusCode);
+        var code = Accounts.Code(await _accounts.MailAsync("joan@clinic.test", "Password Reset Request"), "Reset code");
+        var reset = await _accounts.PostAsync("/api/auth/reset-password", new { token = code, newPassword = "N3w!Secret", confirmPassword = "N3w!Secret" });
+
+        Assert.Equal(HttpStatusCode.OK, reset.StatusCode);
+        Assert.Equal(HttpStatusCode.OK, (await _accounts.LogInAsync("joan@clinic.test", "N3w!Secret")).StatusCode);
+        Assert.NotEqual(HttpStatusCode.OK, (await _accounts.LogInAsync("joan@clinic.test")).StatusCode);
+    }
+
+    [Fact]
+    public async Task Logins_are_refused_and_the_account_locked_after_the_maximum_failed_attempts()
+    {
+        await _accounts.SignUpAsync("mary@clinic.test");
+
+        for (var attempt = 0; attempt < 5; attempt++)
+            Assert.NotEqual(HttpStatusCode.OK, (await _accounts.LogInAsync("mary@clinic.test", "Wr0ng!Pass")).StatusCode);
+
+        Assert.NotEqual(HttpStatusCode.OK, (await _accounts.LogInAsync("mary@clinic.test")).StatusCode);
+        await _accounts.MailAsync("mary@clinic.test", "Account Locked");
+    }
+}
