@@ -2,7 +2,7 @@ using elralin.Application.Abstractions;
 using elralin.Application.CqrsAbstractions;
 using elralin.Application.Requests.UserRequests.Retake;
 using elralin.Application.Responses;
-using elralin.Domain.Constants;
+using elralin.Application.Responses.CertificateResponses;
 using elralin.Shared.Constants;
 using elralin.Shared.Responses;
 using elralin.Shared.Result;
@@ -12,7 +12,7 @@ namespace elralin.Application.Requests.UserRequests.CertificateRequest;
 /// <summary>
 /// The current user's certificates, split into status tabs.
 /// </summary>
-public class GetCertificatesRequest : PaginatedQueryRequestBase, IQuery<PagedResult<GetCertificateListRequestResponse>>
+public class GetCertificatesRequest : PaginatedQueryRequestBase, IQuery<PagedResult<GarroReningCertificateListResponse>>
 {
     /// <summary>
     /// Defaults to Active, so a request without a tab lists active certificates only.

@@ -10,20 +10,18 @@ using elralin.Application.Interfaces.AdminInterfaces.CertificateInterfaces;
 using elralin.Application.Interfaces.common;
 using elralin.Application.Requests.CertificateRequests;
 using elralin.Application.Requests.UserRequests.CertificateRequest;
-using elralin.Application.Requests.UserRequests.TrainingRequests;
 using elralin.Application.Responses.CertificateResponses;
-using elralin.Application.Responses.common;
 using elralin.Domain.Entities.CertificateAggregate;
 using elralin.Domain.Entities.RelationshipEntitiesAggregate;
 using elralin.Domain.Entities.TrainingAggregate;
 using elralin.Domain.Entities.UserAggregate;
 using elralin.Infrastructure.CloudStorage;
 using elralin.Infrastructure.Data.Context;
-using elralin.Infrastructure.Logic;
 using elralin.Infrastructure.Security.CurrentUserExtract;
 using elralin.Infrastructure.Services;
 using elralin.Shared.Abstractions;
 using elralin.Shared.Enums;
+using elralin.Shared.Enums.Training;
 using elralin.Shared.Extensions;
 using elralin.Shared.Responses;
 using elralin.Shared.Result;
@@ -32,20 +30,7 @@ using QRCoder;
 using ImageSharp = SixLabors.ImageSharp;
 using System.Dynamic;
 using System.Reflection.Metadata;
-using iText.Kernel.Pdf;
-using iText.Layout;
-using iText.Layout.Element;
-using iText.Layout.Properties;
-using iText.Kernel.Font;
-using iText.Kernel.Pdf.Canvas;
-using iText.Kernel.Colors;
 using System.Text.RegularExpressions;
-using iText.Kernel.Pdf.Xobject;
-using iText.IO.Image;
-using iText.IO.Font;
-using iText.IO.Source;
-using iText.IO.Colors;
-using iText.IO.Util;
 
 namespace elralin.Application.Services.AdminServices.CertificateServices;
 public class AdminCertificateServices(
@@ -442,11 +427,11 @@ public class AdminCertificateServices(
 
             // A null filter and All both leave the list unfiltered. Revoked means soft-deleted,
             // whether or not it has expired.
-            if (request.CertificateStatus != null)
+            if (request.TabStatusFilterBy != null)
             {
-                if (request.CertificateStatus != CertificateStatusFilter.All)
+                if (request.TabStatusFilterBy != CertificateStatusFilter.All)
                 {
-                    switch (request.CertificateStatus)
+                    switch (request.TabStatusFilterBy)
                     {
                         case CertificateStatusFilter.Active:
                            certificates = certificates.Where(q => q.AssignedTrainingCertificate.IsDeleted == false && !q.IsExpired);

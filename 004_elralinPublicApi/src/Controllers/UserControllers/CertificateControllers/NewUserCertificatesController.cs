@@ -2,7 +2,6 @@ using MediatR;
 using Microsoft.AspNetCore.Authorization;
 using Microsoft.AspNetCore.Mvc;
 using elralin.Application.Interfaces.AdminInterfaces.CertificateInterfaces;
-using elralin.Application.Queries.CertficateQueries;
 using elralin.Application.Requests.UserRequests.CertificateRequest;
 using elralin.PublicApi.Extensions;
 using elralin.PublicApi.Models;

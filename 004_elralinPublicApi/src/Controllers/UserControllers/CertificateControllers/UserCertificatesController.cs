@@ -38,7 +38,7 @@ public class UserCertificatesController : ControllerBase
     [HasPermission("my-certificates.view")]
     public async Task<IActionResult> GetUserCertificates([FromQuery] GetCertificatesRequest request)
     {
-        var result = await _certificateService.GetUserCertificates(request);
+        var result = await _certificateService.GetNewUserCertificates(request);
         return result.ToActionResult();
     }
 
@@ -54,7 +54,7 @@ public class UserCertificatesController : ControllerBase
     [HasPermission("my-certificates.download")]
     public async Task<IActionResult> GetUserCertificateLink( Guid certificatId)
     {
-        var result = await _certificateService.GetUserCertificateLink(certificatId);
+        var result = await _certificateService.GetNewUserCertificateLink(certificatId);
         return result.ToActionResult();
     }
 }
