@@ -9,16 +9,8 @@ using elralin.Infrastructure.Data.Context;
 namespace elralin.PublicApi.Migrations
 {
     /// <inheritdoc />
-    [DbContext(typeof(DatabaseContext))]
-    [Migration("20260116113208_updatedIncidentAddedInitialDetermination")]
     public partial class updatedIncidentAddedInitialDetermination : Migration
     {
-        /// <inheritdoc />
-        protected override void Up(MigrationBuilder migrationBuilder)
-        {
-
-        }
-
         /// <inheritdoc />
         protected override void Down(MigrationBuilder migrationBuilder)
         {
