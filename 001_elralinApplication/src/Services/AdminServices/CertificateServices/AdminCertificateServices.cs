@@ -660,18 +660,11 @@ public class AdminCertificateServices(
     }
 
     /// <summary>
-    /// Credentials are read from a key file next to the assembly on every call. The signed link is
-    /// valid for 7 days.
+    /// The link comes from the file storage service and is valid for 7 days.
     /// </summary>
     private async Task<string> GetSignedUrlForStoredCertificateAsync(string objectName)
     {
-        var bucketName = _configuration["BucketSettings:BucketName"];
-        var baseDir = Path.GetDirectoryName(System.Reflection.Assembly.GetExecutingAssembly().Location);
-        string googleCredentialsPath = Path.Combine(Path.Combine(baseDir, "Configuration"), "service-account-key.json");
-        var googleCredential = GoogleCredential.FromFile(googleCredentialsPath);
-        var serviceAccountCredential = googleCredential.UnderlyingCredential as ServiceAccountCredential;
-        var urlSigner = UrlSigner.FromCredential(serviceAccountCredential);
-        return await urlSigner.SignAsync(bucketName, objectName, TimeSpan.FromDays(7));
+        return (await _fileStorage.GetFileUrlAsync(objectName, (int)TimeSpan.FromDays(7).TotalMinutes)).Location;
     }
 
     /// <summary>
@@ -757,14 +750,6 @@ public class AdminCertificateServices(
             var baseDir = Path.GetDirectoryName(System.Reflection.Assembly.GetExecutingAssembly().Location);
             var templatesDir = Path.Combine(baseDir, "CertificateTemplate");
             var templatePath = Path.Combine(templatesDir, "CertificateTemplate.html");
-
-            var bucketName = _configuration["BucketSettings:BucketName"];
-            string googleCredentialsPath = Path.Combine(Path.Combine(baseDir, "Configuration"), "service-account-key.json");
-            var googleCredential = GoogleCredential.FromFile(googleCredentialsPath);
-
-            // A storage client is created for each render, with the same service-account key used
-            // for signing.
-            var storageClient = await StorageClient.CreateAsync(googleCredential);
 
             if (!System.IO.File.Exists(templatePath))
             {
@@ -1019,16 +1004,13 @@ public class AdminCertificateServices(
 
             using var stream = new MemoryStream(pdfBytes);
 
-            await storageClient.UploadObjectAsync(
-                bucket: bucketName,
-                objectName: fileName,
-                contentType: "application/pdf",
-                source: stream
-            );
+            dynamic uploadResponse = await _fileStorage.UploadStreamFileAsync(stream, fileName, "application/pdf");
+            if (uploadResponse.Status != 200)
+                throw new IOException((string)uploadResponse.Message);
 
             // The download link is valid for 7 days. After that a new link has to be signed from
             // the stored object name.
-            string signedUrl = await UrlSigner.FromCredential(googleCredential.UnderlyingCredential as ServiceAccountCredential).SignAsync(bucketName, fileName, TimeSpan.FromDays(7));
+            string signedUrl = await GetSignedUrlForStoredCertificateAsync(fileName);
 
             responseBody.SignedUrl = signedUrl;
             responseBody.Status = 200;
