@@ -55,10 +55,10 @@ using elralin.Application.Responses.AdminstratorManagement;
 
 namespace elralin.Application.Mapper
 {
-    public class DomainToResponseMapper : Profile
+    public partial class DomainToResponseMapper : Profile
     {
        
-        public DomainToResponseMapper()
+        private void ConfigureMaps10()
         {
             #region Asset Inventory
             

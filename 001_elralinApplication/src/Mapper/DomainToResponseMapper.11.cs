@@ -27,7 +27,7 @@ namespace elralin.Application.Mapper
     /// Several source/destination pairs are registered more than once further down, and a change to
     /// one of them has to agree with its repeat.
     /// </summary>
-    public class DomainToResponseMapper : Profile
+    public partial class DomainToResponseMapper : Profile
     {
         /// <summary>
         /// The five helper scores are joined into one readable CriticalityRating string; no total
@@ -35,7 +35,7 @@ namespace elralin.Application.Mapper
         /// Exposure (Less than 10k records estimated), Safeguards Adjustment (0), Operational
         /// Impact (3)".
         /// </summary>
-        public DomainToResponseMapper()
+        private void ConfigureMaps11()
         {
 
             // Detail Response mapping

@@ -46,9 +46,9 @@ namespace elralin.Application.Mapper
     /// CreateMap pairs one entity with one response type, and members left unconfigured map by
     /// name.
     /// </summary>
-    public class DomainToResponseMapper : AutoMapper.Profile
+    public partial class DomainToResponseMapper : AutoMapper.Profile
     {
-        public DomainToResponseMapper()
+        private void ConfigureMaps12()
         {
             #region Tenant
             CreateMap<Tenant, TenantResponse>();

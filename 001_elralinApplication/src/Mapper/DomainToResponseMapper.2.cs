@@ -24,10 +24,10 @@ namespace elralin.Application.Mapper;
 /// Ignore keep their default value, and marking them also stops configuration validation from
 /// flagging them as unmapped.
 /// </summary>
-public class DomainToResponseMapper : Profile
+public partial class DomainToResponseMapper : Profile
 {
 
-    public DomainToResponseMapper()
+    private void ConfigureMaps2()
     {
 
         // User and its Email must be loaded. In in-memory mapping, a null User or Email throws

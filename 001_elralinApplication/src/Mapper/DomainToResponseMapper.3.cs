@@ -26,7 +26,7 @@ using elralin.Application.Responses.AdminResponses.MyTeam;
 
 namespace elralin.Application.Mapper
 {
-    public class DomainToResponseMapper : Profile
+    public partial class DomainToResponseMapper : Profile
     {
 
         /// <summary>
@@ -34,7 +34,7 @@ namespace elralin.Application.Mapper
         /// property on either side silently stops being copied unless the configuration is
         /// validated.
         /// </summary>
-        public DomainToResponseMapper()
+        private void ConfigureMaps3()
         {
 
             CreateMap<Admin, AdminProfileResponse>();

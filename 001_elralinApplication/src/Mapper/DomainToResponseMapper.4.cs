@@ -48,9 +48,9 @@ namespace elralin.Application.Mapper
     /// AutoMapper profile holding every domain-to-response map. It is picked up when the mapper
     /// configuration scans for profiles.
     /// </summary>
-    public class DomainToResponseMapper : Profile
+    public partial class DomainToResponseMapper : Profile
     {
-        public DomainToResponseMapper()
+        private void ConfigureMaps4()
         {
 
             // The response carries only the ids of the modules behind each content entry, not the

@@ -19,9 +19,9 @@ namespace elralin.Application.Mapper;
 /// response objects the application returns. Members left unnamed here are matched by AutoMapper's
 /// same-name convention.
 /// </summary>
-public class DomainToResponseMapper : Profile
+public partial class DomainToResponseMapper : Profile
 {
-    public DomainToResponseMapper()
+    private void ConfigureMaps6()
     {
 
         // History snapshot mapping. Categories and Users are ignored, so they stay at their

@@ -22,7 +22,7 @@ public partial class DomainToResponseMapper : Profile
     /// All maps are registered when the profile is built. A member added to a response type must be
     /// mapped or ignored here.
     /// </summary>
-    public DomainToResponseMapper()
+    private void ConfigureMaps7()
     {
         // Learning Path mappings for employee list
         CreateMap<LearningPath, UserLearningPathListResponse>()

@@ -53,7 +53,7 @@ namespace elralin.Application.Mapper
         /// Maps stored domain records to client response shapes. The maps are defined once in this
         /// constructor when the profile is registered.
         /// </summary>
-        public DomainToResponseMapper()
+        private void ConfigureMaps8()
         {
 
             #region Compliance Management

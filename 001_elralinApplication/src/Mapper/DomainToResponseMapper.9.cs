@@ -12,9 +12,9 @@ using elralin.Shared.Enums.ComplianceManagement;
 using System.Linq.Expressions;
 
 namespace elralin.Application.Mapper;
-public class DomainToResponseMapper : Profile
+public partial class DomainToResponseMapper : Profile
 {
-    public DomainToResponseMapper()
+    private void ConfigureMaps9()
     {
         // Person names are built as "First Last" and then trimmed, so a null part leaves no stray
         // space. A missing user gives an empty string, not null. The incident timestamp is split
