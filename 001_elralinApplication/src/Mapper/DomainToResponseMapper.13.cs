@@ -21,5 +21,6 @@ public partial class DomainToResponseMapper : Profile
     /// </summary>
     public DomainToResponseMapper()
     {
+        ConfigureMaps7();
     }
 }
