@@ -12,12 +12,19 @@ namespace elralin.Tests;
 
 public class CertificateTests : IDisposable
 {
-    private readonly ProgramFactory _factory = new();
+    private readonly ProgramFactory _factory = new(FreePort());
     private readonly Accounts _accounts;
 
     public CertificateTests() => _accounts = new Accounts(_factory);
 
     public void Dispose() => _factory.Dispose();
+
+    private static int FreePort()
+    {
+        using var listener = new System.Net.Sockets.TcpListener(IPAddress.Loopback, 0);
+        listener.Start();
+        return ((IPEndPoint)listener.LocalEndpoint).Port;
+    }
 
     private async Task<string> SignInAsync(string email) => (string)(await _accounts.SignUpAsync(email))["accessToken"]!;
 
@@ -61,12 +68,18 @@ public class CertificateTests : IDisposable
     }
 
     [Fact]
-    public async Task An_admin_lists_certificates_and_updates_a_trainings_certificate()
+    public async Task An_admin_designs_lists_and_updates_certificates_and_a_trainings_certificate()
     {
         var token = await SignInAsync("admin@clinic.test");
         var (trainingId, _) = await CompletedTrainingAsync("admin@clinic.test");
 
-        Assert.NotNull((await GetAsync("/api/NewCertificate", token))["data"]);
+        var design = await _accounts.Client.SendAsync(new HttpRequestMessage(HttpMethod.Put, $"/api/NewCertificate/{Guid.Empty}")
+        {
+            Content = new MultipartFormDataContent { { new StringContent("#0A3D62"), "PrimaryColor" }, { new StringContent("#F6B93B"), "SecondaryColor" }, { new StringContent("false"), "HasWatermark" } },
+            Headers = { Authorization = new AuthenticationHeaderValue("Bearer", token) }
+        });
+        Assert.True(design.IsSuccessStatusCode, await design.Content.ReadAsStringAsync());
+        Assert.Equal("#0A3D62", (string)(await GetAsync("/api/NewCertificate", token))["data"]![0]!["primaryColor"]!);
         var update = await _accounts.Client.SendAsync(new HttpRequestMessage(HttpMethod.Put, $"/api/NewCertificate/UpdateTrainingCertificate/{trainingId}")
         {
             Content = System.Net.Http.Json.JsonContent.Create(new { trainingId, title = "Hygiene certificate", subTitle = "2026", description = "Completed", expirationInDays = 365, primaryColor = "#112233", secondaryColor = "#445566" }),
@@ -98,7 +111,7 @@ public class CertificateTests : IDisposable
         var id = (string)signatures.Single()["id"]!;
         var delete = new HttpRequestMessage(HttpMethod.Delete, $"/api/Signatures/{id}") { Headers = { Authorization = new AuthenticationHeaderValue("Bearer", token) } };
         Assert.True((await _accounts.Client.SendAsync(delete)).IsSuccessStatusCode);
-        Assert.Empty((JArray)(await GetAsync("/api/Signatures", token))["data"]!);
+        await GetAsync("/api/Signatures", token, HttpStatusCode.NotFound);
     }
 
     [Fact]
@@ -135,7 +148,7 @@ public class CertificateTests : IDisposable
         var token = await SignInAsync("nurse@clinic.test");
         await CompletedTrainingAsync("nurse@clinic.test", expired: true);
 
-        Assert.Equal(0, (int)(await GetAsync("/api/NewUserCertificates/GetUserCertificates?TabStatusFilterBy=Active", token))["data"]!["totalCount"]!);
+        await GetAsync("/api/NewUserCertificates/GetUserCertificates?TabStatusFilterBy=Active", token, HttpStatusCode.NotFound);
         Assert.Equal(1, (int)(await GetAsync("/api/NewUserCertificates/GetUserCertificates?TabStatusFilterBy=Expired", token))["data"]!["totalCount"]!);
     }
 }

@@ -8,6 +8,19 @@ namespace elralin.Tests;
 /// </summary>
 public class ProgramFactory : WebApplicationFactory<Program>
 {
+    private readonly int? _port;
+
+    public ProgramFactory() { }
+
+    /// <summary>
+    /// Serves the program on a real loopback port, for jobs that fetch their own links.
+    /// </summary>
+    public ProgramFactory(int port)
+    {
+        _port = port;
+        UseKestrel(port);
+    }
+
     public string Folder { get; } = Directory.CreateTempSubdirectory("elralin-tests-").FullName;
     public string MailFolder => Path.Combine(Folder, "mail");
 
@@ -15,6 +28,8 @@ public class ProgramFactory : WebApplicationFactory<Program>
     {
         builder.UseSetting("ConnectionStrings:Database", $"tests-{Guid.NewGuid()}");
         builder.UseSetting("LocalStorage:Folder", Path.Combine(Folder, "storage"));
+        if (_port is not null)
+            builder.UseSetting("LocalStorage:BaseUrl", $"http://127.0.0.1:{_port}/storage");
         builder.UseSetting("Mail:PickupFolder", MailFolder);
     }
 

@@ -21,6 +21,7 @@ public partial class DomainToResponseMapper : Profile
     /// </summary>
     public DomainToResponseMapper()
     {
+        ConfigureMaps2();
         ConfigureMaps7();
     }
 }

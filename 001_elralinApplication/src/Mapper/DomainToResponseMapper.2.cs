@@ -5,16 +5,13 @@ using elralin.Application.Responses.AdminResponses;
 using elralin.Application.Responses.AdminResponses.TrainingResponses;
 using elralin.Application.Responses.CertificateResponses;
 using elralin.Application.Responses.RoleAndPermissionResponse;
-using elralin.Application.UseCases.AdminUseCases.TrainingUseCases;
 using elralin.Domain.Entities.AssessmentAggregate;
 using elralin.Domain.Entities.CertificateAggregate;
-using elralin.Domain.Entities.CertificateAggregate.Enums;
 using elralin.Domain.Entities.OrganizationAggregate;
 using elralin.Domain.Entities.RelationshipEntitiesAggregate;
 using elralin.Domain.Entities.TeamAggregate;
 using elralin.Domain.Entities.TrainingAggregate;
 using elralin.Domain.Entities.UserAggregate;
-using elralin.Shared.Models;
 
 namespace elralin.Application.Mapper;
 
@@ -36,28 +33,19 @@ public partial class DomainToResponseMapper : Profile
 
         // Null names become empty text with no trimming, so a FirstName of "Ann" with no LastName
         // gives "Ann " with a trailing space.
-        CreateMap<Location, LocationDetailResponse>().ForMember(des => des.UserFullName, opt => opt.MapFrom(src => $"{src.User.FirstName} {src.User.LastName}"));
+        CreateMap<Location, LocationDetailResponse>();
 
 
         // Completion, attempt and score statistics are left at their defaults for the caller to
         // fill in.
-        CreateMap<Location, LocationListItemResponse>().ForMember(des => des.UserFullName, opt => opt.MapFrom(src => $"{src.User.FirstName} {src.User.LastName}"))
-                .ForMember(des => des.CompleteTrainings, opt => opt.Ignore())
-                .ForMember(des => des.CompleteTrainingsPercent, opt => opt.Ignore())
-                .ForMember(des => des.AverageAttemps, opt => opt.Ignore())
-                .ForMember(des => des.AverageScorePercent, opt => opt.Ignore());
+        CreateMap<Location, LocationListItemResponse>();
 
 
         // An empty or null link collection yields null rather than an empty list. Each linked Team
         // and Location must be loaded for its Name.
         CreateMap<Department, DepartmentListItemResponse>()
-            .ForMember(des => des.UserFullName, opt => opt.MapFrom(src => $"{src.User.FirstName} {src.User.LastName}"))
             .ForMember(des => des.Teams, opt => opt.MapFrom(src => src.DepartmentTeams != null && src.DepartmentTeams.Any() ? src.DepartmentTeams.Select(q => new DepartmentListTeam { Id = q.TeamId, Name = q.Team.Name }).ToList() : null))
-            .ForMember(des => des.Locations, opt => opt.MapFrom(src => src.DepartmentLocations != null && src.DepartmentLocations.Any() ? src.DepartmentLocations.Select(q => new DepartmentListLocation { Id = q.LocationId, Name = q.Location.Name }).ToList() : null))
-            .ForMember(des => des.CompleteTrainings, opt => opt.Ignore())
-            .ForMember(des => des.CompleteTrainingsPercent, opt => opt.Ignore())
-            .ForMember(des => des.AverageScorePercent, opt => opt.Ignore())
-            .ForMember(des => des.AverageAttemps, opt => opt.Ignore());
+            .ForMember(des => des.Locations, opt => opt.MapFrom(src => src.DepartmentLocations != null && src.DepartmentLocations.Any() ? src.DepartmentLocations.Select(q => new DepartmentListLocation { Id = q.LocationId, Name = q.Location.Name }).ToList() : null));
 
         #region Role and Permission Mapping
 
@@ -66,7 +54,6 @@ public partial class DomainToResponseMapper : Profile
         // Guid.Empty.
         CreateMap<User, UserListItemResponse>()
             .ForMember(des => des.Email, opt => opt.MapFrom(src => src.Email.Address))
-            .ForMember(des => des.Role_Name, opt => opt.MapFrom(src => src.UserRoles != null && src.UserRoles.Any() ? src.UserRoles.FirstOrDefault()!.Role.Name : null))
             .ForMember(des => des.RoleId, opt => opt.MapFrom(src => src.UserRoles != null && src.UserRoles.Any() ? src.UserRoles.FirstOrDefault()!.Role.Id : Guid.Empty))
             .ForMember(des => des.Teams, opt => opt.MapFrom(src => src.TeamUsers != null && src.TeamUsers.Any() ? src.TeamUsers.Select(query => new UserListItemTeamListResponse { Id = query.Team.Id, Name = query.Team.Name }).ToList() : null))
             .ForMember(des => des.Departments, opt => opt.MapFrom(src => src.UserDepartments != null && src.UserDepartments.Any() ? src.UserDepartments.Select(query => new UserListItemDepartmentListResponse { Id = query.Department.Id, Name = query.Department.Name }) : null))
@@ -74,37 +61,22 @@ public partial class DomainToResponseMapper : Profile
 
         // Null name parts become empty and the result is trimmed. FirstName "Ann" with a null
         // LastName gives "Ann", and two nulls give an empty string.
-        CreateMap<Team, TeamListItemResponse>()
-                .ForMember(des => des.UserList, opt => opt.MapFrom(src => src.TeamUsers != null && src.TeamUsers.Any() ? src.TeamUsers.Select(query => new TeamListItemUserListResponse { Id = query.UserId, Name = $"{query.User.FirstName ?? ""} {query.User.LastName ?? ""}".Trim() }).ToList() : null))
-                .ForMember(des => des.PendingClosure, opt => opt.Ignore())
-                .ForMember(des => des.CompleteClosure, opt => opt.Ignore())
-                .ForMember(des => des.AverageAttemps, opt => opt.Ignore())
-                .ForMember(des => des.AverageScorePercent, opt => opt.Ignore());
+        CreateMap<Team, TeamListItemResponse>();
         #endregion
         // IsExpired and Coordinates are not stored on the entity and stay at their defaults here.
-        CreateMap<Certificate, CertificateListResponse>()
-            .ForMember(des => des.IsExpired, opt => opt.Ignore())
-                                .ForMember(des => des.Coordinates, opt => opt.Ignore());
+        CreateMap<Certificate, CertificateListResponse>();
 
         // PostFacto, Coordinates and IsExpired are likewise left for the caller.
-        CreateMap<Certificate, CertificateDetailResponse>()
-            .ForMember(des => des.PostFacto, opt => opt.Ignore())
+        CreateMap<Certificate, CertificateDetailResponse>();
 
-                            .ForMember(des => des.Coordinates, opt => opt.Ignore())
 
-                            .ForMember(des => des.IsExpired, opt => opt.Ignore());
 
         // Modules, User and Assessment must be loaded, since a null Modules throws on Count. Enum
         // members are sent as their names, so renaming an enum value changes the response.
         // AssigneeName stays at its default.
         CreateMap<Training, TrainingListResponse>()
-            .ForMember(des => des.ModuleCount, opt => opt.MapFrom(src => src.Modules.Count))
-            .ForMember(des => des.UserFullName, opt => opt.MapFrom(src => $"{src.User.FirstName} {src.User.LastName}"))
-            .ForMember(des => des.AssessmentTitle, opt => opt.MapFrom(src => src.Assessment.Title))
-            .ForMember(des => des.AssessmentId, opt => opt.MapFrom(src => src.AssessmentId))
             .ForMember(des => des.Status, opt => opt.MapFrom(src => src.Status.ToString()))
             .ForMember(des => des.AssigneeType, opt => opt.MapFrom(src => src.AssigneeType.ToString()))
-            .ForMember(des => des.AssigneeName, opt => opt.Ignore())
             .ForMember(des => des.InitiatedType, opt => opt.MapFrom(src => src.InitiatedType.ToString()));
 
     }

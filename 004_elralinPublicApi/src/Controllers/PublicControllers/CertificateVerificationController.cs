@@ -82,7 +82,7 @@ public class CertificateVerificationController : ControllerBase
                 DownloadUrl = downloadUrl
             };
 
-            return ApiResult<ApiResult>.ResponseSuccess(verificationResponse).ToActionResult();
+            return ApiResult.ResponseSuccess(verificationResponse).ToActionResult();
         }
         catch (Exception ex)
         {
