@@ -68,6 +68,7 @@ services.AddApplicationServices();
 services.AddScoped<ICurrentUserProvider, CurrentUserProvider>();
 services.AddScoped<IPathService, PathService>();
 services.AddScoped<IUserRepository, UserRepository>();
+services.AddScoped<IDashboardRepository, DashboardRepository>();
 services.AddHubSessionNotifier();
 services.AddHttpContextAccessor();
 

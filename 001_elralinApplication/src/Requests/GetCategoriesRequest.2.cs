@@ -13,9 +13,8 @@ namespace elralin.Application.Requests;
 /// <summary>
 /// Paged query over categories.
 /// </summary>
-public class GetCategoriesRequest : PaginatedQueryRequestBase, IQuery<PagedResult<GetCategoriesResponse>>
+public partial class GetCategoriesRequest : PaginatedQueryRequestBase
 {
-    public GetCategoriesRequestQueryType? QueryType { get; set; }
 }
 
 /// <summary>

@@ -8,9 +8,8 @@ namespace elralin.Application.Requests
     /// <summary>
     /// Paged category search. QueryType chooses how SearchQuery is matched.
     /// </summary>
-    public class GetCategoriesRequest : PagedRequest
+    public partial class GetCategoriesRequest
     {
-        public string? SearchQuery { get; set; }
         public GetCategoriesRequestQueryType QueryType { get; set; }
     }
 }

@@ -82,7 +82,7 @@ namespace elralin.Application.Services
 
                 // Filtering applies only when both a search term and a query type are given; an
                 // empty term or the None type returns every live category of the parent.
-                if (!string.IsNullOrEmpty(request.SearchQuery) && request.QueryType != GetCategoriesRequestQueryType.None)
+                if (!string.IsNullOrEmpty(request.SearchQuery) && request.QueryType != GetCategoriesRequestQueryType.All)
                 {
                     // CreatedAt matches a whole calendar day when the query parses as a date;
                     // otherwise it falls back to a substring match on the stored timestamp text.

@@ -1,12 +1,8 @@
 using AutoMapper;
 using elralin.Application.Interfaces;
 using elralin.Application.Interfaces.common;
-using elralin.Application.Interfaces.Media;
-using elralin.Application.Requests.Media;
 using elralin.Application.Responses;
-using elralin.Application.Responses.UsersManagementResponses;
 using elralin.Domain.Entities.AssessmentAggregate;
-using elralin.Domain.Entities.ComplianceManagement.Risk_Management;
 using elralin.Domain.Entities.LearningPathAggregate;
 using elralin.Domain.Entities.OrganizationAggregate;
 using elralin.Domain.Entities.PermissionAggregate;
@@ -17,10 +13,10 @@ using elralin.Domain.Entities.UserAggregate;
 using elralin.Infrastructure.CloudStorage;
 using elralin.Infrastructure.Data.Context;
 using elralin.Infrastructure.Security.CurrentUserExtract;
-using elralin.SharedKernel.Exceptions;
 using elralin.Shared.Abstractions;
-using elralin.Shared.Enums.Organization;
+using elralin.Shared.Enums;
 using elralin.Shared.Enums.Training;
+using elralin.Shared.Enums.User;
 using elralin.Shared.Result;
 using System;
 using System.Collections.Generic;
@@ -34,10 +30,7 @@ using elralin.Domain.Entities.CategoryAggregate;
 using Microsoft.AspNetCore.Http;
 using elralin.Domain.Entities.ComplianceManagement.HIPPA_Compliance;
 using System.Security.Claims;
-using elralin.Shared.Enums.Assessment;
 using elralin.Domain.Entities.ComplianceManagement.Incident;
-using elralin.Domain.Entities.ComplianceManagement.Incident.Reports;
-using elralin.Domain.Entities.ComplianceManagement.Investigation;
 using elralin.Shared.Enums.ComplianceManagement;
 
 namespace elralin.Application.Services
@@ -206,7 +199,7 @@ namespace elralin.Application.Services
                 // Only locations with Active status are listed, besides the usual owner and
                 // soft-delete filters.
                 var response = await _context.Locations.AsNoTracking()
-														   .Where(query => query.UserId == parentId && query.IsDeleted == false && query.Status == StatusEnum.Active)
+														   .Where(query => query.UserId == parentId && query.IsDeleted == false && query.Status == LocationStatusTypes.Active)
 														   .OrderBy(x => x.Name).ToListAsync();
 
 				if (response.Count == 0) return ApiResult.ResponseNotFound("No locations found on the server!");
@@ -264,7 +257,7 @@ namespace elralin.Application.Services
 
                 // Restricted to Knowledge-type assessments whose visibility is Active.
                 var response = await _context.Assessments.AsNoTracking()
-														   .Where(query => query.UserId == parentId && query.IsDeleted == false && query.AssessmentType == AssessmentTypeEnum.Knowledge && query.VisibilityStatus == VisibilityStatusEnum.Active)
+														   .Where(query => query.UserId == parentId && query.IsDeleted == false && query.AssessmentType == AssessmentTypeEnum.OnlyAssessment && query.VisibilityStatus == AssessmentVisibilityStatusEnum.Published)
 														   .OrderBy(x => x.Title).ToListAsync();
 
 				if (response.Count == 0) return ApiResult.ResponseNotFound("No knowledge assessments found on the server!");
@@ -295,7 +288,7 @@ namespace elralin.Application.Services
                 // Only learning paths with Published visibility are listed. Drafts stay hidden
                 // even from their owner.
                 var response = await _context.LearningPaths.AsNoTracking()
-														   .Where(query => query.UserId == parentId && query.IsDeleted == false && query.VisibilityStatus == VisibilityStatusEnum.Published)
+														   .Where(query => query.UserId == parentId && query.IsDeleted == false && query.VisibilityStatus == LearningPathVisibilityStatusEnum.Published)
 														   .OrderBy(x => x.Title).ToListAsync();
 
 				if (response.Count == 0) return ApiResult.ResponseNotFound("No learning path found on the server!");
@@ -443,7 +436,7 @@ namespace elralin.Application.Services
 
                 // Filters on Category == type together with Active status, and sorts by Title.
                 var response = await _context.Trainings.AsNoTracking()
-														   .Where(query => query.UserId == parentId && query.IsDeleted == false && query.Category == type && query.Status == StatusEnum.Active)
+														   .Where(query => query.UserId == parentId && query.IsDeleted == false && query.Category == type && query.Status == TrainingStatusEnum.Published)
 														   .OrderBy(x => x.Title).ToListAsync();
 
 				if (response.Count == 0) return ApiResult.ResponseNotFound("No trainings found on the server!");
@@ -477,7 +470,7 @@ namespace elralin.Application.Services
                 // either the account with id parentId or one of its children are joined.
                 var query = _context.ComplianceRoles
                         .GroupJoin(
-                            _context.ComplianceOfficers.Where(co => (co.User.ParentId == parentId || co.User.Id == parentId) && co.User.Status == StatusEnum.Active),
+                            _context.ComplianceOfficers.Where(co => (co.User.ParentId == parentId || co.User.Id == parentId) && co.User.Status == UserStatus.Active),
                             cr => cr.Id,
                             co => co.ComplianceRoleId,
                             (cr, coGroup) => new RoleUsersResponse
@@ -529,8 +522,8 @@ namespace elralin.Application.Services
                 // out anyone whose user holds a role named "admin". The Any subquery is translated
                 // to SQL, so the admin filter runs in the database and not in memory.
                 var complianceUsers = await _context.ComplianceOfficers.AsNoTracking()
-                                                .Where(query => (query.User.ParentId == parentId || query.User.Id == parentId) && query.User.Status == StatusEnum.Active &&
-   !query.User.UsersInRole.Any(userRole =>
+                                                .Where(query => (query.User.ParentId == parentId || query.User.Id == parentId) && query.User.Status == UserStatus.Active &&
+   !query.User.UserRoles.Any(userRole =>
        userRole.Role.Name == "admin" &&
        (userRole.UserId == query.ComplianceUserId))) // Exclude if already assigned to admin
 .OrderBy(x => x.User.FirstName)
@@ -578,11 +571,11 @@ namespace elralin.Application.Services
                 // Include loads ComplianceUser so the names can be read after the query. The
                 // filter matches only users whose ParentId equals parentId and whose compliance
                 // user is active, of the given investigator type.
-                var investigators = await _context.Compliance_Investigators.AsNoTracking()
-												.Include(x => x.ComplianceUser)
-												.Where(query => query.ComplianceUser.User.ParentId == parentId && query.InvestigatorType == investigatorType && query.ComplianceUser.Status == StatusEnum.Active)
-												.OrderBy(x => x.ComplianceUser.User.FirstName)
-												.ThenBy(x => x.ComplianceUser.User.LastName)
+                var investigators = await _context.ComplianceOfficers.AsNoTracking()
+												.Include(x => x.User)
+												.Where(query => query.User.ParentId == parentId && (investigatorType == InvestigatorTypeEnum.All || query.ComplianceRole.Name.Replace(" ", "") == investigatorType.ToString()) && query.User.Status == UserStatus.Active)
+												.OrderBy(x => x.User.FirstName)
+												.ThenBy(x => x.User.LastName)
 												.ToListAsync();
 
 
@@ -593,7 +586,7 @@ namespace elralin.Application.Services
 				var response = investigators.Select(item => new LookupResponse
 				{
 					Id = item.ComplianceUserId,
-					Name = $"{item.ComplianceUser.User?.FirstName} {item.ComplianceUser.User?.LastName}",
+					Name = $"{item.User?.FirstName} {item.User?.LastName}",
 				}).ToList();
 
 				return ApiResult.ResponseSuccess(response);

@@ -10,6 +10,7 @@ using elralin.Domain.Entities.UserAggregate;
 using elralin.Infrastructure.Data.Context;
 using elralin.Infrastructure.Security.CurrentUserExtract;
 using elralin.Shared.Abstractions;
+using elralin.Shared.Enums.User;
 using elralin.Shared.Result;
 using System;
 using System.Collections.Generic;
@@ -130,7 +131,7 @@ namespace elralin.Application.Services
 
                 // Validate CEO user exists
                 var ceoUser = await _context.Users
-                    .FirstOrDefaultAsync(u => u.Id == request.CeoUserId && !u.IsDeleted && u.Status == Status.Active
+                    .FirstOrDefaultAsync(u => u.Id == request.CeoUserId && !u.IsDeleted && u.Status == UserStatus.Active
                         && (u.ParentId == parentId || u.Id == parentId));
 
                 if (ceoUser == null)
@@ -201,7 +202,7 @@ namespace elralin.Application.Services
 
                 // Verify manager exists
                 var manager = await _context.Users
-                    .FirstOrDefaultAsync(u => u.Id == request.ManagerId && !u.IsDeleted && u.Status == Status.Active
+                    .FirstOrDefaultAsync(u => u.Id == request.ManagerId && !u.IsDeleted && u.Status == UserStatus.Active
                         && (u.ParentId == parentId || u.Id == parentId));
 
                 if (manager == null)
@@ -236,7 +237,7 @@ namespace elralin.Application.Services
                     }
 
                     var reportingUser = await _context.Users
-                        .FirstOrDefaultAsync(u => u.Id == reportingUserId && !u.IsDeleted && u.Status == Status.Active
+                        .FirstOrDefaultAsync(u => u.Id == reportingUserId && !u.IsDeleted && u.Status == UserStatus.Active
                             && (u.ParentId == parentId || u.Id == parentId));
 
                     if (reportingUser == null)
@@ -341,7 +342,7 @@ namespace elralin.Application.Services
 
                 // Get all active users (including parent user as they can be CEO)
                 var users = await _context.Users
-                    .Where(u => !u.IsDeleted && u.Status == Status.Active)
+                    .Where(u => !u.IsDeleted && u.Status == UserStatus.Active)
                     .Where(u => u.ParentId == parentId || u.Id == parentId)
                     .ToListAsync();
 
@@ -374,7 +375,7 @@ namespace elralin.Application.Services
                 // Get all active users excluding CEO, include parent user as they can be reporting users
                 var ceoId = orgChart?.CeoUserId;
                 var users = await _context.Users
-                    .Where(u => !u.IsDeleted && u.Status == Status.Active)
+                    .Where(u => !u.IsDeleted && u.Status == UserStatus.Active)
                     .Where(u => u.ParentId == parentId || u.Id == parentId)
                     .Where(u => ceoId == null || u.Id != ceoId) // Exclude CEO if CEO is set
                     .ToListAsync();

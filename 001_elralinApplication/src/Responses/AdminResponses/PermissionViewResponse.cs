@@ -1,4 +1,3 @@
-using elralin.Domain.Entities.RoleAggregate;
 
 namespace elralin.Application.Responses.AdminResponses;
 

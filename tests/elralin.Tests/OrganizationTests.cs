@@ -1,0 +1,205 @@
+using System.Net;
+using System.Net.Http.Headers;
+using System.Net.Http.Json;
+using Microsoft.EntityFrameworkCore;
+using Microsoft.Extensions.DependencyInjection;
+using Newtonsoft.Json.Linq;
+using elralin.Domain.Entities.RelationshipEntitiesAggregate;
+using elralin.Domain.Entities.SystemNotifications;
+using elralin.Domain.Entities.TrainingAggregate;
+using elralin.Domain.Entities.UserAggregate;
+using elralin.Domain.ValueObjects;
+using elralin.Infrastructure.Data.Context;
+using elralin.Shared.Enums;
+using elralin.Shared.Enums.Training;
+using elralin.Shared.Enums.User;
+
+namespace elralin.Tests;
+
+public class OrganizationTests : IDisposable
+{
+    private readonly ProgramFactory _factory = new();
+    private readonly Accounts _accounts;
+
+    public OrganizationTests() => _accounts = new Accounts(_factory);
+
+    public void Dispose() => _factory.Dispose();
+
+    private Task<HttpResponseMessage> SendAsync(HttpMethod method, string path, string bearer, object? body = null)
+    {
+        var request = new HttpRequestMessage(method, path) { Content = body is null ? null : JsonContent.Create(body) };
+        request.Headers.Authorization = new AuthenticationHeaderValue("Bearer", bearer);
+        return _accounts.Client.SendAsync(request);
+    }
+
+    private async Task<JToken> GetDataAsync(string path, string bearer)
+    {
+        var response = await SendAsync(HttpMethod.Get, path, bearer);
+        var body = JObject.Parse(await response.Content.ReadAsStringAsync());
+        Assert.True(response.IsSuccessStatusCode, body.ToString());
+        return body["data"]!;
+    }
+
+    private async Task<(string Token, Guid UserId)> AdminAsync(string email)
+    {
+        var token = (string)(await _accounts.SignUpAsync(email))["accessToken"]!;
+        using var scope = _factory.Services.CreateScope();
+        var context = scope.ServiceProvider.GetRequiredService<DatabaseContext>();
+        var user = await context.Users.SingleAsync(u => u.Email.Address == email);
+        return (token, user.Id);
+    }
+
+    private async Task<Guid> AdminRoleIdAsync(Guid userId)
+    {
+        using var scope = _factory.Services.CreateScope();
+        var context = scope.ServiceProvider.GetRequiredService<DatabaseContext>();
+        return await context.UserRoles.Where(ur => ur.UserId == userId).Select(ur => ur.RoleId).SingleAsync();
+    }
+
+    private async Task<Guid> PermissionIdAsync(Guid parentId, string name)
+    {
+        using var scope = _factory.Services.CreateScope();
+        var context = scope.ServiceProvider.GetRequiredService<DatabaseContext>();
+        return await context.Permissions.Where(p => p.UserId == parentId && p.Name == name).Select(p => p.Id).SingleAsync();
+    }
+
+    private async Task SeedAsync(Action<DatabaseContext> seed)
+    {
+        using var scope = _factory.Services.CreateScope();
+        var context = scope.ServiceProvider.GetRequiredService<DatabaseContext>();
+        seed(context);
+        await context.SaveChangesAsync();
+    }
+
+    private static User Member(Guid parentId, string email) =>
+        new() { FirstName = "Bob", LastName = "Stone", Email = new Email(email), ParentId = parentId, Status = UserStatus.Active };
+
+    [Fact]
+    public async Task An_admin_sets_the_ceo_and_builds_the_organization_chart()
+    {
+        var (token, adminId) = await AdminAsync("ada@clinic.test");
+        var member = Member(adminId, "bob@clinic.test");
+        await SeedAsync(context => context.Users.Add(member));
+
+        Assert.Equal(HttpStatusCode.OK, (await SendAsync(HttpMethod.Post, "/api/organization-chart/ceo", token, new { ceoUserId = adminId })).StatusCode);
+        Assert.Equal(HttpStatusCode.OK, (await SendAsync(HttpMethod.Post, "/api/organization-chart/hierarchy", token, new { managerId = adminId, reportingUserIds = new[] { member.Id } })).StatusCode);
+
+        var chart = await GetDataAsync("/api/organization-chart", token);
+        Assert.Equal(adminId, (Guid)chart["ceo"]!["id"]!);
+        Assert.Equal(2, (int)chart["totalUsersInHierarchy"]!);
+        Assert.Equal("bob@clinic.test", (string)chart["relationships"]![0]!["reportingUser"]!["email"]!);
+        Assert.Equal(member.Id, (Guid)chart["hierarchyTree"]!["directReports"]![0]!["user"]!["id"]!);
+    }
+
+    [Fact]
+    public async Task Another_organisation_can_neither_use_nor_see_the_chart_and_its_users()
+    {
+        var (token, adminId) = await AdminAsync("ada@clinic.test");
+        var (otherToken, _) = await AdminAsync("eve@other.test");
+        await SendAsync(HttpMethod.Post, "/api/organization-chart/ceo", token, new { ceoUserId = adminId });
+
+        Assert.Equal(HttpStatusCode.NotFound, (await SendAsync(HttpMethod.Post, "/api/organization-chart/ceo", otherToken, new { ceoUserId = adminId })).StatusCode);
+        Assert.Equal(JTokenType.Null, (await GetDataAsync("/api/organization-chart", otherToken))["id"]!.Type);
+        Assert.DoesNotContain(adminId, (await GetDataAsync("/api/organization-chart/users/for-ceo", otherToken))["users"]!.Select(u => (Guid)u["id"]!));
+    }
+
+    [Fact]
+    public async Task An_admin_reads_and_changes_its_role_permissions_and_is_then_refused_what_it_gave_up()
+    {
+        var (token, adminId) = await AdminAsync("ada@clinic.test");
+        var roleId = await AdminRoleIdAsync(adminId);
+
+        var sections = await GetDataAsync($"/api/Permissions/{roleId}?type=AdminPermission", token);
+        var people = sections.Single(s => (string)s["title"]! == "Global Menu")["permissions"]!
+            .Single(p => (string)p["title"]! == "People Management")["subPermissions"]!
+            .Single(p => (string)p["title"]! == "Role & Permissions");
+        Assert.True((bool)people["view"]!["isPermitted"]!);
+
+        var keep = new[] { new { permissionId = (string)people["update"]!["id"]! } };
+        Assert.Equal(HttpStatusCode.OK, (await SendAsync(HttpMethod.Put, "/api/Permissions", token, new { roleId, permissions = keep })).StatusCode);
+
+        Assert.Equal(HttpStatusCode.Forbidden, (await SendAsync(HttpMethod.Get, $"/api/Permissions/{roleId}?type=AdminPermission", token)).StatusCode);
+        Assert.Equal(HttpStatusCode.OK, (await SendAsync(HttpMethod.Put, "/api/Permissions", token, new { roleId, permissions = keep })).StatusCode);
+    }
+
+    [Fact]
+    public async Task Permissions_of_another_organisation_can_be_neither_read_as_granted_nor_changed()
+    {
+        var (token, adminId) = await AdminAsync("ada@clinic.test");
+        var (otherToken, otherId) = await AdminAsync("eve@other.test");
+        var roleId = await AdminRoleIdAsync(adminId);
+        var foreignPermission = await PermissionIdAsync(otherId, "people.users.view");
+
+        Assert.Equal(HttpStatusCode.NotFound, (await SendAsync(HttpMethod.Put, "/api/Permissions", otherToken, new { roleId, permissions = new[] { new { permissionId = foreignPermission } } })).StatusCode);
+        Assert.Equal(HttpStatusCode.BadRequest, (await SendAsync(HttpMethod.Put, "/api/Permissions", token, new { roleId, permissions = new[] { new { permissionId = foreignPermission } } })).StatusCode);
+        Assert.Equal(HttpStatusCode.BadRequest, (await SendAsync(HttpMethod.Put, "/api/Permissions", token, new { roleId, permissions = Array.Empty<object>() })).StatusCode);
+
+        var granted = (await GetDataAsync($"/api/Permissions/{roleId}?type=AdminPermission", otherToken)).SelectTokens("$..isPermitted").Select(t => (bool)t);
+        Assert.DoesNotContain(true, granted);
+    }
+
+    [Fact]
+    public async Task The_security_audit_log_shows_an_organisations_own_logins_only()
+    {
+        var (token, _) = await AdminAsync("ada@clinic.test");
+        await AdminAsync("eve@other.test");
+
+        var entries = (await GetDataAsync("/api/SecurityAuditLogs", token)).SelectMany(day => day["entries"]!).ToList();
+
+        var entry = Assert.Single(entries);
+        Assert.Equal("Successful login", (string)entry["description"]!);
+        Assert.Equal("Ada Lovelace", (string)entry["actorUserName"]!);
+    }
+
+    [Fact]
+    public async Task The_notification_log_lists_one_row_per_delivery_of_the_organisations_users_only()
+    {
+        var (token, adminId) = await AdminAsync("ada@clinic.test");
+        var (_, otherId) = await AdminAsync("eve@other.test");
+        SystemNotification Notification(Guid userId, string title) => new()
+        {
+            UserId = userId, Title = title, Description = title, TriggeringEvent = "Test", GeneratedAt = DateTime.UtcNow,
+            Deliveries = [new() { DeliveryChannel = DeliveryChannelEnum.Email, DeliveryStatus = DeliveryStatusEnum.Delivered }]
+        };
+        await SeedAsync(context => context.SystemNotifications.AddRange(Notification(adminId, "Ours"), Notification(otherId, "Theirs")));
+
+        var rows = await GetDataAsync("/api/admin/NotificationLog", token);
+
+        var row = Assert.Single(rows);
+        Assert.Equal("Ours", (string)row["title"]!);
+        Assert.Equal("Email", (string)row["deliveryChannel"]!);
+    }
+
+    [Fact]
+    public async Task The_dashboard_counts_the_organisations_assigned_trainings_only()
+    {
+        var (token, adminId) = await AdminAsync("ada@clinic.test");
+        var (otherToken, _) = await AdminAsync("eve@other.test");
+        var training = new Training { Title = "Hand hygiene", Category = TrainingCategoryEnum.Company, UserId = adminId };
+        await SeedAsync(context =>
+        {
+            context.Trainings.Add(training);
+            context.AssignedTrainings.Add(new AssignedTraining { TrainingId = training.Id, AssignedToId = adminId, AssignedById = adminId, ProgressStatus = TrainingProgressStatus.Pending });
+        });
+
+        var figures = await GetDataAsync("/api/Dashboard", token);
+        Assert.Equal(1, (int)figures["assignedCompanyTrainings"]!);
+        Assert.Equal(1, (int)figures["pendingCompanyTrainings"]!);
+        Assert.Equal(1, (int)figures["usersWithPendingCompanyTrainings"]!);
+        Assert.Equal(0, (int)(await GetDataAsync("/api/Dashboard", otherToken))["assignedCompanyTrainings"]!);
+    }
+
+    [Fact]
+    public async Task An_admin_creates_and_lists_its_categories_whose_titles_are_unique_within_the_organisation()
+    {
+        var (token, _) = await AdminAsync("ada@clinic.test");
+        var (otherToken, _) = await AdminAsync("eve@other.test");
+
+        Assert.True((await SendAsync(HttpMethod.Post, "/api/Categories", token, new { title = "Onboarding" })).IsSuccessStatusCode);
+        Assert.Equal(HttpStatusCode.BadRequest, (await SendAsync(HttpMethod.Post, "/api/Categories", token, new { title = "Onboarding" })).StatusCode);
+        Assert.True((await SendAsync(HttpMethod.Post, "/api/Categories", otherToken, new { title = "Onboarding" })).IsSuccessStatusCode);
+
+        var items = (await GetDataAsync("/api/Categories?pageNumber=1&pageSize=10", token))["items"]!;
+        Assert.Equal("Onboarding", (string)Assert.Single(items)["title"]!);
+    }
+}
