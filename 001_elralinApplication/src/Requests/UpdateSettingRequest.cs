@@ -23,3 +23,10 @@ public class UpdateSettingRequest : BaseRequestWithValidation
         ValidationResult = await LazyValidator.ValidateAsync<UpdateSettingRequestValidator>(this);
     }
 }
+
+/// <summary>
+/// No rules of its own: every setting may be left unset.
+/// </summary>
+public class UpdateSettingRequestValidator : AbstractValidator<UpdateSettingRequest>
+{
+}

@@ -62,7 +62,7 @@ namespace elralin.Application.Services
 
             DashboardKPI_Dto dashboardDto = await _repository.GetDashboardDataAsync(parentId);
 
-            return ApiResult<ApiResult>.ResponseSuccess(
+            return ApiResult.ResponseSuccess(
                 _mapper.Map<DashboardKPIsResponse>(dashboardDto));
         }
     }

@@ -62,7 +62,7 @@ namespace elralin.Application.Services
                 // of not-found, so callers can render an empty chart.
                 if (orgChart == null)
                 {
-                    return ApiResult<ApiResult>.ResponseSuccess<OrganizationChartResponse>(
+                    return ApiResult.ResponseSuccess<OrganizationChartResponse>(
                         new OrganizationChartResponse 
                         { 
                             Id = null,
@@ -109,7 +109,7 @@ namespace elralin.Application.Services
                 // Build hierarchy tree starting from CEO
                 response.HierarchyTree = await BuildHierarchyTreeAsync(orgChart.CeoUserId, hierarchies);
 
-                return ApiResult<ApiResult>.ResponseSuccess<OrganizationChartResponse>(response);
+                return ApiResult.ResponseSuccess<OrganizationChartResponse>(response);
             }
             catch (Exception e)
             {
@@ -352,7 +352,7 @@ namespace elralin.Application.Services
                     TotalCount = users.Count
                 };
 
-                return ApiResult<ApiResult>.ResponseSuccess<AvailableUsersResponse>(response);
+                return ApiResult.ResponseSuccess<AvailableUsersResponse>(response);
             }
             catch (Exception e)
             {
@@ -386,7 +386,7 @@ namespace elralin.Application.Services
                     TotalCount = users.Count
                 };
 
-                return ApiResult<ApiResult>.ResponseSuccess<AvailableUsersResponse>(response);
+                return ApiResult.ResponseSuccess<AvailableUsersResponse>(response);
             }
             catch (Exception e)
             {

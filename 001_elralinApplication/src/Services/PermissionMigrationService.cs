@@ -40,8 +40,8 @@ namespace elralin.Application.Services
 
         private async Task MigrateUserPermissionsAsync(Guid userId)
         {
-            var expectedAdminPermissions = elralin.Shared.Constants.AdminPermissionNames.GetAll();
-            var expectedUserPermissions = elralin.Shared.Constants.UserPermissionNames.GetAll();
+            var expectedAdminPermissions = elralin.Shared.Constants.AdminPermissionNames.All.Select(p => p.Name).ToList();
+            var expectedUserPermissions = elralin.Shared.Constants.UserPermissionNames.All.Select(p => p.Item2).ToList();
 
             // Get existing permissions for this user
             var existingPermissions = await _context.Permissions

@@ -182,7 +182,7 @@ namespace elralin.Application.Services
                 string refreshToken = _tokenClaimsService.GenerateRefreshToken();
                 // A new token pair is added rather than replacing older ones, so earlier tokens
                 // stay on the user.
-                user!.AddToken(new Token(accessToken, refreshToken, createdAt, expiresAt, Shared.Enums.TokenTypeEnum.UserToken));
+                user!.AddToken(new Token(accessToken, refreshToken, createdAt, expiresAt, Shared.Enums.TokenTypeEnum.Auth));
                 // Issuing a fresh token also clears the user's lock status.
                 user.ResetLockStatus();
                 _userRepository.Update(user);

@@ -65,7 +65,6 @@ public class ApiResult<T> : IApiResult
     public static ApiResult<T> ResponseSuccess(T value, string message = "Success") => new(ResultStatus.Ok, message, value);
     public static ApiResult<T> ResponseSuccess(string message, T value) => new(ResultStatus.Ok, message, value);
     public static ApiResult<T> ResponseSuccess(string message) => new(ResultStatus.Ok, message);
-    public static ApiResult<TValue> ResponseSuccess<TValue>(TValue value, string message = "Success") => ApiResult<TValue>.ResponseSuccess(value, message);
     public static ApiResult<T> ResponseBadRequest(string message) => ApiResult.ResponseBadRequest(message);
     public static ApiResult<T> ResponseBadRequest(ErrorList errors) => ApiResult.ResponseBadRequest(errors);
     public static ApiResult<T> ResponseUnauthorized(string message) => ApiResult.ResponseUnauthorized(message);

@@ -11,16 +11,8 @@ public class SupportAttachmentRequest
     public string ContentBase64 { get; set; }
 }
 
-public class FeatureRequestRequest
+public partial class FeatureRequestRequest
 {
-    public string? Title { get; set; }
-    public string? Description { get; set; }
-    public string? ProblemStatement { get; set; }
-    public string? UseCase { get; set; }
-    public string? Priority { get; set; }
-    public string? Frequency { get; set; }
-    public string? ContactEmail { get; set; }
-    public List<SupportAttachmentRequest> Attachments { get; set; }
 }
 
 /// <summary>

@@ -8,7 +8,7 @@ namespace elralin.Application.Requests.Support;
 /// <summary>
 /// Carries the same attachment list as a support request.
 /// </summary>
-public class FeatureRequestRequest : BaseRequestWithValidation
+public partial class FeatureRequestRequest : BaseRequestWithValidation
 {
     public string? Title { get; set; }
     public string? Description { get; set; }

@@ -10,7 +10,7 @@ namespace elralin.Application.Requests.AdminRequests.DepartmentRequests;
 /// <summary>
 /// Paged query over departments.
 /// </summary>
-public class GetDepartmentListRequest : PaginatedQueryRequestBase, IQuery<PagedResult<GetDepartmentListResponse>>
+public class GetDepartmentListRequest : PaginatedQueryRequestBase
 {
     public GetDepartmentListRequestQueryType? QueryType { get; set; }
 }

@@ -11,7 +11,7 @@ namespace elralin.Application.Requests.AdminRequests.LocationRequests;
 /// <summary>
 /// Paged query over locations.
 /// </summary>
-public class GetLocationsRequest : PaginatedQueryRequestBase, IQuery<PagedResult<GetLocationsResponse>>
+public class GetLocationsRequest : PaginatedQueryRequestBase
 {
     public LocationQueryType? QueryType { get; set; }
 }

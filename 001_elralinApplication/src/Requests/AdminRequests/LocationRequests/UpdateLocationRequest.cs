@@ -2,7 +2,6 @@ using FluentValidation;
 using elralin.Application.Requests.AdminRequests.LocationRequests;
 using elralin.Shared;
 using elralin.Shared.Messages;
-using elralin.Shared.Requests.LocationRequests;
 
 namespace elralin.Application.Requests.AdminRequests.LocationRequests;
 

@@ -159,10 +159,10 @@ public partial class UserService : IUserService, IAppService
            if (oldRoleNames != roleName)
            {
                     await _securityAuditLogService.LogAsync(
-                        eventType: SecurityAuditEventType.USER_ROLE_UPDATED,
+                        eventType: SecurityAuditEventType.RoleOrPermissionChanged,
                         description: $"{userDetails.FirstName} has changed the role from {oldRoleNames} to {roleName}",
-                        performedBy: userInfo.Id,
-                        targetUser: userDetails.Id
+                        actorUserId: userInfo.Id,
+                        targetUserId: userDetails.Id
                     );
             }
            
@@ -276,10 +276,10 @@ public partial class UserService : IUserService, IAppService
             await _context.SaveChangesAsync();
             
             await _securityAuditLogService.LogAsync(
-                eventType: SecurityAuditEventType.USER_REMOVED_FROM_ORGANIZATION,
+                eventType: SecurityAuditEventType.UserDeactivated,
                 description: $"User '{userDetails.FirstName}' was removed from the organization",
-                performedBy: userInfo.Id,
-                targetUser: userDetails.Id
+                actorUserId: userInfo.Id,
+                targetUserId: userDetails.Id
             );
             
             return ApiResult.ResponseSuccess($"You have successfully removed the user '{userDetails.FirstName}'.");

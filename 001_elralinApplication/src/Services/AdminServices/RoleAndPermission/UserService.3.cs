@@ -6,26 +6,20 @@ using Microsoft.EntityFrameworkCore.Query;
 using Microsoft.Extensions.Logging;
 using elralin.Shared.Abstractions;
 using MediatR;
-using elralin.Application.Extensions;
 using elralin.Application.Interfaces;
 using elralin.Application.Interfaces.AdminInterfaces.RoleAndPermission;
 using elralin.Application.Responses.RoleAndPermissionResponse;
-using elralin.Application.Queries.RoleAndPermissionQueries;
 using elralin.Domain.Entities.PermissionAggregate;
 using elralin.Domain.Entities.TeamAggregate;
 using elralin.Domain.Entities.UserAggregate.Events.RegisterAccountEvents;
-using elralin.Domain.Entities.UserAggregate.Events.SuperUserOnBoardingEvents;
 using elralin.Domain.Entities.UserAggregate;
-using elralin.Infrastructure.Configurations.SystemSettings;
 using elralin.Infrastructure.Data.Context;
 using elralin.Infrastructure.Security.CurrentUserExtract;
 using elralin.Infrastructure.Services;
-using elralin.Infrastructure.Services.LiveStreamMeetingServices;
 using elralin.Shared.Enums;
 using elralin.Shared.Enums.User;
 using elralin.Shared.Extensions;
 using elralin.Shared.Result;
-using elralin.Shared.Service;
 using elralin.Application.Requests.RoleAndPermissionRequests;
 
 namespace elralin.Application.Services.AdminServices.RoleAndPermission;
@@ -273,10 +267,10 @@ public partial class UserService : IUserService, IAppService
             foreach (var userId in request.UserIdList)
             {
                 await _securityAuditLogService.LogAsync(
-                    SecurityAuditEventType.RoleChanged,
+                    SecurityAuditEventType.RoleOrPermissionChanged,
                     $"Role changed",
-                    changedBy: userInfo.Id,
-                    affectedUserId: userId);
+                    actorUserId: userInfo.Id,
+                    targetUserId: userId);
             }
 
             return ApiResult.ResponseSuccess("User role updated successfully.");
@@ -311,7 +305,7 @@ public partial class UserService : IUserService, IAppService
                 return ApiResult.ResponseConflict("Your account has been already activated.");
             }
 
-            var token = _tokenGenerator.GenerateVerificationToken(user, TokenTypeEnum.SetPassword);
+            var token = _tokenGenerator.GenerateVerificationToken(user, TokenTypeEnum.Invitation);
             user.AddDomainEvent(new UserInvited(user, token));
             user.UpdatedAt = DateTime.UtcNow;
 

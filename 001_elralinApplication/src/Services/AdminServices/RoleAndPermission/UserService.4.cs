@@ -17,7 +17,7 @@ using elralin.Domain.Entities.UserAggregate.Events.RegisterAccountEvents;
 using elralin.Infrastructure.Data.Context;
 using elralin.Infrastructure.Security.CurrentUserExtract;
 using elralin.Shared.Abstractions;
-using elralin.Shared.Enums.Permission;
+using elralin.Shared.Enums;
 using elralin.Shared.Enums.User;
 using elralin.Shared.Result;
 
@@ -34,7 +34,7 @@ public partial class UserService : IUserService, IAppService
                 return ApiResult.ResponseBadRequest(new ErrorList(request.ValidationResult.Errors));
 
             var isTokenExist = await _context.Tokens
-                .FirstOrDefaultAsync(t => t.Access == request.Token && t.TokenType == TokenType.Invitation);
+                .FirstOrDefaultAsync(t => t.Access == request.Token && t.TokenType == TokenTypeEnum.Invitation);
             if (isTokenExist == null)
                 return ApiResult.ResponseUnauthorized("The provided refresh token is either invalid or expired.");
 
@@ -49,10 +49,10 @@ public partial class UserService : IUserService, IAppService
                 .FirstOrDefaultAsync(u => u.Email.Address == userEmail);
             if (userExtracted == null)
                 return ApiResult.ResponseUnauthorized("The provided refresh token is either invalid or expired.");
-            if (userExtracted.Status == UserStatus.Verified)
+            if (userExtracted.Status == UserStatus.Active)
                 return ApiResult.ResponseConflict("Your account has already been verified.");
 
-            userExtracted.Status = UserStatus.Verified;
+            userExtracted.Status = UserStatus.Active;
             userExtracted.HashedPassword = _hashService.Hash(request.NewPassword);
             userExtracted.AddDomainEvent(new AccountVerified(userExtracted));
 
@@ -126,7 +126,7 @@ public partial class UserService : IUserService, IAppService
                     var parentId = await _extractParent.GetParentIdAsync(userInfo.Id);
                     usersQuery = _context.Users
                         .Where(query => query.ParentId == parentId &&
-                                        query.Status == UserStatus.Verified).AsQueryable();
+                                        query.Status == UserStatus.Active).AsQueryable();
                 }
                 else
                 {

@@ -5,8 +5,6 @@ using Microsoft.EntityFrameworkCore;
 using Microsoft.Extensions.Configuration;
 using Microsoft.Extensions.Hosting;
 using Newtonsoft.Json;
-using elralin.Application.Handlers.AdminHandlers.HandlerRequests.RoleAndPermission;
-using elralin.Application.Helpers;
 using elralin.Application.Requests.RoleAndPermissionRequests;
 using elralin.Application.Requests.UserRequests;
 using elralin.Application.Responses.RoleAndPermissionResponse;
@@ -25,8 +23,6 @@ using elralin.Shared.Abstractions;
 using elralin.Shared.Enums;
 using elralin.Shared.Enums.Training;
 using elralin.Shared.Result;
-using static elralin.Shared.Enums.ErrorCodes;
-using static elralin.Shared.Enums.ErrorHandlingEnums.ErrorCodeEnum;
 using elralin.Application.Interfaces.AdminInterfaces.RoleAndPermission;
 
 namespace elralin.Application.Services.AdminServices.RoleAndPermission;
@@ -153,7 +149,7 @@ public partial class UserService : IUserService, IAppService
 
             // Generate verification token, this will allow me to skip email verification step (through confirmation link) if the admin has created this user,
             // because the admin will decide whether or not the newly created user could be a valid user.
-            var verificationToken = _tokenGenerator.GenerateVerificationToken(newUser, TokenTypeEnum.SetUserPasswordAndProfile);
+            var verificationToken = _tokenGenerator.GenerateVerificationToken(newUser, TokenTypeEnum.Invitation);
 
             // add domain event
             newUser.AddDomainEvent(new UserInvited(newUser, verificationToken));
@@ -351,7 +347,7 @@ public partial class UserService : IUserService, IAppService
                         RetakeDelay = assessment?.AssessmentSetting?.RetakeDelay,
                         TotalScore = assessment?.AssessmentQuestions?.Sum(q => q.Score) ?? 0,
                         AssignedById = user.Id,
-                        AttestationStatus = AttestationStatusEnum.AcknowledgementPending,
+                        AttestationStatus = AttestationStatusEnum.Pending,
                         WaterMarkText = watermarkText
                     };
 
@@ -382,7 +378,7 @@ public partial class UserService : IUserService, IAppService
                         var assignedAssessment = new AssignedAssessment
                         {
                             AssignedAt = DateTime.UtcNow,
-                            AssessmentStatus = AssessmentStatusEnum.NotStarted,
+                            AssessmentStatus = AssessmentStatusEnum.NotAttempted,
                             ProgressStatus = TrainingProgressStatus.InProgress,
                             AssessmentId = trainingModule.ModuleAssessment.Id,
                             AssignedTrainingModuleId = assignedTraingModule.Id,
@@ -424,10 +420,10 @@ public partial class UserService : IUserService, IAppService
             // The audit entry is written only after every save has succeeded. It joins the first
             // and last name with no space between them.
             await _securityAuditLogService.LogAsync(
-                SecurityAuditEventType.Registration,
+                SecurityAuditEventType.UserCreated,
                 description: $"{userInfo.Name} has created an account for the new user,{newUser.FirstName}{newUser.LastName}",
-                performedBy: userInfo.Id,
-                userId: newUser.Id);
+                actorUserId: userInfo.Id,
+                targetUserId: newUser.Id);
             return ApiResult.ResponseSuccess(_mapper.Map<UserDetailResponse>(createdUser), $"You have successfully create a user '{newUser.FirstName}'!");
         }
         catch (Exception ex)
