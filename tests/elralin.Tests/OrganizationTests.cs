@@ -114,6 +114,8 @@ public class OrganizationTests : IDisposable
             .Single(p => (string)p["title"]! == "People Management")["subPermissions"]!
             .Single(p => (string)p["title"]! == "Role & Permissions");
         Assert.True((bool)people["view"]!["isPermitted"]!);
+        var userTree = await GetDataAsync($"/api/Permissions/{roleId}?type=UserPermission", token);
+        Assert.True((bool)userTree.Single(p => (string)p["title"]! == "Report Incident")["view"]!["isPermitted"]!);
 
         var keep = new[] { new { permissionId = (string)people["update"]!["id"]! } };
         Assert.Equal(HttpStatusCode.OK, (await SendAsync(HttpMethod.Put, "/api/Permissions", token, new { roleId, permissions = keep })).StatusCode);
