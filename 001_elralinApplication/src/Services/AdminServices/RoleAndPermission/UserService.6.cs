@@ -2,17 +2,26 @@ using System.Linq;
 using AutoMapper;
 using AutoMapper.QueryableExtensions;
 using Microsoft.EntityFrameworkCore;
+using elralin.Application.Interfaces.AdminInterfaces.ManageTenant;
+using elralin.Infrastructure.Interfaces;
+using elralin.Application.Requests.RoleAndPermission;
 using elralin.Application.Responses.RoleAndPermissionResponse;
 using elralin.Infrastructure.Security.CurrentUserExtract;
 using elralin.Shared.Abstractions;
+using elralin.Shared.DTOs.Catalog;
+using elralin.Shared.Paginations;
 using elralin.Shared.Result;
 using Microsoft.AspNetCore.Http;
 using MediatR;
 using System;
+using elralin.Application.EmailSenderService;
 using elralin.Application.Interfaces.AdminInterfaces.RoleAndPermission;
 using elralin.Domain.Entities.PermissionAggregate;
+using elralin.Infrastructure.Contexts;
+using elralin.Infrastructure.FileStorageService;
 using System.Collections.Generic;
 using System.Threading.Tasks;
+using elralin.Domain.ValueObject;
 
 namespace elralin.Application.Services.AdminServices.RoleAndPermission
 {
