@@ -80,7 +80,8 @@ public class CertificateTests : IDisposable
         });
         Assert.True(design.IsSuccessStatusCode, await design.Content.ReadAsStringAsync());
         Assert.Equal("#0A3D62", (string)(await GetAsync("/api/NewCertificate", token))["data"]![0]!["primaryColor"]!);
-        var update = await _accounts.Client.SendAsync(new HttpRequestMessage(HttpMethod.Put, $"/api/NewCertificate/UpdateTrainingCertificate/{trainingId}")
+        var trainingCertificateId = (string)(await GetAsync($"/api/NewCertificate/GetTrainingCertificate?TrainingId={trainingId}", token))["data"]!["id"]!;
+        var update = await _accounts.Client.SendAsync(new HttpRequestMessage(HttpMethod.Put, $"/api/NewCertificate/UpdateTrainingCertificate/{trainingCertificateId}")
         {
             Content = System.Net.Http.Json.JsonContent.Create(new { trainingId, title = "Hygiene certificate", subTitle = "2026", description = "Completed", expirationInDays = 365, primaryColor = "#112233", secondaryColor = "#445566" }),
             Headers = { Authorization = new AuthenticationHeaderValue("Bearer", token) }
@@ -88,7 +89,7 @@ public class CertificateTests : IDisposable
         Assert.True(update.IsSuccessStatusCode, await update.Content.ReadAsStringAsync());
 
         var certificate = await GetAsync($"/api/NewCertificate/GetTrainingCertificate?TrainingId={trainingId}", token);
-        Assert.Equal("Hygiene certificate", (string)certificate["data"]!["title"]!);
+        Assert.Equal("Hygiene certificate", (string)certificate["data"]!["certificateTitle"]!);
     }
 
     [Fact]

@@ -35,6 +35,10 @@ public partial class DomainToResponseMapper : Profile
         ConfigureMaps2();
         ConfigureMaps7();
 
+        // Certificates: a training's certificate settings, read back for editing.
+        CreateMap<TrainingCertificate, TrainingCertificateResponse>()
+            .ForMember(des => des.CertificateTitle, opt => opt.MapFrom(src => src.Title));
+
         // Organisation: dashboard figures, org chart users and the drop-down lookups.
         CreateMap<DashboardKPI_Dto, DashboardKPIsResponse>();
 
