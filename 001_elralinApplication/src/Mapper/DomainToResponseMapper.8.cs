@@ -1,46 +1,14 @@
 using AutoMapper;
-using elralin.Application.Requests.SubscriptionRequests;
 using elralin.Application.Requests.UserRequests;
-using elralin.Application.Requests.RentelinHealthFacilitiesRequests;
-using elralin.Application.Requests.NakedAdd;
 using elralin.Application.Requests.ComplianceManagement;
-using elralin.Application.Requests.ClinicalGuidelinesRequests;
-using elralin.Application.Responses.ClinicalGuidelinesResponse;
-using elralin.Application.Responses.NakedAdd;
 using elralin.Application.Responses.UserResponses;
 using elralin.Application.Responses.UserResponses.RetakeResponses;
 using elralin.Application.Responses.AdminResponses.RetakeResponses;
-using elralin.Application.Responses.SubscriptionRPaymentPlanesponses;
-using elralin.Application.Responses.TrainingResponse;
 using elralin.Domain.Entities.RelationshipEntitiesAggregate;
-using elralin.Domain.Entities.RiskManagementAggregate;
 using elralin.Domain.Entities.TrainingAggregate;
-using elralin.Domain.Entities.TrainingAggregate.MediaFileAggregate;
-using elralin.Domain.Entities.TrainingAggregate.Tracking;
-using elralin.Shared.DTOs.Trainings;
-using elralin.Domain.Entities.UsersAggregate;
-using elralin.Domain.Entities.UsersAggregate.RefreshTokenAggregate;
-using elralin.Domain.Entities.LiveSessionAggregate;
-using elralin.Shared.Enums.Common;
+using elralin.Shared.Enums.Training;
 using elralin.Shared.Extensions;
-using elralin.Application.Responses.LiveSessionResponses;
-using elralin.Shared.DTOs.LiveSessions;
-using elralin.Shared.DataFilter;
-using elralin.Application.Responses.GPSRelatedResponses;
-using elralin.Domain.Entities.CompliancePersonalAggregate.ComplianceCalendar;
-using elralin.Domain.Entities.RelationshipEntitiesAggregate.RCMPaymentProcessAggregate;
-using elralin.Application.Responses.CertificateManagementResponses;
-using elralin.Application.Responses.SmtpResponses;
-using elralin.Shared.LanguageResource;
 using MediatR;
-using elralin.Domain.Entities.KeyRiskAggregate;
-using elralin.Application.Responses.KeyRiskResponse;
-using elralin.Domain.Entities.UsersAggregate.UserHistoryAggregate;
-using elralin.Application.Responses.UserHistoryResponses;
-using elralin.Application.Responses.CompliancePersonalResponses;
-using elralin.Application.Responses.CompliancePersonalRESPONSES;
-using elralin.Domain.Entities.ComplianceManagement.Audit;
-using elralin.Domain.Entities.ComplianceManagement.Inspection;
 using elralin.Domain.Entities.ComplianceManagement.Incident;
 using elralin.Application.Responses.ComplianceManagement;
 using elralin.Shared.Enums.ComplianceManagement;
@@ -50,10 +18,10 @@ namespace elralin.Application.Mapper
     public partial class DomainToResponseMapper : Profile
     {
         /// <summary>
-        /// Maps stored domain records to client response shapes. The maps are defined once in this
-        /// constructor when the profile is registered.
+        /// Maps stored domain records to client response shapes. The maps are defined once, from
+        /// the constructor, when the profile is registered.
         /// </summary>
-        public DomainToResponseMapper()
+        private void MapIncidentsAndRetakeRequests()
         {
 
             #region Compliance Management
@@ -67,7 +35,7 @@ namespace elralin.Application.Mapper
                 .ForMember(dest => dest.Id, opt => opt.MapFrom(src => src.Id))
                 .ForMember(dest => dest.IncidentNumber, opt => opt.MapFrom(src => src.IncidentNumber))
                  .ForMember(dest => dest.IncidentType, opt => opt.MapFrom(src => src.IncidentType))
-                .ForMember(dest => dest.IncidentTypeValue, opt => opt.MapFrom(src => src.IncidentType.GetDisplayName()))
+                .ForMember(dest => dest.IncidentTypeDisplay, opt => opt.MapFrom(src => src.IncidentType.GetDisplayName()))
                 .ForMember(dest => dest.Status, opt => opt.MapFrom(src => src.Status.ToString()));
             
             #endregion
@@ -90,25 +58,25 @@ namespace elralin.Application.Mapper
             // AutoMapper's configuration check satisfied.
             CreateMap<RetakeTrainingAssessment, UserRetakeRequestsResponse>()
                 .ForMember(dest => dest.Id, opt => opt.MapFrom(src => src.Id))
-                .ForMember(dest => dest.Title, opt => opt.MapFrom(src => 
-                    src.Type == TypeEnum.Training ? 
+                .ForMember(dest => dest.TrainingName, opt => opt.MapFrom(src => 
+                    src.Type == RetakeType.Training ? 
                         (src.AssignedTraining != null && src.AssignedTraining.Training != null ? 
                             src.AssignedTraining.Training.Title ?? "" : "") :
                         (src.AssignedAssessment != null && src.AssignedAssessment.Assessment != null ? 
                             src.AssignedAssessment.Assessment.Title ?? "" : "")))
-                .ForMember(dest => dest.TitleId, opt => opt.MapFrom(src => 
-                    src.Type == TypeEnum.Training ? 
+                .ForMember(dest => dest.ItemId, opt => opt.MapFrom(src => 
+                    src.Type == RetakeType.Training ? 
                         (src.AssignedTraining != null && src.AssignedTraining.Training != null ? 
                             src.AssignedTraining.Training.Id.ToString() ?? "" : "") :
                         (src.AssignedAssessment != null && src.AssignedAssessment.Assessment != null ? 
                             src.AssignedAssessment.Assessment.Id.ToString() ?? "" : "")))
                 .ForMember(dest => dest.RequestReason, opt => opt.MapFrom(src => src.RequestReason))
                 .ForMember(dest => dest.Score, opt => opt.MapFrom(src => 
-                    src.Type == TypeEnum.Training ? 
+                    src.Type == RetakeType.Training ? 
                         $"{src.AssignedTraining.ObtainedScore} (Passing Score: {(src.AssignedTraining.PassingPercentage / 100.0 * src.AssignedTraining.TotalScore)})" :
                         $"{src.AssignedAssessment.ObtainedScore} (Passing Score: {(src.AssignedAssessment.PassingPercentage / 100.0 * src.AssignedAssessment.TotalScore)})"))
-                .ForMember(dest => dest.Type, opt => opt.MapFrom(src => 
-                    src.Type == TypeEnum.Training ? 
+                .ForMember(dest => dest.Category, opt => opt.MapFrom(src => 
+                    src.Type == RetakeType.Training ? 
                         src.AssignedTraining.Training.Category.ToString() : 
                         src.AssignedAssessment != null && src.AssignedAssessment.Assessment != null && 
                         src.AssignedAssessment.Assessment.KnowledgeAssessmentCategories != null && 
@@ -118,12 +86,8 @@ namespace elralin.Application.Mapper
                                 .Select(kac => kac.Category.Name).Distinct())
                             : (src.AssignedTraining != null && src.AssignedTraining.Training != null ? 
                                 src.AssignedTraining.Training.Category.ToString() : "")))
-                .ForMember(dest => dest.AssignedTrainingId, opt => opt.Ignore())
-                .ForMember(dest => dest.AssignedAssessmentId, opt => opt.Ignore())
-                .ForMember(dest => dest.ReviewReason, opt => opt.MapFrom(src => src.ReviewReason))
-                .ForMember(dest => dest.CreatedAt, opt => opt.MapFrom(src => src.CreatedAt.ToString()))
-                .ForMember(dest => dest.CatId, opt => opt.Ignore())
-                .ForMember(dest => dest.CreatedBy, opt => opt.Ignore())
+                .ForMember(dest => dest.ResponseReason, opt => opt.MapFrom(src => src.ReviewReason))
+                .ForMember(dest => dest.RequestedAt, opt => opt.MapFrom(src => src.CreatedAt.ToString()))
                 .ForMember(dest => dest.Status, opt => opt.MapFrom(src => src.Status.ToString()));
 
             // Builds the administrator view of a retake request, using the same Type switch
@@ -137,40 +101,37 @@ namespace elralin.Application.Mapper
             // from this map.
             CreateMap<RetakeTrainingAssessment, RetakeRequestsResponse>()
                 .ForMember(dest => dest.Id, opt => opt.MapFrom(src => src.Id))
-                .ForMember(dest => dest.Title, opt => opt.MapFrom(src => 
-                    src.Type == TypeEnum.Training ? 
+                .ForMember(dest => dest.TrainingAssessmentTitle, opt => opt.MapFrom(src => 
+                    src.Type == RetakeType.Training ? 
                         src.AssignedTraining.Training.Title : 
                         src.AssignedAssessment.Assessment.Title))
-                .ForMember(dest => dest.UserName, opt => opt.MapFrom(src => 
-                    src.Type == TypeEnum.Training ? 
+                .ForMember(dest => dest.TraineeName, opt => opt.MapFrom(src => 
+                    src.Type == RetakeType.Training ? 
                         $"{src.AssignedTraining.AssignedTo.FirstName ?? ""} {src.AssignedTraining.AssignedTo.LastName ?? ""}".Trim() : 
                         $"{src.AssignedAssessment.User.FirstName ?? ""} {src.AssignedAssessment.User.LastName ?? ""}".Trim()))
                 .ForMember(dest => dest.RequestReason, opt => opt.MapFrom(src => src.RequestReason))
                 .ForMember(dest => dest.Score, opt => opt.MapFrom(src => 
-                    src.Type == TypeEnum.Training ? 
+                    src.Type == RetakeType.Training ? 
                         $"{src.AssignedTraining.ObtainedScore} (Passing Score: {(src.AssignedTraining.PassingPercentage / 100.0 * src.AssignedTraining.TotalScore)})" : 
                         $"{src.AssignedAssessment.ObtainedScore} (Passing Score: {(src.AssignedAssessment.PassingPercentage / 100.0 * src.AssignedAssessment.TotalScore)})"))
                 .ForMember(dest => dest.Type, opt => opt.MapFrom(src => src.Type.ToString()))
-                .ForMember(dest => dest.ReviewReason, opt => opt.MapFrom(src => src.ReviewReason))
-                .ForMember(dest => dest.RequestStartedAt, opt => opt.MapFrom(src => 
-                    src.Type == TypeEnum.Training ? 
+                .ForMember(dest => dest.ResponseReason, opt => opt.MapFrom(src => src.ReviewReason))
+                .ForMember(dest => dest.LastAttemptAt, opt => opt.MapFrom(src => 
+                    src.Type == RetakeType.Training ? 
                         src.AssignedTraining.StartedAt : 
                         src.AssignedAssessment.StartedAt))
                 .ForMember(dest => dest.ReviewedAt, opt => opt.MapFrom(src => src.ReviewedAt))
-                .ForMember(dest => dest.ReviewedBy, opt => opt.MapFrom(src => 
+                .ForMember(dest => dest.ReviewedByName, opt => opt.MapFrom(src => 
                     $"{src.ReviewedBy.FirstName ?? ""} {src.ReviewedBy.LastName ?? ""}".Trim()))
-                .ForMember(dest => dest.TitleId, opt => opt.MapFrom(src => 
-                    src.Type == TypeEnum.Training ? 
+                .ForMember(dest => dest.TrainingName, opt => opt.MapFrom(src => 
+                    src.Type == RetakeType.Training ? 
                         src.AssignedTraining.Training.Title : 
                         src.AssignedAssessment.Assessment.Title))
-                .ForMember(dest => dest.CreatedAt, opt => opt.MapFrom(src => src.CreatedAt))
+                .ForMember(dest => dest.RequestedAt, opt => opt.MapFrom(src => src.CreatedAt))
                 .ForMember(dest => dest.Category, opt => opt.MapFrom(src => 
-                    src.Type == TypeEnum.Training ? 
+                    src.Type == RetakeType.Training ? 
                         src.AssignedTraining.Training.Category.ToString() : 
                         "Knowledge Assessment"))
-                .ForMember(dest => dest.RequestedBy, opt => opt.Ignore())
-                .ForMember(dest => dest.Department, opt => opt.Ignore())
-                .ForMember(dest => dest.Phone, opt => opt.Ignore())
                 .ForMember(dest => dest.Status, opt => opt.MapFrom(src => src.Status.ToString()));
 
             #endregion

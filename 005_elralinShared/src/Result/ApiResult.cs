@@ -67,6 +67,7 @@ public class ApiResult<T> : IApiResult
     public static ApiResult<T> ResponseSuccess(string message) => new(ResultStatus.Ok, message);
     public static ApiResult<T> ResponseBadRequest(string message) => ApiResult.ResponseBadRequest(message);
     public static ApiResult<T> ResponseBadRequest(ErrorList errors) => ApiResult.ResponseBadRequest(errors);
+    public static ApiResult<T> ResponseBadRequest(T value, string message) => new(ResultStatus.BadRequest, message, value);
     public static ApiResult<T> ResponseUnauthorized(string message) => ApiResult.ResponseUnauthorized(message);
     public static ApiResult<T> ResponseForbidden(string message) => ApiResult.ResponseForbidden(message);
     public static ApiResult<T> ResponseNotFound(string message) => ApiResult.ResponseNotFound(message);

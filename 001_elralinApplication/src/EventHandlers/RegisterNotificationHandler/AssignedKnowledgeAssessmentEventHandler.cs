@@ -98,9 +98,9 @@ public class AssignedKnowledgeAssessmentEventHandler : INotificationHandler<Assi
             new CreateSystemNotificationRequest()
             {
                 UserId = @event.assignedAssessment.User.Id,
-                NotificationType = SystemNotificationTypeEnum.ActionRequired,
-                Module = NotificationModuleEnum.Training,
-                Audience = NotificationAudienceEnum.Employee,
+                NotificationType = SystemNotificationTypeEnum.KnowledgeAssessmentAssignment,
+                Module = NotificationModuleEnum.TrainingManagement,
+                Audience = NotificationAudienceEnum.User,
                 Title = "Assigned New Knowledge Assessment",
                 Description = $"A new knowledge assessment \"{@event.assignedAssessment.Assessment.Title}\" has been assigned to you.",
                 Priority = NotificationPriorityEnum.High,
@@ -122,8 +122,8 @@ public class AssignedKnowledgeAssessmentEventHandler : INotificationHandler<Assi
                 new CreateSystemNotificationRequest()
                 {
                     UserId = parentId,
-                    NotificationType = SystemNotificationTypeEnum.ActionRequired,
-                    Module = NotificationModuleEnum.Training,
+                    NotificationType = SystemNotificationTypeEnum.KnowledgeAssessmentAssignment,
+                    Module = NotificationModuleEnum.TrainingManagement,
                     Audience = NotificationAudienceEnum.Admin,
                     Title = "User Knowledge Assessment Assigned",
                     Description = $"{@event.assignedAssessment.User.FirstName} has been assigned knowledge assessment \"{@event.assignedAssessment.Assessment.Title}\".",

@@ -99,12 +99,12 @@ public class AssignedLearningPathEventHandler : INotificationHandler<AssignLearn
         await _systemNotificationService.CreateNotificationAsync(new CreateSystemNotificationRequest
         {
             UserId = user.Id,
-            NotificationType = SystemNotificationTypeEnum.LMSLearningPathAssigned,
-            Module = NotificationModuleEnum.Training,
+            NotificationType = SystemNotificationTypeEnum.LearningPathAssignment,
+            Module = NotificationModuleEnum.TrainingManagement,
             Audience = NotificationAudienceEnum.User,
             Title = "Assigned New Learning Path",
             Description = $"A new learning path \"{@event.learningPath.Title}\" has been assigned to you.",
-            Priority = NotificationPriorityEnum.Normal,
+            Priority = NotificationPriorityEnum.Medium,
             TriggeringEvent = "AssignLearningPath",
             AssociatedItemType = "Learning Path",
             AssociatedItemId = @event.learningPath.Id,
@@ -122,12 +122,12 @@ public class AssignedLearningPathEventHandler : INotificationHandler<AssignLearn
             await _systemNotificationService.CreateNotificationAsync(new CreateSystemNotificationRequest
             {
                 UserId = firmAdminId,
-                NotificationType = SystemNotificationTypeEnum.LMSLearningPathAssigned,
-                Module = NotificationModuleEnum.Training,
+                NotificationType = SystemNotificationTypeEnum.LearningPathAssignment,
+                Module = NotificationModuleEnum.TrainingManagement,
                 Audience = NotificationAudienceEnum.Admin,
                 Title = "Assigned New Learning Path",
                 Description = $"{user.FirstName} has been assigned learning path \"{@event.learningPath.Title}\".",
-                Priority = NotificationPriorityEnum.Normal,
+                Priority = NotificationPriorityEnum.Medium,
                 TriggeringEvent = "AssignLearningPath_Admin",
                 AssociatedItemType = "Learning Path",
                 AssociatedItemId = @event.learningPath.Id,

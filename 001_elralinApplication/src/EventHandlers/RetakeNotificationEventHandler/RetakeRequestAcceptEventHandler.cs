@@ -38,8 +38,8 @@ public class RetakeRequestAcceptEventHandler : INotificationHandler<RetakeReques
             await _systemNotificationService.CreateNotificationAsync(new CreateSystemNotificationRequest
             {
                 UserId = @event.User.Id,
-                NotificationType = SystemNotificationTypeEnum.RetakeRequestApproved,
-                Module = NotificationModuleEnum.RetakeRequest,
+                NotificationType = SystemNotificationTypeEnum.RetakeRequest,
+                Module = NotificationModuleEnum.RetakeRequests,
                 Title = "Retake request approved",
                 Description = "Your retake request for \"" + @event.trainingTitle + "\" has been approved.",
                 Priority = NotificationPriorityEnum.Medium,
@@ -59,8 +59,8 @@ public class RetakeRequestAcceptEventHandler : INotificationHandler<RetakeReques
                 await _systemNotificationService.CreateNotificationAsync(new CreateSystemNotificationRequest
                 {
                     UserId = parentId,
-                    NotificationType = SystemNotificationTypeEnum.RetakeRequestApproved,
-                    Module = NotificationModuleEnum.RetakeRequest,
+                    NotificationType = SystemNotificationTypeEnum.RetakeRequest,
+                    Module = NotificationModuleEnum.RetakeRequests,
                     Title = "Retake request approved",
                     Description = @event.User.FirstName + "'s retake request for \"" + @event.trainingTitle + "\" was approved.",
                     Priority = NotificationPriorityEnum.Medium,

@@ -44,7 +44,7 @@ namespace elralin.Application.EventHandlers.RetakeNotificationEventHandler
                 {
                     UserId = @event.User.Id,
                     NotificationType = SystemNotificationTypeEnum.RetakeRequest,
-                    Module = NotificationModuleEnum.RetakeRequest,
+                    Module = NotificationModuleEnum.RetakeRequests,
                     Title = "Retake request declined",
                     Description = $"Your retake request for \"{@event.trainingTitle}\" has been declined.",
                     Priority = NotificationPriorityEnum.Medium,
@@ -64,7 +64,7 @@ namespace elralin.Application.EventHandlers.RetakeNotificationEventHandler
                     {
                         UserId = parentId,
                         NotificationType = SystemNotificationTypeEnum.RetakeRequest,
-                        Module = NotificationModuleEnum.RetakeRequest,
+                        Module = NotificationModuleEnum.RetakeRequests,
                         Title = "Retake request declined",
                         Description = $"{@event.User.FirstName}'s retake request for \"{@event.trainingTitle}\" was declined.",
                         Priority = NotificationPriorityEnum.Medium,

@@ -64,7 +64,7 @@ namespace elralin.Application.EventHandlers.RetakeNotificationEventHandler
                 {
                     UserId = @event.User.Id,
                     NotificationType = SystemNotificationTypeEnum.RetakeRequest,
-                    Module = NotificationModuleEnum.RetakeRequest,
+                    Module = NotificationModuleEnum.RetakeRequests,
                     Title = "Retake request submitted",
                     Description = $"Your retake request for \"{@event.trainingTitle}\" has been submitted and is awaiting review.",
                     Priority = NotificationPriorityEnum.Medium,
@@ -103,7 +103,7 @@ namespace elralin.Application.EventHandlers.RetakeNotificationEventHandler
                     {
                         UserId = parentId,
                         NotificationType = SystemNotificationTypeEnum.RetakeRequest,
-                        Module = NotificationModuleEnum.RetakeRequest,
+                        Module = NotificationModuleEnum.RetakeRequests,
                         Title = "New retake request requires approval",
                         Description = $"{@event.User.FirstName} requested a retake for \"{@event.trainingTitle}\". Please review and approve/decline.",
                         Priority = NotificationPriorityEnum.High,

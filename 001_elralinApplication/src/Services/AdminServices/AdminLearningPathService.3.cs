@@ -1,13 +1,11 @@
 using MediatR;
 using Microsoft.EntityFrameworkCore;
 using Microsoft.Extensions.Logging;
-using elralin.Application.Events;
 using elralin.Application.Interfaces.AdminInterfaces;
 using elralin.Application.Interfaces.TrainingCategoryInfo;
 using elralin.Application.Requests.AdminRequests.LearningPathRequests;
 using elralin.Application.Responses;
 using elralin.Application.Responses.AdminResponses;
-using elralin.Application.Validators.AdminValidators.LearningPathRequestValidators;
 using elralin.Domain.Entities.CategoryAggregate;
 using elralin.Domain.Entities.LearningPathAggregate;
 using elralin.Domain.Entities.RelationshipEntitiesAggregate;

@@ -6,34 +6,19 @@ using elralin.Domain.Entities.AssessmentAggregate;
 using elralin.Domain.Entities.LearningPathAggregate;
 using elralin.Application.Requests.AdminRequests.LearningPathRequests;
 using elralin.Application.Responses.AdminResponses;
-using elralin.Domain.Entities.AssessmentAggregate.Logs;
 using elralin.Domain.Entities.RelationshipEntitiesAggregate;
 using elralin.Domain.Entities.ReminderAggregate;
 using elralin.Domain.Entities.TrainingAggregate;
 using elralin.Domain.Entities.UserAggregate;
 using elralin.Infrastructure.Data.Context;
 using elralin.Shared.Abstractions;
-using elralin.Shared.Enums.Assessment;
 using elralin.Shared.Enums.Training;
 using elralin.Shared.Enums.User;
 using elralin.Shared.Extensions;
-using elralin.Shared.Extensions.Pagination;
 using elralin.Shared.Responses;
 using elralin.Shared.Result;
-using elralin.Shared.SharedServices.CheckLearningPathVersionConflict;
-using elralin.Shared.SharedServices.CleanLearningPathReferenceService;
-using elralin.Shared.SharedServices.GenerateSkipForLearningPathService;
-using elralin.Shared.SharedServices.LearningPathOverdueStatusService;
-using elralin.Shared.SharedServices.LearningPathReminder;
-using elralin.Shared.SharedServices.LearningPathVersioning;
-using elralin.Shared.SharedServices.RecertificationDate;
-using elralin.Shared.SharedServices.UserManagement;
 using System.Linq;
 using elralin.Infrastructure.Security.CurrentUserExtract;
-using elralin.Infrastructure.Services.S3Service;
-using elralin.Shared.SharedServices.TimezoneConversion;
-using elralin.Application.Responses.InfographicResponse;
-using elralin.Shared.SharedServices.HandleTraineeMetricsDueGeneration;
 
 namespace elralin.Application.Services.AdminServices;
 
@@ -130,7 +115,7 @@ public partial class AdminLearningPathService : IAdminLearningPathService, IAppS
                             {
                                 status = "In Progress";
                             }
-                            else if (assignedTraining.TrainingStatus == AssessmentStatusEnum.Failed)
+                            else if (assignedTraining.TrainingStatus == AssessmentStatusEnum.Fail)
                             {
                                 status = "Failed";
                             }

@@ -3,12 +3,8 @@ using FluentValidation;
 using Microsoft.EntityFrameworkCore;
 using Microsoft.Extensions.Logging;
 using elralin.Application.Interfaces.AdminInterfaces;
-using elralin.Application.Interfaces.CurrentUserExtract;
-using elralin.Application.Interfaces.ExtractresumeFromCv;
-using elralin.Application.Mappings.AdminMappings;
 using elralin.Application.Requests.AdminRequests;
 using elralin.Application.Requests.UserRequests;
-using elralin.Application.Responses.AdminResposen;
 using elralin.Domain.Entities.AssessmentAggregate;
 using elralin.Domain.Entities.LearningPathAggregate;
 using elralin.Domain.Entities.OrganizationAggregate;
@@ -18,9 +14,6 @@ using elralin.Domain.Entities.TrainingAggregate;
 using elralin.Domain.Entities.UserAggregate;
 using elralin.Domain.Entities.UserAggregate.Events.RegisterAccountEvents;
 using elralin.Domain.Interfaces;
-using elralin.Infrastructure.Model;
-using elralin.Infrastructure.Repositories.Dashboard;
-using elralin.Infrastructure.Repositories.Interfaces.Dashboard;
 using elralin.Infrastructure.Security.CurrentUserExtract;
 using elralin.Shared.Abstractions;
 using elralin.Shared.Enums.Training;
@@ -35,7 +28,7 @@ namespace elralin.Application.Services.AdminServices
     public partial class AdminLearningPathService : IAdminLearningPathService, IAppService
     {
 
-        public async Task<ApiResult> AssignTrainingToLearningPath(AssignLearningPathRequest request)
+        public async Task<ApiResult> AssignAsync(AssignLearningPathRequest request)
         {
             try
             {
@@ -294,8 +287,8 @@ namespace elralin.Application.Services.AdminServices
                                                 TotalScore = learningPathAssessment.AssessmentQuestions?.Sum(q => q.Score) ?? 0,
                                                 PassingPercentage = learningPathAssessment.AssessmentSetting?.PassingPercentage ?? 0,
                                                 UserId = userId,
-                                                ProgressStatus = TrainingProgressStatus.Not_Started,
-                                                AssessmentStatus = AssessmentStatusEnum.Pending
+                                                ProgressStatus = TrainingProgressStatus.NotStarted,
+                                                AssessmentStatus = AssessmentStatusEnum.NotAttempted
                                             };
 
                                             _context.AssignedAssessments.Add(assignedAssessment);
@@ -338,7 +331,7 @@ namespace elralin.Application.Services.AdminServices
                                             RetakeDelay = trainingAssessmentForTrainings?.AssessmentSetting?.RetakeDelay,
                                             TotalScore = trainingAssessmentForTrainings?.AssessmentQuestions?.Sum(q => q.Score) ?? 0,
                                             AssignedById = userInfo.Id,
-                                            AttestationStatus = AttestationStatusEnum.InProgress,
+                                            AttestationStatus = AttestationStatusEnum.Pending,
                                             WaterMarkText = waterMarkText,
                                             IsCertExpirationEnabled = training.TrainingCertificate?.IsCertExpirationEnabled ?? true,
                                         };
@@ -390,8 +383,8 @@ namespace elralin.Application.Services.AdminServices
                                                     var assignedModuleAssessment = new AssignedAssessment()
                                                     {
                                                         AssignedAt = DateTime.UtcNow,
-                                                        AssessmentStatus = AssessmentStatusEnum.Pending,
-                                                        ProgressStatus = TrainingProgressStatus.Not_Started,
+                                                        AssessmentStatus = AssessmentStatusEnum.NotAttempted,
+                                                        ProgressStatus = TrainingProgressStatus.NotStarted,
                                                         AssessmentId = module.ModuleAssessment.Id,
                                                         AssignedTrainingModuleId = newAssignModule.Id,
                                                         UserId = userId,

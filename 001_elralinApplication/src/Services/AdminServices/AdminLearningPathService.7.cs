@@ -3,43 +3,23 @@ using Microsoft.EntityFrameworkCore;
 using Microsoft.Extensions.Logging;
 using elralin.Application.Interfaces.AdminInterfaces;
 using elralin.Application.Requests.AdminRequests.LearningPathRequests;
-using elralin.Application.Requests.AdminRequests.QuestionBankRequests;
 using elralin.Application.Responses.AdminResponses;
 using elralin.Domain.Entities.LearningPathAggregate;
 using elralin.Domain.Entities.RelationshipEntitiesAggregate;
 using elralin.Domain.Entities.UserAggregate;
-using elralin.Infrastructure.Data.SqlServerEF;
 using elralin.Infrastructure.Extensions;
 using elralin.Infrastructure.Security.CurrentUserExtract;
-using elralin.Infrastructure.Security.JwtTokenExtract;
 using elralin.Shared.Abstractions;
 using elralin.Shared.Extensions;
-using elralin.Shared.Filters;
-using elralin.Shared.Requests;
 using elralin.Shared.Responses;
 using elralin.Shared.Enums.Training;
 using elralin.Shared.Result;
-using IJwtTokenManager = elralin.Shared.Abstractions.IJwtTokenManager;
 
 namespace elralin.Application.Services.AdminServices;
 
-public partial class AdminLearningPathService(
-    IJwtTokenManager jwtToken,
-    ICurrentUser currentUserServcie,
-    ILogger<AdminLearningPathService> logger,
-    ApplicationDbContext context,
-    IMapper mapper,
-    IExtractParentService extractParent
-) : IAdminLearningPathService, IAppService
+public partial class AdminLearningPathService : IAdminLearningPathService, IAppService
 {
-    private readonly IJwtTokenManager _jwtToken = jwtToken;
-    private readonly ICurrentUser _currentUser = currentUserServcie;
-    private readonly ILogger<AdminLearningPathService> _logger = logger;
-    private readonly ApplicationDbContext _context = context;
-    private readonly IMapper _mapper = mapper;
-    private readonly IExtractParentService _extractParent = extractParent;
-
-    public async Task<ApiResult<PagedResult<LearningPathListResponse>>> GetLearningPathsAsync(
+    public async Task<ApiResult<PagedResult<LearningPathListResponse>>> GetAllAsync(
         GetLearningPathsRequest request
     )
     {

@@ -4,7 +4,6 @@ using Microsoft.Extensions.Configuration;
 using Microsoft.Extensions.Logging;
 using elralin.Application.Interfaces.AdminInterfaces;
 using elralin.Application.Interfaces.common;
-using elralin.Application.Interfaces.LearningPathInterface;
 using elralin.Application.Interfaces.TrainingCategoryInfo;
 using elralin.Application.Requests.AdminRequests;
 using elralin.Application.Requests.AdminRequests.LearningPathRequests;
@@ -19,10 +18,8 @@ using elralin.Infrastructure.Security.CurrentUserExtract;
 using elralin.Infrastructure.Services;
 using elralin.Shared.Abstractions;
 using elralin.Shared.Extensions;
-using elralin.Shared.Response;
 using elralin.Shared.Responses;
 using elralin.Shared.Result;
-using elralin.Shared.Utilities;
 using System.Data;
 
 namespace elralin.Application.Services.AdminServices
@@ -183,9 +180,9 @@ namespace elralin.Application.Services.AdminServices
                 // Draft, Active or Archive gets the same message as Active.
                 if(request.VisibilityStatus == LearningPathVisibilityStatusEnum.Draft) {
                     return ApiResult.ResponseSuccess($"Your learning path '{request.Title}' has been saved as draft successfully!");
-                } else if(request.VisibilityStatus == LearningPathVisibilityStatusEnum.Active) {
+                } else if(request.VisibilityStatus == LearningPathVisibilityStatusEnum.Published) {
                     return ApiResult.ResponseSuccess($"Your learning path '{request.Title}' has been created successfully!");
-                } else if(request.VisibilityStatus == LearningPathVisibilityStatusEnum.Archive) {
+                } else if(request.VisibilityStatus == LearningPathVisibilityStatusEnum.Archived) {
                     return ApiResult.ResponseSuccess($"Your learning path '{request.Title}' has been created and archived successfully!");
                 } else {
                     return ApiResult.ResponseSuccess($"Your learning path '{request.Title}' has been created successfully!");

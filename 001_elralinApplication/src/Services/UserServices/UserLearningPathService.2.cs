@@ -2,7 +2,6 @@ using System.Linq.Expressions;
 using AutoMapper;
 using Microsoft.EntityFrameworkCore;
 using Microsoft.Extensions.Logging;
-using elralin.Application.Helpers.CertificateTemplates;
 using elralin.Application.Interfaces;
 using elralin.Application.Interfaces.UserInterfaces;
 using elralin.Application.Requests.UserRequests.LearningRequests;
@@ -12,13 +11,9 @@ using elralin.Domain.Entities.AssessmentAggregate;
 using elralin.Domain.Entities.OrganizationAggregate;
 using elralin.Domain.Entities.RelationshipEntitiesAggregate;
 using elralin.Domain.Entities.TrainingAggregate;
-using elralin.Infrastructure.Context;
-using elralin.Infrastructure.Helpers.CertificateTemplates;
 using elralin.Infrastructure.Security.CurrentUserExtract;
-using elralin.Infrastructure.Security.JWTTokenExtract;
 using elralin.Shared.Abstractions;
 using elralin.Shared.Enums.Training;
-using elralin.Shared.Helpers;
 using elralin.Shared.Responses;
 using elralin.Shared.Result;
 
@@ -44,14 +39,14 @@ namespace elralin.Application.Services.UserServices
         // Team membership is limited to teams owned by the same parent as the user and not
         // deleted. The later department and location lookups depend on this list, so the order of
         // these three queries matters.
-        List<Guid> teamIds1 = await this._context.Teams.Include<elralin.Domain.Entities.TeamAggregate.Team, IEnumerable<TeamUser>>((Expression<Func<elralin.Domain.Entities.TeamAggregate.Team, IEnumerable<TeamUser>>>) (q => q.TeamUsers.Where<TeamUser>((Func<TeamUser, bool>) (tu => tu.UserId == userInfo.Id)))).Where<elralin.Domain.Entities.TeamAggregate.Team>((Expression<Func<elralin.Domain.Entities.TeamAggregate.Team, bool>>) (q => q.UserId == parentId && !q.IsDeleted)).Where<elralin.Domain.Entities.TeamAggregate.Team>((Expression<Func<elralin.Domain.Entities.TeamAggregate.Team, bool>>) (q => q.TeamUsers.Any<TeamUser>((Func<TeamUser, bool>) (tu => tu.UserId == userInfo.Id)))).Select<elralin.Domain.Entities.TeamAggregate.Team, Guid>((Expression<Func<elralin.Domain.Entities.TeamAggregate.Team, Guid>>) (q => q.Id)).ToListAsync<Guid>(new CancellationToken());
+        List<Guid> teamIds1 = await this._context.Teams.Include<elralin.Domain.Entities.TeamAggregate.Team, IEnumerable<TeamUser>>((Expression<Func<elralin.Domain.Entities.TeamAggregate.Team, IEnumerable<TeamUser>>>) (q => q.TeamUsers.Where<TeamUser>((tu => tu.UserId == userInfo.Id)))).Where<elralin.Domain.Entities.TeamAggregate.Team>((Expression<Func<elralin.Domain.Entities.TeamAggregate.Team, bool>>) (q => q.UserId == parentId && !q.IsDeleted)).Where<elralin.Domain.Entities.TeamAggregate.Team>((Expression<Func<elralin.Domain.Entities.TeamAggregate.Team, bool>>) (q => q.TeamUsers.Any<TeamUser>((tu => tu.UserId == userInfo.Id)))).Select<elralin.Domain.Entities.TeamAggregate.Team, Guid>((Expression<Func<elralin.Domain.Entities.TeamAggregate.Team, Guid>>) (q => q.Id)).ToListAsync<Guid>(new CancellationToken());
         List<Guid> teamIds = teamIds1;
         // Departments are found only through the teams above. An empty team list yields no
         // departments and no department-based access.
-        List<Guid> departmentIds = await this._context.Departments.Include<elralin.Domain.Entities.OrganizationAggregate.Department, IEnumerable<DepartmentTeam>>((Expression<Func<elralin.Domain.Entities.OrganizationAggregate.Department, IEnumerable<DepartmentTeam>>>) (q => q.DepartmentTeams.Where<DepartmentTeam>((Func<DepartmentTeam, bool>) (dt => teamIds.Contains(dt.TeamId))))).Where<elralin.Domain.Entities.OrganizationAggregate.Department>((Expression<Func<elralin.Domain.Entities.OrganizationAggregate.Department, bool>>) (q => q.UserId == parentId && !q.IsDeleted)).Where<elralin.Domain.Entities.OrganizationAggregate.Department>((Expression<Func<elralin.Domain.Entities.OrganizationAggregate.Department, bool>>) (q => q.DepartmentTeams.Any<DepartmentTeam>((Func<DepartmentTeam, bool>) (dt => teamIds.Contains(dt.TeamId))))).Select<elralin.Domain.Entities.OrganizationAggregate.Department, Guid>((Expression<Func<elralin.Domain.Entities.OrganizationAggregate.Department, Guid>>) (q => q.Id)).ToListAsync<Guid>(new CancellationToken());
+        List<Guid> departmentIds = await this._context.Departments.Include<elralin.Domain.Entities.OrganizationAggregate.Department, IEnumerable<DepartmentTeam>>((Expression<Func<elralin.Domain.Entities.OrganizationAggregate.Department, IEnumerable<DepartmentTeam>>>) (q => q.DepartmentTeams.Where<DepartmentTeam>((dt => teamIds.Contains(dt.TeamId))))).Where<elralin.Domain.Entities.OrganizationAggregate.Department>((Expression<Func<elralin.Domain.Entities.OrganizationAggregate.Department, bool>>) (q => q.UserId == parentId && !q.IsDeleted)).Where<elralin.Domain.Entities.OrganizationAggregate.Department>((Expression<Func<elralin.Domain.Entities.OrganizationAggregate.Department, bool>>) (q => q.DepartmentTeams.Any<DepartmentTeam>((dt => teamIds.Contains(dt.TeamId))))).Select<elralin.Domain.Entities.OrganizationAggregate.Department, Guid>((Expression<Func<elralin.Domain.Entities.OrganizationAggregate.Department, Guid>>) (q => q.Id)).ToListAsync<Guid>(new CancellationToken());
         // A location matches either through one of the user's departments or by linking the user
         // directly. Location-based access therefore still works for a user in no team.
-        List<Guid> locationIds = await this._context.Locations.Include<elralin.Domain.Entities.OrganizationAggregate.Location, IEnumerable<DepartmentLocation>>((Expression<Func<elralin.Domain.Entities.OrganizationAggregate.Location, IEnumerable<DepartmentLocation>>>) (q => q.DepartmentLocations.Where<DepartmentLocation>((Func<DepartmentLocation, bool>) (ld => departmentIds.Contains(ld.DepartmentId))))).Include<elralin.Domain.Entities.OrganizationAggregate.Location, IEnumerable<UserLocation>>((Expression<Func<elralin.Domain.Entities.OrganizationAggregate.Location, IEnumerable<UserLocation>>>) (q => q.UserLocations.Where<UserLocation>((Func<UserLocation, bool>) (ul => ul.UserId == userInfo.Id)))).Where<elralin.Domain.Entities.OrganizationAggregate.Location>((Expression<Func<elralin.Domain.Entities.OrganizationAggregate.Location, bool>>) (q => q.UserId == parentId && !q.IsDeleted)).Where<elralin.Domain.Entities.OrganizationAggregate.Location>((Expression<Func<elralin.Domain.Entities.OrganizationAggregate.Location, bool>>) (q => q.DepartmentLocations.Any<DepartmentLocation>((Func<DepartmentLocation, bool>) (ld => departmentIds.Contains(ld.DepartmentId))) || q.UserLocations.Any<UserLocation>((Func<UserLocation, bool>) (ul => ul.UserId == userInfo.Id)))).Select<elralin.Domain.Entities.OrganizationAggregate.Location, Guid>((Expression<Func<elralin.Domain.Entities.OrganizationAggregate.Location, Guid>>) (q => q.Id)).ToListAsync<Guid>(new CancellationToken());
+        List<Guid> locationIds = await this._context.Locations.Include<elralin.Domain.Entities.OrganizationAggregate.Location, IEnumerable<DepartmentLocation>>((Expression<Func<elralin.Domain.Entities.OrganizationAggregate.Location, IEnumerable<DepartmentLocation>>>) (q => q.DepartmentLocations.Where<DepartmentLocation>((ld => departmentIds.Contains(ld.DepartmentId))))).Include<elralin.Domain.Entities.OrganizationAggregate.Location, IEnumerable<UserLocation>>((Expression<Func<elralin.Domain.Entities.OrganizationAggregate.Location, IEnumerable<UserLocation>>>) (q => q.UserLocations.Where<UserLocation>((ul => ul.UserId == userInfo.Id)))).Where<elralin.Domain.Entities.OrganizationAggregate.Location>((Expression<Func<elralin.Domain.Entities.OrganizationAggregate.Location, bool>>) (q => q.UserId == parentId && !q.IsDeleted)).Where<elralin.Domain.Entities.OrganizationAggregate.Location>((Expression<Func<elralin.Domain.Entities.OrganizationAggregate.Location, bool>>) (q => q.DepartmentLocations.Any<DepartmentLocation>((ld => departmentIds.Contains(ld.DepartmentId))) || q.UserLocations.Any<UserLocation>((ul => ul.UserId == userInfo.Id)))).Select<elralin.Domain.Entities.OrganizationAggregate.Location, Guid>((Expression<Func<elralin.Domain.Entities.OrganizationAggregate.Location, Guid>>) (q => q.Id)).ToListAsync<Guid>(new CancellationToken());
         // The path is loaded only when it belongs to the user's parent. All assignee collections
         // are included because the access check reads them in memory.
         elralin.Domain.Entities.LearningPathAggregate.LearningPath learningPath = await this._context.LearningPaths.Where<elralin.Domain.Entities.LearningPathAggregate.LearningPath>((Expression<Func<elralin.Domain.Entities.LearningPathAggregate.LearningPath, bool>>) (q => q.UserId == parentId && q.Id == id)).Include<elralin.Domain.Entities.LearningPathAggregate.LearningPath, ICollection<UserLearning>>((Expression<Func<elralin.Domain.Entities.LearningPathAggregate.LearningPath, ICollection<UserLearning>>>) (q => q.UserLearnings)).Include<elralin.Domain.Entities.LearningPathAggregate.LearningPath, ICollection<TeamLearning>>((Expression<Func<elralin.Domain.Entities.LearningPathAggregate.LearningPath, ICollection<TeamLearning>>>) (q => q.TeamLearnings)).Include<elralin.Domain.Entities.LearningPathAggregate.LearningPath, ICollection<DepartmentLearning>>((Expression<Func<elralin.Domain.Entities.LearningPathAggregate.LearningPath, ICollection<DepartmentLearning>>>) (q => q.DepartmentLearnings)).Include<elralin.Domain.Entities.LearningPathAggregate.LearningPath, ICollection<LocationLearning>>((Expression<Func<elralin.Domain.Entities.LearningPathAggregate.LearningPath, ICollection<LocationLearning>>>) (q => q.LocationLearnings)).Include<elralin.Domain.Entities.LearningPathAggregate.LearningPath, Assessment>((Expression<Func<elralin.Domain.Entities.LearningPathAggregate.LearningPath, Assessment>>) (q => q.Assessment)).Include<elralin.Domain.Entities.LearningPathAggregate.LearningPath, ICollection<elralin.Domain.Entities.LearningPathAggregate.LearningSequence>>((Expression<Func<elralin.Domain.Entities.LearningPathAggregate.LearningPath, ICollection<elralin.Domain.Entities.LearningPathAggregate.LearningSequence>>>) (q => q.LearningSequences)).ThenInclude<elralin.Domain.Entities.LearningPathAggregate.LearningPath, elralin.Domain.Entities.LearningPathAggregate.LearningSequence, Training>((Expression<Func<elralin.Domain.Entities.LearningPathAggregate.LearningSequence, Training>>) (q => q.Training)).ThenInclude<elralin.Domain.Entities.LearningPathAggregate.LearningPath, Training, Assessment>((Expression<Func<Training, Assessment>>) (q => q.Assessment)).FirstOrDefaultAsync<elralin.Domain.Entities.LearningPathAggregate.LearningPath>(new CancellationToken());
@@ -61,10 +56,10 @@ namespace elralin.Application.Services.UserServices
         // assigned to teams is not opened by a matching row in UserLearnings, for example. Each
         // check also guards against a null collection so that a missing navigation denies access
         // instead of throwing.
-        bool hasAccess = learningPath.AssigneeType == TrainingAssigneeTypeEnum.Users && learningPath.UserLearnings != null && learningPath.UserLearnings.Any<UserLearning>((Func<UserLearning, bool>) (ut => ut.UserId == userInfo.Id))
-          || learningPath.AssigneeType == TrainingAssigneeTypeEnum.Teams && learningPath.TeamLearnings != null && learningPath.TeamLearnings.Any<TeamLearning>((Func<TeamLearning, bool>) (tt => teamIds.Contains(tt.TeamId)))
-          || learningPath.AssigneeType == TrainingAssigneeTypeEnum.Departments && learningPath.DepartmentLearnings != null && learningPath.DepartmentLearnings.Any<DepartmentLearning>((Func<DepartmentLearning, bool>) (dt => departmentIds.Contains(dt.DepartmentId)))
-          || learningPath.AssigneeType == TrainingAssigneeTypeEnum.Locations && learningPath.LocationLearnings != null && learningPath.LocationLearnings.Any<LocationLearning>((Func<LocationLearning, bool>) (la => locationIds.Contains(la.LocationId)));
+        bool hasAccess = learningPath.AssigneeType == TrainingAssigneeTypeEnum.User && learningPath.UserLearnings != null && learningPath.UserLearnings.Any<UserLearning>((Func<UserLearning, bool>) (ut => ut.UserId == userInfo.Id))
+          || learningPath.AssigneeType == TrainingAssigneeTypeEnum.Team && learningPath.TeamLearnings != null && learningPath.TeamLearnings.Any<TeamLearning>((Func<TeamLearning, bool>) (tt => teamIds.Contains(tt.TeamId)))
+          || learningPath.AssigneeType == TrainingAssigneeTypeEnum.Department && learningPath.DepartmentLearnings != null && learningPath.DepartmentLearnings.Any<DepartmentLearning>((Func<DepartmentLearning, bool>) (dt => departmentIds.Contains(dt.DepartmentId)))
+          || learningPath.AssigneeType == TrainingAssigneeTypeEnum.Location && learningPath.LocationLearnings != null && learningPath.LocationLearnings.Any<LocationLearning>((Func<LocationLearning, bool>) (la => locationIds.Contains(la.LocationId)));
         // Denied access returns the same not-found message as a missing path, so a caller cannot
         // tell whether a path id exists but is assigned to someone else.
         if (!hasAccess)
@@ -159,7 +154,7 @@ namespace elralin.Application.Services.UserServices
             Title = finalAssessment.Title ?? "Knowledge Assessment",
             Category = "Knowledge Assessment",
             Categories = assessmentCategories,
-            TrainingCategory = TrainingCategoryEnum.Compliance,
+            TrainingCategory = TrainingCategoryEnum.HippaCourses,
             Status = assessmentStatusString,
             Action = assessmentActionString,
             HasAssessment = false,
@@ -169,7 +164,7 @@ namespace elralin.Application.Services.UserServices
         IQueryable<UserLearningPathTrainingDetailResponse> query = trainingDetails.AsQueryable<UserLearningPathTrainingDetailResponse>();
         // Filtering applies only when there is search text and the query type is not Undefined.
         // Otherwise every row is returned.
-        if (!string.IsNullOrEmpty(request.SearchQuery) && request.QueryType != GetLearningPathDetailQueryType.Undefined)
+        if (!string.IsNullOrEmpty(request.SearchQuery) && request.QueryType != GetLearningPathDetailQueryType.All)
         {
           GetLearningPathDetailQueryType queryType = request.QueryType;
           switch (queryType)
@@ -206,7 +201,7 @@ namespace elralin.Application.Services.UserServices
         // The date and time formats fall back separately. For example, only a missing time format
         // still yields a value like "03/05/2024 02:30 PM" built from the defaults.
         string createdAtDateString = localCreatedAt.ToString((userDateFormat ?? "MM/dd/yyyy") + " " + (userTimeFormat ?? "hh:mm tt"));
-        ApiResult<UserLearningPathDetailResponse> val = ApiResult<ApiResult>.ResponseSuccess<UserLearningPathDetailResponse>(new UserLearningPathDetailResponse()
+        ApiResult<UserLearningPathDetailResponse> val = ApiResult.ResponseSuccess<UserLearningPathDetailResponse>(new UserLearningPathDetailResponse()
         {
           Id = learningPath.Id,
           Title = learningPath.Title,

@@ -4,7 +4,6 @@ using Microsoft.EntityFrameworkCore;
 using elralin.Application.Interfaces.UserInterfaces;
 using elralin.Application.Requests.UserRequests.LearningRequests;
 using elralin.Application.Responses.UserResponses.LearningPathResponses;
-using elralin.Application.Responses.UserResponses.TrainingResponses;
 using elralin.Domain.Entities.LearningPathAggregate;
 using elralin.Domain.Entities.RelationshipEntitiesAggregate;
 using elralin.Domain.Entities.TrainingAggregate;
@@ -18,8 +17,6 @@ using elralin.Shared.Extensions;
 using elralin.Shared.Responses;
 using elralin.Shared.Result;
 using Microsoft.Extensions.Logging;
-using elralin.Infrastructure.Interfaces.JwtInterface;
-using elralin.Infrastructure.Interfaces.ParentExtractorInterface;
 using elralin.Shared.Enums.Training;
 
 namespace elralin.Application.Services.UserServices;
@@ -91,25 +88,25 @@ public partial class UserLearningPathService : IUserLearningPathService, IAppSer
 
             // ✅ Apply assignee filtering in database
             query = query.Where(q =>
-                                         (q.AssigneeType == LearningPathAssigneeEnum.User && 
+                                         (q.AssigneeType == TrainingAssigneeTypeEnum.User && 
                                           q.UserLearnings != null && 
                                           q.UserLearnings.Any(ut => ut.UserId == userInfo.Id)) ||
                                           
-                                         (q.AssigneeType == LearningPathAssigneeEnum.Team && 
+                                         (q.AssigneeType == TrainingAssigneeTypeEnum.Team && 
                                           q.TeamLearnings != null && 
                                           q.TeamLearnings.Any(tt => teamIds.Contains(tt.TeamId))) ||
                                           
-                                         (q.AssigneeType == LearningPathAssigneeEnum.Department && 
+                                         (q.AssigneeType == TrainingAssigneeTypeEnum.Department && 
                                           q.DepartmentLearnings != null && 
                                           q.DepartmentLearnings.Any(dt => departmentIds.Contains(dt.DepartmentId))) ||
                                           
-                                         (q.AssigneeType == LearningPathAssigneeEnum.Location && 
+                                         (q.AssigneeType == TrainingAssigneeTypeEnum.Location && 
                                           q.LocationLearnings != null && 
                                           q.LocationLearnings.Any(la => locationIds.Contains(la.LocationId)))
                                  );
 
             // ✅ Apply search filtering SERVER-SIDE
-            if (!string.IsNullOrEmpty(request.SearchQuery) && request.QueryType != GetAllLearningPathRequestQueryType.None)
+            if (!string.IsNullOrEmpty(request.SearchQuery) && request.QueryType != GetAllLearningPathRequestQueryType.All)
             {
                 // An unrecognised query type leaves the query unfiltered rather than matching
                 // nothing.
@@ -126,7 +123,7 @@ public partial class UserLearningPathService : IUserLearningPathService, IAppSer
             }
             
             // ✅ Apply status filter SERVER-SIDE
-            if (request.Status != LearningPathStatusFilterEnum.None)
+            if (request.Status != LearningPathStatusFilterEnum.All)
             {
                 // The id is copied into a local so the expression tree captures a plain value,
                 // which EF Core sends as a parameter.

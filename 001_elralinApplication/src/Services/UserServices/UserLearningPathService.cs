@@ -6,19 +6,10 @@ using Microsoft.EntityFrameworkCore;
 using elralin.Application.Interfaces.TrainingCategoryInfo;
 using elralin.Application.Interfaces.UserInterfaces;
 using elralin.Application.Requests.UserRequests.LearningRequests;
-using elralin.Application.Requests.EmployeeRequests.CompanyUserRequests;
-using elralin.Application.Responses.CompanyAdminResponses;
-using elralin.Application.Responses.EmployeeResponse;
 using elralin.Application.Responses.UserResponses.LearningPathResponses;
-using elralin.Application.Responses.UserResponses.TrainingResponses;
-using elralin.Application.Responses.UserResponses.TrainingCategoryResponses;
-using elralin.Application.Responses.UserResponses.CertificateResponses;
 using elralin.Application.Responses;
-using elralin.Application.Shared.Constants;
 using elralin.Infrastructure.CloudStorage;
 using elralin.Infrastructure.Data.Context;
-using elralin.Infrastructure.ErrorHandling;
-using elralin.Infrastructure.Identity;
 using elralin.Infrastructure.Security.CurrentUserExtract;
 using elralin.Infrastructure.Services;
 using elralin.Shared.Abstractions;
@@ -29,15 +20,8 @@ using AutoMapper;
 using Microsoft.Extensions.Configuration;
 using Microsoft.Extensions.Logging;
 using elralin.Domain.Entities;
-using elralin.Domain.Entities.CompanyInfo;
-using elralin.Shared.Contracts.AdminTrainings;
-using elralin.Application.Services.Security.Jwt;
-using elralin.Application.Shared.interfaces;
 using System.Security.Claims;
 using elralin.Application.Interfaces.common;
-using elralin.Application.Requests.UserRequests.User;
-using elralin.Application.Mapper.CompanyInfo;
-using elralin.Domain.Entities.UserAuth;
 using MediatR;
 using Microsoft.AspNetCore.Http;
 
@@ -98,33 +82,6 @@ namespace elralin.Application.Services.UserServices
             _jwtToken = jwtToken;
             _timezoneHelper = timezoneHelper;
             _metadataFactory = metadataFactory;
-        }
-
-        /// <summary>
-        /// Lists learning paths for the user side, one entry per training master version with its
-        /// id and name.
-        /// </summary>
-        public async Task<ApiResult<PagedResult<UserLearningPathListResponse>>> GetAllAsync(
-            GetAllLearningPathRequest request)
-        {
-            // AsNoTracking is used because the rows are only read. The projection lets the query
-            // select just Id and the Name value instead of materialising whole entities. When
-            // there are no rows, the list is empty and the call still succeeds.
-            var trainings = await _context.TrainingMasterVersions.AsNoTracking()
-                         .Select(u => new UserLearningPathListResponse
-                         {
-                             Id=u.Id,
-                             TrainingName = u.Name.Value
-                         }).ToListAsync();
-
-            // The list built above is wrapped as the page content, and the fixed numbers after it
-            // are passed through unchanged.
-            var result = PagedResult<UserLearningPathListResponse>.Success(trainings, 1,10,1);
-
-            // Success is returned whether or not any trainings were found. Callers tell the empty
-            // case apart by the paged items, not by an error.
-            return ApiResult<PagedResult<UserLearningPathListResponse>>
-                .Success(result);
         }
     }
 }

@@ -481,7 +481,7 @@ namespace elralin.Application.Services.UserServices
                     }
                 }
 
-                return ApiResult<ApiResult>.ResponseSuccess<PagedResult<UserRetakeRequestsResponse>>(
+                return ApiResult.ResponseSuccess<PagedResult<UserRetakeRequestsResponse>>(
                     new PagedResult<UserRetakeRequestsResponse>(
                         getAllUserRetakeRequestsResponse,
                         getAllUserRetakeRequests.TotalCount,

@@ -14,5 +14,7 @@ public enum TrainingProgressStatus
     Completed = 2,
     [Display(Name = "Overdue")]
     Overdue = 3,
+    [Display(Name = "Failed")]
+    Failed = 4,
     NotStarted = Pending
 }

@@ -1,7 +1,7 @@
 using elralin.Application.Abstractions;
 using elralin.Application.CqrsAbstractions;
 using elralin.Application.Requests.AdminRequests.RetakeRequests;
-using elralin.Application.Responses;
+using elralin.Application.Responses.AdminResponses.KnowledgeAssessmentResponse;
 using elralin.Shared.Constants;
 using elralin.Shared.Responses;
 using elralin.Shared.Result;
@@ -11,7 +11,7 @@ namespace elralin.Application.Requests.AdminRequests.KnowledgeAssessmentCreate
     /// <summary>
     /// Paged query over knowledge assessments for administrators.
     /// </summary>
-    public class GetKnowledgeAssessmentListRequest : PaginatedQueryRequestBase, IQuery<PagedResult<GetKnowledgeAssessmentListResponse>>
+    public class GetKnowledgeAssessmentListRequest : PaginatedQueryRequestBase, IQuery<PagedResult<KnowledgeAssessmentListResponse>>
     {
         public KnowledgeAssessmentsQueryType? QueryType { get; set; }
     }

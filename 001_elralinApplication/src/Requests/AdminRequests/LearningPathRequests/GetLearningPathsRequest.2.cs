@@ -1,6 +1,6 @@
 using elralin.Application.Abstractions;
 using elralin.Application.CqrsAbstractions;
-using elralin.Application.Responses;
+using elralin.Application.Responses.AdminResponses;
 using elralin.Shared.Constants;
 using elralin.Shared.Responses;
 using elralin.Shared.Result;
@@ -11,9 +11,8 @@ namespace elralin.Application.Requests.AdminRequests.LearningPathRequests;
 /// <summary>
 /// Paged query for the administrator learning path list.
 /// </summary>
-public class GetLearningPathsRequest : PaginatedQueryRequestBase, IQuery<PagedResult<GetLearningPathsResponse>>
+public partial class GetLearningPathsRequest : PaginatedQueryRequestBase, IQuery<PagedResult<LearningPathListResponse>>
 {
-    public GetLearningPathsRequestQueryType? QueryType { get; set; }
 }
 
 /// <summary>

@@ -8,10 +8,8 @@ namespace elralin.Application.Requests.AdminRequests.LearningPathRequests;
 /// <summary>
 /// Paging comes from PagedRequest; the fields here only narrow what is listed.
 /// </summary>
-public class GetLearningPathsRequest : PagedRequest
+public partial class GetLearningPathsRequest
 {
-    public string? SearchQuery { get; set; }
-    
     public GetLearningPathsRequestQueryType QueryType { get; set; }
     
     public bool IsCategoryFilterEnabled { get; set; }

@@ -73,7 +73,7 @@ public class UpdateReminderRequestValidator : AbstractValidator<UpdateReminderRe
         return request.ReminderType switch
         {
             ReminderTypeEnum.Training => request.TrainingId.HasValue && !request.AssessmentId.HasValue && !request.LearningPathId.HasValue,
-            ReminderTypeEnum.Assessment => request.AssessmentId.HasValue && !request.TrainingId.HasValue && !request.LearningPathId.HasValue,
+            ReminderTypeEnum.KnowledgeAssessment => request.AssessmentId.HasValue && !request.TrainingId.HasValue && !request.LearningPathId.HasValue,
             ReminderTypeEnum.LearningPath => request.LearningPathId.HasValue && !request.TrainingId.HasValue && !request.AssessmentId.HasValue,
             _ => false // For invalid ReminderTypeEnum values
         };

@@ -1,8 +1,7 @@
 using elralin.Application.Abstractions;
 using elralin.Application.CqrsAbstractions;
 using elralin.Application.Requests.UserRequests.Retake;
-using elralin.Application.Responses;
-using elralin.Domain.Constants;
+using elralin.Application.Responses.AdminResponses.RetakeResponses;
 using elralin.Shared.Constants;
 using elralin.Shared.Responses;
 using elralin.Shared.Result;
@@ -12,7 +11,7 @@ namespace elralin.Application.Requests.AdminRequests.RetakeRequests;
 /// <summary>
 /// Administrator view of trainees' retake requests.
 /// </summary>
-public class AdminGetRetakeRequestsRequest : PaginatedQueryRequestBase, IQuery<PagedResult<AdminGetRetakeRequestsResponse>>
+public class AdminGetRetakeRequestsRequest : PaginatedQueryRequestBase, IQuery<PagedResult<RetakeRequestsResponse>>
 {
     /// <summary>
     /// Defaults to Pending, so a request without a filter shows only open items, not All.

@@ -1,7 +1,6 @@
 using elralin.Application.Abstractions;
-using elralin.Application.AdminServices;
 using elralin.Application.CqrsAbstractions;
-using elralin.Application.Responses;
+using elralin.Application.Responses.UserResponses.LearningPathResponses;
 using FluentValidation;
 using elralin.Shared.Constants;
 using elralin.Shared.Responses;
@@ -12,10 +11,8 @@ namespace elralin.Application.Requests.UserRequests.LearningRequests
     /// <summary>
     /// Learning paths available to the current user.
     /// </summary>
-    public class GetAllLearningPathRequest : PaginatedQueryRequestBase, IQuery<PagedResult<GetAllLearningPathRequestResponse>>
+    public partial class GetAllLearningPathRequest : PaginatedQueryRequestBase, IQuery<PagedResult<UserLearningPathListResponse>>
     {
-        public GetAllLearningPathRequestQueryType? QueryType { get; set; }
-
     }
 
     /// <summary>

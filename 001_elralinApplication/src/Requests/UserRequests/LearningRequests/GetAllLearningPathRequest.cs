@@ -5,9 +5,8 @@ namespace elralin.Application.Requests.UserRequests.LearningRequests;
 /// Unlike the other listings, QueryType and Status are non-nullable, so an omitted value arrives as
 /// the enum default.
 /// </summary>
-public class GetAllLearningPathRequest : PagedRequest
+public partial class GetAllLearningPathRequest
 {
-    public string? SearchQuery {get; set; }
     public GetAllLearningPathRequestQueryType QueryType { get; set; }
     public LearningPathStatusFilterEnum Status { get; set; }
 }

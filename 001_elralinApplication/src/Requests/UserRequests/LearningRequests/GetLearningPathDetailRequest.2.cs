@@ -1,9 +1,8 @@
 using System;
 using FluentValidation;
 using elralin.Application.Abstractions;
-using elralin.Application.AdminServices;
 using elralin.Application.CqrsAbstractions;
-using elralin.Application.Responses;
+using elralin.Application.Responses.UserResponses.LearningPathResponses;
 using elralin.Shared.Constants;
 using elralin.Shared.Responses;
 using elralin.Shared.Result;
@@ -13,15 +12,13 @@ namespace elralin.Application.Requests.UserRequests.LearningRequests
     /// <summary>
     /// Paged list of the trainings inside a single learning path.
     /// </summary>
-    public class GetLearningPathDetailRequest : PaginatedQueryRequestBase, IQuery<PagedResult<GetLearningPathDetailRequestResponse>>
+    public partial class GetLearningPathDetailRequest : PaginatedQueryRequestBase, IQuery<PagedResult<UserLearningPathDetailResponse>>
     {
         /// <summary>
         /// Identifies the path. An empty Guid is not rejected by this validator.
         /// </summary>
         public Guid LearningPathId { get; set; }
         public LearningPathStatusFilterEnum? Status { get; set; }
-
-        public GetLearningPathDetailQueryType? QueryType { get; set; }
     }
 
 

@@ -1,7 +1,6 @@
 using elralin.Application.Abstractions;
 using elralin.Application.CqrsAbstractions;
-using elralin.Application.Responses;
-using elralin.Domain.Constants;
+using elralin.Application.Responses.UserResponses.RetakeResponses;
 using elralin.Shared.Constants;
 using elralin.Shared.Responses;
 using elralin.Shared.Result;
@@ -11,7 +10,7 @@ namespace elralin.Application.Requests.UserRequests.Retake;
 /// <summary>
 /// The current user's own retake requests, not the administrator view.
 /// </summary>
-public class GetRetakeRequestsRequest : PaginatedQueryRequestBase, IQuery<PagedResult<GetRetakeRequestsResponse>>
+public class GetRetakeRequestsRequest : PaginatedQueryRequestBase, IQuery<PagedResult<UserRetakeRequestsResponse>>
 {
     public GetRetakeRequestsQueryType? QueryType { get; set; }
 }

@@ -2,7 +2,7 @@ using FluentValidation;
 using elralin.Application.Abstractions;
 using elralin.Application.CqrsAbstractions;
 using elralin.Application.Requests.AdminRequests.KnowledgeAssessmentCreate;
-using elralin.Application.Responses;
+using elralin.Application.Responses.UserResponses;
 using elralin.Shared.Constants;
 using elralin.Shared.Responses;
 using elralin.Shared.Result;
@@ -13,7 +13,7 @@ namespace elralin.Application.Requests.UserRequests.UserKnowldege
     /// <summary>
     /// The current user's knowledge assessments, filtered by completion state.
     /// </summary>
-    public class GetUserKnowledgeAssessmentListRequest : PaginatedQueryRequestBase, IQuery<PagedResult<GetUserKnowledgeAssessmentListResponse>>
+    public class GetUserKnowledgeAssessmentListRequest : PaginatedQueryRequestBase, IQuery<PagedResult<UserKnowledgeAssessmentListResponse>>
     {
         public UserKnowledgeAssessmentQueryType? QueryType { get; set; }
 

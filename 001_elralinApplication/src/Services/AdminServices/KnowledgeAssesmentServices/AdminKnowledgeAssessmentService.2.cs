@@ -52,7 +52,7 @@ namespace elralin.Application.Services.AdminServices.KnowledgeAssesmentServices
                 // Set assignee type based on request
                 if (request.UserIds != null && request.UserIds.Any())
                 {
-                    assessment.AssigneeType = TrainingAssigneeTypeEnum.Individual;
+                    assessment.AssigneeType = TrainingAssigneeTypeEnum.User;
                 }
                 else if (request.TeamIds != null && request.TeamIds.Any())
                 {
@@ -210,7 +210,7 @@ namespace elralin.Application.Services.AdminServices.KnowledgeAssesmentServices
                         TotalScore = assessment.AssessmentQuestions?.Sum(q => q.Score) ?? 0,
                         // Initial statuses
                         ProgressStatus = TrainingProgressStatus.NotStarted,
-                        AssessmentStatus = AssessmentStatusEnum.Assigned
+                        AssessmentStatus = AssessmentStatusEnum.NotAttempted
                     };
 
                     _context.AssignedAssessments.Add(assignedAssessment);

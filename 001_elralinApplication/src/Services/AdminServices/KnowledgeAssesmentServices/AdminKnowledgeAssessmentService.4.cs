@@ -8,12 +8,12 @@ using elralin.Application.Responses.AdminResponses.KnowledgeAssessmentResponse;
 using elralin.Domain.Entities.AssessmentAggregate;
 using elralin.Domain.Entities.CategoryAggregate;
 using elralin.Domain.Entities.TrainingAggregate;
-using elralin.Domain.Enums;
 using elralin.Infrastructure.Data.Context;
 using elralin.Infrastructure.Security.CurrentUserExtract;
 using elralin.Infrastructure.Services;
 using elralin.Shared.Abstractions;
 using elralin.Shared.Extensions;
+using elralin.Shared.Enums.Training;
 using elralin.Shared.Result;
 using elralin.Shared.Responses;
 using System;
@@ -61,7 +61,7 @@ namespace elralin.Application.Services.AdminServices.KnowledgeAssesmentServices
                     .ThenInclude(q => q.Team)
                     .Include(q => q.LocationAssessments)
                     .ThenInclude(q => q.Location)
-                    .Where(q => q.UserId == parentId && q.AssessmentType == AssessmentType.KNOWLEDGE_ASSESSMENT);
+                    .Where(q => q.UserId == parentId && q.AssessmentType == AssessmentTypeEnum.OnlyAssessment);
 
                 // A search text that does not parse as a date falls back to default(DateTime), so
                 // a CreatedAt search for "abc" matches only rows created on that minimum date. The
@@ -73,7 +73,7 @@ namespace elralin.Application.Services.AdminServices.KnowledgeAssesmentServices
 
                 // An empty search or the None query type leaves the set unfiltered. A query type
                 // with no case below is also ignored.
-                if (!string.IsNullOrEmpty(request.SearchQuery) && request.QueryType != KnowledgeAssessmentsQueryType.None)
+                if (!string.IsNullOrEmpty(request.SearchQuery) && request.QueryType != KnowledgeAssessmentsQueryType.All)
                 {
                     switch (request.QueryType)
                     {

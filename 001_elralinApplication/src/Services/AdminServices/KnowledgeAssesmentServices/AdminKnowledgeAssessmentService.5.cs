@@ -2,9 +2,7 @@ using AutoMapper;
 using MediatR;
 using Microsoft.EntityFrameworkCore;
 using Microsoft.Extensions.Logging;
-using elralin.Application.Data.Contexts;
 using elralin.Application.Interfaces.AdminInterfaces;
-using elralin.Application.Requests.AdminRequests.KnowledgeAssessment;
 using elralin.Application.Responses;
 using elralin.Application.Responses.AdminResponses.KnowledgeAssessmentResponse;
 using elralin.Application.Services.UserServices.TrainingServices;
@@ -61,7 +59,7 @@ namespace elralin.Application.Services.AdminServices.KnowledgeAssesmentServices
                          .ThenInclude(q => q.Department)
                          .Include(q => q.TeamAssessments)
                          .ThenInclude(q => q.Team)
-                        .FirstOrDefaultAsync(q => q.UserId == parentId && q.Id == id && q.AssessmentType == AssessmentTypeEnum.KnowledgeAssessment);
+                        .FirstOrDefaultAsync(q => q.UserId == parentId && q.Id == id && q.AssessmentType == AssessmentTypeEnum.OnlyAssessment);
 
                 if (assessment == null)
                 {
@@ -127,7 +125,7 @@ namespace elralin.Application.Services.AdminServices.KnowledgeAssesmentServices
                         .ThenInclude(q => q.Department)
                         .Include(q => q.TeamAssessments)
                         .ThenInclude(q => q.Team)
-                       .Where(q => q.UserId == parentId && q.SourceAssessmentId == id && q.AssessmentType == AssessmentTypeEnum.KnowledgeAssessment)
+                       .Where(q => q.UserId == parentId && q.SourceAssessmentId == id && q.AssessmentType == AssessmentTypeEnum.OnlyAssessment)
                        .OrderByDescending(x => x.Version)
                        .ToListAsync();
                 // ToListAsync never returns null, so an empty list is the only case that skips

@@ -5,8 +5,6 @@ using AutoMapper;
 using Microsoft.AspNetCore.Mvc;
 using Microsoft.EntityFrameworkCore;
 using elralin.Application.Interfaces.AdminInterfaces;
-using elralin.Application.JsonPatchDocs.Assessment;
-using elralin.Application.Requests.AdminRequests.KnowledgeAssessmentRequest;
 using elralin.Application.Responses.AdminResponses.KnowledgeAssessmentResponse;
 using elralin.Domain.Entities.AssessmentAggregate;
 using elralin.Domain.Entities.CategoryAggregate;
@@ -92,7 +90,7 @@ public partial class AdminKnowledgeAssessmentService : IAdminKnowledgeAssessment
                     .ThenInclude(q => q.Department)
                 .Include(q => q.TeamAssessments)
                     .ThenInclude(q => q.Team)
-                .Where(q => q.UserId == parentId && q.Id == id && q.AssessmentType == AssessmentTypeEnum.Knowledge)
+                .Where(q => q.UserId == parentId && q.Id == id && q.AssessmentType == AssessmentTypeEnum.OnlyAssessment)
                 .FirstOrDefaultAsync();
 
             if (assessment is null)
@@ -110,10 +108,10 @@ public partial class AdminKnowledgeAssessmentService : IAdminKnowledgeAssessment
 
             // Determine assignee type based on existing assignments
             response.AssigneeType = assessment.UserAssessments != null && assessment.UserAssessments.Any()
-                ? TrainingAssigneeTypeEnum.Specific
+                ? TrainingAssigneeTypeEnum.User
                 : assessment.TeamAssessments != null && assessment.TeamAssessments.Any()
                     ? TrainingAssigneeTypeEnum.Team
-                    : TrainingAssigneeTypeEnum.All; // Default to Everyone if no specific assignments exist
+                    : assessment.AssigneeType; // Default to Everyone if no specific assignments exist
 
             return ApiResult.ResponseSuccess(response);
         }

@@ -2,57 +2,20 @@ using FluentValidation.Results;
 using Google.Cloud.Storage.V1;
 using MediatR;
 using Microsoft.EntityFrameworkCore;
-using elralin.Application.Ai.Common;
-using elralin.Application.DTOs;
-using elralin.Application.DTOs.Shared;
 using elralin.Application.Interfaces.AdminInterfaces;
-using elralin.Application.Interfaces.Common;
-using elralin.Application.Requests.AdminRequests.DepartmentCreate;
-using elralin.Application.Requests.AdminRequests.DocumentCreate;
-using elralin.Application.Requests.AdminRequests.GeneratedTrainingCreate;
-using elralin.Application.Requests.AdminRequests.InteractiveSlidesCreate;
 using elralin.Application.Requests.AdminRequests.KnowledgeAssessmentCreate;
-using elralin.Application.Requests.AdminRequests.LearningModuleCategory;
-using elralin.Application.Requests.AdminRequests.LearningPathCreate;
-using elralin.Application.Requests.AdminRequests.RiskAssessmentCreate;
-using elralin.Application.Requests.AdminRequests.RiskControlCreate;
-using elralin.Application.Requests.AdminRequests.TrainingCreate;
-using elralin.Application.Responses.AdminResponses.AiGen;
-using elralin.Application.Responses.AdminResponses.DepartmenttResponse;
-using elralin.Application.Responses.AdminResponses.DocumentResponse;
-using elralin.Application.Responses.AdminResponses.GeneratedTrainingResponse;
-using elralin.Application.Responses.AdminResponses.GlobalTrainingFeed;
-using elralin.Application.Responses.AdminResponses.KnowledgeAssessmentResponses;
-using elralin.Application.Responses.AdminResponses.RiskAssessmentResponses;
-using elralin.Application.Responses.AdminResponses.RiskControlResponses;
-using elralin.Application.Responses.AdminResponses.TeamResponse;
 using elralin.Application.Responses.AdminResponses.TrainingResponses;
-using elralin.Application.Responses.SharedResponses;
-using elralin.Application.Services.Common;
 using elralin.Domain.Entities.AssessmentAggregate;
 using elralin.Domain.Entities.CategoryAggregate;
-using elralin.Domain.Entities.CollaboratorAggregate;
-using elralin.Domain.Entities.DepartmentAggregate;
-using elralin.Domain.Entities.DocumentAggregate;
-using elralin.Domain.Entities.GeneratedTrainingAggregate;
-using elralin.Domain.Entities.InteractiveSlideAggregate;
 using elralin.Domain.Entities.LearningPathAggregate;
-using elralin.Domain.Entities.NotificationAnalyticsAggregate;
-using elralin.Domain.Entities.NotificationsAggregate;
 using elralin.Domain.Entities.OrganizationAggregate;
 using elralin.Domain.Entities.RelationshipEntitiesAggregate;
-using elralin.Domain.Entities.RiskAssessmentAggregate;
-using elralin.Domain.Entities.RiskControlAggregate;
 using elralin.Domain.Entities.TeamAggregate;
 using elralin.Domain.Entities.TrainingAggregate;
 using elralin.Domain.Entities.TrainingHistoryAggregate;
 using elralin.Domain.Entities.UserAggregate;
-using elralin.Infrastructure.Features;
-using elralin.Infrastructure.Hubs;
 using elralin.Infrastructure.Security;
 using elralin.Shared.Abstractions;
-using elralin.Shared.Enums.AiEnums;
-using elralin.Shared.Enums.UserManagement;
 using elralin.Shared.Result;
 using QRCoder;
 using System;
@@ -61,12 +24,8 @@ using System.Linq;
 using System.Threading.Tasks;
 using Microsoft.AspNetCore.SignalR;
 using elralin.Shared.Enums;
-using elralin.Shared.Enums.AdminEnums.AssessmentType;
-using elralin.Shared.Enums.GeneartedTraining;
 using elralin.Shared.Enums.Training;
-using elralin.Shared.Enums.TrainingHistory;
 using elralin.Shared.Responses;
-using elralin.Shared.Services;
 
 namespace elralin.Application.Services.AdminServices.KnowledgeAssesmentServices
 {
@@ -110,7 +69,7 @@ namespace elralin.Application.Services.AdminServices.KnowledgeAssesmentServices
                      .ThenInclude(kac => kac.Category) // 👈 Load related Category
                 .Include(q => q.LinkedTrainings)
                 .Include(q => q.LearningPaths)
-                .Where(q => q.UserId == parentId && q.Id == id && q.AssessmentType == AssessmentTypeEnum.knowledge)
+                .Where(q => q.UserId == parentId && q.Id == id && q.AssessmentType == AssessmentTypeEnum.OnlyAssessment)
                 .FirstOrDefaultAsync();
 
                 if (assessment is null)
@@ -140,7 +99,7 @@ namespace elralin.Application.Services.AdminServices.KnowledgeAssesmentServices
                     AssessmentId = assessment.Id,
                     AssessmentHistoryId = assessmentHistory.Id,
                     Version = assessment.Version,
-                    RevisionType = TrainingRevisionType.Editted,
+                    RevisionType = TrainingRevisionType.NonMaterial,
                     RevisionSummary = "",
                     RequiresReAssessment = false,
                     CreatedById = userInfo.Id,

@@ -1,21 +1,12 @@
 using elralin.Application.Interfaces.AdminInterfaces;
 using elralin.Application.Requests.AdminRequests;
-using elralin.Application.Requests.TrainerRequests;
 using elralin.Application.Responses.AdminResponses;
 using elralin.Domain.Entities;
 using elralin.Domain.Entities.AssessmentAggregate;
-using elralin.Domain.Entities.AssessmentAggregate.ValueObjects;
-using elralin.Domain.Entities.CourseAggregate.ValueObjects;
 using elralin.Domain.Entities.LearningPathAggregate;
-using elralin.Domain.Entities.MarketingMediaAggregate;
-using elralin.Domain.Entities.MarketingMediaAggregate.ValueObjects;
 using elralin.Domain.Entities.TrainingAggregate;
-using elralin.Domain.Entities.WatchIntegrationAggregate;
 using elralin.Infrastructure.Data.Context;
 using elralin.Infrastructure.Security.CurrentUserExtract;
-using elralin.Infrastructure.Security.Decryption;
-using elralin.Infrastructure.Storage.FileSystem;
-using elralin.Infrastructure.Storage.GoogleStorage;
 using elralin.Shared.Abstractions;
 using elralin.Shared.Enums.Training;
 using elralin.Shared.Result;
@@ -26,13 +17,8 @@ using System.Security.Cryptography;
 using Microsoft.EntityFrameworkCore;
 using Google.Cloud.Storage.V1;
 using elralin.Domain.Entities.UserAggregate;
-using elralin.Application.Responses.SignatureResponses;
 using Microsoft.Extensions.Logging;
 using static Newtonsoft.Json.Linq.JArray;
-using static elralin.Application.Requests.AdminRequests.CreateKnowledgeAssessmentRequest;
-using elralin.Domain.Entities.KnowledgeResponseAggregate;
-using elralin.Domain.Entities.KnowledgeResponseAggregate.ValueObjects;
-using elralin.Application.Requests.LearnerRequests;
 using FluentValidation.Results;
 using Microsoft.EntityFrameworkCore.ChangeTracking;
 
@@ -78,7 +64,7 @@ namespace elralin.Application.Services.AdminServices.KnowledgeAssesmentServices
                 // organisation's own knowledge assessments. An id of another type or owner gives
                 // the same NotFound as an id that does not exist.
                 var assessment = await _context.Assessments
-                                               .Where(q => q.UserId == parentId && q.Id == id && q.AssessmentType == KnowledgeAssessmentTypeEnum.Knowledge)
+                                               .Where(q => q.UserId == parentId && q.Id == id && q.AssessmentType == AssessmentTypeEnum.OnlyAssessment)
                                                .FirstOrDefaultAsync();
                 if (assessment == null)
                 { return ApiResult.ResponseNotFound("No assessment found on the server!"); }
@@ -120,7 +106,7 @@ namespace elralin.Application.Services.AdminServices.KnowledgeAssesmentServices
 
                 var parentId = await _extractParent.GetParentIdAsync(userInfo.Id);
                 var assessment = await _context.Assessments
-                                               .Where(q => q.UserId == parentId && q.Id == id && q.AssessmentType == KnowledgeAssessmentTypeEnum.Knowledge)
+                                               .Where(q => q.UserId == parentId && q.Id == id && q.AssessmentType == AssessmentTypeEnum.OnlyAssessment)
                                                .FirstOrDefaultAsync();
                 if (assessment == null)
                 { return ApiResult.ResponseNotFound("No assessment found on the server!"); }
@@ -156,7 +142,7 @@ namespace elralin.Application.Services.AdminServices.KnowledgeAssesmentServices
 
                 var parentId = await _extractParent.GetParentIdAsync(userInfo.Id);
                 var assessment = await _context.Assessments
-                                               .Where(q => q.UserId == parentId && q.Id == id && q.AssessmentType == KnowledgeAssessmentTypeEnum.Knowledge)
+                                               .Where(q => q.UserId == parentId && q.Id == id && q.AssessmentType == AssessmentTypeEnum.OnlyAssessment)
                                                .FirstOrDefaultAsync();
                 if (assessment == null)
                 { return ApiResult.ResponseNotFound("No assessment found on the server!"); }
@@ -196,7 +182,7 @@ namespace elralin.Application.Services.AdminServices.KnowledgeAssesmentServices
                 var checkKnowledgeAssessment = await _context.Assessments
                                                              .Include(q => q.LinkedTrainings)
                                                              .Where(q => q.UserId == parentId && q.Id == id
-                                                                    && q.AssessmentType == KnowledgeAssessmentTypeEnum.Knowledge)
+                                                                    && q.AssessmentType == AssessmentTypeEnum.OnlyAssessment)
                                                              .FirstOrDefaultAsync();
 
                 if (checkKnowledgeAssessment == null)
@@ -257,7 +243,7 @@ namespace elralin.Application.Services.AdminServices.KnowledgeAssesmentServices
                 var checkKnowledgeAssessment = await _context.Assessments
                                                              .Include(q => q.LearningPaths)
                                                              .Where(q => q.UserId == parentId && q.Id == id
-                                                                    && q.AssessmentType == KnowledgeAssessmentTypeEnum.Knowledge)
+                                                                    && q.AssessmentType == AssessmentTypeEnum.OnlyAssessment)
                                                              .FirstOrDefaultAsync();
 
                 if (checkKnowledgeAssessment == null)

@@ -14,21 +14,16 @@ using System.Threading.Tasks;
 using elralin.Application.Interfaces.AdminInterfaces;
 using elralin.Application.Interfaces.common;
 using elralin.Application.Requests.AdminRequests.KnowledgeAssessmentCreate;
-using elralin.Application.Requests.AdminRequests.KnowledgeAssessmentEdit;
 using elralin.Domain.Entities.AssessmentAggregate;
-using elralin.Domain.Entities.MediaAggregate;
 using elralin.Domain.Entities.RelationshipEntitiesAggregate;
 using elralin.Infrastructure.CloudStorage;
 using elralin.Infrastructure.Data.Context;
 using elralin.Infrastructure.Security.CurrentUserExtract;
-using elralin.Infrastructure.Security.Permissions;
 using elralin.Infrastructure.Services;
 using elralin.Shared;
 using elralin.Shared.Abstractions;
 using elralin.Shared.Enums;
-using elralin.Shared.Enums.Media;
 using elralin.Shared.Enums.Training;
-using elralin.Shared.QueryFilters;
 using elralin.Shared.Result;
 
 namespace elralin.Application.Services.AdminServices.KnowledgeAssesmentServices
@@ -117,7 +112,7 @@ namespace elralin.Application.Services.AdminServices.KnowledgeAssesmentServices
                     Description = request.Description,
                     UserId = parentId,
                     CreatedById = userInfo.Id,
-                    AssessmentType = AssessmentTypeEnum.KnowledgeAssessment,
+                    AssessmentType = AssessmentTypeEnum.OnlyAssessment,
                     Version = "1.0",
                     VisibilityStatus = request.VisibilityStatus,
                     AssessmentCreationType = request.AssessmentCreationType,

@@ -286,7 +286,7 @@ namespace elralin.Application.Services.AdminServices.ReminderServices
         /// parent are treated as not found.
         /// </summary>
         private async Task<bool> ValidateAssessmentExists(Guid assessmentId, Guid parentId) =>
-            (await _context.Assessments.Where(q => q.Id == assessmentId && q.UserId == parentId && q.AssessmentType == AssessmentTypeEnum.KnowledgeCheck)
+            (await _context.Assessments.Where(q => q.Id == assessmentId && q.UserId == parentId && q.AssessmentType == AssessmentTypeEnum.OnlyAssessment)
                 .FirstOrDefaultAsync()) is not null;
 
         private async Task<bool> ValidateLearningPathExists(Guid learningPathId, Guid parentId) =>

@@ -285,14 +285,14 @@ namespace elralin.Application.Services.AdminServices.RetakeServices
 
                 // Only a request that is neither Rejected nor Accepted can be reviewed. This stops
                 // a second approval from adding another extra attempt.
-                if (retakeRequest.Status == RetakeStatus.Rejected)
+                if (retakeRequest.Status == RetakeStatus.Denied)
                     return ApiResult.ResponseConflict("Retake request already denied.");
 
-                if (retakeRequest.Status == RetakeStatus.Accepted)
+                if (retakeRequest.Status == RetakeStatus.Approved)
                     return ApiResult.ResponseConflict("Retake request already approved.");
 
                 // Update retake request
-                retakeRequest.Status = RetakeStatus.Accepted;
+                retakeRequest.Status = RetakeStatus.Approved;
                 // The reviewer recorded is the signed-in user, while ownership is checked against
                 // the parent id.
                 retakeRequest.ReviewedById = userInfo.Id;
@@ -479,14 +479,14 @@ namespace elralin.Application.Services.AdminServices.RetakeServices
 
                 // These are the same state rules as approval: only a pending request can be
                 // denied.
-                if (retakeRequest.Status == RetakeStatus.Rejected)
+                if (retakeRequest.Status == RetakeStatus.Denied)
                     return ApiResult.ResponseConflict("Retake request already denied.");
 
-                if (retakeRequest.Status == RetakeStatus.Accepted)
+                if (retakeRequest.Status == RetakeStatus.Approved)
                     return ApiResult.ResponseConflict("Retake request already approved.");
 
                 // Update retake request
-                retakeRequest.Status = RetakeStatus.Rejected;
+                retakeRequest.Status = RetakeStatus.Denied;
                 retakeRequest.ReviewedById = userInfo.Id;
                 retakeRequest.ReviewedAt = _dateTimeService.Now;
                 retakeRequest.ReviewReason = request.Reason;

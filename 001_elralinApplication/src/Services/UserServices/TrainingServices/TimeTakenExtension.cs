@@ -2,32 +2,14 @@ using System.Runtime.CompilerServices;
 using MediatR;
 using Microsoft.Extensions.Configuration;
 using Newtonsoft.Json;
-using elralin.Application.Dtos.AdminKnowledgeBaseDocuments;
-using elralin.Application.Dtos.UserServices;
-using elralin.Application.Features.CoursesDown.Admin.Commands;
-using elralin.Application.Features.CoursesDown.Admin.Dtos;
-using elralin.Application.Features.Courses.Queries;
 using elralin.Application.Interfaces.UserInterfaces;
 using elralin.Application.Models;
-using elralin.Application.Models.Courses;
-using elralin.Application.Models.QueueMessages;
 using elralin.Application.Models.TrainingCategoryInfo;
-using elralin.Application.Pagination;
 using elralin.Application.Responses.UserResponses;
 using elralin.Domain.Entities;
 using elralin.Infrastructure.Extensions;
-using elralin.Infrastructure.Features.CoursesDown.Admin.Extensions;
-using elralin.Infrastructure.Features.UserCourse.Query.Model;
-using elralin.Infrastructure.IServices;
-using elralin.Infrastructure.MediatoR.Events.Definitions;
-using elralin.Shared.DTOs;
-using elralin.Shared.Enums.Knowledge;
-using elralin.Shared.Enums.Roles;
 using elralin.Shared.Enums.Training;
-using elralin.Shared.Enums.Users;
 using elralin.Shared.Result;
-using BadRequestException = elralin.Shared.Exceptions.BadRequestException;
-using NotFoundException = elralin.Shared.Exceptions.NotFoundException;
 
 namespace elralin.Application.Services.UserServices.TrainingServices
 {
@@ -37,7 +19,7 @@ namespace elralin.Application.Services.UserServices.TrainingServices
         /// Builds "1 day, 2 hours, 5 min"-style text from the day, hour and minute parts, leaving
         /// out zero parts; a zero span gives an empty string.
         /// </summary>
-        public static string FormatTimeTaken(TimeSpan timeTaken)
+        public static string FormatTimeTaken(this TimeSpan timeTaken)
         {
             var parts = new List<string>();
 
@@ -62,7 +44,7 @@ namespace elralin.Application.Services.UserServices.TrainingServices
         /// Adds up "number unit" texts and returns the total, e.g. "5 min", "2 hours", "30 sec" is
         /// 7530 seconds, giving "2 hrs 5 mins 30 secs".
         /// </summary>
-        public static string SumAndFormatTimeTaken(IEnumerable<string> timeStrings)
+        public static string SumAndFormatTimeTaken(this IEnumerable<string> timeStrings)
         {
             int totalSeconds = 0;
 

@@ -23,9 +23,7 @@ using elralin.Application.Requests.UserRequests.UserKnowldege;
 using elralin.Application.Responses.UserResponses;
 using elralin.Application.Services.UserServices.TrainingServices;
 using elralin.Domain.Entities.AssessmentAggregate;
-using elralin.Domain.Enums.Translation;
 using elralin.Shared.Extensions;
-using StringExtension = elralin.Shared.Extensions.StringExtension;
 
 
 namespace elralin.Application.Services.UserServices.UserKnowledgeAssessments
@@ -148,7 +146,6 @@ namespace elralin.Application.Services.UserServices.UserKnowledgeAssessments
 
 
                 var query = _context.Assessments
-                    .Include(q => q.AssessmentBlocks)
                     .Include(q => q.AssessmentQuestions)
                     .Include(q => q.LinkedTrainings.Where(lt => !lt.IsDeleted))
                     .Include(q => q.LearningPaths.Where(lp => !lp.IsDeleted))
@@ -162,19 +159,19 @@ namespace elralin.Application.Services.UserServices.UserKnowledgeAssessments
                     .Where(q => q.UserId == parentId)
                     .Where(q =>
                         // Direct user assignment
-                        (q.AssigneeType == AssigneeEnum.User && q.UserAssessments != null &&
+                        (q.AssigneeType == TrainingAssigneeTypeEnum.User && q.UserAssessments != null &&
                          q.UserAssessments.Any(ut => ut.UserId == userInfo.Id)) ||
 
                         // Team assignment
-                        (q.AssigneeType == AssigneeEnum.Team && q.TeamAssessments != null &&
+                        (q.AssigneeType == TrainingAssigneeTypeEnum.Team && q.TeamAssessments != null &&
                          q.TeamAssessments.Any(tt => teamIds.Contains(tt.TeamId))) ||
 
                         // Department assignment
-                        (q.AssigneeType == AssigneeEnum.Department && q.DepartmentAssessments != null &&
+                        (q.AssigneeType == TrainingAssigneeTypeEnum.Department && q.DepartmentAssessments != null &&
                          q.DepartmentAssessments.Any(dt => departmentIds.Contains(dt.DepartmentId))) ||
 
                         // Location assignment
-                        (q.AssigneeType == AssigneeEnum.Location && q.LocationAssessments != null &&
+                        (q.AssigneeType == TrainingAssigneeTypeEnum.Location && q.LocationAssessments != null &&
                          q.LocationAssessments.Any(la => locationIds.Contains(la.LocationId))) ||
 
                         // Include assessments from assigned trainings
@@ -185,7 +182,7 @@ namespace elralin.Application.Services.UserServices.UserKnowledgeAssessments
 
                 // Search filter
                 if (!string.IsNullOrEmpty(request.SearchQuery) &&
-                    request.QueryType != UserKnowledgeAssessmentQueryType.Default &&
+                    request.QueryType != UserKnowledgeAssessmentQueryType.All &&
                     request.QueryType == UserKnowledgeAssessmentQueryType.AssessmentName)
                 {
                     query = query.Where(r => r.Title.Contains(request.SearchQuery));
@@ -257,7 +254,7 @@ namespace elralin.Application.Services.UserServices.UserKnowledgeAssessments
                 }
 
                 // Apply status filter at the end, after Status is calculated
-                if (request.Status != KnowledgeAssessmentStatusFilterEnum.None)
+                if (request.Status != KnowledgeAssessmentStatusFilterEnum.All)
                 {
                     switch (request.Status)
                     {
@@ -395,7 +392,7 @@ namespace elralin.Application.Services.UserServices.UserKnowledgeAssessments
                 {
                     Score = newScores.Sum(x => x.Score),
                     TimeTaken = (assignedAssessment.CompletedAt.Value - assignedAssessment.StartedAt.Value).FormatTimeTaken(),
-                    Status = newScores.Sum(x => x.Score) * 100 / (assignedAssessment.TotalScore == 0? 1 : assignedAssessment.TotalScore) >= assignedAssessment.PassingPercentage ? AssessmentStatusEnum.Passed : AssessmentStatusEnum.Failed,
+                    Status = newScores.Sum(x => x.Score) * 100 / (assignedAssessment.TotalScore == 0? 1 : assignedAssessment.TotalScore) >= assignedAssessment.PassingPercentage ? AssessmentStatusEnum.Pass : AssessmentStatusEnum.Fail,
                     Attempt = assignedAssessment.CurrentAttemptCount + 1,
                     CreatedAt = _dateTimeService.Now,
                     AssessmentResults = newScores,
@@ -403,17 +400,17 @@ namespace elralin.Application.Services.UserServices.UserKnowledgeAssessments
                 };
                 var assessmentAttempt = newAttempt;
                 _context.AssignedAssessmentAttempts.Add(assessmentAttempt);
-                if (assessmentAttempt.Status == AssessmentStatusEnum.Passed)
+                if (assessmentAttempt.Status == AssessmentStatusEnum.Pass)
                 {
                     assignedAssessment.ProgressStatus = TrainingProgressStatus.Completed;
                 }
-                else if (assessmentAttempt.Status == AssessmentStatusEnum.Failed &&
+                else if (assessmentAttempt.Status == AssessmentStatusEnum.Fail &&
                          assignedAssessment.MaxAttemptCount <= assignedAssessment.AssignedAssessmentAttempts.Count + 1)
                 {
                     assignedAssessment.ProgressStatus = TrainingProgressStatus.Failed;
                 }
                 
-                else if (assessmentAttempt.Status == AssessmentStatusEnum.Failed &&
+                else if (assessmentAttempt.Status == AssessmentStatusEnum.Fail &&
                          assignedAssessment.MaxAttemptCount > assignedAssessment.AssignedAssessmentAttempts.Count + 1)
                 {
                     assignedAssessment.ProgressStatus = TrainingProgressStatus.InProgress;
@@ -545,7 +542,7 @@ namespace elralin.Application.Services.UserServices.UserKnowledgeAssessments
                         var title = q?.Title ?? "";
 
                         // Optional status for Shorthand questions
-                        var status = q?.QuestionType == QuestionTypeEnum.Shorthand
+                        var status = q?.QuestionType == QuestionTypeEnum.TextType
                             ? "Optional"
                             : (r.IsCorrect ? "Correct" : "Wrong");
 

@@ -2,7 +2,6 @@ using MediatR;
 using Microsoft.AspNetCore.Authorization;
 using Microsoft.AspNetCore.Mvc;
 using elralin.Application.Interfaces.UserInterfaces;
-using elralin.Application.Queries.AdminQueries.LearningPathQueries;
 using elralin.Application.Requests.UserRequests.LearningRequests;
 using elralin.PublicApi.Extensions;
 using elralin.PublicApi.Models;
