@@ -96,9 +96,16 @@ public class LearningTests : IDisposable
     }
 
     [Fact]
-    public async Task A_user_requests_a_retake_and_sees_it_and_the_admins_approval_is_mailed()
+    public async Task An_employee_requests_a_retake_and_sees_it_and_the_admins_approval_is_mailed_to_them()
     {
-        var (token, assessmentId) = await AssignedAssessmentAsync("rita@clinic.test");
+        var admin = (string)(await _accounts.SignUpAsync("boss@clinic.test"))["accessToken"]!;
+        var token = (string)(await _accounts.SignUpAsync("rita@clinic.test"))["accessToken"]!;
+        await WithDatabaseAsync(async context =>
+        {
+            (await context.Users.SingleAsync(user => user.Id == UserId(token))).ParentId = UserId(admin);
+            return await context.SaveChangesAsync();
+        });
+        var assessmentId = await CreateAndAssignAsync(admin, "HIPAA basics", 1, UserId(token));
         await FailAsync(token, assessmentId);
 
         Assert.Equal(HttpStatusCode.Created, (await SendAsync(HttpMethod.Post, "/api/UserRetake", token,
@@ -106,7 +113,7 @@ public class LearningTests : IDisposable
         var requests = await GetDataAsync("/api/UserRetake?pageNumber=1&pageSize=10", token);
         var requestId = (Guid)requests["items"]!.Single()["id"]!;
 
-        var approved = await AsUserAsync(token, services => services.GetRequiredService<IAdminRetakeRequestService>()
+        var approved = await AsUserAsync(admin, services => services.GetRequiredService<IAdminRetakeRequestService>()
             .ApproveAsync(new ApproveRetakeRequest { Id = requestId, Reason = "Granted" }));
         Assert.True(approved.IsSuccess, approved.Message);
         await MailContainingAsync("rita@clinic.test", "Your retake request for &quot;HIPAA basics&quot; has been approved.");
@@ -199,7 +206,7 @@ public class LearningTests : IDisposable
         return (token, await CreateAndAssignAsync(token, "HIPAA basics", maxAttempts));
     }
 
-    private Task<Guid> CreateAndAssignAsync(string token, string title, int maxAttempts) => AsUserAsync(token, async services =>
+    private Task<Guid> CreateAndAssignAsync(string token, string title, int maxAttempts, Guid? assignee = null) => AsUserAsync(token, async services =>
     {
         var assessments = services.GetRequiredService<IAdminKnowledgeAssessmentService>();
         Assert.True((await assessments.CreateAsync(new CreateKnowledgeAssessmentRequest
@@ -220,7 +227,7 @@ public class LearningTests : IDisposable
             ]
         })).IsSuccess);
         var id = services.GetRequiredService<DatabaseContext>().Assessments.Single(assessment => assessment.Title == title).Id;
-        var assigned = await assessments.AssignAssessmentAsync(new AssignAssessmentRequest { AssessmentId = id, UserIds = [UserId(token)] });
+        var assigned = await assessments.AssignAssessmentAsync(new AssignAssessmentRequest { AssessmentId = id, UserIds = [assignee ?? UserId(token)] });
         Assert.True(assigned.IsSuccess, assigned.Message);
         return id;
     });

@@ -274,6 +274,10 @@ namespace elralin.Application.Services.AdminServices.RetakeServices
                         .ThenInclude(rta => rta.Training)
                     .Include(rta => rta.AssignedAssessment)
                         .ThenInclude(rta => rta.Assessment)
+                    .Include(rta => rta.AssignedTraining)
+                        .ThenInclude(rta => rta.AssignedTo)
+                    .Include(rta => rta.AssignedAssessment)
+                        .ThenInclude(rta => rta.User)
                     .Include(rta => rta.User)
                     .FirstOrDefaultAsync(rta => rta.Id == request.Id && rta.UserId == parentId);
 
@@ -422,7 +426,7 @@ namespace elralin.Application.Services.AdminServices.RetakeServices
                         .FirstOrDefaultAsync(CancellationToken.None);
                     
                     // The event is attached after the first save and persisted by the second save.
-                    retakeRequest.AddDomainEvent(new RetakeRequestAccept(retakeRequest.User, trainingTitle, userToken));
+                    retakeRequest.AddDomainEvent(new RetakeRequestAccept(retakeRequest.AssignedAssessment?.User ?? retakeRequest.AssignedTraining?.AssignedTo ?? retakeRequest.User, trainingTitle, userToken));
                     await _context.SaveChangesAsync(CancellationToken.None);
                     _logger.LogInformation("Created RetakeRequestAccept event for user {UserId}", retakeRequest.User.Id);
                 }
@@ -468,6 +472,10 @@ namespace elralin.Application.Services.AdminServices.RetakeServices
                         .ThenInclude(rta => rta.Training)
                     .Include(rta => rta.AssignedAssessment)
                         .ThenInclude(rta => rta.Assessment)
+                    .Include(rta => rta.AssignedTraining)
+                        .ThenInclude(rta => rta.AssignedTo)
+                    .Include(rta => rta.AssignedAssessment)
+                        .ThenInclude(rta => rta.User)
                     .Include(rta => rta.User)
                     .FirstOrDefaultAsync(rta => rta.Id == request.Id && rta.UserId == parentId);
 
@@ -521,7 +529,7 @@ namespace elralin.Application.Services.AdminServices.RetakeServices
                         .OrderByDescending(t => t.CreatedAt)
                         .FirstOrDefaultAsync(CancellationToken.None);
                     
-                    retakeRequest.AddDomainEvent(new RetakeRequestDeclined(retakeRequest.User, trainingTitle, userToken));
+                    retakeRequest.AddDomainEvent(new RetakeRequestDeclined(retakeRequest.AssignedAssessment?.User ?? retakeRequest.AssignedTraining?.AssignedTo ?? retakeRequest.User, trainingTitle, userToken));
                     await _context.SaveChangesAsync(CancellationToken.None);
                     _logger.LogInformation("Created RetakeRequestDeclined event for user {UserId}", retakeRequest.User.Id);
                 }
