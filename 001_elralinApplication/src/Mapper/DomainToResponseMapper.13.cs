@@ -2,8 +2,6 @@ using AutoMapper;
 using elralin.Application.Responses;
 using elralin.Application.Responses.CertificateResponses;
 using elralin.Application.Responses.OrganizationChartResponses;
-using elralin.Domain.Entities.PolicyAggregate;
-using elralin.Domain.Entities.ProcedureAggregate;
 using elralin.Domain.Entities.TrainingAggregate;
 using elralin.Domain.ValueObjects;
 using elralin.Shared.Enums;
@@ -17,4 +15,13 @@ namespace elralin.Application.Mapper;
 
 public partial class DomainToResponseMapper : Profile
 {
+    /// <summary>
+    /// The maps are declared in the pieces of this class, one method a piece; each piece in the
+    /// build is called here.
+    /// </summary>
+    public DomainToResponseMapper()
+    {
+        ConfigureMaps7();
+        ConfigureMaps8();
+    }
 }

@@ -21,10 +21,8 @@ public partial class DomainToResponseMapper : Profile
     /// All maps are registered when the profile is built. A member added to a response type must be
     /// mapped or ignored here.
     /// </summary>
-    public DomainToResponseMapper()
+    private void ConfigureMaps7()
     {
-        MapIncidentsAndRetakeRequests();
-
         // Learning Path mappings for employee list
         CreateMap<LearningPath, UserLearningPathListResponse>()
             .ForMember(dest => dest.AssessmentId, opt => opt.MapFrom(src => src.AssessmentId))

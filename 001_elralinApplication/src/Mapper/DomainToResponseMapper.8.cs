@@ -18,10 +18,10 @@ namespace elralin.Application.Mapper
     public partial class DomainToResponseMapper : Profile
     {
         /// <summary>
-        /// Maps stored domain records to client response shapes. The maps are defined once, from
-        /// the constructor, when the profile is registered.
+        /// Maps stored domain records to client response shapes. The maps are defined once in this
+        /// constructor when the profile is registered.
         /// </summary>
-        private void MapIncidentsAndRetakeRequests()
+        private void ConfigureMaps8()
         {
 
             #region Compliance Management
