@@ -70,6 +70,7 @@ services.AddApplicationServices();
 services.AddScoped<ICurrentUserProvider, CurrentUserProvider>();
 services.AddScoped<IPathService, PathService>();
 services.AddScoped<IUserRepository, UserRepository>();
+services.AddScoped<IDashboardRepository, DashboardRepository>();
 services.AddScoped<ITrainingCategoryMetadataFactory, TrainingCategoryMetadataFactory>();
 services.AddHubSessionNotifier();
 services.AddHttpContextAccessor();
