@@ -142,12 +142,15 @@ public class LearningTests : IDisposable
     }
 
     [Fact]
-    public async Task An_assessment_is_passed_at_the_passing_percentage_and_closed_after_the_last_attempt()
+    public async Task A_failed_last_attempt_is_listed_as_failed_with_its_retake_delay_and_closes_the_assessment()
     {
         var (token, assessmentId) = await AssignedAssessmentAsync("ned@clinic.test");
         await FailAsync(token, assessmentId);
 
         Assert.Equal("Fail", (string)(await GetDataAsync($"/api/user/knowledge-assessments/{assessmentId}/result", token))["status"]!);
+        var failed = (await GetDataAsync("/api/user/knowledge-assessments?pageNumber=1&pageSize=10&status=Failed", token))["items"]!.Single();
+        Assert.Equal("Failed", (string)failed["status"]!);
+        Assert.Equal("1 day", (string)failed["retakeDelay"]!);
         Assert.Equal(HttpStatusCode.BadRequest, (await SendAsync(HttpMethod.Get, $"/api/user/knowledge-assessments/{assessmentId}", token)).StatusCode);
         Assert.Equal(HttpStatusCode.BadRequest, (await SendAsync(HttpMethod.Post, "/api/user/knowledge-assessments", token,
             new { assessmentId, assessmentQuestions = Array.Empty<object>() })).StatusCode);
