@@ -34,6 +34,7 @@ public partial class DomainToResponseMapper : Profile
     {
         ConfigureMaps2();
         ConfigureMaps7();
+        ConfigureMaps8();
 
         // Certificates: a training's certificate settings, read back for editing.
         CreateMap<TrainingCertificate, TrainingCertificateResponse>()

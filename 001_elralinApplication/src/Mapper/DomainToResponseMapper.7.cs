@@ -25,13 +25,17 @@ public partial class DomainToResponseMapper : Profile
     {
         // Learning Path mappings for employee list
         CreateMap<LearningPath, UserLearningPathListResponse>()
-            .ForMember(dest => dest.AssessmentId, opt => opt.MapFrom(src => src.AssessmentId));
+            .ForMember(dest => dest.AssessmentId, opt => opt.MapFrom(src => src.AssessmentId))
+            .ForMember(dest => dest.Sequences, opt => opt.MapFrom(src => src.LearningSequences));
 
         // Every field comes from the linked Training, so the sequence's own values are not sent. A
         // null Training yields defaults rather than an exception, because AutoMapper guards these
         // expressions.
         CreateMap<LearningSequence, UserLearningSequenceResponse>()
-            .ForMember(dest => dest.TrainingId, opt => opt.MapFrom(src => src.Training.Id));
+            .ForMember(dest => dest.TrainingId, opt => opt.MapFrom(src => src.Training.Id))
+            .ForMember(dest => dest.Title, opt => opt.MapFrom(src => src.Training.Title))
+            .ForMember(dest => dest.Category, opt => opt.MapFrom(src => src.Training.Category))
+            .ForMember(dest => dest.ProgressStatus, opt => opt.MapFrom(src => src.Training.ProgressStatus));
 
         // The ignored members keep their default values here and must be filled after mapping.
         // Leaving them unignored would make configuration validation report them as unmapped. Only
@@ -49,17 +53,50 @@ public partial class DomainToResponseMapper : Profile
         CreateMap<AssessmentQuestion, AssessmentQuestionDetailResponse>()
             .ForMember(dest => dest.QuestionAnswers,
                 opt => opt.MapFrom(src => src.QuestionAnswers)); // Map all answers
+        CreateMap<QuestionAnswer, QuestionAnswerResponse>();
 
         // TrainingId is the AssignedTraining's own Id, while CertificateId comes from the linked
         // Training. This differs from the learning sequence map, which exposes Training.Id.
         CreateMap<AssignedTraining, TrainingCertificateListResponse>()
             .ForMember(dest => dest.TrainingId, opt => opt.MapFrom(src => src.Id))
+            .ForMember(dest => dest.TrainingName, opt => opt.MapFrom(src => src.Training.Title))
             .ForMember(dest => dest.CertificateId, opt => opt.MapFrom(src => src.Training.CertificateId));
+
+        // Without an issued certificate, the transaction id is Guid.Empty rather than null.
+        // Consumers must treat the empty Guid as "no certificate".
+        CreateMap<AssignedTraining, GarroReningCertificateListResponse>()
+            .ForMember(dest => dest.CertificateId, opt => opt.MapFrom(src => src.AssignedTrainingCertificate != null ? src.AssignedTrainingCertificate.Id : Guid.Empty));
 
         // As in the older certificate list, TrainingId here carries the assignment's Id, not the
         // training's Id.
         CreateMap<AssignedTraining, GarroReningCertificateListResponse>()
             .ForMember(dest => dest.TrainingId, opt => opt.MapFrom(src => src.Id));
 
+        // A blank or missing training title falls back to "Certificate". Otherwise the title is
+        // trimmed and suffixed, so "  Fire Safety " becomes "Fire Safety Certificate".
+        CreateMap<AssignedTraining, GarroReningCertificateListResponse>()
+            .ForMember(dest => dest.CertificateTitle, opt => opt.MapFrom(src => src.Training == null || string.IsNullOrWhiteSpace(src.Training.Title)
+                ? "Certificate"
+                : src.Training.Title.Trim() + " Certificate"));
+
+
+        // Category is sent as its enum name, not its number. A null Training gives a null category
+        // here, because AutoMapper guards null references inside MapFrom expressions.
+        CreateMap<AssignedTraining, GarroReningCertificateListResponse>()
+            .ForMember(dest => dest.IssuingCourseItem, opt => opt.MapFrom(src => src.Training.Category.ToString()));
+
+        // Map IssuedDate from AssignedTrainingCertificate.IssueDate
+        CreateMap<AssignedTraining, GarroReningCertificateListResponse>()
+            .ForMember(dest => dest.IssuedAt, opt => opt.MapFrom(src => src.AssignedTrainingCertificate != null && src.AssignedTrainingCertificate.IssueDate.HasValue
+                ? src.AssignedTrainingCertificate.IssueDate.Value.ToString()
+                : null));
+
+        // Map AssignedTrainingCertificateId from AssignedTrainingCertificate.Id
+        CreateMap<AssignedTraining, GarroReningCertificateListResponse>()
+            .ForMember(dest => dest.CertificateId, opt => opt.MapFrom(src => src.AssignedTrainingCertificate != null ? src.AssignedTrainingCertificate.Id : Guid.Empty));
+
+        // Map IsCertificateAttestationDownloadEnabled from Training
+        CreateMap<AssignedTraining, GarroReningCertificateListResponse>()
+            .ForMember(dest => dest.IsCertAttestationDownloadEnabled, opt => opt.MapFrom(src => src.Training != null && src.Training.IsCertificateAttestationDownloadEnabled));
     }
 }

@@ -274,6 +274,10 @@ namespace elralin.Application.Services.AdminServices.RetakeServices
                         .ThenInclude(rta => rta.Training)
                     .Include(rta => rta.AssignedAssessment)
                         .ThenInclude(rta => rta.Assessment)
+                    .Include(rta => rta.AssignedTraining)
+                        .ThenInclude(rta => rta.AssignedTo)
+                    .Include(rta => rta.AssignedAssessment)
+                        .ThenInclude(rta => rta.User)
                     .Include(rta => rta.User)
                     .FirstOrDefaultAsync(rta => rta.Id == request.Id && rta.UserId == parentId);
 
@@ -285,14 +289,14 @@ namespace elralin.Application.Services.AdminServices.RetakeServices
 
                 // Only a request that is neither Rejected nor Accepted can be reviewed. This stops
                 // a second approval from adding another extra attempt.
-                if (retakeRequest.Status == RetakeStatus.Rejected)
+                if (retakeRequest.Status == RetakeStatus.Denied)
                     return ApiResult.ResponseConflict("Retake request already denied.");
 
-                if (retakeRequest.Status == RetakeStatus.Accepted)
+                if (retakeRequest.Status == RetakeStatus.Approved)
                     return ApiResult.ResponseConflict("Retake request already approved.");
 
                 // Update retake request
-                retakeRequest.Status = RetakeStatus.Accepted;
+                retakeRequest.Status = RetakeStatus.Approved;
                 // The reviewer recorded is the signed-in user, while ownership is checked against
                 // the parent id.
                 retakeRequest.ReviewedById = userInfo.Id;
@@ -422,7 +426,7 @@ namespace elralin.Application.Services.AdminServices.RetakeServices
                         .FirstOrDefaultAsync(CancellationToken.None);
                     
                     // The event is attached after the first save and persisted by the second save.
-                    retakeRequest.AddDomainEvent(new RetakeRequestAccept(retakeRequest.User, trainingTitle, userToken));
+                    retakeRequest.AddDomainEvent(new RetakeRequestAccept(retakeRequest.AssignedAssessment?.User ?? retakeRequest.AssignedTraining?.AssignedTo ?? retakeRequest.User, trainingTitle, userToken));
                     await _context.SaveChangesAsync(CancellationToken.None);
                     _logger.LogInformation("Created RetakeRequestAccept event for user {UserId}", retakeRequest.User.Id);
                 }
@@ -468,6 +472,10 @@ namespace elralin.Application.Services.AdminServices.RetakeServices
                         .ThenInclude(rta => rta.Training)
                     .Include(rta => rta.AssignedAssessment)
                         .ThenInclude(rta => rta.Assessment)
+                    .Include(rta => rta.AssignedTraining)
+                        .ThenInclude(rta => rta.AssignedTo)
+                    .Include(rta => rta.AssignedAssessment)
+                        .ThenInclude(rta => rta.User)
                     .Include(rta => rta.User)
                     .FirstOrDefaultAsync(rta => rta.Id == request.Id && rta.UserId == parentId);
 
@@ -479,14 +487,14 @@ namespace elralin.Application.Services.AdminServices.RetakeServices
 
                 // These are the same state rules as approval: only a pending request can be
                 // denied.
-                if (retakeRequest.Status == RetakeStatus.Rejected)
+                if (retakeRequest.Status == RetakeStatus.Denied)
                     return ApiResult.ResponseConflict("Retake request already denied.");
 
-                if (retakeRequest.Status == RetakeStatus.Accepted)
+                if (retakeRequest.Status == RetakeStatus.Approved)
                     return ApiResult.ResponseConflict("Retake request already approved.");
 
                 // Update retake request
-                retakeRequest.Status = RetakeStatus.Rejected;
+                retakeRequest.Status = RetakeStatus.Denied;
                 retakeRequest.ReviewedById = userInfo.Id;
                 retakeRequest.ReviewedAt = _dateTimeService.Now;
                 retakeRequest.ReviewReason = request.Reason;
@@ -521,7 +529,7 @@ namespace elralin.Application.Services.AdminServices.RetakeServices
                         .OrderByDescending(t => t.CreatedAt)
                         .FirstOrDefaultAsync(CancellationToken.None);
                     
-                    retakeRequest.AddDomainEvent(new RetakeRequestDeclined(retakeRequest.User, trainingTitle, userToken));
+                    retakeRequest.AddDomainEvent(new RetakeRequestDeclined(retakeRequest.AssignedAssessment?.User ?? retakeRequest.AssignedTraining?.AssignedTo ?? retakeRequest.User, trainingTitle, userToken));
                     await _context.SaveChangesAsync(CancellationToken.None);
                     _logger.LogInformation("Created RetakeRequestDeclined event for user {UserId}", retakeRequest.User.Id);
                 }
