@@ -35,6 +35,25 @@ public class AccountTests : IDisposable
     }
 
     [Fact]
+    public async Task Log_out_revokes_the_session_so_its_refresh_token_is_refused()
+    {
+        var login = await _accounts.SignUpAsync("ida@clinic.test");
+        var access = (string)login["accessToken"]!;
+
+        Assert.Equal(HttpStatusCode.OK, (await _accounts.PostAsync("/api/auth/logout", new { }, access)).StatusCode);
+        Assert.Equal(HttpStatusCode.Unauthorized, (await _accounts.PostAsync("/api/auth/refresh-token", new { token = (string)login["refreshToken"]! }, access)).StatusCode);
+    }
+
+    [Fact]
+    public async Task Swagger_lists_the_controllers_that_are_in()
+    {
+        var document = await _accounts.Client.GetStringAsync("/swagger/v1/swagger.json");
+
+        Assert.Contains("/api/Auth/authenticate", document);
+        Assert.Contains("/api/public/certificates/verify/{certificateId}", document);
+    }
+
+    [Fact]
     public async Task A_forgotten_password_is_reset_with_the_mailed_code()
     {
         await _accounts.SignUpAsync("joan@clinic.test");
