@@ -9,6 +9,8 @@ using Microsoft.EntityFrameworkCore;
 using Microsoft.EntityFrameworkCore.Diagnostics;
 using elralin.Infrastructure.CloudStorage;
 using elralin.Application;
+using elralin.Application.Interfaces.TrainingCategoryInfo;
+using elralin.Application.Services.TrainingCategoryInfo;
 using elralin.Infrastructure.Data.Context;
 using elralin.Infrastructure.Data.Repositories;
 using elralin.Domain.Repositories;
@@ -68,6 +70,9 @@ services.AddApplicationServices();
 services.AddScoped<ICurrentUserProvider, CurrentUserProvider>();
 services.AddScoped<IPathService, PathService>();
 services.AddScoped<IUserRepository, UserRepository>();
+services.AddScoped<IDashboardRepository, DashboardNotificationRepository>();
+services.AddScoped<ITrainingCategoryMetadataFactory, TrainingCategoryMetadataFactory>();
+services.AddScoped<ITrainingCompletionStrategy, TrainingCompletionStrategy>();
 services.AddHubSessionNotifier();
 services.AddHttpContextAccessor();
 

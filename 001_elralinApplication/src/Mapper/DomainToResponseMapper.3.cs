@@ -4,29 +4,18 @@ using elralin.Application.Responses;
 using elralin.Application.Responses.UserResponses;
 using elralin.Application.Responses.UserResponses.UserTrainings;
 
-using elralin.Application.Responses.AdminResponses.ManageAdmin;
-using elralin.Application.Responses.AdminResponses.ManageUser;
-using elralin.Application.Responses.AccountsSettingsResponse;
 
-using elralin.Application.Responses.UserResponse;
-using elralin.Application.Responses.AdminResponses.Dashboard;
 using elralin.Application.Responses.AdminResponses.TrainingResponses;
-using elralin.Application.Responses.AppManagement;
 using elralin.Domain.Entities;
-using elralin.Domain.Entities.AdminEntities;
-using elralin.Domain.Entities.AdminEntities.WhiteLabelAggregate;
 using elralin.Domain.Entities.CategoryAggregate;
 using elralin.Domain.Entities.RelationshipEntitiesAggregate;
-using elralin.Domain.Entities.BrandingAggregate;
-using elralin.Domain.Entities.ReportAggregate;
 using elralin.Domain.Entities.TrainingAggregate;
 using elralin.Domain.Entities.TrainingHistoryAggregate;
 using elralin.Domain.Entities.UserAggregate;
-using elralin.Application.Responses.AdminResponses.MyTeam;
 
 namespace elralin.Application.Mapper
 {
-    public class DomainToResponseMapper : Profile
+    public partial class DomainToResponseMapper : Profile
     {
 
         /// <summary>
@@ -37,9 +26,6 @@ namespace elralin.Application.Mapper
         public DomainToResponseMapper()
         {
 
-            CreateMap<Admin, AdminProfileResponse>();
-            CreateMap<BrandingSetting, BrandingSettingResponse>();
-            CreateMap<ScormPackage, ScormPackageResponse>();
 
 
             // Each assignee id list is null, not empty, when its link collection is null or has no
@@ -64,7 +50,6 @@ namespace elralin.Application.Mapper
                        : null))
                 .ForMember(dest => dest.Version, opt => opt.MapFrom(src => src.Version))
                 .ForMember(dest => dest.Categories, opt => opt.MapFrom<CategoryResolver<TrainingListResponse>>())
-                .ForMember(dest => dest.Category, opt => opt.Ignore())
                 .ForMember(dest => dest.Status, opt => opt.Ignore());
 
 
@@ -74,42 +59,32 @@ namespace elralin.Application.Mapper
             // empty last name gives an owner string with a trailing space.
             CreateMap<Training, TrainingDetailResponse>()
               .ForMember(dest => dest.Version, opt => opt.MapFrom(src => string.IsNullOrEmpty(src.Version) ? "v1.0" : src.Version))
-              .ForMember(dest => dest.Modules, opt => opt.MapFrom(src => src.Modules.Count))
-              .ForMember(dest => dest.Attachments, opt => opt.MapFrom(src => src.Modules.Count))
-              .ForMember(dest => dest.Owner, opt => opt.MapFrom(src => $"{src.User.FirstName} {src.User.LastName}"))
+              .ForMember(dest => dest.TotalModulesCount, opt => opt.MapFrom(src => src.Modules.Count))
+              .ForMember(dest => dest.CreatedByName, opt => opt.MapFrom(src => $"{src.User.FirstName} {src.User.LastName}"))
               .ForMember(dest => dest.Categories, opt => opt.MapFrom<CategoryResolver<TrainingDetailResponse>>())
-              .ForMember(dest => dest.ModuleDetails, opt => opt.Ignore())
-              .ForMember(dest => dest.TotalAssignees, opt => opt.MapFrom<TrainingAssigneeCountResolver<TrainingDetailResponse>>())
+              .ForMember(dest => dest.Modules, opt => opt.Ignore())
+              .ForMember(dest => dest.TotalAssigneeCount, opt => opt.MapFrom<TrainingAssigneeCountResolver<TrainingDetailResponse>>())
               .ForMember(dest => dest.CanCopy, opt => opt.MapFrom(src => src.CanCopy))
               .ForMember(dest => dest.HasWatermark, opt => opt.MapFrom(src => src.HasWatermark))
               .ForMember(dest => dest.CanReadAloud, opt => opt.MapFrom(src => src.CanReadAloud))
              .ForMember(dest => dest.HasAttestation, opt => opt.MapFrom(src => src.HasAttestation))
               .ForMember(dest => dest.AttestationText, opt => opt.MapFrom(src => src.AttestationText))
-              .ForMember(dest => dest.WatermarkSetting, opt => opt.Ignore())
-              .ForMember(dest => dest.UpgradeId, opt => opt.Ignore())
-              .ForMember(dest => dest.BackupLink, opt => opt.Ignore())
-              .ForMember(dest => dest.HasEngagement, opt => opt.Ignore())
-              .ForMember(dest => dest.AreResultsAnonymous, opt => opt.Ignore());
+              .ForMember(dest => dest.WaterMarkSetting, opt => opt.Ignore());
 
             // The history map has no Version default, so an empty Version stays empty here while
             // the live Training map shows "v1.0". Categories are ignored, so the CategoryResolver
             // is never run for snapshots, and HasAttestation and AttestationText are not set
             // explicitly; they fill only by AutoMapper's same-name matching, if at all.
             CreateMap<TrainingHistory, TrainingDetailResponse>()
-              .ForMember(dest => dest.Modules, opt => opt.MapFrom(src => src.Modules.Count))
-              .ForMember(dest => dest.Attachments, opt => opt.MapFrom(src => src.Modules.Count))
-              .ForMember(dest => dest.Owner, opt => opt.MapFrom(src => $"{src.User.FirstName} {src.User.LastName}"))
+              .ForMember(dest => dest.TotalModulesCount, opt => opt.MapFrom(src => src.Modules.Count))
+              .ForMember(dest => dest.CreatedByName, opt => opt.MapFrom(src => $"{src.User.FirstName} {src.User.LastName}"))
               .ForMember(dest => dest.Categories, opt => opt.Ignore())
-              .ForMember(dest => dest.ModuleDetails, opt => opt.Ignore())
-              .ForMember(dest => dest.TotalAssignees, opt => opt.MapFrom<TrainingHistoryAssigneeCountResolver<TrainingDetailResponse>>())
+              .ForMember(dest => dest.Modules, opt => opt.Ignore())
+              .ForMember(dest => dest.TotalAssigneeCount, opt => opt.MapFrom<TrainingHistoryAssigneeCountResolver<TrainingDetailResponse>>())
               .ForMember(dest => dest.CanCopy, opt => opt.MapFrom(src => src.CanCopy))
               .ForMember(dest => dest.HasWatermark, opt => opt.MapFrom(src => src.HasWatermark))
               .ForMember(dest => dest.CanReadAloud, opt => opt.MapFrom(src => src.CanReadAloud))
-              .ForMember(dest => dest.WatermarkSetting, opt => opt.Ignore())
-              .ForMember(dest => dest.UpgradeId, opt => opt.Ignore())
-              .ForMember(dest => dest.BackupLink, opt => opt.Ignore())
-              .ForMember(dest => dest.HasEngagement, opt => opt.Ignore())
-              .ForMember(dest => dest.AreResultsAnonymous, opt => opt.Ignore());
+              .ForMember(dest => dest.WaterMarkSetting, opt => opt.Ignore());
 
 
 
@@ -118,9 +93,7 @@ namespace elralin.Application.Mapper
             // "v1.0" default as the detail map.
             CreateMap<Training, TrainingFullDetailResponse>()
            .ForMember(dest => dest.Version, opt => opt.MapFrom(src => string.IsNullOrEmpty(src.Version) ? "v1.0" : src.Version))
-           .ForMember(dest => dest.UpgradeId, opt => opt.Ignore())
-           .ForMember(dest => dest.Modules, opt => opt.Ignore())
-           .ForMember(dest => dest.Attachments, opt => opt.Ignore());
+           .ForMember(dest => dest.Modules, opt => opt.Ignore());
         }
     }
 }

@@ -21,7 +21,7 @@ public class TrainingHistoryAssigneeCountResolver<TDestination> : IValueResolver
             TrainingAssigneeTypeEnum.Team => src.TeamTrainings != null ? src.TeamTrainings.Count : 0,
             TrainingAssigneeTypeEnum.Department => src.DepartmentTrainings != null ? src.DepartmentTrainings.Count : 0,
             TrainingAssigneeTypeEnum.Location => 0,
-            TrainingAssigneeTypeEnum.Users => src.UserTrainings != null ? src.UserTrainings.Count : 0,
+            TrainingAssigneeTypeEnum.User => src.UserTrainings != null ? src.UserTrainings.Count : 0,
             _ => 0
         };
     }

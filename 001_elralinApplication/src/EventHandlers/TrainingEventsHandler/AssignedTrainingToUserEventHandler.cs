@@ -12,7 +12,6 @@ using elralin.Shared.Enums;
 using elralin.Shared.Enums.ComplianceManagement;
 using elralin.Shared.Enums.Training;
 using elralin.Domain.Interfaces;
-using elralin.Domain.Settings;
 using elralin.Infrastructure.Data.Context;
 using Microsoft.Extensions.Options;
 
@@ -113,9 +112,9 @@ public class AssignedTrainingToUserEventHandler : INotificationHandler<AssignedT
             // The category chooses the wording, notification type and module name. Every branch
             // fills the same four placeholders ({main_heading}, {p2}, {p3}, {p4}), so the template
             // needs no per-category variant.
-            if (training!.Category == TrainingCategoryEnum.Policy)
+            if (training!.Category == TrainingCategoryEnum.Policies)
             {
-                var productType = SystemNotificationTypeEnum.PolicyAssigned;
+                var productType = SystemNotificationTypeEnum.PolicyAssignment;
                 var moduleName = "Policies";
                 html = html.Replace("{main_heading}", "Policy Assignment");
                 html = html.Replace("{p2}", "You have been assigned a policy that requires your acknowledgment.");
@@ -139,9 +138,9 @@ public class AssignedTrainingToUserEventHandler : INotificationHandler<AssignedT
                     EmailBody = html,
                 });
             }
-            else if (training.Category == TrainingCategoryEnum.SOP)
+            else if (training.Category == TrainingCategoryEnum.Procedures)
             {
-                var productType = SystemNotificationTypeEnum.ProcedureAssigned;
+                var productType = SystemNotificationTypeEnum.ProcedureAssignment;
                 var moduleName = "Procedures";
                 html = html.Replace("{main_heading}", "Procedure Assignment");
                 html = html.Replace("{p2}", "You have been assigned a procedure that requires your acknowledgment.");
@@ -163,9 +162,9 @@ public class AssignedTrainingToUserEventHandler : INotificationHandler<AssignedT
                     EmailBody = html,
                 });
             }
-            else if (training.Category == TrainingCategoryEnum.General)
+            else if (training.Category == TrainingCategoryEnum.Courses)
             {
-                var productType = SystemNotificationTypeEnum.GeneralCourse;
+                var productType = SystemNotificationTypeEnum.CourseAssignment;
                 var moduleName = "Courses";
 
                 html = html.Replace("{main_heading}", "Course Assignment");
@@ -188,12 +187,12 @@ public class AssignedTrainingToUserEventHandler : INotificationHandler<AssignedT
                     EmailBody = html,
                 });
             }
-            else if (training.Category == TrainingCategoryEnum.HIPAACourse)
+            else if (training.Category == TrainingCategoryEnum.HippaCourses)
             {
                 // HIPAA courses reuse the GeneralCourse notification type and differ only in
                 // module name and text. Any code that filters on type alone will see them as
                 // general courses.
-                var productType = SystemNotificationTypeEnum.GeneralCourse;
+                var productType = SystemNotificationTypeEnum.CourseAssignment;
                 var moduleName = "HippaCourses";
                 html = html.Replace("{main_heading}", "Course Assignment");
                 html = html.Replace("{p2}", "You have been assigned a course that requires completion.");
@@ -215,10 +214,10 @@ public class AssignedTrainingToUserEventHandler : INotificationHandler<AssignedT
                     EmailBody = html,
                 });
             }
-            else if (training.Category == TrainingCategoryEnum.HIPAAPolicy)
+            else if (training.Category == TrainingCategoryEnum.HippaPolicies)
             {
                 // HIPAA policies have their own notification type, unlike HIPAA courses.
-                var productType = SystemNotificationTypeEnum.HippaPolicyAssigned;
+                var productType = SystemNotificationTypeEnum.CompliancePolicyProcedureAssigned;
                 var moduleName = "HipaaPolicies";
 
                 html = html.Replace("{main_heading}", "Policy/Procedure Assigned");
@@ -245,7 +244,7 @@ public class AssignedTrainingToUserEventHandler : INotificationHandler<AssignedT
             {
                 // Every category not matched above lands here, including any added to the enum
                 // later, and is reported as company training.
-                var productType = SystemNotificationTypeEnum.CompanyTraining;
+                var productType = SystemNotificationTypeEnum.CompanyTrainingAssignment;
                 var moduleName = "Company Training";
                 html = html.Replace("{main_heading}", "Company Training Assignment");
                 html = html.Replace("{p2}", "You have been assigned\u00A0a company\u00A0training that requires your attention.");

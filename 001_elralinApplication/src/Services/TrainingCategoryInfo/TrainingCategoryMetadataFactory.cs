@@ -42,13 +42,13 @@ namespace elralin.Application.Services.TrainingCategoryInfo
             // The compliance course category maps to "HippaCourse", not "ComplianceCourse".
             return category switch
             {
-                TrainingCategoryEnum.CompanyTraining => "Company",
-                TrainingCategoryEnum.PolicyTraining => "Policy",
-                TrainingCategoryEnum.ProcedureTraining => "Procedure",
-                TrainingCategoryEnum.GeneralCourseTraining => "Course",
-                TrainingCategoryEnum.ComplianceCourseTraining => "HippaCourse",
-                TrainingCategoryEnum.HippaPolicyTraining => "HippaPolicy",
-                TrainingCategoryEnum.HippaProcedureTraining => "HippaProcedure",
+                TrainingCategoryEnum.Company => "Company",
+                TrainingCategoryEnum.Policies => "Policy",
+                TrainingCategoryEnum.Procedures => "Procedure",
+                TrainingCategoryEnum.Courses => "Course",
+                TrainingCategoryEnum.HippaCourses => "HippaCourse",
+                TrainingCategoryEnum.HippaPolicies => "HippaPolicy",
+                TrainingCategoryEnum.HippaProcedures => "HippaProcedure",
                 _ => "Company"
             };
         }
@@ -60,13 +60,13 @@ namespace elralin.Application.Services.TrainingCategoryInfo
         {
             return category switch
             {
-                TrainingCategoryEnum.CompanyTraining => "User completed training",
-                TrainingCategoryEnum.PolicyTraining => "User completed policy",
-                TrainingCategoryEnum.ProcedureTraining => "User completed procedure",
-                TrainingCategoryEnum.GeneralCourseTraining => "User completed general course",
-                TrainingCategoryEnum.ComplianceCourseTraining => "User completed compliance course",
-                TrainingCategoryEnum.HippaPolicyTraining => "User completed hippa policy",
-                TrainingCategoryEnum.HippaProcedureTraining => "User completed hippa procedure",
+                TrainingCategoryEnum.Company => "User completed training",
+                TrainingCategoryEnum.Policies => "User completed policy",
+                TrainingCategoryEnum.Procedures => "User completed procedure",
+                TrainingCategoryEnum.Courses => "User completed general course",
+                TrainingCategoryEnum.HippaCourses => "User completed compliance course",
+                TrainingCategoryEnum.HippaPolicies => "User completed hippa policy",
+                TrainingCategoryEnum.HippaProcedures => "User completed hippa procedure",
                 _ => "User completed training"
             };
         }

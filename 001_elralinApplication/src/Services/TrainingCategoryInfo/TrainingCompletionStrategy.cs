@@ -14,8 +14,8 @@ namespace elralin.Application.Services.TrainingCategoryInfo
         /// </summary>
         public bool RequiresAttestationOnCompletion(TrainingCategoryEnum category)
         {
-            return category == TrainingCategoryEnum.PolicyTraining ||
-                   category == TrainingCategoryEnum.ProcedureTraining;
+            return category == TrainingCategoryEnum.Policies ||
+                   category == TrainingCategoryEnum.Procedures;
         }
     }
 }

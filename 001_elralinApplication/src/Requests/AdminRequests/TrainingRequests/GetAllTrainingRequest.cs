@@ -21,3 +21,19 @@ public class GetAllTrainingRequest : PagedRequest
     /// </summary>
     public bool UnCategorized { get; set; }
 }
+
+/// <summary>
+/// TotalModulesCount and CreatedAt are listed as searchable columns next to the text fields.
+/// </summary>
+public enum GetAllTrainingRequestQueryType
+{
+    All,
+    Title,
+    InitiatedType,
+    CreatedByName,
+    CreatedAt,
+    TotalModulesCount,
+    Status,
+    LinkedAssessment,
+    AssignedTo
+}

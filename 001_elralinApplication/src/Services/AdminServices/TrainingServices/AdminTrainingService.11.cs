@@ -3,10 +3,7 @@ using Microsoft.EntityFrameworkCore;
 using Microsoft.Extensions.Configuration;
 using Microsoft.Extensions.Logging;
 using elralin.Application.Interfaces.AdminInterfaces.TrainingInterfaces;
-using elralin.Application.Interfaces.DashboardRepositories;
-using elralin.Application.Mappers;
 using elralin.Application.Requests.AdminRequests.TrainingRequests;
-using elralin.Domain.Entities.AnalyticsAggregate;
 using elralin.Domain.Entities.AssessmentAggregate;
 using elralin.Domain.Entities.RelationshipEntitiesAggregate;
 using elralin.Domain.Entities.TrainingAggregate;
@@ -14,13 +11,11 @@ using elralin.Domain.Entities.TrainingHistoryAggregate;
 using elralin.Domain.Entities.UserAggregate;
 using elralin.Domain.Entities.UserAggregate.Events.RegisterAccountEvents;
 using elralin.Domain.Interfaces;
-using elralin.Domain.Metadata;
 using elralin.Infrastructure.Data;
 using elralin.Infrastructure.Security.CurrentUserExtract;
 using elralin.Shared.Abstractions;
 using elralin.Shared.Enums.Training;
 using elralin.Shared.Result;
-using elralin.Shared.Result.Errors;
 using System.Linq;
 using System.Threading;
 
@@ -28,7 +23,7 @@ namespace elralin.Application.Services.AdminServices.TrainingServices;
 
 public partial class AdminTrainingService : IAdminTrainingService, IAppService
 {
-    public async Task<ApiResult> AssignTrainingAsync(AssignTrainingRequest request, int type)
+    public async Task<ApiResult> AssignTrainingAsync(AssignTrainingRequest request, TrainingCategoryEnum type)
     {
         var typeName = _metadataFactory.GetMetadata(type).TypeName;
 
@@ -51,7 +46,7 @@ public partial class AdminTrainingService : IAdminTrainingService, IAppService
             if (training == null) return ApiResult.ResponseNotFound($"No such {typeName} found on the server!");
 
             if (request.UserIds != null && request.UserIds.Any())
-                training.AssigneeType = TrainingAssigneeTypeEnum.Individual;
+                training.AssigneeType = TrainingAssigneeTypeEnum.User;
             else if (request.TeamIds != null && request.TeamIds.Any())
                 training.AssigneeType = TrainingAssigneeTypeEnum.Team;
             else if (request.DepartmentIds != null && request.DepartmentIds.Any())
@@ -302,7 +297,7 @@ public partial class AdminTrainingService : IAdminTrainingService, IAppService
                         RetakeDelay = assessment?.AssessmentSetting?.RetakeDelay,
                         TotalScore = assessment?.AssessmentQuestions?.Sum(q => q.Score) ?? 0,
                         AssignedById = currentUser.Id,
-                        AttestationStatus = AttestationStatusEnum.NotStarted,
+                        AttestationStatus = AttestationStatusEnum.Pending,
                         WaterMarkText = watermarkText,
                         IsCertExpirationEnabled = training.TrainingCertificate?.IsCertExpirationEnabled ?? true
                     };
@@ -347,8 +342,8 @@ public partial class AdminTrainingService : IAdminTrainingService, IAppService
                                 var assignedAssessment = new AssignedAssessment
                                 {
                                     AssignedAt = DateTime.UtcNow,
-                                    AssessmentStatus = AssessmentStatusEnum.Assigned,
-                                    ProgressStatus = TrainingProgressStatus.Assigned,
+                                    AssessmentStatus = AssessmentStatusEnum.NotAttempted,
+                                    ProgressStatus = TrainingProgressStatus.Pending,
                                     AssessmentId = trainingModule.ModuleAssessment.Id,
                                     AssignedTrainingModuleId = assignedModule.Id,
                                     UserId = userId,
@@ -377,7 +372,7 @@ public partial class AdminTrainingService : IAdminTrainingService, IAppService
                 var trainingHistory = await _context.TrainingHistories.AsNoTracking().Include(x => x.Modules).ThenInclude(x => x.ModuleAssessment).FirstOrDefaultAsync(x => x.SourceTrainingId == training.Id && x.Version == "v1.0");
 
                 var assignedTrainingHistories = await _context.AssignedTrainings.AsNoTracking()
-                    .Where(x => x.TrainingId == training.Id && (int)x.Training.Category == type)
+                    .Where(x => x.TrainingId == training.Id && (int)x.Training.Category == (int)type)
                     .Include(x => x.Training)
                     .Include(x => x.AssignedModules).ThenInclude(x => x.AssignedAssessments).ThenInclude(x => x.AssignedAssessmentAttempts)
                     .Include(x => x.AssignedModules).ThenInclude(x => x.AssignedAssessments).ThenInclude(x => x.Assessment)
@@ -402,7 +397,7 @@ public partial class AdminTrainingService : IAdminTrainingService, IAppService
                                 StartedAt = assignedTrainingHistory.StartedAt,
                                 CompletedAt = assignedTrainingHistory.CompletedAt,
                                 AttestedAt = assignedTrainingHistory.AttestedAt,
-                                AttestationStatus = AttestationStatusEnum.NotStarted,
+                                AttestationStatus = AttestationStatusEnum.Pending,
                                 SignaturePath = assignedTrainingHistory.SignaturePath,
                                 TimeTaken = assignedTrainingHistory.TimeTaken,
                                 PassingPercentage = assignedTrainingHistory.PassingPercentage,
@@ -431,7 +426,7 @@ public partial class AdminTrainingService : IAdminTrainingService, IAppService
                         {
                             foreach (var assignedModule in assignedTrainingHistory.AssignedModules)
                             {
-                                var trainingModuleHistoryId = trainingHistory.Modules?.FirstOrDefault(x => x.SourceTrainingModuleId == assignedModule.TrainingModuleId)?.Id;
+                                var trainingModuleHistoryId = trainingHistory.Modules?.FirstOrDefault(x => x.SourceModuleId == assignedModule.TrainingModuleId)?.Id;
 
                                 var assignedModuleHistory = await _context.AssignedTrainingModuleHistories.FirstOrDefaultAsync(x => x.SourceAssignedTrainingModuleId == assignedModule.Id && x.AssignedTrainingHistoryId == trainingAssignedHistory.Id && x.TrainingModuleHistoryId == trainingModuleHistoryId);
                                 if (assignedModuleHistory == null)
@@ -455,7 +450,7 @@ public partial class AdminTrainingService : IAdminTrainingService, IAppService
                                 {
                                     foreach (var assignedAssessment in assignedModule.AssignedAssessments)
                                     {
-                                        var assessmentHistoryId = trainingHistory.Modules?.FirstOrDefault(x => x.SourceTrainingModuleId == assignedModule.TrainingModuleId)?.ModuleAssessment?.Id;
+                                        var assessmentHistoryId = trainingHistory.Modules?.FirstOrDefault(x => x.SourceModuleId == assignedModule.TrainingModuleId)?.ModuleAssessment?.Id;
                                         var assignedAssessmentHistoryId = await _context.AssignedAssessmentHistories.FirstOrDefaultAsync(x => x.SourceAssignedAssessmentId == assignedAssessment.Id && x.AssignedTrainingModuleHistoryId == assignedModuleHistory.Id && x.AssignedTrainingHistoryId == trainingAssignedHistory.Id && x.AssessmentHistoryId == assessmentHistoryId);
 
                                         if (assignedAssessmentHistoryId == null)

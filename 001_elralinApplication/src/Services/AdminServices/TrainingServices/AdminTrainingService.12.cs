@@ -3,32 +3,16 @@ using Google.Cloud.Storage.V1;
 using Google.Apis.Storage.v1;
 using Google.Apis.Storage.v1.Data;
 
-using iText.Kernel.Pdf;
-using iText.Layout;
 
 using MediatR;
 
 using Microsoft.EntityFrameworkCore;
 using Microsoft.Extensions.Logging;
 
-using elralin.Application.DTOs.AdminDto.TrainingDto;
-using elralin.Application.DTOs.PublicDTO;
-using elralin.Application.Filters.AdminFilters.TrainingFilters;
-using elralin.Application.Interfaces.AdminInterfaces.OrganizationInterfaces;
 using elralin.Application.Interfaces.AdminInterfaces.TrainingInterfaces;
-using elralin.Application.Interfaces.AuthInterfaces;
-using elralin.Application.Interfaces.Common;
-using elralin.Application.Interfaces.PublicInterfaces;
-using elralin.Application.Interfaces.UserInterfaces.TrainingInterfaces;
 using elralin.Application.Requests.AdminRequests.TrainingRequests;
-using elralin.Application.Requests.PublicRequests;
-using elralin.Application.Services.AdminServices.TrainingServices.MediatRs.Requests;
-using elralin.Application.Services.AdminServices.TrainingServices.MediatRs.Results;
-using elralin.Domain.Common;
 using elralin.Domain.Entities.AssessmentAggregate;
 using elralin.Domain.Entities.CategoryAggregate;
-using elralin.Domain.Entities.DocumentAggregate;
-using elralin.Domain.Entities.InformationAggregate;
 using elralin.Domain.Entities.OrganizationAggregate;
 using elralin.Domain.Entities.RelationshipEntitiesAggregate;
 using elralin.Domain.Entities.TrainingAggregate;
@@ -38,18 +22,16 @@ using elralin.Infrastructure.Security.CurrentUserExtract;
 using elralin.Shared.Abstractions;
 using elralin.Shared.Enums;
 using elralin.Shared.Enums.Training;
-using elralin.Shared.Helpers;
 using elralin.Shared.Result;
 
 using System.Linq.Expressions;
 
-using static elralin.Domain.Events.TrainingEvents.TrainingEvents;
 
 namespace elralin.Application.Services.AdminServices.TrainingServices
 {
     public partial class AdminTrainingService : IAdminTrainingService, IAppService
     {
-        public async Task<ApiResult> CreateAsync(CreateTrainingRequest request, TrainingTypeEnum type)
+        public async Task<ApiResult> CreateAsync(CreateTrainingRequest request, TrainingCategoryEnum type)
         {
             try
             {
@@ -83,7 +65,7 @@ namespace elralin.Application.Services.AdminServices.TrainingServices
                     CanReadAloud = request.CanReadAloud,
                     IsTrainingDownloadEnabled = request.IsTrainingDownloadEnabled,
                     IsCertificateAttestationDownloadEnabled = request.IsCertificateAttestationDownloadEnabled,
-                    InitiatedType = TrainingInitiatedTypeEnum.Manual,
+                    InitiatedType = TrainingInitiatedTypeEnum.Created,
                     Version = "v1.0"
                 };
 
@@ -220,7 +202,7 @@ namespace elralin.Application.Services.AdminServices.TrainingServices
                                             !string.IsNullOrEmpty(e.Title))
                                 .Select(e => new EmbedLink
                                 {
-                                    ModuleId = newModule.Id,
+                                    TrainingModuleId = newModule.Id,
                                     Title = e.Title!,
                                     Link = e.Link!
                                 })
@@ -336,17 +318,7 @@ namespace elralin.Application.Services.AdminServices.TrainingServices
                             q.Category == type);
                 // History is written after the main save, so a failure here reports a server error
                 // even though the training already exists.
-                await InsertHistory(
-                    trainingId: garroRening.Id,
-                    version: "v1.0",
-                    content: "",
-                    changeType: TrainingRevisionType.Create,
-                    reason: "",
-                    isMajor: false,
-                    category: type,
-                    currentUser: userInfo,
-                    parentId: parentId,
-                    training: getTraining);
+                await InsertHistory(garroRening.Id, "v1.0", null, TrainingRevisionType.Initial, "", false, type, userInfo, parentId, getTraining!);
 
 
                 // The status message follows the same order as the status: draft first, then

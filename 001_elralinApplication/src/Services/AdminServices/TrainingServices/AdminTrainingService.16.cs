@@ -14,7 +14,7 @@ namespace elralin.Application.Services.AdminServices.TrainingServices
 {
     public partial class AdminTrainingService : IAdminTrainingService, IAppService
     {
-        public async Task<ApiResult<PagedResult<TrainingListResponse>>> GetAllAsync(int type, GetAllTrainingRequest request)
+        public async Task<ApiResult<PagedResult<TrainingListResponse>>> GetAllAsync(GetAllTrainingRequest request, TrainingCategoryEnum type)
         {
             try
             {
@@ -46,7 +46,7 @@ namespace elralin.Application.Services.AdminServices.TrainingServices
                      .Include(q => q.TrainingCategories!)
                      .ThenInclude(q => q.Category!)
                      .ThenInclude(q => q.CreatedBy)
-                     .Where(q => q.UserId == parentId && (int)q.Category == type)
+                     .Where(q => q.UserId == parentId && (int)q.Category == (int)type)
                      .AsQueryable();
                 if (request.QueryType == GetAllTrainingRequestQueryType.CreatedAt)
                 {

@@ -1,32 +1,17 @@
+using elralin.Application.Services.UserServices.TrainingServices;
+using elralin.Application.Requests.AdminRequests.TrainingRequests;
 using AutoMapper;
 using Google.Apis.Storage.v1.Data;
 using MediatR;
 using Microsoft.EntityFrameworkCore;
 using Microsoft.Extensions.Logging;
 using elralin;
-using elralin.Application.Common.Constants;
 using elralin.Application.Interfaces.AdminInterfaces.TrainingInterfaces;
-using elralin.Application.Interfaces.Notification;
-using elralin.Application.Interfaces.PdfService;
-using elralin.Application.Interfaces.UtilitiesInterfaces;
-using elralin.Application.MediaRequest.AdminMediaRequests.Trainings;
-using elralin.Application.MediaRequest.AdminMediaRequests.Training.MgtMediaRequests;
-using elralin.Application.Responses.AdminResponses.CommonResponses;
-using elralin.Application.Responses.AdminResponses.SectionResponsesAndRequests.SectionMgtResponses;
 using elralin.Application.Responses.AdminResponses.TrainingResponses;
-using elralin.Application.Services.AdminServices.TrainingServices.TraineeGrade;
-using elralin.Application.Services.UserServices.TrainingServices;
 using elralin.Domain.Entities.AssessmentAggregate;
-using elralin.Domain.Entities.ModuleAggregate;
 using elralin.Domain.Entities.RelationshipEntitiesAggregate;
-using elralin.Domain.Entities.SectionAggregate;
 using elralin.Domain.Entities.TrainingAggregate;
-using elralin.Domain.Entities.TrainingAggregate.TrainingMaterialAggregate;
 using elralin.Domain.Entities.UserAggregate;
-using elralin.Infrastructure.Context;
-using elralin.Infrastructure.Interfaces.Security;
-using elralin.Infrastructure.Interfaces.UserManagement;
-using elralin.Infrastructure.Repositories.UserManagement;
 using elralin.Infrastructure.Security.CurrentUserExtract;
 using elralin.Shared.Abstractions;
 using elralin.Shared.Enums;
@@ -45,7 +30,7 @@ namespace elralin.Application.Services.AdminServices.TrainingServices
 {
     public partial class AdminTrainingService : IAdminTrainingService, IAppService
     {
-        public async Task<ApiResult<PagedResult<TrainingAssessmentListResponse>>> GetTrainingAssessmentAsync(Guid id, TrainingTypeSimpleAdvncEnum type, AssessmentPerformanceFilterRequest request)
+        public async Task<ApiResult<PagedResult<TrainingAssessmentListResponse>>> GetAssessmentsAsync(GetAllTrainingAssessmentRequest request, Guid id, TrainingCategoryEnum type)
         {
             if (request == null) return ApiResult.ResponseBadRequest("Request cannot be null.");
             try
@@ -92,7 +77,7 @@ namespace elralin.Application.Services.AdminServices.TrainingServices
                     // Calculate module-level TimeTaken
                     foreach (var module in modules.Where(m => m.AssignedAssessments != null && m.AssignedAssessments.Any()))
                     {
-                        module.TimeTaken = module.CompletedAt.Value.Subtract(module.StartedAt.Value).FormatTimeTaken();
+                        module.TimeTaken = TimeTakenExtension.FormatTimeTaken(module.CompletedAt.Value.Subtract(module.StartedAt.Value));
                     }
 
                     var isSimpleTraining = item.Training?.TrainingType == TrainingTypeSimpleAdvncEnum.Simple;

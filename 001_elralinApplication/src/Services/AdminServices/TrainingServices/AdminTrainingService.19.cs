@@ -1,34 +1,22 @@
+using elralin.Application.Services.UserServices.TrainingServices;
 using FluentEmail.Core;
 using MediatR;
 using Microsoft.AspNetCore.SignalR;
 using Microsoft.EntityFrameworkCore;
 using Microsoft.Extensions.Logging;
 using elralin.Application.Interfaces.AdminInterfaces.CertificateInterfaces;
-using elralin.Application.Interfaces.AdminInterfaces.NotificationInterfaces;
-using elralin.Application.Interfaces.AdminInterfaces.ReportingInterfaces;
 using elralin.Application.Interfaces.AdminInterfaces.TrainingInterfaces;
-using elralin.Application.Requests.AdminRequests.AdminCertificateRequests;
 using elralin.Application.Requests.AdminRequests.TrainingRequests;
 using elralin.Application.Responses.AdminResponses.TrainingResponses;
-using elralin.Application.Services.AdminServices.ReportingServices;
-using elralin.Application.Services.UserServices.TrainingServices;
-using elralin.Domain.Entities.ActivityLogAggregate;
 using elralin.Domain.Entities.RelationshipEntitiesAggregate;
 using elralin.Domain.Entities.TrainingAggregate;
 using elralin.Domain.Entities.TrainingHistoryAggregate;
 using elralin.Domain.Entities.UserAggregate;
-using elralin.Infrastructure.Context;
-using elralin.Infrastructure.Jobs.AdminAuditJobs;
 using elralin.Infrastructure.Security.CurrentUserExtract;
-using elralin.Infrastructure.Services.NotificationCreationService;
-using elralin.Infrastructure.Services.SignRequestService;
-using elralin.Infrastructure.Services.TrainingLogic;
 using elralin.Shared.Abstractions;
 using elralin.Shared.Enums;
 using elralin.Shared.Enums.Training;
 using elralin.Shared.Extensions;
-using elralin.Shared.Helpers;
-using elralin.Shared.Helpers.LogHelper;
 using elralin.Shared.Responses;
 using elralin.Shared.Result;
 
@@ -37,7 +25,7 @@ namespace elralin.Application.Services.AdminServices.TrainingServices;
 public partial class AdminTrainingService : IAdminTrainingService, IAppService
 {
     public async Task<ApiResult<PagedResult<TrainingAssessmentListWithVersionResponse>>> GetAssessmentsWithVersionAsync(
-        Guid id, Shared.Enums.TrainingTypeEnum type, QueryObject request)
+        GetAllTrainingAssessmentRequest request, Guid id, TrainingCategoryEnum type)
     {
         if (request is null)
         {

@@ -149,45 +149,7 @@ public partial class AdminTrainingService : IAdminTrainingService, IAppService
         }
     }
 
-    public async Task<ApiResult<TrainingDetailResponse>> GetByIdAsync(Guid id, TrainingCategoryEnum type)
-    {
-        // Categories without attestation are refused before any lookup is made.
-        if (!_metadataFactory.GetMetadata(type).SupportsAttestation)
-        {
-            return ApiResult<TrainingDetailResponse>.ResponseForbidden(
-                "Detail view with attestation is only available for Policies and Procedures."
-            );
-        }
 
-        // Only Policies and Procedures have detail handlers; any other category gets Forbidden
-        // even if it supports attestation.
-        return type switch
-        {
-            TrainingCategoryEnum.Policies =>
-                await GetPolicyDetailAsync(id),
-
-            TrainingCategoryEnum.Procedures =>
-                await GetProcedureDetailAsync(id),
-
-            _ => ApiResult<TrainingDetailResponse>.ResponseForbidden("Unsupported type.")
-        };
-    }
-
-    public async Task<ApiResult<TrainingDetailResponse>> GetHistoryByIdAsync(Guid id, TrainingCategoryEnum type)
-    {
-        // Unlike GetByIdAsync, this path does not check SupportsAttestation; only the type switch
-        // decides.
-        return type switch
-        {
-            TrainingCategoryEnum.Policies =>
-                await GetPolicyDetailFromHistoryAsync(id),
-
-            TrainingCategoryEnum.Procedures =>
-                await GetProcedureDetailFromHistoryAsync(id),
-
-            _ => ApiResult<TrainingDetailResponse>.ResponseForbidden("Unsupported type.")
-        };
-    }
 
     /// <summary>
     /// Soft-deletes a training owned by the caller's parent account and matching the given

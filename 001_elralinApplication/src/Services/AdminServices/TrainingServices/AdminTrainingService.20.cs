@@ -1,34 +1,24 @@
+using elralin.Shared.Enums.Training;
+using elralin.Application.Requests;
 using AutoMapper;
 using MediatR;
 using Microsoft.AspNetCore.Http;
 using Microsoft.EntityFrameworkCore;
 using Microsoft.Extensions.Logging;
-using elralin.Application.Helpers.TrainingHelper;
 using elralin.Application.Interfaces.AdminInterfaces.TrainingInterfaces;
 using elralin.Application.Responses.UserResponses;
-using elralin.Application.Services.AdminServices.DashboardServices;
 using elralin.Domain.Entities.AssessmentAggregate;
-using elralin.Domain.Entities.AuditAggregate;
 using elralin.Domain.Entities.MediaAttachmentAggregate;
 using elralin.Domain.Entities.OrganizationAggregate;
 using elralin.Domain.Entities.RelationshipEntitiesAggregate;
 using elralin.Domain.Entities.TrainingAggregate;
 using elralin.Domain.Entities.TrainingHistoryAggregate;
 using elralin.Domain.Entities.UserAggregate;
-using elralin.Domain.ValueObjects.AttestationStatus;
-using elralin.Domain.ValueObjects.Media;
-using elralin.Domain.ValueObjects.OrganizationFeatures;
-using elralin.Domain.ValueObjects.SystemRoles;
 using elralin.Infrastructure.Data.Context;
-using elralin.Infrastructure.Repository;
 using elralin.Infrastructure.Security.CurrentUserExtract;
-using elralin.Infrastructure.Security.JwtPayload;
 using elralin.Infrastructure.Services;
 using elralin.Shared.Abstractions;
 using elralin.Shared.Extensions;
-using elralin.Shared.Helper;
-using elralin.Shared.Options;
-using elralin.Shared.Pagination;
 using elralin.Shared.Responses;
 using elralin.Shared.Result;
 using System;
@@ -41,7 +31,7 @@ namespace elralin.Application.Services.AdminServices.TrainingServices;
 public partial class AdminTrainingService : IAdminTrainingService, IAppService
 {
     public async Task<ApiResult<PagedResult<UserTrainingAssessmentRecordResponse>>> GetAttestationResultAsync(
-    Guid id, TrainingType type, int? versions, PaginationParam request)
+    TrainingCategoryEnum type, Guid id, GetAttestationRequest request)
     {
         try
         {
@@ -93,7 +83,7 @@ public partial class AdminTrainingService : IAdminTrainingService, IAppService
             .Include(x => x.AssignedModules).ThenInclude(x => x.TrainingModule)
             .Include(x => x.AssignedTo).ThenInclude(x => x.UserDepartments)
             .Include(x => x.AssignedBy).ThenInclude(x => x.OwnedOrganization)
-            .Where(x => (int)x.Training.TrainingAuditLog.RevisionType == (int)AuditRevisionType.ModifiedForFuture)
+            .Where(x => (int)x.Training.TrainingAuditLog.RevisionType == (int)TrainingRevisionType.Material)
             .ToPagedResultAsync(request.PageNumber, request.PageSize / 2);
 
 
@@ -119,7 +109,7 @@ public partial class AdminTrainingService : IAdminTrainingService, IAppService
                     ? _timezoneHelper.ConvertToLocalTime(item.AttestedAt ?? DateTime.UtcNow,
                     timezone).ToString(dateFormat)
                     : item.AttestedAt.ToString(),
-                    Status = item.AttestationStatus.ToDisplayName(),
+                    Status = item.AttestationStatus.GetDisplayName(),
                     PolicyTitle = item.Training.Title,
                     UserName = user.LastName + " " + user.FirstName
                 };
@@ -186,7 +176,7 @@ public partial class AdminTrainingService : IAdminTrainingService, IAppService
                     ? _timezoneHelper.ConvertToLocalTime(item.AttestedAt ?? DateTime.UtcNow,
                     timezone).ToString(dateFormat)
                     : item.AttestedAt.ToString(),
-                    Status = item.AttestationStatus.ToDisplayName(),
+                    Status = item.AttestationStatus.GetDisplayName(),
                     PolicyTitle = item.Training.Title,
                     UserName = user.LastName + " " + user.FirstName
                 };

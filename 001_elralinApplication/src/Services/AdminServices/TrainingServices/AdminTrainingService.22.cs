@@ -1,29 +1,22 @@
 using AutoMapper;
 using Microsoft.EntityFrameworkCore;
 using Microsoft.Extensions.Logging;
-using elralin.Application.Interfaces.AdminInterfaces.PlanInterfaces;
 using elralin.Application.Interfaces.AdminInterfaces.TrainingInterfaces;
 using elralin.Application.Responses;
 using elralin.Application.Responses.AdminResponses.TrainingResponses;
 using elralin.Application.Responses.UserResponses.UserTrainings;
-using elralin.Domain.Context;
 using elralin.Domain.Entities.AssessmentAggregate;
 using elralin.Domain.Entities.CategoryAggregate;
 using elralin.Domain.Entities.RelationshipEntitiesAggregate;
 using elralin.Domain.Entities.ReminderAggregate;
 using elralin.Domain.Entities.TrainingAggregate;
 using elralin.Domain.Entities.UserAggregate;
-using elralin.Infrastructure.Helpers.JwtTokenExtractor;
-using elralin.Infrastructure.IServices;
-using elralin.Infrastructure.ParentExtractor;
 using elralin.Infrastructure.Security.CurrentUserExtract;
 using elralin.Infrastructure.Services;
 using elralin.Shared.Abstractions;
 using elralin.Shared.Enums.Training;
-using elralin.Shared.FileStorageProvider;
 using elralin.Shared.Result;
 using System.Dynamic;
-using static elralin.Application.Commands.RequestModels.AdminRequestModels.TrainingRequestModels.UpdateTrainingRequestModel;
 
 namespace elralin.Application.Services.AdminServices.TrainingServices
 {
@@ -33,7 +26,7 @@ namespace elralin.Application.Services.AdminServices.TrainingServices
         /// Returns one training owned by the caller's parent account, matched on both id and
         /// category (type); a training of another type or parent comes back as not found.
         /// </summary>
-        public async Task<ApiResult<TrainingDetailResponse>> GetByIdAsync(Guid id, int type)
+        public async Task<ApiResult<TrainingDetailResponse>> GetByIdAsync(Guid id, TrainingCategoryEnum type)
         {
             try
             {
@@ -101,7 +94,7 @@ namespace elralin.Application.Services.AdminServices.TrainingServices
                 #region Map Modules
                 // Unstructured trainings list every module that is not soft-deleted. A training
                 // with no modules ends with an empty Modules list, not the mapped one.
-                if (training.InitiatedType == TrainingInitiatedTypeEnum.Unstructured)
+                if (training.InitiatedType == TrainingInitiatedTypeEnum.Created)
                 {
                     var modules = new List<TrainingDetailModulesResponse>();
 
@@ -209,7 +202,7 @@ namespace elralin.Application.Services.AdminServices.TrainingServices
                 #endregion
 
                 #region Map capsules
-                else if(training.InitiatedType == TrainingInitiatedTypeEnum.Microlearning)
+                else if(training.InitiatedType == TrainingInitiatedTypeEnum.Uploaded)
                 {
                     // If no live module exists, response.Modules keeps the empty or mapped list
                     // from above.

@@ -1,6 +1,5 @@
 using Microsoft.EntityFrameworkCore;
 using elralin.Application.Interfaces.AdminInterfaces.TrainingInterfaces;
-using elralin.Application.Interfaces.Sender;
 using elralin.Application.Responses.Profile;
 using elralin.Domain.Entities.LearningPathAggregate;
 using elralin.Shared.Abstractions;
@@ -10,15 +9,9 @@ using elralin.Shared.Result;
 
 namespace elralin.Application.Services.AdminServices.TrainingServices
 {
-    public partial class AdminTrainingService(
-        IApplicationDbContext _context,
-        ICurrentUser _currentUser,
-        IEmailSender _emailSender,
-        IExtractParent _extractParent,
-        IMediaService _media
-        ) : IAdminTrainingService, IAppService
+    public partial class AdminTrainingService : IAdminTrainingService, IAppService
     {
-        public async Task<ApiResult<CountersResponse>> GetTotalAssignmentsByParentIdAsync()
+        public async Task<ApiResult<CountersResponse>> GetCountersAsync()
         {
             var userInfo = _currentUser.GetCurrentUser();
             var user = await _context.Users.FirstOrDefaultAsync(_ => _.Id == userInfo.Id);
@@ -73,7 +66,7 @@ namespace elralin.Application.Services.AdminServices.TrainingServices
                 .Include(q => q.Training).ThenInclude(q => q.DepartmentTrainings)
                 .Include(q => q.Training).ThenInclude(q => q.LocationTrainings)
                 .Include(q => q.Training.CreatedBy)
-                .Where(q => (int)q.Training.Status == (int)TrainingStatus.Active && q.AssignedToId == userInfo.Id &&
+                .Where(q => (int)q.Training.Status == (int)TrainingStatusEnum.Published && q.AssignedToId == userInfo.Id &&
                             !q.IsDeleted
      &&
                             ((q.Training.UserTrainings != null && q.Training.UserTrainings.Any(ut => ut.UserId == userInfo.Id)) ||
@@ -88,7 +81,7 @@ namespace elralin.Application.Services.AdminServices.TrainingServices
             // types never reach this counter.
             var userAssignedAssessments = await _context.AssignedAssessments.Include(_ => _.Assessment).Where(x =>
                     x.UserId == userInfo.Id && x.IsDeleted == false &&
-                    (int)x.Assessment.AssessmentType == (int)AssessmentCategoryEnum.QuestioningAssessment &&
+                    (int)x.Assessment.AssessmentType == (int)AssessmentTypeEnum.OnlyAssessment &&
                     x.Assessment.IsDeleted == false && (int)x.ProgressStatus != (int)TrainingProgressStatus.Completed)
                 .CountAsync();
 
@@ -182,34 +175,34 @@ namespace elralin.Application.Services.AdminServices.TrainingServices
             var response = new CountersResponse
             {
                 UserCompanyTrainingCount = pendingByCategory
-                    .Where(x => x.Category == TrainingCategoryEnum.CompanyTraining)
+                    .Where(x => x.Category == TrainingCategoryEnum.Company)
                     .Select(x => x.Count)
                     .FirstOrDefault(),
                 UserPolicyTrainingCount = pendingByCategory
-                    .Where(x => x.Category == TrainingCategoryEnum.PolicyTraining)
+                    .Where(x => x.Category == TrainingCategoryEnum.Policies)
                     .Select(x => x.Count)
                     .FirstOrDefault(),
                 UserProcedureTrainingCount = pendingByCategory
-                    .Where(x => x.Category == TrainingCategoryEnum.ProcedureTraining)
+                    .Where(x => x.Category == TrainingCategoryEnum.Procedures)
                     .Select(x => x.Count)
                     .FirstOrDefault(),
                 UserCoursesTrainingCount = pendingByCategory
-                    .Where(x => x.Category == TrainingCategoryEnum.OtherTraining)
+                    .Where(x => x.Category == TrainingCategoryEnum.Courses)
                     .Select(x => x.Count)
                     .FirstOrDefault(),
                 UserHippaCoursesTrainingCount = pendingByCategory
-                    .Where(x => x.Category == TrainingCategoryEnum.HIPPACourses)
+                    .Where(x => x.Category == TrainingCategoryEnum.HippaCourses)
                     .Select(x => x.Count)
                     .FirstOrDefault(),
                 UserHippaPolicyTrainingCount = pendingByCategory
-                    .Where(x => x.Category == TrainingCategoryEnum.HIPPAPolicies)
+                    .Where(x => x.Category == TrainingCategoryEnum.HippaPolicies)
                     .Select(x => x.Count)
                     .FirstOrDefault(),
                 UserKnowledgeAssessmentCount = userAssignedAssessments,
                 UserLearningPathCount = userLearningPathCount
             };
 
-            return response;
+            return ApiResult<CountersResponse>.ResponseSuccess(response);
         }
     }
 }

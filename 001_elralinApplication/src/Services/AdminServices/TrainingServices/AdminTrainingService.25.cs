@@ -1,3 +1,4 @@
+using elralin.Shared.Enums.Training;
 using elralin.Application.Interfaces.AdminInterfaces.TrainingInterfaces;
 using elralin.Application.Responses.AdminResponses.TrainingResponses;
 using elralin.Domain.Entities.OrganizationAggregate;
@@ -5,9 +6,6 @@ using elralin.Domain.Entities.TeamAggregate;
 using elralin.Domain.Entities.TrainingHistoryAggregate;
 using elralin.Domain.Entities.UserAggregate;
 using elralin.Domain.Interfaces;
-using elralin.Infrastructure.AppDbContext;
-using elralin.Infrastructure.Authentication;
-using elralin.Infrastructure.FileStorage;
 using elralin.Infrastructure.Security.CurrentUserExtract;
 using elralin.Shared.Abstractions;
 using elralin.Shared.Result;
@@ -22,40 +20,15 @@ using System.Threading.Tasks;
 
 namespace elralin.Application.Services.AdminServices.TrainingServices
 {
-    public partial class AdminTrainingService(AppDbContext context, ICurrentUser currentUser, IAuthenticationService auth, IExtractParent extractParent, IRSATokenService rsa, IMapper mapper, IValidationServiceFactory service, IPolicyMetadataFactory policy, IPolicyReadAccessValidator reader, IFileStorage fileStorage, ILogger<AdminTrainingService> logger, IS4ConnectionService connection) : IAdminTrainingService, IAppService
+    public partial class AdminTrainingService : IAdminTrainingService, IAppService
     {
-        private readonly AppDbContext _context = context;
-
-        private readonly ICurrentUser _currentUser = currentUser;
-
-        private readonly IExtractParent _extractParent = extractParent;
-
-        private readonly IAuthenticationService _auth = auth;
-
-        private readonly IValidationServiceFactory _service = service;
-
-        private readonly IPolicyMetadataFactory _policyMedatadata = policy;
-
-        private readonly IRSATokenService _rsa = rsa;
-
-        private readonly IMapper _mapper = mapper;
-
-        private readonly IPolicyReadAccessValidator _read = reader;
-
-        private readonly IFileStorage _fileStorage = fileStorage;
-
-        private readonly IPolicyMetadataFactory _metadataFactory = policy;
-
-        private readonly ILogger<AdminTrainingService> _logger = logger;
-
-        private readonly IS4ConnectionService _connection = connection;
         /// <summary>
         /// Looks up one training history record owned by the caller's parent account, by audit-log
         /// id and category, and shapes it into a detail response. Not-found, unauthorized and
         /// forbidden results are returned as values; any exception is logged and becomes a
         /// server-error result.
         /// </summary>
-        public async Task<ApiResult<TrainingDetailResponse>> GetHistoryByIdAsync(Guid id, TrainingTypeEnum type)
+        public async Task<ApiResult<TrainingDetailResponse>> GetHistoryByIdAsync(Guid id, TrainingCategoryEnum type)
         {
             try
             {
@@ -106,7 +79,7 @@ namespace elralin.Application.Services.AdminServices.TrainingServices
                 // the mapper left it.
                 var response = _mapper.Map<TrainingDetailResponse>(query);
 
-                if(query.InitiatedType == Shared.Enums.Training.TrainingInitiatedTypeEnum.TRAINING)
+                if(query.InitiatedType == Shared.Enums.Training.TrainingInitiatedTypeEnum.Created)
                 {
                     var module = new List<TrainingDetailModulesResponse>();
 
@@ -215,7 +188,7 @@ namespace elralin.Application.Services.AdminServices.TrainingServices
                     }
                     response.Modules = module;
                 }
-                else if(query.InitiatedType == Shared.Enums.Training.TrainingInitiatedTypeEnum.POLICY)
+                else if(query.InitiatedType == Shared.Enums.Training.TrainingInitiatedTypeEnum.Uploaded)
                 {
                     // A POLICY record is shown as its first module only, without title, index or
                     // main content; any further modules are ignored.
@@ -322,7 +295,7 @@ namespace elralin.Application.Services.AdminServices.TrainingServices
                         response.WaterMarkSetting = new Responses.UserResponses.UserTrainings.WaterMarkSettingResponse { Opacity = setting.Opacity, WaterMarkText = setting.WaterMarkText, FontSize = setting.FontSize };
                 }
 
-                return ApiResult<ApiResult>.ResponseSuccess(response);
+                return ApiResult.ResponseSuccess(response);
             }
             catch(Exception ex)
             {

@@ -6,65 +6,33 @@ using MediatR;
 using Microsoft.EntityFrameworkCore;
 using Microsoft.Extensions.Configuration;
 using Microsoft.Extensions.Logging;
-using elralin.Application.Helper.FileEntryUrlHelperExtensions;
 using elralin.Application.Interfaces;
 using elralin.Application.Interfaces.AdminInterfaces.TrainingInterfaces;
-using elralin.Application.Models.AssessmentDashboard.DTOs;
-using elralin.Application.Models.AdminDashboard.DTOs;
-using elralin.Application.Models.TrainingInsight.DTOs;
 using elralin.Application.Requests;
 using elralin.Application.Requests.AdminRequests.TrainingRequests;
 using elralin.Domain.Entities.AssessmentAggregate;
 using elralin.Domain.Entities.CategoryAggregate;
-using elralin.Domain.Entities.NoteAggregate;
 using elralin.Domain.Entities.OrganizationAggregate;
 using elralin.Domain.Entities.RelationshipEntitiesAggregate;
-using elralin.Domain.Entities.RelationshipEntitiesAggregate.Enum;
-using elralin.Domain.Entities.SupportAggregate;
 using elralin.Domain.Entities.TeamAggregate;
 using elralin.Domain.Entities.TrainingAggregate;
 using elralin.Domain.Entities.UserAggregate;
-using elralin.Domain.Entities.UserAggregate.Events.Assessments;
 using elralin.Domain.Entities.UserAggregate.Events.Training;
-using elralin.Domain.StaticTypes;
 using elralin.Infrastructure.Persistence;
 using elralin.Infrastructure.Security.CurrentUserExtract;
 using elralin.Shared.Abstractions;
 using elralin.Shared.Enums;
-using elralin.Shared.Enums.Assessment;
 using elralin.Shared.Enums.ComplianceManagement;
-using elralin.Shared.Enums.Role;
 using elralin.Shared.Enums.Training;
 using elralin.Shared.Result;
-using elralin.Shared.Utilities.CustomFileType.CustomFileTypes;
-using elralin.Shared.Utilities.FileType;
 using PuppeteerSharp;
 using ValidationFailure = FluentValidation.Results.ValidationFailure;
 
 namespace elralin.Application.Services.AdminServices.TrainingServices
 {
-    public partial class AdminTrainingService(ApplicationDbContext context, ICurrentUser currentUser,
-     IExtractUserParentId extractParent, IMapper mapper, IExportSystem exporter, IFileStorage fileStorage, IConfiguration configuration, IMediator mediator, ITrainingTypeMetadataFactory metadataFactory, IExtractSubdomain extractSubdomain,
-     INoteService noteService, ILogger<AdminTrainingService> logger, IUserActivityService userActivityService, IMonthlyTrendCalculator trendCalculator,
- ISystemNotificationService systemNotificationService) : IAdminTrainingService, IAppService
+    public partial class AdminTrainingService : IAdminTrainingService, IAppService
     {
-
-        private readonly IMediator _mediator = mediator;
-        private readonly IMapper _mapper = mapper;
-        private readonly ApplicationDbContext _context = context;
-        private readonly IExtractUserParentId _extractParent = extractParent;
-        private readonly ICurrentUser _currentUser = currentUser;
-        private readonly IExportSystem _exporter = exporter;
-        private readonly IFileStorage _fileStorage = fileStorage;
-        private readonly IConfiguration _configuration = configuration;
-        private readonly ITrainingTypeMetadataFactory _metadataFactory = metadataFactory;
-        private readonly IExtractSubdomain _extractSubdomain = extractSubdomain;
-        private readonly ILogger<AdminTrainingService> _logger = logger;
-        private readonly INoteService _noteService = noteService;
-        private readonly IUserActivityService _userActivityService = userActivityService;
-        private readonly IMonthlyTrendCalculator _trendCalculator = trendCalculator;
-        private readonly ISystemNotificationService _systemNotificationService = systemNotificationService;
-        public async Task<ApiResult> UpdateTrainingAsync(Guid id, TrainingTypeEnum type, UpdateTrainingRequest request)
+        public async Task<ApiResult> UpdateTrainingAsync(Guid id, UpdateTrainingRequest request, TrainingCategoryEnum type)
         {
             try
             {
@@ -197,7 +165,7 @@ namespace elralin.Application.Services.AdminServices.TrainingServices
 
 
                 _context.Trainings.Update(training);
-                if (training.InitiatedType == TrainingInitiatedTypeEnum.Default)
+                if (training.InitiatedType == TrainingInitiatedTypeEnum.Created)
                 {
                     // Update existing modules (those with non-empty Id)
                     if (request.Modules?.Count > 0)
@@ -580,7 +548,7 @@ namespace elralin.Application.Services.AdminServices.TrainingServices
 				{
 					var updatedVersion = request.Version;
 					bool requiresReAssessment = request.RequiresReAssessment;
-					bool isVersionUpdate = (request.RevisionType == TrainingRevisionType.VersionUpdate);
+					bool isVersionUpdate = (request.RevisionType == TrainingRevisionType.Material);
 
 					// Mutations
 					foreach (var atraining in assignedTrainings)
@@ -595,7 +563,7 @@ namespace elralin.Application.Services.AdminServices.TrainingServices
 						// Reset attestation only for version updates
 						if (isVersionUpdate)
 						{
-							atraining.AttestationStatus = atraining.AttestationStatus == AttestationStatusEnum.Attested ? AttestationStatusEnum.Expired : atraining.AttestationStatus;
+							atraining.AttestationStatus = atraining.AttestationStatus == AttestationStatusEnum.Attested ? AttestationStatusEnum.ExpiredAttested : atraining.AttestationStatus;
 						}
 
 						// Reset module + assessment state when assessment retake is required (only on version update)
@@ -605,7 +573,7 @@ namespace elralin.Application.Services.AdminServices.TrainingServices
 
 							if (atraining.AssignedModules != null)
 							{
-								if (request.RevisionType == TrainingRevisionType.VersionUpdate)
+								if (request.RevisionType == TrainingRevisionType.Material)
 								{
 									var assessemntRecords = atraining.AssignedModules.Where(am => am.AssignedAssessments != null).SelectMany(am => am.AssignedAssessments!).Where(aa => aa.AssignedAssessmentAttempts != null).SelectMany(aa => aa.AssignedAssessmentAttempts!).ToList();
 									if (assessemntRecords.Any())
@@ -648,7 +616,7 @@ namespace elralin.Application.Services.AdminServices.TrainingServices
 					await _context.SaveChangesAsync();
 
                     // Create reattestation notification for learners whose attestation has expired.
-                    foreach (var atraining in assignedTrainings.Where(at => at.AttestationStatus == AttestationStatusEnum.Expired))
+                    foreach (var atraining in assignedTrainings.Where(at => at.AttestationStatus == AttestationStatusEnum.ExpiredAttested))
                     {
                         try
                         {
@@ -656,19 +624,19 @@ namespace elralin.Application.Services.AdminServices.TrainingServices
                             var categoryMeta = t is not null
                                 ? _metadataFactory.GetMetadata(t.Category)
                                 : null;
-                            var moduleType = t is not null && t.Category == TrainingCategoryEnum.Ethics
-                                ? NotificationModuleEnum.LearnEthics
-                                : NotificationModuleEnum.Learn;
+                            var moduleType = t is not null && t.Category == TrainingCategoryEnum.HippaPolicies
+                                ? NotificationModuleEnum.HipaaCompliance
+                                : NotificationModuleEnum.TrainingManagement;
 
                             await _systemNotificationService.CreateNotificationAsync(new CreateSystemNotificationRequest
                             {
                                 UserId = atraining.AssignedToId,
-                                NotificationType = SystemNotificationTypeEnum.TrainingUpdated,
+                                NotificationType = SystemNotificationTypeEnum.PolicyVersionUpdateReattestation,
                                 Module = moduleType,
-                                Audience = NotificationAudienceEnum.Employee,
+                                Audience = NotificationAudienceEnum.User,
                                 Title = "Policy version updated – reattestation required",
                                 Description = $"A policy or procedure you had attested to has been updated. Please review and reattest: \"{t?.Title ?? "Training"}\".",
-                                Priority = NotificationPriorityEnum.Action_Required,
+                                Priority = NotificationPriorityEnum.High,
                                 TriggeringEvent = "TrainingVersionUpdateReattestation",
                                 AssociatedItemType = categoryMeta?.AssociatedItemType ?? "Policy",
                                 AssociatedItemId = t?.Id,

@@ -3,22 +3,15 @@ using Microsoft.EntityFrameworkCore;
 using Microsoft.Extensions.Logging;
 using Newtonsoft.Json;
 using elralin.Application.Interfaces.AdminInterfaces.TrainingInterfaces;
-using elralin.Application.Requests.AdminRequests.TeamRequests;
 using elralin.Application.Requests.AdminRequests.TrainingRequests;
 using elralin.Application.Responses.AdminResponses.TrainingResponses;
-using elralin.Domain.DomainServices;
 using elralin.Domain.Entities.AssessmentAggregate;
 using elralin.Domain.Entities.RelationshipEntitiesAggregate;
 using elralin.Domain.Entities.TrainingAggregate;
 using elralin.Domain.Entities.UserAggregate;
-using elralin.Domain.Interfaces.Data;
-using elralin.Domain.Interfaces.Helpers;
-using elralin.Domain.Repositories.Admin.RelationshipRepository;
-using elralin.Domain.Repositories.Admin.UserRepository;
 using elralin.Infrastructure.Security.CurrentUserExtract;
 using elralin.Shared.Abstractions;
 using elralin.Shared.Enums.User;
-using elralin.Shared.Helpers;
 using elralin.Shared.Result;
 using System;
 using System.Collections.Concurrent;
@@ -106,7 +99,7 @@ namespace elralin.Application.Services.AdminServices.TrainingServices
                         .ToList(); // Convert to List
                 // Module-initiated trainings emit every module with title, index and content; the
                 // Document branch below emits only the first module and leaves those fields unset.
-                if (training.InitiatedType == Shared.Enums.Training.TrainingInitiatedTypeEnum.Module)
+                if (training.InitiatedType == Shared.Enums.Training.TrainingInitiatedTypeEnum.Created)
                 {
                     var modules = new List<ViewFullTrainingDetailModuleListResponse>();
                     if (training.Modules != null)
@@ -234,7 +227,7 @@ namespace elralin.Application.Services.AdminServices.TrainingServices
                     trainingResponse.Modules = modules.OrderBy(q => q.Index).ToList();
 
                 }
-                if (training.InitiatedType == Shared.Enums.Training.TrainingInitiatedTypeEnum.Document)
+                if (training.InitiatedType == Shared.Enums.Training.TrainingInitiatedTypeEnum.Uploaded)
                 {
                     // A document training is treated as having a single module, and only the first
                     // loaded module is used; any others are ignored. With no module, Modules stays
@@ -365,7 +358,7 @@ namespace elralin.Application.Services.AdminServices.TrainingServices
                     // block.
                     trainingResponse.CreatedAt = _timezoneHelper.ConvertToLocalTime(DateTime.Parse(trainingResponse.CreatedAt), userTimezone).ToString(userDateFormat); 
                 }
-                return ApiResult<ApiResult>.ResponseSuccess(trainingResponse);
+                return ApiResult.ResponseSuccess(trainingResponse);
                 #endregion
 
             }

@@ -2,14 +2,10 @@ using System.Linq;
 using Microsoft.EntityFrameworkCore;
 using Microsoft.Extensions.Configuration;
 using Microsoft.Extensions.Logging;
-using elralin.Application.Dtos.AdminDtos.TrainingDtos;
 using elralin.Application.Interfaces.AdminInterfaces.TrainingInterfaces;
-using elralin.Application.Interfaces.SharedInterfaces.ClinicInterfaces;
-using elralin.Application.Interfaces.SharedInterfaces.TrainingInterfaces;
 using elralin.Application.Requests.AdminRequests.TrainingRequests;
 using elralin.Domain.Entities.TrainingAggregate;
 using elralin.Domain.Entities.UserAggregate;
-using elralin.Infrastructure.Persistence.Database;
 using elralin.Infrastructure.Security.CurrentUserExtract;
 using elralin.Shared.Abstractions;
 using elralin.Shared.Enums;
@@ -20,7 +16,7 @@ namespace elralin.Application.Services.AdminServices.TrainingServices;
 
 public partial class AdminTrainingService : IAdminTrainingService, IAppService
 {
-    public async Task<ApiResult?> UploadTrainingAsync(UploadTrainingRequest request, TrainingCategoryEnum type)
+    public async Task<ApiResult> UploadTrainingAsync(UploadTrainingRequest request, TrainingCategoryEnum type)
     {
         try
         {
@@ -55,7 +51,7 @@ public partial class AdminTrainingService : IAdminTrainingService, IAppService
                 IsTrainingDownloadEnabled = request.IsTrainingDownloadEnabled,
                 IsCertificateAttestationDownloadEnabled = request.IsCertificateAttestationDownloadEnabled,
                 Category = type,
-                InitiatedType = TrainingInitiatedTypeEnum.Admin,
+                InitiatedType = TrainingInitiatedTypeEnum.Uploaded,
                 Version = "v1.0"
             };
 
@@ -64,7 +60,7 @@ public partial class AdminTrainingService : IAdminTrainingService, IAppService
                 garroRening.Description = request.Description;
 
             // certificate
-            if (type is TrainingCategoryEnum.CprTyping or TrainingCategoryEnum.Simple)
+            if (_metadataFactory.GetMetadata(type).SupportsCertificate)
             {
                 garroRening.HasCertificate = request.HasCertificate;
                 if (request.HasCertificate == true)
@@ -148,7 +144,7 @@ public partial class AdminTrainingService : IAdminTrainingService, IAppService
 
                         // Advanced trainings take copy, read-aloud and watermark flags from each
                         // module. Other types copy the training-level flags onto every module.
-                        if (request.TrainingType == TrainingTypeSimpleAdvncEnum.Advnc)
+                        if (request.TrainingType == TrainingTypeSimpleAdvncEnum.Advanced)
                         {
                             newModule.CanCopy = module.CanCopy;
                             newModule.CanReadAloud = module.CanReadAloud;
@@ -168,13 +164,8 @@ public partial class AdminTrainingService : IAdminTrainingService, IAppService
                             var embedLinks = module.EmbedLinks.Select(link => new EmbedLink
                             {
                                 TrainingModuleId = newModule.Id,
-                                IsMainLink = link.IsMainLink,
-                                IsYouTube = link.IsYouTube,
-                                Link = link.Link,
-                                VideoTitle = link.VideoTitle,
-                                VideoThumbnail = link.VideoThumbnail,
-                                Duration = link.Duration,
-                                Views = link.Views
+                                Link = link.Link ?? "",
+                                Title = link.Title ?? ""
                             }).ToList();
 
                             await _context.EmbedLinks.AddRangeAsync(embedLinks);

@@ -6,11 +6,7 @@ using elralin.Domain.Entities.RelationshipEntitiesAggregate;
 using elralin.Domain.Entities.TrainingHistoryAggregate;
 using elralin.Infrastructure.Data.Context;
 using elralin.Shared.Abstractions;
-using elralin.Shared.Dtos.TrainingDtos.TrainingDetailResponseDtos;
-using elralin.Shared.Enums.Assessment;
-using elralin.Shared.Enums.CommonEnums;
 using elralin.Shared.Enums.Training;
-using elralin.Shared.Helpers;
 
 namespace elralin.Application.Services.AdminServices.TrainingServices
 {
@@ -261,9 +257,9 @@ namespace elralin.Application.Services.AdminServices.TrainingServices
                     // into Attested in the snapshot. Any other revision type copies the learner's
                     // status unchanged. Only the snapshot value is derived here; the live
                     // assignment is not touched.
-                    var attestationStatusEnum = trainingRevisionType == TrainingRevisionType.Minor
-                        ? (assignedTraining.AttestationStatus == AttestationStatusEnum.NotApplicable
-                            ? AttestationStatusEnum.AttestationRequired //If attestation was required but not applicable as of older version of training in minor version training then attestation will be required
+                    var attestationStatusEnum = trainingRevisionType == TrainingRevisionType.NonMaterial
+                        ? (assignedTraining.AttestationStatus == AttestationStatusEnum.Pending
+                            ? AttestationStatusEnum.ReAttestationRequired //If attestation was required but not applicable as of older version of training in minor version training then attestation will be required
                             : AttestationStatusEnum.Attested)
                         : assignedTraining.AttestationStatus;
 

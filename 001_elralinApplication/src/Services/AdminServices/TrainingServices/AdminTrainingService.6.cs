@@ -6,25 +6,15 @@ using elralin.Infrastructure.Data.Context;
 using elralin.Infrastructure.Security.CurrentUserExtract;
 using elralin.Shared.Abstractions;
 using OneOf;
-using elralin.Domain.Entities.BranchAggregate;
-using elralin.Domain.Entities.NotificationAggregate;
 using elralin.Domain.Entities.TrainingAggregate;
 using elralin.Domain.Entities.AssessmentAggregate;
-using elralin.Application.Dtos.AdminDtos.TrainingDtos;
 using elralin.Application.Requests.AdminRequests.TrainingRequests;
-using elralin.Application.Requests.AdminRequests.NotificationRequests;
 using elralin.Shared.Result;
-using elralin.Shared.Constant.Errors.Common;
-using elralin.Shared.Constant.Errors.Domains.SuperAdminErrors.EventErrors;
-using elralin.Shared.Constant.Errors.Domains.SuperAdminErrors.TrainingErrors;
-using elralin.Shared.Constant.Success.Domains.SuperAdminSuccess.Trainings;
-using elralin.Shared.Constructors;
 using elralin.Shared.Enums.Training;
 using elralin.Shared.Responses;
 using elralin.Application.Responses.AdminResponses.TrainingResponses;
 using elralin.Application.Interfaces.AdminInterfaces.TrainingInterfaces;
 using elralin.Application.Responses.Profile;
-using elralin.Application.Constants.NotificationConstants;
 using elralin.Infrastructure.CloudStorage;
 
 namespace elralin.Application.Services.AdminServices.TrainingServices
@@ -84,274 +74,12 @@ namespace elralin.Application.Services.AdminServices.TrainingServices
 
         #region Training PROGRESS
 
-        public async Task<ApiResult<PagedResult<TrainingProgressListResponse>>> GetProgressRecordsAsync(GetAllTrainingProgressRequest request, Guid id, TrainingCategoryEnum type)
-        {
-            try
-            {
-                var filters = new Dictionary<string, Func<TrainingProgress, bool>>()
-                {
-                    {
-                        nameof(GetAllTrainingProgressRequest.SearchTerm),
-                        query => string.IsNullOrWhiteSpace(request.SearchTerm) || query.EmployeeName.Contains(request.SearchTerm) || query.Role.Contains(request.SearchTerm)
-                    },
-                    {
-                        nameof(GetAllTrainingProgressRequest.Completed),
-                        query => request.Completed == true && query.CompletedModules == query.TotalModules || request.Completed == false && query.CompletedModules != query.TotalModules || request.Completed == null
-                    },
-                    {
-                        nameof(GetAllTrainingProgressRequest.ShowDeleted),
-                        query => request.ShowDeleted == false && query.IsDeleted == false || request.ShowDeleted == true && query.IsDeleted == true
-                    }
-                };
-
-                #region INFORMATION EXTRACTION
-                var userInfo = _currentUser.GetCurrentUser();
-
-                var validateUser = await _context.Users.Where(query => query.Id == userInfo.Id).FirstOrDefaultAsync();
-                if (validateUser is null)
-                {
-                    return ApiResult<PagedResult<TrainingProgressListResponse>>.ResponseUnauthorized(UserResponses.UserSession);
-                }
-                var parentId = await _extractParent.GetParentIdAsync(userInfo.Id);
-
-                #endregion
-
-             
-                var trainingProgressQuery = _context.TrainingProgresses.Where(query => query.TrainingId == id && query.Type == (int)type);
-
-                var assignedUsersIds = await _context.Assignments
-                    .Where(a => a.UserId == parentId && (a.TrainingId == id && a.Type.Value == (int)type || a.IsAssignedAllTrainings))
-                    .Select(a => a.AssignedUserId)
-                    .ToListAsync();
-
-
-                var unassignedUsersWithProgress = await _context.Users
-                    .Where(u => !assignedUsersIds.Contains(u.Id) && trainingProgressQuery.Any(tp => tp.UserId == u.Id))
-                    .ToListAsync();
-
-                if (unassignedUsersWithProgress.Any())
-                {
-                    var definition = await _context.TrainingDefinitions
-                        .Where(td => td.TrainingId == id && (int)td.Category == (int)type)
-                        .Select(td => td.Definition)
-                        .FirstOrDefaultAsync();
-
-                    if (!string.IsNullOrEmpty(definition))
-                    {
-                        var modules = await _context.TrainingModules
-                            .Where(tm => tm.TrainingId == id)
-                            .Select(tm => tm.ModuleNumber)
-                            .ToListAsync();
-
-                        var role = await _context.Roles
-                            .Where(r => r.Id == userInfo.RoleId)
-                            .Select(r => r.RoleName)
-                            .FirstOrDefaultAsync();
-
-                        var title = $"{role} - {userInfo.FirstName + ' ' + userInfo.LastName} has completed the training module '{definition}'";
-
-                        var notificationExists = await _context.BrowserNotifications
-                            .Where(bn => bn.NotificationUserId == parentId)
-                            .ToListAsync();
-
-                        var notificationExistsByTitle = notificationExists
-                            .Where(bn => bn.Title.Equals(title, StringComparison.OrdinalIgnoreCase))
-                            .ToList();
-
-                        var notificationsToAdd = new List<BrowserNotification>();
-
-                        foreach (var user in unassignedUsersWithProgress)
-                        {
-                            var userProgress = await trainingProgressQuery
-                                .Where(tp => tp.UserId == user.Id)
-                                .FirstOrDefaultAsync();
-
-                            if (userProgress != null)
-                            {
-                                var notificationExistReadStatus = notificationExistsByTitle
-                                    .Any(bn => bn.Title.Equals(title, StringComparison.OrdinalIgnoreCase) && bn.IsRead);
-
-                                if (userProgress.CompletedModules == modules.Count() &&
-                                    !userProgress.IsUnassignedTrainingNotified ||
-                                    notificationExistReadStatus)
-                                {
-                                    notificationsToAdd.Add(new BrowserNotification
-                                    {
-                                        Title = title,
-                                        Description = string.Empty,
-                                        NotificationUserId = parentId,
-                                        NotificationType = NotificationTypeEnum.TrainingReport
-                                    });
-
-                                    userProgress.IsUnassignedTrainingNotified = true;
-                                }
-                            }
-                        }
-
-                        if (notificationsToAdd.Any())
-                        {
-                            _context.BrowserNotifications.AddRange(notificationsToAdd);
-                            _context.TrainingProgresses.UpdateRange(trainingProgressQuery);
-                            await _context.SaveChangesAsync();
-                        }
-                    }
-                }
-
-
-                var progressResults = await trainingProgressQuery
-                    .OrderBy(request.OrderColumn, request.OrderType == OrderColumnEnum.Descending)
-                    .ApplyFilters(filters)
-                .ApplyPagination(request.PageNumber, request.PageSize)
-                .ToListAsync();
-
-                var progressRecords = _mapper.Map<IEnumerable<TrainingProgressListResponse>>(progressResults);
-
-                var result = new PagedResult<TrainingProgressListResponse>()
-                {
-                    PageNumber = request.PageNumber,
-                    NumberOfPages = request.PageSize,
-                    Records = progressRecords
-                };
-
-                return ApiResult<PagedResult<TrainingProgressListResponse>>.ResponseSuccess(
-                    result,
-                    string.Concat(ResponseMessages.RecordFound, " with ", result.Records.Count(), " number of records.")
-                );
-            }
-            catch (System.Exception ex)
-            {
-                _logger.LogError(ex, "GetProgressRecordsAsync failed for {Id}, Type {Type}: {Message}", id, type, ex.Message);
-                return ApiResult<PagedResult<TrainingProgressListResponse>>.ResponseServerError(ex.InnerException?.Message ?? ex.Message);
-            }
-        }
 
         #endregion
 
         #region Training ASSESSMENTS
 
-        public async Task<ApiResult<PagedResult<TrainingAssessmentListResponse>>> GetAssessmentsAsync(GetAllTrainingAssessmentRequest request, Guid id, TrainingCategoryEnum type)
-        {
-            try
-            {
-                var filters = new Dictionary<string, Func<Assessment, bool>>()
-                {
-                    {
-                        nameof(GetAllTrainingAssessmentRequest.SearchTerm),
-                        query => string.IsNullOrWhiteSpace(request.SearchTerm) || query.Title.Contains(request.SearchTerm)
-                    },
-                    {
-                        nameof(GetAllTrainingAssessmentRequest.ShowDeleted),
-                        query => request.ShowDeleted == false && query.IsDeleted == false || request.ShowDeleted == true && query.IsDeleted == true
-                    }
-                };
 
-                #region INFORMATION EXTRACTION
-
-                var userInfo = _currentUser.GetCurrentUser();
-
-                var validateUser = await _context.Users.Where(query => query.Id == userInfo.Id).FirstOrDefaultAsync();
-                if (validateUser is null)
-                {
-                    return ApiResult<PagedResult<TrainingAssessmentListResponse>>.ResponseUnauthorized(UserResponses.UserSession);
-                }
-                var parentId = await _extractParent.GetParentIdAsync(userInfo.Id);
-
-                #endregion
-
-                var assessmentResults = await _context.Assessments
-                    .Where(query => query.UserId == userInfo.Id && query.TrainingModule.TrainingData.Id == id)
-                    .Select(query => new TrainingAssessmentListResponse
-                    {
-                        Id = query.Id,
-                        Index = query.TrainingModule.ModuleNumber,
-                        Title = query.Title,
-                        PublishDate = query.PublishDate,
-                        EndDate = query.EndDate,
-                        DurationTimeInHour = query.DurationTimeInHour,
-                    })
-                    .OrderBy(request.OrderColumn, request.OrderType == OrderColumnEnum.Descending)
-                    .ApplyFilters(filters)
-                    .ApplyPagination(request.PageNumber, request.PageSize)
-                    .ToListAsync();
-
-                var result = new PagedResult<TrainingAssessmentListResponse>()
-                {
-                    PageNumber = request.PageNumber,
-                    NumberOfPages = request.PageSize,
-                    Records = assessmentResults
-                };
-
-                return ApiResult<PagedResult<TrainingAssessmentListResponse>>.ResponseSuccess(
-                    result,
-                    string.Concat(ResponseMessages.RecordFound, " with ", result.Records.Count(), " number of records.")
-                );
-            }
-            catch (System.Exception ex)
-            {
-                _logger.LogError(ex, "GetAssessmentsAsync failed for {Id}, Type {Type}: {Message}", id, type, ex.Message);
-                return ApiResult<PagedResult<TrainingAssessmentListResponse>>.ResponseServerError(ex.InnerException?.Message ?? ex.Message);
-            }
-        }
-
-        public async Task<ApiResult<PagedResult<TrainingAssessmentListWithVersionResponse>>> GetAssessmentsWithVersionAsync(GetAllTrainingAssessmentRequest request, Guid id, TrainingCategoryEnum type)
-        {
-            try
-            {
-                var filters = new Dictionary<string, Func<Assessment, bool>>
-                {
-                    {
-                        nameof(GetAllTrainingAssessmentRequest.SearchTerm),
-                        query => string.IsNullOrWhiteSpace(request.SearchTerm) || query.Title.Contains(request.SearchTerm)
-                    },
-                    {
-                        nameof(GetAllTrainingAssessmentRequest.ShowDeleted),
-                        query => request.ShowDeleted == false && query.IsDeleted == false || request.ShowDeleted == true && query.IsDeleted == true
-                    }
-                };
-
-                #region INFORMATION EXTRACTION
-                var userInfo = _currentUser.GetCurrentUser();
-
-                var validateUser = await _context.Users.Where(query => query.Id == userInfo.Id).FirstOrDefaultAsync();
-                if (validateUser is null)
-                {
-                    return ApiResult<PagedResult<TrainingAssessmentListWithVersionResponse>>.ResponseUnauthorized(UserResponses.UserSession);
-                }
-                #endregion
-
-                var assessmentsFound = await _context.Assessments
-                    .Where(query => query.UserId == userInfo.Id && query.TrainingModule.TrainingData.Id == id)
-                    .OrderBy(request.OrderColumn, request.OrderType == OrderColumnEnum.Descending)
-                    .ApplyFilters(filters)
-                    .ApplyPagination(request.PageNumber, request.PageSize)
-                    .ToListAsync();
-
-                var assessmentResults = _mapper.Map<IEnumerable<TrainingAssessmentListWithVersionResponse>>(assessmentsFound);
-
-                var assessmentsWithVersionNumber = assessmentResults.Select((query, index) =>
-                {
-                    query.Index = (request.PageNumber > 1 ? (index + 1) + (request.PageNumber - 1) * request.PageSize : (index + 1)).ToString();
-                    return query;
-                }).ToList();
-
-                var result = new PagedResult<TrainingAssessmentListWithVersionResponse>()
-                {
-                    PageNumber = request.PageNumber,
-                    NumberOfPages = request.PageSize,
-                    Records = assessmentsWithVersionNumber
-                };
-
-                return ApiResult<PagedResult<TrainingAssessmentListWithVersionResponse>>.ResponseSuccess(
-                    result,
-                    string.Concat(ResponseMessages.RecordFound, " with ", result.Records.Count(), " number of records.")
-                );
-            }
-            catch (System.Exception ex)
-            {
-                _logger.LogError(ex, "GetAssessmentsWithVersionAsync failed for {Id}, Type {Type}: {Message}", id, type, ex.Message);
-                return ApiResult<PagedResult<TrainingAssessmentListWithVersionResponse>>.ResponseServerError(ex.InnerException?.Message ?? ex.Message);
-            }
-        }
 
         #endregion
 
@@ -359,34 +87,6 @@ namespace elralin.Application.Services.AdminServices.TrainingServices
 
         #region COUNTERS
 
-        public async Task<ApiResult<CountersResponse>> GetCountersAsync()
-        {
-            try
-            {
-                #region INFORMATION EXTRACTION
-
-                var userInfo = _currentUser.GetCurrentUser();
-
-                var validateUser = await _context.Users.Where(query => query.Id == userInfo.Id).FirstOrDefaultAsync();
-                if (validateUser is null)
-                {
-                    return ApiResult<CountersResponse>.ResponseUnauthorized(UserResponses.UserSession);
-                }
-
-                var parentId = await _extractParent.GetParentIdAsync(userInfo.Id);
-
-                #endregion
-
-                var counters = new CountersResponse();
-
-                return ApiResult<CountersResponse>.ResponseSuccess(counters, ResponseMessages.UserCounters);
-            }
-            catch (System.Exception ex)
-            {
-                _logger.LogError(ex, "GetCountersAsync failed: {Message}", ex.Message);
-                return ApiResult<CountersResponse>.ResponseServerError(ex.InnerException?.Message ?? ex.Message);
-            }
-        }
 
         #endregion
 
@@ -515,16 +215,16 @@ namespace elralin.Application.Services.AdminServices.TrainingServices
 
         private async Task UpdateAssessments(UpdateModuleAssessment assessment)
         {
-            var assessmentData = await _context.Assessments.Where(query => query.Id == Guid.Parse(assessment.Id)).FirstOrDefaultAsync();
-            var assessmentSettings = await _context.AssessmentSettings.Where(query => query.AssessmentId == Guid.Parse(assessment.Id)).FirstOrDefaultAsync();
+            var assessmentData = await _context.Assessments.Where(query => query.Id == assessment.Id).FirstOrDefaultAsync();
+            var assessmentSettings = await _context.AssessmentSettings.Where(query => query.AssessmentId == assessment.Id).FirstOrDefaultAsync();
 
             if (assessmentData is not null)
             {
                 assessmentData.Title = assessment.Title;
-                assessmentSettings.IsRetakeEnabled = assessment.IsRetakeEnabled;
+                assessmentSettings.IsRetakeEnabled = assessment.IsRetakeEnabled ?? false;
                 assessmentSettings.RetakeDelay = assessment.RetakeDelay;
-                assessmentSettings.MaxAttemptCount = assessment.MaxAttemptCount;
-                assessmentSettings.PassingPercentage = assessment.PassingPercentage;
+                assessmentSettings.MaxAttemptCount = assessment.MaxAttemptCount ?? 0;
+                assessmentSettings.PassingPercentage = assessment.PassingPercentage ?? 0;
                 assessmentSettings.TotalScore = assessment.Questions?.Sum(q => q.Score.HasValue ? q.Score.Value : 0) ?? 0;
                 assessmentSettings.IsShuffle = assessment.IsShuffle;
 
@@ -549,7 +249,7 @@ namespace elralin.Application.Services.AdminServices.TrainingServices
                 CreatedById = currentUserId,
                 Title = assessment.Title ?? string.Empty,
                 TrainingModuleId = moduleId,
-                AssessmentType = AssessmentTypeEnum.Internal
+                AssessmentType = AssessmentTypeEnum.TrainingAssessment
             };
             _context.Assessments.Add(newAssessment);
 
@@ -617,7 +317,7 @@ namespace elralin.Application.Services.AdminServices.TrainingServices
                         if (!isValid) return ApiResult.ResponseBadRequest(error);
                     }
 
-                    if (question.QuestionType == QuestionTypeEnum.MultiCorrectOptions)
+                    if (question.QuestionType == QuestionTypeEnum.MultiOptions)
                     {
                         var (isValid, error) = ValidateMultiCorrectOptionsQuestion(question.AcceptedAnswerLabels, answerLabels, question.Title);
                         if (!isValid) return ApiResult.ResponseBadRequest(error);

@@ -48,7 +48,7 @@ namespace elralin.Application.Services.AdminServices.TrainingServices
                     }
 
                     // Validate MultiCorrectOptions - must have at least one correct answer (multi-select)
-                    if (question.QuestionType == QuestionTypeEnum.MultiCorrectOptions)
+                    if (question.QuestionType == QuestionTypeEnum.MultiOptions)
                     {
                         // Multi-select questions need at least one accepted label. All accepted
                         // labels must match an option.

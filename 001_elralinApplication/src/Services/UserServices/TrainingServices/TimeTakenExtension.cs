@@ -2,32 +2,14 @@ using System.Runtime.CompilerServices;
 using MediatR;
 using Microsoft.Extensions.Configuration;
 using Newtonsoft.Json;
-using elralin.Application.Dtos.AdminKnowledgeBaseDocuments;
-using elralin.Application.Dtos.UserServices;
-using elralin.Application.Features.CoursesDown.Admin.Commands;
-using elralin.Application.Features.CoursesDown.Admin.Dtos;
-using elralin.Application.Features.Courses.Queries;
 using elralin.Application.Interfaces.UserInterfaces;
 using elralin.Application.Models;
-using elralin.Application.Models.Courses;
-using elralin.Application.Models.QueueMessages;
 using elralin.Application.Models.TrainingCategoryInfo;
-using elralin.Application.Pagination;
 using elralin.Application.Responses.UserResponses;
 using elralin.Domain.Entities;
 using elralin.Infrastructure.Extensions;
-using elralin.Infrastructure.Features.CoursesDown.Admin.Extensions;
-using elralin.Infrastructure.Features.UserCourse.Query.Model;
-using elralin.Infrastructure.IServices;
-using elralin.Infrastructure.MediatoR.Events.Definitions;
-using elralin.Shared.DTOs;
-using elralin.Shared.Enums.Knowledge;
-using elralin.Shared.Enums.Roles;
 using elralin.Shared.Enums.Training;
-using elralin.Shared.Enums.Users;
 using elralin.Shared.Result;
-using BadRequestException = elralin.Shared.Exceptions.BadRequestException;
-using NotFoundException = elralin.Shared.Exceptions.NotFoundException;
 
 namespace elralin.Application.Services.UserServices.TrainingServices
 {

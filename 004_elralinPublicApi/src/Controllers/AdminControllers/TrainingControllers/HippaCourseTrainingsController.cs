@@ -25,7 +25,7 @@ public class HippaCourseTrainingsController(IAdminTrainingService trainingServic
     /// only on trainings of this category. Another controller with the same base gets its own
     /// category by overriding this property.
     /// </summary>
-    protected override TrainingCategoryEnum Type => TrainingCategoryEnum.HIPAA_Security_Rule;
+    protected override TrainingCategoryEnum Type => TrainingCategoryEnum.HippaCourses;
 
     /// <summary>
     /// Create a new course training

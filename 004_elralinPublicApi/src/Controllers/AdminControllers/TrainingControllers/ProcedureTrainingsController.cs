@@ -31,7 +31,7 @@ public class ProcedureTrainingsController : AdminTrainingControllerBase
     /// Every shared base-class operation here runs with the ProcedureApproval category, which keeps
     /// these endpoints apart from other training categories served by the same base.
     /// </summary>
-    protected override TrainingCategoryEnum Type => TrainingCategoryEnum.ProcedureApproval;
+    protected override TrainingCategoryEnum Type => TrainingCategoryEnum.Procedures;
 
     #region Create Training
 
