@@ -32,7 +32,7 @@ public static class DependencyInjectionRegister
             .AsSelfWithInterfaces()
             .WithScopedLifetime());
         services.AddMediatR(cfg => cfg.RegisterServicesFromAssemblies(AssembliesToScan));
-        services.AddAutoMapper(cfg => cfg.AddMaps(AssembliesToScan));
+        services.AddAutoMapper(_ => { }, AssembliesToScan);
         services.AddValidatorsFromAssemblies(AssembliesToScan, includeInternalTypes: true);
 
         return services;

@@ -9,6 +9,7 @@ using elralin.Application.Responses.AdminResponses.TrainingResponses;
 using elralin.Domain.Entities;
 using elralin.Domain.Entities.CategoryAggregate;
 using elralin.Domain.Entities.RelationshipEntitiesAggregate;
+using elralin.Domain.Entities.AssessmentAggregate;
 using elralin.Domain.Entities.TrainingAggregate;
 using elralin.Domain.Entities.TrainingHistoryAggregate;
 using elralin.Domain.Entities.UserAggregate;
@@ -94,6 +95,13 @@ namespace elralin.Application.Mapper
             CreateMap<Training, TrainingFullDetailResponse>()
            .ForMember(dest => dest.Version, opt => opt.MapFrom(src => string.IsNullOrEmpty(src.Version) ? "v1.0" : src.Version))
            .ForMember(dest => dest.Modules, opt => opt.Ignore());
+
+            // Accepted answer labels are stored on the question as a JSON list of labels.
+            CreateMap<AssessmentQuestion, TrainingDetailAssessmentQuestionResponse>()
+           .ForMember(dest => dest.AcceptedAnswerLabels, opt => opt.MapFrom((src, dest) => string.IsNullOrWhiteSpace(src.CorrectAnswer)
+               ? new List<string>() : System.Text.Json.JsonSerializer.Deserialize<List<string>>(src.CorrectAnswer)!))
+           .ForMember(dest => dest.Answers, opt => opt.MapFrom(src => src.QuestionAnswers.OrderBy(q => q.Index)));
+            CreateMap<QuestionAnswer, TrainingDetailAssessmentQuestionAnswerResponse>();
         }
     }
 }
