@@ -4,8 +4,12 @@ using System.Net.Http.Headers;
 using System.Net.Http.Json;
 using Newtonsoft.Json.Linq;
 using elralin.Domain.Entities.UserAggregate;
+using elralin.Domain.Entities.TeamAggregate;
+using elralin.Domain.Entities.OrganizationAggregate;
+using elralin.Domain.Entities.RelationshipEntitiesAggregate;
 using elralin.Domain.ValueObjects;
 using elralin.Infrastructure.Data.Context;
+using Microsoft.EntityFrameworkCore;
 
 namespace elralin.Tests;
 
@@ -132,5 +136,154 @@ public class TrainingTests : IDisposable
             TrainingForm("Privacy rule, revised", ("Version", "v2.0"), ("RevisionType", "NonMaterial"), ("RevisionSummary", "Wording")))).ContinueWith(_ => { });
         edit = await Accounts.DataAsync(await SendAsync(HttpMethod.Get, $"/api/trainings/{area}/{id}/edit-details", token));
         Assert.Equal(("Privacy rule, revised", "v2.0"), ((string)edit["title"]!, (string)edit["version"]!));
+    }
+
+    /// <summary>
+    /// Creates a training and assigns it to one user, a team holding that user and another, a
+    /// department and a location, each holding one more member.
+    /// </summary>
+    private async Task<(string Token, Guid Id, User[] Members)> AssignedAsync(string area, string title)
+    {
+        var (token, adminId) = await AdminAsync($"assigner-{area}@clinic.test");
+        var id = Guid.Parse((string)(await CreateAsync(area, token, title))["id"]!);
+        var (members, teamId, departmentId, locationId) = Seed(context =>
+        {
+            var users = new[] { "ann", "bob", "cid", "dee" }.Select(name => Member(adminId, $"{name}-{area}@clinic.test")).ToArray();
+            context.Users.AddRange(users);
+            var team = new Team { Name = "Ward A", UserId = adminId, CreatedAt = DateTime.UtcNow };
+            team.TeamUsers.Add(new TeamUser { UserId = users[0].Id });
+            team.TeamUsers.Add(new TeamUser { UserId = users[1].Id });
+            var department = new Department { Name = "Records", UserId = adminId, CreatedAt = DateTime.UtcNow };
+            var location = new Location { Name = "North clinic", UserId = adminId, OrganizationId = Guid.NewGuid(), CreatedAt = DateTime.UtcNow };
+            context.AddRange(team, department, location,
+                new UserDepartment { UserId = users[2].Id, Department = department },
+                new UserLocation { UserId = users[3].Id, Location = location });
+            return (users, team.Id, department.Id, location.Id);
+        });
+
+        await Accounts.DataAsync(await SendAsync(HttpMethod.Post, $"/api/trainings/{area}/assign", token, JsonContent.Create(new
+        {
+            trainingId = id, userIds = new[] { members[0].Id }, teamIds = new[] { teamId }, departmentIds = new[] { departmentId }, locationIds = new[] { locationId }
+        }))).ContinueWith(_ => { });
+        return (token, id, members);
+    }
+
+    [Theory]
+    [InlineData("hippa-courses", "Complaince Course Assigned")]
+    [InlineData("procedures", "Procedure Assigned")]
+    public async Task Assigning_to_users_teams_departments_and_locations_mails_each_member_once(string area, string subject)
+    {
+        var (token, id, members) = await AssignedAsync(area, "Breach response");
+
+        foreach (var member in members)
+            Assert.Equal(1, await MailCountAsync(member.Email.Address, subject));
+        Assert.Equal(4, Seed(context => context.AssignedTrainings.Count(a => a.TrainingId == id)));
+        var progress = await Accounts.DataAsync(await SendAsync(HttpMethod.Get, $"/api/trainings/{area}/{id}/progress?PageNumber=1&PageSize=20", token));
+        Assert.Equal(4, progress["items"]!.Count());
+    }
+
+    [Fact]
+    public async Task A_course_shows_each_assignees_assessment_and_has_no_attestation()
+    {
+        var (token, id, _) = await AssignedAsync("hippa-courses", "Phishing");
+
+        var assessments = await Accounts.DataAsync(await SendAsync(HttpMethod.Get, $"/api/trainings/hippa-courses/{id}/assessments?PageNumber=1&PageSize=10", token));
+        var rows = assessments["items"]![0]!["simpleAssessments"]!;
+        Assert.Equal(4, rows.Count());
+        Assert.All(rows, row => Assert.Equal(("Not Attempted", 10), ((string)row["status"]!, (int)row["totalScore"]!)));
+        Assert.Equal(HttpStatusCode.Forbidden, (await SendAsync(HttpMethod.Get, $"/api/trainings/hippa-courses/attestation/{id}?PageNumber=1&PageSize=10", token)).StatusCode);
+    }
+
+    [Fact]
+    public async Task A_procedure_shows_versioned_assessments_attestation_results_and_an_attestation_pdf()
+    {
+        var (token, id, _) = await AssignedAsync("procedures", "Hand-off");
+
+        var assessments = await Accounts.DataAsync(await SendAsync(HttpMethod.Get, $"/api/trainings/procedures/{id}/versionedAssessments?PageNumber=1&PageSize=10", token));
+        var version = assessments["items"]![0]!["simpleAssessmentWithVersion"]![0]!;
+        Assert.Equal(("v1.0", 4), ((string)version["version"]!, version["simpleAssessments"]!.Count()));
+
+        var attestations = await Accounts.DataAsync(await SendAsync(HttpMethod.Get, $"/api/trainings/procedures/attestation/{id}?PageNumber=1&PageSize=10", token));
+        var first = attestations["items"]![0]!;
+        Assert.Equal(("Pending", "I have read Hand-off."), ((string)first["status"]!, (string)first["attestationText"]!));
+
+        var pdf = await SendAsync(HttpMethod.Get, $"/api/trainings/procedures/attestation/download/{first["assignedTrainingId"]}", token);
+        Assert.Equal("application/pdf", pdf.Content.Headers.ContentType!.MediaType);
+        Assert.StartsWith("%PDF", System.Text.Encoding.ASCII.GetString(await pdf.Content.ReadAsByteArrayAsync())[..4]);
+    }
+
+    [Fact]
+    public async Task A_material_update_moves_assignees_to_the_new_version_and_mails_them_while_a_minor_one_keeps_progress()
+    {
+        var (token, id, members) = await AssignedAsync("procedures", "Incident logging");
+        Seed(context =>
+        {
+            foreach (var assigned in context.AssignedTrainings.Where(a => a.TrainingId == id))
+                assigned.ProgressStatus = elralin.Shared.Enums.Training.TrainingProgressStatus.InProgress;
+            return 0;
+        });
+
+        await Accounts.DataAsync(await SendAsync(HttpMethod.Put, $"/api/trainings/procedures/{id}", token,
+            TrainingForm("Incident logging", ("Version", "v1.1"), ("RevisionType", "NonMaterial"), ("RevisionSummary", "Typos")))).ContinueWith(_ => { });
+        Assert.All(Seed(context => context.AssignedTrainings.Where(a => a.TrainingId == id).ToList()), assigned =>
+            Assert.Equal(("v1.1", elralin.Shared.Enums.Training.TrainingProgressStatus.InProgress), (assigned.Version, assigned.ProgressStatus)));
+
+        await Accounts.DataAsync(await SendAsync(HttpMethod.Put, $"/api/trainings/procedures/{id}", token,
+            TrainingForm("Incident logging", ("Version", "v2.0"), ("RevisionType", "Material"), ("RevisionSummary", "New steps")))).ContinueWith(_ => { });
+        Assert.All(Seed(context => context.AssignedTrainings.Where(a => a.TrainingId == id).ToList()), assigned =>
+            Assert.Equal(("v2.0", elralin.Shared.Enums.Training.TrainingProgressStatus.Pending), (assigned.Version, assigned.ProgressStatus)));
+        Assert.Equal(1, await MailCountAsync(members[1].Email.Address, "Training has been updated."));
+
+        var history = await Accounts.DataAsync(await SendAsync(HttpMethod.Get, $"/api/trainings/procedures/history?Id={id}&PageNumber=1&PageSize=10", token));
+        Assert.Equal(new[] { "v2.0", "v1.1", "v1.0" }, history["items"]!.Select(item => (string)item["version"]!));
+    }
+
+    [Theory]
+    [InlineData("hippa-courses")]
+    [InlineData("procedures")]
+    public async Task Reminder_settings_and_a_linked_knowledge_assessment_are_kept(string area)
+    {
+        var (token, adminId) = await AdminAsync($"reminder-{area}@clinic.test");
+        var id = (string)(await CreateAsync(area, token, "Device security"))["id"]!;
+        Assert.Equal(HttpStatusCode.NotFound, (await SendAsync(HttpMethod.Get, $"/api/trainings/{area}/reminder-settings/{id}", token)).StatusCode);
+
+        await Accounts.DataAsync(await SendAsync(HttpMethod.Post, $"/api/trainings/{area}/update-training-reminder", token, JsonContent.Create(new
+        {
+            trainingId = id, reminderRecurring = 1, description = "Finish before audit",
+            reminderSettings = new[] { new { index = 0, reminderType = 2 } }
+        }))).ContinueWith(_ => { });
+        var reminder = await Accounts.DataAsync(await SendAsync(HttpMethod.Get, $"/api/trainings/{area}/reminder-settings/{id}", token));
+        Assert.Equal(("Weekly", "Finish before audit", "AfterDay"),
+            ((string)reminder["reminderRecurring"]!, (string)reminder["description"]!, (string)reminder["reminderSettings"]![0]!["reminderType"]!));
+
+        var assessmentId = Seed(context =>
+        {
+            var assessment = new elralin.Domain.Entities.AssessmentAggregate.Assessment
+            {
+                Title = "Security quiz", Description = "Checks", Version = "v1.0", UserId = adminId,
+                AssessmentType = elralin.Shared.Enums.Training.AssessmentTypeEnum.OnlyAssessment
+            };
+            context.Assessments.Add(assessment);
+            return assessment.Id;
+        });
+        await Accounts.DataAsync(await SendAsync(HttpMethod.Post, $"/api/trainings/{area}/link-knowledge-assessment", token,
+            JsonContent.Create(new { trainingId = id, assessmentId }))).ContinueWith(_ => { });
+        Assert.Equal(assessmentId, Seed(context => context.Trainings.Single(t => t.Id == Guid.Parse(id)).AssessmentId));
+    }
+
+    [Theory]
+    [InlineData("hippa-courses")]
+    [InlineData("procedures")]
+    public async Task A_training_is_archived_deleted_and_recovered(string area)
+    {
+        var (token, _) = await AdminAsync($"archiver-{area}@clinic.test");
+        var id = Guid.Parse((string)(await CreateAsync(area, token, "Retention"))["id"]!);
+
+        await Accounts.DataAsync(await SendAsync(HttpMethod.Put, $"/api/trainings/{area}/archive/{id}", token)).ContinueWith(_ => { });
+        Assert.Equal(elralin.Shared.Enums.Training.TrainingStatusEnum.Archived, Seed(context => context.Trainings.Single(t => t.Id == id).Status));
+        await Accounts.DataAsync(await SendAsync(HttpMethod.Delete, $"/api/trainings/{area}/{id}", token)).ContinueWith(_ => { });
+        Assert.True(Seed(context => context.Trainings.IgnoreQueryFilters().Single(t => t.Id == id).IsDeleted));
+        await Accounts.DataAsync(await SendAsync(HttpMethod.Patch, $"/api/trainings/{area}/{id}/recover", token)).ContinueWith(_ => { });
+        Assert.False(Seed(context => context.Trainings.IgnoreQueryFilters().Single(t => t.Id == id).IsDeleted));
     }
 }

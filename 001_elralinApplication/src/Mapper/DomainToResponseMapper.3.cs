@@ -102,6 +102,14 @@ namespace elralin.Application.Mapper
                ? new List<string>() : System.Text.Json.JsonSerializer.Deserialize<List<string>>(src.CorrectAnswer)!))
            .ForMember(dest => dest.Answers, opt => opt.MapFrom(src => src.QuestionAnswers.OrderBy(q => q.Index)));
             CreateMap<QuestionAnswer, TrainingDetailAssessmentQuestionAnswerResponse>();
+
+            // One row per published version of a training; the publish time is filled by the caller.
+            CreateMap<TrainingAuditLog, TrainingHistoryListResponse>()
+           .ForMember(dest => dest.ReAssessmentDecision, opt => opt.MapFrom(src => src.RequiresReAssessment))
+           .ForMember(dest => dest.PublishedBy, opt => opt.MapFrom(src => src.CreatedBy == null ? null : $"{src.CreatedBy.FirstName} {src.CreatedBy.LastName}"))
+           .ForMember(dest => dest.Status, opt => opt.MapFrom(src => src.Training == null ? default : src.Training.Status))
+           .ForMember(dest => dest.IsDeleted, opt => opt.MapFrom(src => src.Training != null && src.Training.IsDeleted))
+           .ForMember(dest => dest.PublishedAt, opt => opt.Ignore());
         }
     }
 }

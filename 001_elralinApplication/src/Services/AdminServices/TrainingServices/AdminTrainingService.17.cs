@@ -75,7 +75,7 @@ namespace elralin.Application.Services.AdminServices.TrainingServices
                     var modules = item.AssignedModules.ToList();
 
                     // Calculate module-level TimeTaken
-                    foreach (var module in modules.Where(m => m.AssignedAssessments != null && m.AssignedAssessments.Any()))
+                    foreach (var module in modules.Where(m => m.AssignedAssessments != null && m.AssignedAssessments.Any() && m.StartedAt.HasValue && m.CompletedAt.HasValue))
                     {
                         module.TimeTaken = TimeTakenExtension.FormatTimeTaken(module.CompletedAt.Value.Subtract(module.StartedAt.Value));
                     }

@@ -125,7 +125,7 @@ public partial class AdminTrainingService : IAdminTrainingService, IAppService
                             m.AssignedAssessments == null || !m.AssignedAssessments.Any()))
                     {
                         foreach (var assignedTrainingModule in assignedTrainingModules.Where(x =>
-                                     x.AssignedAssessments != null))
+                                     x.AssignedAssessments != null && x.StartedAt.HasValue && x.CompletedAt.HasValue))
                         {
                             assignedTrainingModule.TimeTaken =
                                 TimeTakenExtension.FormatTimeTaken(assignedTrainingModule.CompletedAt.Value -
@@ -261,7 +261,7 @@ public partial class AdminTrainingService : IAdminTrainingService, IAppService
                             m.AssignedAssessments == null || !m.AssignedAssessments.Any()))
                     {
                         foreach (var assignedTrainingModule in assignedTrainingModules.Where(x =>
-                                     x.AssignedAssessments != null))
+                                     x.AssignedAssessments != null && x.StartedAt.HasValue && x.CompletedAt.HasValue))
                         {
                             assignedTrainingModule.TimeTaken =
                                 TimeTakenExtension.FormatTimeTaken(assignedTrainingModule.CompletedAt.Value -
