@@ -286,4 +286,16 @@ public class TrainingTests : IDisposable
         await Accounts.DataAsync(await SendAsync(HttpMethod.Patch, $"/api/trainings/{area}/{id}/recover", token)).ContinueWith(_ => { });
         Assert.False(Seed(context => context.Trainings.IgnoreQueryFilters().Single(t => t.Id == id).IsDeleted));
     }
+
+    [Fact]
+    public async Task A_training_reminder_is_mailed_under_its_category()
+    {
+        using var scope = _factory.Services.CreateScope();
+        var mediator = scope.ServiceProvider.GetRequiredService<MediatR.IMediator>();
+        await mediator.Publish(new elralin.Domain.Entities.ReminderAggregate.Events.ReminderNotificationSent(Guid.NewGuid(), Guid.NewGuid(),
+            "Hand-off", "Training", "eve@clinic.test", "Eve", "Reminder: You have a pending training.",
+            elralin.Shared.Enums.Training.TrainingCategoryEnum.HippaCourses));
+
+        Assert.Contains("Hand-off", await _accounts.MailAsync("eve@clinic.test", "Reminder: Pending Compliance Course"));
+    }
 }

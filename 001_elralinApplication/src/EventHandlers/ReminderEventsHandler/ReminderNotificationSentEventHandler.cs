@@ -131,13 +131,13 @@ public class ReminderNotificationSentEventHandler : INotificationHandler<Reminde
         {
             return trainingCategory.Value switch
             {
-                TrainingCategoryEnum.Policy or TrainingCategoryEnum.PolicyAssessment
+                TrainingCategoryEnum.Policies or TrainingCategoryEnum.HippaPolicies
                     => ("Policy", "View Policy"),
-                TrainingCategoryEnum.Procedure or TrainingCategoryEnum.ProcedureAssessment
+                TrainingCategoryEnum.Procedures or TrainingCategoryEnum.HippaProcedures
                     => ("Procedure", "View Procedure"),
-                TrainingCategoryEnum.Course
+                TrainingCategoryEnum.Courses
                     => ("Course", "View Course"),
-                TrainingCategoryEnum.ComplianceCourse
+                TrainingCategoryEnum.HippaCourses
                     => ("Compliance Course", "View Compliance Course"),
                 _ => ("Training", "View Training")
             };
