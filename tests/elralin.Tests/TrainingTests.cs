@@ -71,8 +71,7 @@ public class TrainingTests : IDisposable
 
     private async Task<JObject> CreateAsync(string area, string token, string title)
     {
-        await Accounts.DataAsync(await SendAsync(HttpMethod.Post, $"/api/trainings/{area}", token, TrainingForm(title)))
-            .ContinueWith(_ => { });
+        await Accounts.DataAsync(await SendAsync(HttpMethod.Post, $"/api/trainings/{area}", token, TrainingForm(title)));
         var list = await Accounts.DataAsync(await SendAsync(HttpMethod.Get, $"/api/trainings/{area}?PageNumber=1&PageSize=50", token));
         return (JObject)list["items"]!.Single(item => (string)item["title"]! == title);
     }
@@ -120,7 +119,7 @@ public class TrainingTests : IDisposable
             { new StringContent("0"), "Modules[0].Index" },
             { new StringContent("Handbook"), "Modules[0].Title" },
         };
-        await Accounts.DataAsync(await SendAsync(HttpMethod.Post, $"/api/trainings/{area}/upload", token, upload)).ContinueWith(_ => { });
+        await Accounts.DataAsync(await SendAsync(HttpMethod.Post, $"/api/trainings/{area}/upload", token, upload));
         var list = await Accounts.DataAsync(await SendAsync(HttpMethod.Get, $"/api/trainings/{area}?PageNumber=1&PageSize=10", token));
         Assert.Equal(2, (int)list["totalCount"]!);
 
@@ -133,7 +132,7 @@ public class TrainingTests : IDisposable
         var edit = await Accounts.DataAsync(await SendAsync(HttpMethod.Get, $"/api/trainings/{area}/{id}/edit-details", token));
         Assert.Equal("v1.0", (string)edit["version"]!);
         await Accounts.DataAsync(await SendAsync(HttpMethod.Put, $"/api/trainings/{area}/{id}", token,
-            TrainingForm("Privacy rule, revised", ("Version", "v2.0"), ("RevisionType", "NonMaterial"), ("RevisionSummary", "Wording")))).ContinueWith(_ => { });
+            TrainingForm("Privacy rule, revised", ("Version", "v2.0"), ("RevisionType", "NonMaterial"), ("RevisionSummary", "Wording"))));
         edit = await Accounts.DataAsync(await SendAsync(HttpMethod.Get, $"/api/trainings/{area}/{id}/edit-details", token));
         Assert.Equal(("Privacy rule, revised", "v2.0"), ((string)edit["title"]!, (string)edit["version"]!));
     }
@@ -164,7 +163,7 @@ public class TrainingTests : IDisposable
         await Accounts.DataAsync(await SendAsync(HttpMethod.Post, $"/api/trainings/{area}/assign", token, JsonContent.Create(new
         {
             trainingId = id, userIds = new[] { members[0].Id }, teamIds = new[] { teamId }, departmentIds = new[] { departmentId }, locationIds = new[] { locationId }
-        }))).ContinueWith(_ => { });
+        })));
         return (token, id, members);
     }
 
@@ -224,12 +223,12 @@ public class TrainingTests : IDisposable
         });
 
         await Accounts.DataAsync(await SendAsync(HttpMethod.Put, $"/api/trainings/procedures/{id}", token,
-            TrainingForm("Incident logging", ("Version", "v1.1"), ("RevisionType", "NonMaterial"), ("RevisionSummary", "Typos")))).ContinueWith(_ => { });
+            TrainingForm("Incident logging", ("Version", "v1.1"), ("RevisionType", "NonMaterial"), ("RevisionSummary", "Typos"))));
         Assert.All(Seed(context => context.AssignedTrainings.Where(a => a.TrainingId == id).ToList()), assigned =>
             Assert.Equal(("v1.1", elralin.Shared.Enums.Training.TrainingProgressStatus.InProgress), (assigned.Version, assigned.ProgressStatus)));
 
         await Accounts.DataAsync(await SendAsync(HttpMethod.Put, $"/api/trainings/procedures/{id}", token,
-            TrainingForm("Incident logging", ("Version", "v2.0"), ("RevisionType", "Material"), ("RevisionSummary", "New steps")))).ContinueWith(_ => { });
+            TrainingForm("Incident logging", ("Version", "v2.0"), ("RevisionType", "Material"), ("RevisionSummary", "New steps"))));
         Assert.All(Seed(context => context.AssignedTrainings.Where(a => a.TrainingId == id).ToList()), assigned =>
             Assert.Equal(("v2.0", elralin.Shared.Enums.Training.TrainingProgressStatus.Pending), (assigned.Version, assigned.ProgressStatus)));
         Assert.Equal(1, await MailCountAsync(members[1].Email.Address, "Training has been updated."));
@@ -251,7 +250,7 @@ public class TrainingTests : IDisposable
         {
             trainingId = id, reminderRecurring = 1, description = "Finish before audit",
             reminderSettings = new[] { new { index = 0, reminderType = 2 } }
-        }))).ContinueWith(_ => { });
+        })));
         var reminder = await Accounts.DataAsync(await SendAsync(HttpMethod.Get, $"/api/trainings/{area}/reminder-settings/{id}", token));
         Assert.Equal(("Weekly", "Finish before audit", "AfterDay"),
             ((string)reminder["reminderRecurring"]!, (string)reminder["description"]!, (string)reminder["reminderSettings"]![0]!["reminderType"]!));
@@ -267,7 +266,7 @@ public class TrainingTests : IDisposable
             return assessment.Id;
         });
         await Accounts.DataAsync(await SendAsync(HttpMethod.Post, $"/api/trainings/{area}/link-knowledge-assessment", token,
-            JsonContent.Create(new { trainingId = id, assessmentId }))).ContinueWith(_ => { });
+            JsonContent.Create(new { trainingId = id, assessmentId })));
         Assert.Equal(assessmentId, Seed(context => context.Trainings.Single(t => t.Id == Guid.Parse(id)).AssessmentId));
     }
 
@@ -279,11 +278,11 @@ public class TrainingTests : IDisposable
         var (token, _) = await AdminAsync($"archiver-{area}@clinic.test");
         var id = Guid.Parse((string)(await CreateAsync(area, token, "Retention"))["id"]!);
 
-        await Accounts.DataAsync(await SendAsync(HttpMethod.Put, $"/api/trainings/{area}/archive/{id}", token)).ContinueWith(_ => { });
+        await Accounts.DataAsync(await SendAsync(HttpMethod.Put, $"/api/trainings/{area}/archive/{id}", token));
         Assert.Equal(elralin.Shared.Enums.Training.TrainingStatusEnum.Archived, Seed(context => context.Trainings.Single(t => t.Id == id).Status));
-        await Accounts.DataAsync(await SendAsync(HttpMethod.Delete, $"/api/trainings/{area}/{id}", token)).ContinueWith(_ => { });
+        await Accounts.DataAsync(await SendAsync(HttpMethod.Delete, $"/api/trainings/{area}/{id}", token));
         Assert.True(Seed(context => context.Trainings.IgnoreQueryFilters().Single(t => t.Id == id).IsDeleted));
-        await Accounts.DataAsync(await SendAsync(HttpMethod.Patch, $"/api/trainings/{area}/{id}/recover", token)).ContinueWith(_ => { });
+        await Accounts.DataAsync(await SendAsync(HttpMethod.Patch, $"/api/trainings/{area}/{id}/recover", token));
         Assert.False(Seed(context => context.Trainings.IgnoreQueryFilters().Single(t => t.Id == id).IsDeleted));
     }
 
