@@ -141,7 +141,7 @@ namespace elralin.Application.Services.AdminServices.TrainingServices
                                 // are already saved and later ones are not.
                                 if (!isValid) throw new InvalidOperationException(errMsg);
                             }
-                            if (questionRequest.QuestionType == QuestionTypeEnum.MultiOptions)
+                            if (questionRequest.QuestionType == QuestionTypeEnum.MultiCorrectOptions)
                             {
                                 var (isValid, errMsg) = ValidateMultiCorrectOptionsQuestion(questionRequest.AcceptedAnswerLabels, labelsFromRequest, questionRequest.Title);
                                 if (!isValid) throw new InvalidOperationException(errMsg);
@@ -213,7 +213,7 @@ namespace elralin.Application.Services.AdminServices.TrainingServices
                                     var (isValid, errMsg) = ValidateMultiOptionsQuestion(questionRequest.AcceptedAnswerLabels, optionLabels, questionRequest.Title);
                                     if (!isValid) throw new InvalidOperationException(errMsg);
                                 }
-                                if (questionRequest.QuestionType == QuestionTypeEnum.MultiOptions)
+                                if (questionRequest.QuestionType == QuestionTypeEnum.MultiCorrectOptions)
                                 {
                                     var (isValid, errMsg) = ValidateMultiCorrectOptionsQuestion(questionRequest.AcceptedAnswerLabels, optionLabels, questionRequest.Title);
                                     if (!isValid) throw new InvalidOperationException(errMsg);
