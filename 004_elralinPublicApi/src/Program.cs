@@ -72,6 +72,7 @@ services.AddScoped<IPathService, PathService>();
 services.AddScoped<IUserRepository, UserRepository>();
 services.AddScoped<IDashboardRepository, DashboardRepository>();
 services.AddScoped<ITrainingCategoryMetadataFactory, TrainingCategoryMetadataFactory>();
+services.AddScoped<ITrainingCompletionStrategy, TrainingCompletionStrategy>();
 services.AddHubSessionNotifier();
 services.AddHttpContextAccessor();
 

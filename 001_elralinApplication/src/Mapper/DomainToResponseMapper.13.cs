@@ -33,6 +33,7 @@ public partial class DomainToResponseMapper : Profile
     public DomainToResponseMapper()
     {
         ConfigureMaps2();
+        ConfigureMaps3();
         ConfigureMaps7();
         ConfigureMaps8();
 

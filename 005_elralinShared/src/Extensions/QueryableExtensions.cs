@@ -1,10 +1,11 @@
+using System.Linq.Expressions;
 using Microsoft.EntityFrameworkCore;
 using elralin.Shared.Responses;
 
 namespace elralin.Shared.Extensions;
 
 /// <summary>
-/// Paging of database queries.
+/// Paging and enum search over database queries.
 /// </summary>
 public static class QueryableExtensions
 {
@@ -19,5 +20,21 @@ public static class QueryableExtensions
         var items = await query.Skip((pageNumber - 1) * pageSize).Take(pageSize).ToListAsync();
 
         return new PagedResult<T>(items, totalCount, pageNumber, pageSize);
+    }
+
+    /// <summary>
+    /// Keeps the rows whose enum value has a name or display name containing the search text.
+    /// </summary>
+    public static IQueryable<TEntity> ApplyEnumFilter<TEntity, TEnum>(this IQueryable<TEntity> query, string searchQuery,
+        Expression<Func<TEntity, TEnum>> selector, Type enumType)
+    {
+        var matches = Enum.GetValues(enumType).Cast<Enum>()
+            .Where(value => value.ToString().Contains(searchQuery, StringComparison.OrdinalIgnoreCase)
+                || value.GetDisplayName().Contains(searchQuery, StringComparison.OrdinalIgnoreCase))
+            .Select(value => (TEnum)(object)value)
+            .ToList();
+        var contains = Expression.Call(typeof(Enumerable), nameof(Enumerable.Contains), [typeof(TEnum)],
+            Expression.Constant(matches), selector.Body);
+        return query.Where(Expression.Lambda<Func<TEntity, bool>>(contains, selector.Parameters));
     }
 }
