@@ -68,7 +68,7 @@ namespace elralin.Application.Services
                 }
                 
                 user.AuthenticatorKey = request.Token;
-                user.AuthenticatorType = Shared.Enums.AuthenticatorTypeEnum.GoogleMicrosoft;
+                user.AuthenticatorType = Shared.Enums.AuthenticatorTypeEnum.Google;
                 user.IsTwoFactorEnabled = true;
                 await _context.SaveChangesAsync();
 
@@ -95,7 +95,7 @@ namespace elralin.Application.Services
                 }
 
                 user.AuthenticatorKey = null;
-                user.AuthenticatorType = Shared.Enums.AuthenticatorTypeEnum.GoogleMicrosoft;
+                user.AuthenticatorType = Shared.Enums.AuthenticatorTypeEnum.Google;
                 user.IsTwoFactorEnabled = false;
                 await _context.SaveChangesAsync();
 

@@ -100,7 +100,7 @@ namespace elralin.Application.Services
                 }
 
                 user.AuthenticatorKey = request.Token;
-                user.AuthenticatorType = AuthenticatorTypeEnum.GoogleAuth;
+                user.AuthenticatorType = AuthenticatorTypeEnum.Google;
                 user.IsTwoFactorEnabled = true;
 
                 await _context.SaveChangesAsync();
@@ -128,7 +128,7 @@ namespace elralin.Application.Services
                 }
 
                 user.AuthenticatorKey = null;
-                user.AuthenticatorType = AuthenticatorTypeEnum.GoogleAuth;
+                user.AuthenticatorType = AuthenticatorTypeEnum.Google;
                 user.IsTwoFactorEnabled = false;
 
                 await _context.SaveChangesAsync();

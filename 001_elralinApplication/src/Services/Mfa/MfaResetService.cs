@@ -117,11 +117,11 @@ public class MfaResetService : IMfaResetService, IAppService
             await _context.SaveChangesAsync();
 
             await _audit.LogAsync(
-                SecurityAuditEventType.MfaResetPasskeyGenerated,
+                SecurityAuditEventType.MfaResetInitiated,
                 reason,
                 actorUserId: caller.Id,
                 targetUserId: target.Id,
-                tenantId: null);
+                organizationOwnerId: null);
 
             return ApiResult<MfaResetPasskeyResponse>.ResponseSuccess(
                 new MfaResetPasskeyResponse
@@ -170,7 +170,7 @@ public class MfaResetService : IMfaResetService, IAppService
             // recent.
             var rows = await _context.SecurityAuditLogs
                 .AsNoTracking()
-                .Where(a => a.EventType == SecurityAuditEventType.MfaResetPasskeyGenerated
+                .Where(a => a.EventType == SecurityAuditEventType.MfaResetInitiated
                             && a.TargetUserId == targetUserId)
                 .OrderByDescending(a => a.OccurredAt)
                 .Take(200)

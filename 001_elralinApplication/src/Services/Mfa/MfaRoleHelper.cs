@@ -21,7 +21,7 @@ internal static class MfaRoleHelper
         if (permissionIds.Count == 0) return false;
 
         var permissionNames = await context.Permissions.Where(p => permissionIds.Contains(p.Id)).Select(p => p.Name).ToListAsync();
-        var adminNames = AdminPermissionNames.All.Select(p => p.PermissionName).ToHashSet();
+        var adminNames = AdminPermissionNames.All.Select(p => p.Name).ToHashSet();
         return permissionNames.Any(n => adminNames.Contains(n));
     }
 }

@@ -89,7 +89,7 @@ public class MfaSetupService : IMfaSetupService, IAppService
             // The secret comes from the client and is stored only after the code verifies against
             // it. StartTotpSetupAsync persists nothing.
             user.AuthenticatorKey = request.Secret;
-            user.AuthenticatorType = AuthenticatorTypeEnum.GoogleAuthenticator;
+            user.AuthenticatorType = AuthenticatorTypeEnum.Google;
             user.IsTwoFactorEnabled = true;
             user.UpdatedAt = _dateTime.Now;
 

@@ -142,7 +142,7 @@ public class MfaVerificationService : IMfaVerificationService, IAppService
             if (matchesAdminPasskey)
             {
                 await _audit.LogAsync(
-                    SecurityAuditEventType.Mfa2FaFailed,
+                    SecurityAuditEventType.MfaFailure,
                     "User used admin-issued MFA reset passkey on verify screen",
                     user.Id,
                     user.Id);
