@@ -144,6 +144,10 @@ services.AddSignalR();
 
 var app = builder.Build();
 
+// The in-memory database takes the model's seed rows (HasData) when it is created; SQL Server has them from its migrations.
+if (inMemory.Database)
+    using (var scope = app.Services.CreateScope())
+        await scope.ServiceProvider.GetRequiredService<DatabaseContext>().Database.EnsureCreatedAsync();
 using (var scope = app.Services.CreateScope())
     await scope.ServiceProvider.GetRequiredService<DatabaseContext>().EnsureSeedDataAsync();
 
