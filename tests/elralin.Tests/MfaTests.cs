@@ -1,5 +1,6 @@
 using System.IdentityModel.Tokens.Jwt;
 using System.Net;
+using System.Net.Http.Headers;
 using Microsoft.Extensions.DependencyInjection;
 using OtpNet;
 using elralin.Infrastructure.Data.Context;
@@ -39,10 +40,11 @@ public class MfaTests : IDisposable
     {
         var access = (string)(await _accounts.SignUpAsync("ada@clinic.test"))["accessToken"]!;
 
-        await SetUpAuthenticatorAsync(access);
+        var secret = await SetUpAuthenticatorAsync(access);
 
-        var key = await Accounts.DataAsync(await _accounts.PostAsync("/api/authenticator/auth-token", new { userId = UserId(access) }, access));
-        Assert.True((bool)key["isTwoFactorEnabled"]!);
+        var request = new HttpRequestMessage(HttpMethod.Get, "/api/google/auth-token");
+        request.Headers.Authorization = new AuthenticationHeaderValue("Bearer", access);
+        Assert.Equal(secret, (string)(await Accounts.DataAsync(await _accounts.Client.SendAsync(request)))["authenticatorKey"]!);
     }
 
     [Fact]
