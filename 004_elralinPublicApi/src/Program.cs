@@ -68,6 +68,7 @@ services.AddApplicationServices();
 services.AddScoped<ICurrentUserProvider, CurrentUserProvider>();
 services.AddScoped<IPathService, PathService>();
 services.AddScoped<IUserRepository, UserRepository>();
+services.AddScoped<IComplianceDashboardRepository, ComplianceDashboardRepository>();
 services.AddHubSessionNotifier();
 services.AddHttpContextAccessor();
 

@@ -1,6 +1,5 @@
 using elralin.Application.Responses;
 using elralin.Application.Responses.ComplianceManagement;
-using elralin.Domain.Entities.SystemAggregate;
 using elralin.Shared.Enums;
 using elralin.Shared.Enums.ComplianceManagement;
 

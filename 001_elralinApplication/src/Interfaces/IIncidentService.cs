@@ -58,5 +58,12 @@ namespace elralin.Application.Interfaces
         /// closed.
         /// </summary>
         Task CloseIncidentIfAllDateNotificaitonCompleted(Guid incidentId);
+
+        Task<ApiResult> AddComplianceOfficer(elralin.Application.Requests.ComplianceManagement.HIPPA_Compliance.CreateComplianceOfficerRequest request);
+        Task<ApiResult> IsAuthenticatedUser();
+        Task<ApiResult> AddInvestigationNoteAsync(AddInvestigationNoteRequest request);
+        Task<ApiResult> UploadInvestigationFilesAsync(UploadInvestigationFilesRequest request);
+        Task<ApiResult> UpdateIncidentStatusAsync(UpdateIncidentStatusRequest request);
+        Task<ApiResult<List<IncidentNotificationResponse>>> GetIncidentNotificationsAsync();
     }
 }

@@ -16,7 +16,7 @@ using System.Threading.Tasks;
 
 namespace elralin.Application.Services
 {
-    public class BreachNotificationService
+    public class BreachNotificationService : IAppService
     {
         private readonly DatabaseContext _context;
         private readonly ICurrentUserProvider _currentUser;
@@ -96,10 +96,10 @@ namespace elralin.Application.Services
                 // Define the 4 required notification types
                 var requiredNotifications = new[]
                 {
-                    (BreachNotificationTypeEnum.CoveredEntity, "Without unreasonable delay"),
-                    (BreachNotificationTypeEnum.Individuals, "≤60 days from discovery"),
-                    (BreachNotificationTypeEnum.OCR, "<500 annually / ≥500 within 60 days"),
-                    (BreachNotificationTypeEnum.Media, "Required for large breaches")
+                    (BreachNotificationTypeEnum.NotifyCoveredEntity, "Without unreasonable delay"),
+                    (BreachNotificationTypeEnum.NotifyIndividuals, "≤60 days from discovery"),
+                    (BreachNotificationTypeEnum.NotifyHHS, "<500 annually / ≥500 within 60 days"),
+                    (BreachNotificationTypeEnum.NotifyMedia, "Required for large breaches")
                 };
 
                 // Process each notification
@@ -214,10 +214,10 @@ namespace elralin.Application.Services
                 // Define all 4 notification types that MUST exist
                 var allNotificationTypes = new[]
                 {
-                    (BreachNotificationTypeEnum.CoveredEntity, "Without unreasonable delay"),
-                    (BreachNotificationTypeEnum.Individuals, "≤60 days from discovery"),
-                    (BreachNotificationTypeEnum.OCR, "<500 annually / ≥500 within 60 days"),
-                    (BreachNotificationTypeEnum.Media, "Required for large breaches")
+                    (BreachNotificationTypeEnum.NotifyCoveredEntity, "Without unreasonable delay"),
+                    (BreachNotificationTypeEnum.NotifyIndividuals, "≤60 days from discovery"),
+                    (BreachNotificationTypeEnum.NotifyHHS, "<500 annually / ≥500 within 60 days"),
+                    (BreachNotificationTypeEnum.NotifyMedia, "Required for large breaches")
                 };
 
                 // Create missing notifications
@@ -498,19 +498,19 @@ namespace elralin.Application.Services
             // object.
             return notificationType switch
             {
-                BreachNotificationTypeEnum.CoveredEntity => new NotificationResources
+                BreachNotificationTypeEnum.NotifyCoveredEntity => new NotificationResources
                 {
                     TemplateLink = $"/api/incidents/{incidentId}/notification-templates/covered-entity"
                 },
-                BreachNotificationTypeEnum.Individuals => new NotificationResources
+                BreachNotificationTypeEnum.NotifyIndividuals => new NotificationResources
                 {
                     TemplateLink = $"/api/incidents/{incidentId}/notification-templates/individual-notice"
                 },
-                BreachNotificationTypeEnum.OCR => new NotificationResources
+                BreachNotificationTypeEnum.NotifyHHS => new NotificationResources
                 {
                     OcrLink = "https://www.hhs.gov/hipaa/for-professionals/breach-notification/index.html"
                 },
-                BreachNotificationTypeEnum.Media => new NotificationResources
+                BreachNotificationTypeEnum.NotifyMedia => new NotificationResources
                 {
                     TemplateLink = $"/api/incidents/{incidentId}/notification-templates/media-notice"
                 },
@@ -528,10 +528,10 @@ namespace elralin.Application.Services
             // places.
             return notificationType switch
             {
-                BreachNotificationTypeEnum.CoveredEntity => "Without unreasonable delay",
-                BreachNotificationTypeEnum.Individuals => "≤60 days from discovery",
-                BreachNotificationTypeEnum.OCR => "<500 annually / ≥500 within 60 days",
-                BreachNotificationTypeEnum.Media => "Required for large breaches",
+                BreachNotificationTypeEnum.NotifyCoveredEntity => "Without unreasonable delay",
+                BreachNotificationTypeEnum.NotifyIndividuals => "≤60 days from discovery",
+                BreachNotificationTypeEnum.NotifyHHS => "<500 annually / ≥500 within 60 days",
+                BreachNotificationTypeEnum.NotifyMedia => "Required for large breaches",
                 _ => string.Empty
             };
         }

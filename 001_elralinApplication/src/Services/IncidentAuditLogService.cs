@@ -1,3 +1,4 @@
+using elralin.Shared.Abstractions;
 using Microsoft.EntityFrameworkCore;
 using elralin.Domain.Entities.ComplianceManagement.Incident;
 using elralin.Infrastructure.Data.Context;
@@ -10,7 +11,7 @@ namespace elralin.Application.Services;
 /// Writes an append-only audit trail of incident actions and reads it back per incident, newest
 /// first.
 /// </summary>
-public class IncidentAuditLogService
+public class IncidentAuditLogService : IAppService
 {
     private readonly DatabaseContext _context;
 
@@ -56,7 +57,7 @@ public class IncidentAuditLogService
         await LogActionAsync(
             incidentId,
             userId,
-            IncidentActionEnum.IncidentCreated,
+            IncidentActionEnum.Created,
             $"Incident {incidentNumber} was created",
             new { IncidentNumber = incidentNumber }
         );
@@ -85,7 +86,7 @@ public class IncidentAuditLogService
         await LogActionAsync(
             incidentId,
             userId,
-            IncidentActionEnum.IncidentReassigned,
+            IncidentActionEnum.Reassigned,
             $"Incident was reassigned from investigator {oldInvestigatorId} to {newInvestigatorId}",
             new { OldInvestigatorId = oldInvestigatorId, NewInvestigatorId = newInvestigatorId, Reason = reason }
         );
@@ -190,7 +191,7 @@ public class IncidentAuditLogService
         await LogActionAsync(
             incidentId,
             userId,
-            IncidentActionEnum.ComplianceOfficerReviewed,
+            IncidentActionEnum.ComplianceOfficerReview,
             "Incident was reviewed by Compliance Officer",
             new { Comments = comments }
         );
@@ -204,7 +205,7 @@ public class IncidentAuditLogService
         await LogActionAsync(
             incidentId,
             userId,
-            IncidentActionEnum.IncidentClosed,
+            IncidentActionEnum.Closed,
             "Incident was closed",
             new { Summary = summary }
         );
@@ -236,7 +237,7 @@ public class IncidentAuditLogService
         await LogActionAsync(
             incidentId,
             userId,
-            IncidentActionEnum.ComplianceOfficerReviewed,
+            IncidentActionEnum.ComplianceOfficerReview,
             $"Compliance Officer confirmed determination: {initialResult}",
             new { InitialResult = initialResult.ToString(), FinalOutcome = finalOutcome, Action = "Confirmed" }
         );

@@ -12,7 +12,7 @@ namespace elralin.Application.Services;
 /// Loads and updates incident settings for the organization of the signed-in user. There is at most
 /// one live configuration per organization as seen by these lookups.
 /// </summary>
-public class IncidentConfigurationService
+public class IncidentConfigurationService : IAppService
 {
     private readonly DatabaseContext _context;
     private readonly IExtractParentService _extractParent;

@@ -1,3 +1,4 @@
+using elralin.Shared.Abstractions;
 using Microsoft.EntityFrameworkCore;
 using elralin.Domain.Entities.ComplianceManagement.Incident;
 using elralin.Infrastructure.Data.Context;
@@ -20,7 +21,7 @@ public class DeadlineStatus
 /// <summary>
 /// Builds and tracks the reporting deadlines for an incident after a breach determination.
 /// </summary>
-public class IncidentDeadlineService
+public class IncidentDeadlineService : IAppService
 {
     private readonly DatabaseContext _context;
 
@@ -48,7 +49,7 @@ public class IncidentDeadlineService
         var pipedaDeadline = new IncidentDeadline
         {
             IncidentId = incidentId,
-            DeadlineType = DeadlineTypeEnum.PipedaReportingDeadline,
+            DeadlineType = DeadlineTypeEnum.IndividualNotification,
             DeadlineDate = determinationDate.AddDays(60),
             IsCompleted = false,
             AffectedIndividualCount = affectedIndividualCount,
@@ -76,7 +77,7 @@ public class IncidentDeadlineService
             var annualReportRecord = new IncidentDeadline
             {
                 IncidentId = incidentId,
-                DeadlineType = DeadlineTypeEnum.AnnualBreachReport,
+                DeadlineType = DeadlineTypeEnum.OcrNotification,
                 DeadlineDate = annualReportDeadline,
                 IsCompleted = false,
                 AffectedIndividualCount = affectedIndividualCount,
@@ -91,7 +92,7 @@ public class IncidentDeadlineService
                 var thresholdDeadline = new IncidentDeadline
                 {
                     IncidentId = incidentId,
-                    DeadlineType = DeadlineTypeEnum.OpcReportingThreshold,
+                    DeadlineType = DeadlineTypeEnum.MediaNotification,
                     DeadlineDate = determinationDate.AddDays(60), // 60 days from determination
                     IsCompleted = false,
                     AffectedIndividualCount = affectedIndividualCount,

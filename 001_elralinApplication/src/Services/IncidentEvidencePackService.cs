@@ -1,3 +1,4 @@
+using elralin.Shared.Abstractions;
 using System;
 using System.Collections.Generic;
 using System.IO;
@@ -24,7 +25,7 @@ namespace elralin.Application.Services;
 /// from generated HTML, or as a ZIP of text summaries plus downloaded files. Both formats read the
 /// same loaded incident graph.
 /// </summary>
-public class IncidentEvidencePackService
+public class IncidentEvidencePackService : IAppService
 {
     private readonly DatabaseContext _context;
     private readonly IFileStorageService _fileStorage;
@@ -67,7 +68,7 @@ public class IncidentEvidencePackService
         }
 
         // Any format value other than Pdf produces the ZIP.
-        if (format == EvidencePackFormat.Pdf)
+        if (format == EvidencePackFormat.PDF)
         {
             return await GeneratePdfEvidencePackAsync(incident);
         }
@@ -253,7 +254,7 @@ public class IncidentEvidencePackService
             // 5. Add incident attachments (documents stored with EntityType = Incidents)
             var incidentDocuments = await _context.ComplianceDocuments
                 .Where(d => d.IncidentId == incident.Id
-                    && d.EntityType == CompliancableTypeEnumForComplianceDocument.Incidents
+                    && d.EntityType == EntityTypeEnum.Incident
                     && !d.IsDeleted)
                 .ToListAsync();
 
@@ -502,7 +503,7 @@ public class IncidentEvidencePackService
         }
 
         // Breach Information Section
-        if (incident.FinalDeterminationResult == elralin.Shared.Enums.ComplianceManagement.BreachAssessmentResultEnum.BreachConfirmed)
+        if (incident.FinalDeterminationResult == elralin.Shared.Enums.ComplianceManagement.BreachAssessmentResultEnum.Breach)
         {
             sb.AppendLine("<div class='section'><h2>4. Breach Information</h2>");
             sb.AppendLine("<table>");
@@ -547,7 +548,7 @@ public class IncidentEvidencePackService
             // Section numbers depend only on whether the final result is BreachConfirmed, not on
             // which earlier sections were printed. Notes are "3" whenever a breach is not
             // confirmed, even if the determination section (also "3") appears.
-            var notesSectionNumber = incident.FinalDeterminationResult == elralin.Shared.Enums.ComplianceManagement.BreachAssessmentResultEnum.BreachConfirmed ? "6" : "3";
+            var notesSectionNumber = incident.FinalDeterminationResult == elralin.Shared.Enums.ComplianceManagement.BreachAssessmentResultEnum.Breach ? "6" : "3";
             sb.AppendLine($"<div class='section'><h2>{notesSectionNumber}. Investigation Notes</h2>");
             int noteNumber = 1;
             foreach (var note in incident.InvestigationNotes.OrderBy(n => n.CreatedAt))
@@ -575,7 +576,7 @@ public class IncidentEvidencePackService
             {
                 // The legacy deadlines heading follows the same rule: "7" after a confirmed
                 // breach, "4" otherwise.
-                var deadlinesSectionNumber = incident.FinalDeterminationResult == elralin.Shared.Enums.ComplianceManagement.BreachAssessmentResultEnum.BreachConfirmed ? "7" : "4";
+                var deadlinesSectionNumber = incident.FinalDeterminationResult == elralin.Shared.Enums.ComplianceManagement.BreachAssessmentResultEnum.Breach ? "7" : "4";
                 sb.AppendLine($"<div class='section'><h2>{deadlinesSectionNumber}. Notification Deadlines (Legacy)</h2>");
                 sb.AppendLine("<table>");
                 sb.AppendLine("<tr><td>Deadline Type</td><td>Deadline Date</td><td>Status</td></tr>");

@@ -1,3 +1,4 @@
+using elralin.Shared.Abstractions;
 using System;
 using System.Linq;
 using System.Net;
@@ -16,7 +17,7 @@ namespace elralin.Application.Services;
 /// in square brackets are left for a person to fill in. Every lookup skips soft-deleted incidents
 /// and deadlines.
 /// </summary>
-public class IncidentNotificationTemplateService
+public class IncidentNotificationTemplateService : IAppService
 {
     private readonly DatabaseContext _context;
     private readonly ILogger<IncidentNotificationTemplateService> _logger;
@@ -48,7 +49,7 @@ public class IncidentNotificationTemplateService
 
             // Verify this incident requires breach notification
             if (incident.BreachAssessments == null || 
-                incident.BreachAssessments.OrderByDescending(x => x.CreatedAt).FirstOrDefault()?.Result != BreachResultEnum.Yes)
+                incident.BreachAssessments.OrderByDescending(x => x.CreatedAt).FirstOrDefault()?.Result != BreachAssessmentResultEnum.Breach)
             {
                 return ApiResult.ResponseBadRequest("Individual notice letter can only be generated for incidents with a breach determination.");
             }
@@ -58,7 +59,7 @@ public class IncidentNotificationTemplateService
             // to choose between them.
             var deadline = await _context.IncidentDeadlines
                 .FirstOrDefaultAsync(d => d.IncidentId == incidentId && 
-                                        d.DeadlineType == DeadlineTypeEnum.ForIndividuals && 
+                                        d.DeadlineType == DeadlineTypeEnum.IndividualNotification && 
                                         !d.IsDeleted);
 
             // customContent is only HTML-encoded inside the template. A null or empty value drops
@@ -93,14 +94,14 @@ public class IncidentNotificationTemplateService
             // Same newest-assessment gate as the individual letter; an empty or null collection is
             // rejected.
             if (incident.BreachAssessments == null || 
-                incident.BreachAssessments.OrderByDescending(x => x.CreatedAt).FirstOrDefault()?.Result != BreachResultEnum.Yes)
+                incident.BreachAssessments.OrderByDescending(x => x.CreatedAt).FirstOrDefault()?.Result != BreachAssessmentResultEnum.Breach)
             {
                 return ApiResult.ResponseBadRequest("OCR notification form can only be generated for incidents with a breach determination.");
             }
 
             var deadline = await _context.IncidentDeadlines
                 .FirstOrDefaultAsync(d => d.IncidentId == incidentId && 
-                                        d.DeadlineType == DeadlineTypeEnum.ForOCR && 
+                                        d.DeadlineType == DeadlineTypeEnum.OcrNotification && 
                                         !d.IsDeleted);
 
             return ApiResult.ResponseSuccess(GenerateOcrNotificationTemplate(incident, deadline));
@@ -131,7 +132,7 @@ public class IncidentNotificationTemplateService
             // Same newest-assessment gate. It runs before the deadline lookup, so a non-breach
             // incident is never checked for its media count.
             if (incident.BreachAssessments == null || 
-                incident.BreachAssessments.OrderByDescending(x => x.CreatedAt).FirstOrDefault()?.Result != BreachResultEnum.Yes)
+                incident.BreachAssessments.OrderByDescending(x => x.CreatedAt).FirstOrDefault()?.Result != BreachAssessmentResultEnum.Breach)
             {
                 return ApiResult.ResponseBadRequest("Media notice can only be generated for incidents with a breach determination.");
             }
@@ -139,7 +140,7 @@ public class IncidentNotificationTemplateService
             // Media notice is required for breaches affecting more than 500 individuals
             var deadline = await _context.IncidentDeadlines
                 .FirstOrDefaultAsync(d => d.IncidentId == incidentId && 
-                                        d.DeadlineType == DeadlineTypeEnum.ForMedia && 
+                                        d.DeadlineType == DeadlineTypeEnum.MediaNotification && 
                                         !d.IsDeleted);
 
             // The affected count is read from the ForMedia deadline row, not the OCR or individual

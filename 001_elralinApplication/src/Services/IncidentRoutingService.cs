@@ -10,14 +10,13 @@ using elralin.Domain.Entities.UserAggregate;
 using elralin.Domain.Interfaces;
 using elralin.Infrastructure.Data.Context;
 using elralin.Shared.Abstractions;
+using elralin.Shared.Enums.User;
 using elralin.Shared.Enums;
 using elralin.Shared.Enums.ComplianceManagement;
-using elralin.Shared.Models;
-using elralin.Shared.Utilities;
 
 namespace elralin.Application.Services;
 
-public class IncidentRoutingService
+public class IncidentRoutingService : IAppService
 {
     private readonly DatabaseContext _context;
     private readonly IExtractParentService _extractParent;
@@ -56,7 +55,7 @@ public class IncidentRoutingService
 
         if (overrideInvestigatorId.HasValue)
         {
-            var overrideUser = await _context.Users.FirstOrDefaultAsync(u => u.Id == overrideInvestigatorId.Value && u.Status == Status.ACTIVE);
+            var overrideUser = await _context.Users.FirstOrDefaultAsync(u => u.Id == overrideInvestigatorId.Value && u.Status == UserStatus.Active);
             if (overrideUser == null)
                 throw new InvalidOperationException("Override investigator user not found or inactive.");
             var isComplianceOfficer = await _context.ComplianceOfficers
@@ -65,7 +64,7 @@ public class IncidentRoutingService
                 .AnyAsync(co => co.ComplianceUserId == overrideInvestigatorId.Value &&
                                (co.User.ParentId == parentId || co.User.Parent == null || co.User.Id == parentId) &&
                                co.ComplianceRole.UserId == parentId &&
-                               co.User.Status == Status.ACTIVE);
+                               co.User.Status == UserStatus.Active);
             if (!isComplianceOfficer)
                 throw new InvalidOperationException("Override investigator must be a compliance officer (Privacy Officer, Security Officer, or Compliance Officer) from your organization.");
             // The override path ends here, so CcUserIds keeps its default and no Compliance
@@ -84,7 +83,7 @@ public class IncidentRoutingService
 
         switch (incidentType)
         {
-            case IncidentTypeEnum.PrivacyIncident:
+            case IncidentTypeEnum.Privacy:
                 assignedInvestigatorId = await GetPrimaryOfficerAsync(complianceRoles, "Privacy Officer", parentId);
                 // A role with no PRIMARY officer still yields an investigator: GetOfficersAsync
                 // lists primaries first and then the oldest, so its first entry is the
@@ -93,7 +92,7 @@ public class IncidentRoutingService
                 ccUserIds.AddRange((await GetOfficersAsync(complianceRoles, "Compliance Officer", parentId)).Select(o => o.Id));
                 routingReason = assignedInvestigatorId.HasValue ? "Routed to Privacy Officer with Compliance Officer(s) CC'd – Compliance Officer will review after Initial Determination" : "No Privacy Officer configured; will use fallback";
                 break;
-            case IncidentTypeEnum.SecurityIncident:
+            case IncidentTypeEnum.Security:
                 assignedInvestigatorId = await GetPrimaryOfficerAsync(complianceRoles, "Security Officer", parentId);
                 if (!assignedInvestigatorId.HasValue) assignedInvestigatorId = (await GetOfficersAsync(complianceRoles, "Security Officer", parentId)).FirstOrDefault()?.Id;
                 ccUserIds.AddRange((await GetOfficersAsync(complianceRoles, "Compliance Officer", parentId)).Select(o => o.Id));
@@ -101,7 +100,7 @@ public class IncidentRoutingService
                 break;
             // Breach routing tries Privacy, then Security, then the primary Compliance Officer.
             // Compliance Officers are copied in only when a Privacy or Security Officer was found.
-            case IncidentTypeEnum.BreachInvestigation:
+            case IncidentTypeEnum.NotSure:
                 assignedInvestigatorId = await GetPrimaryOfficerAsync(complianceRoles, "Privacy Officer", parentId);
                 if (!assignedInvestigatorId.HasValue) assignedInvestigatorId = (await GetOfficersAsync(complianceRoles, "Privacy Officer", parentId)).FirstOrDefault()?.Id;
                 if (assignedInvestigatorId.HasValue)
@@ -158,8 +157,8 @@ public class IncidentRoutingService
         var role = complianceRoles.FirstOrDefault(cr => string.Equals(cr.Name, roleName, StringComparison.OrdinalIgnoreCase));
         if (role == null) return null;
         var primary = await _context.ComplianceOfficers.Include(co => co.User)
-            .Where(co => co.ComplianceRoleId == role.Id && co.OfficerType == OfficerTypeEnum.PRIMARY &&
-                (co.User.ParentId == parentId || co.User.Parent == null || co.User.Id == parentId) && co.User.Status == Status.ACTIVE)
+            .Where(co => co.ComplianceRoleId == role.Id && co.OfficerType == ComplianceOfficerTypeEnum.Primary &&
+                (co.User.ParentId == parentId || co.User.Parent == null || co.User.Id == parentId) && co.User.Status == UserStatus.Active)
             .OrderBy(co => co.CreatedAt).Select(co => co.User).FirstOrDefaultAsync();
         return primary?.Id;
     }
@@ -169,8 +168,8 @@ public class IncidentRoutingService
         var role = complianceRoles.FirstOrDefault(cr => string.Equals(cr.Name, roleName, StringComparison.OrdinalIgnoreCase));
         if (role == null) return new List<User>();
         return await _context.ComplianceOfficers.Include(co => co.User)
-            .Where(co => co.ComplianceRoleId == role.Id && (co.User.ParentId == parentId || co.User.Parent == null || co.User.Id == parentId) && co.User.Status == Status.ACTIVE)
-            .OrderBy(co => co.OfficerType == OfficerTypeEnum.PRIMARY ? 0 : 1).ThenBy(co => co.CreatedAt).Select(co => co.User).Distinct().ToListAsync();
+            .Where(co => co.ComplianceRoleId == role.Id && (co.User.ParentId == parentId || co.User.Parent == null || co.User.Id == parentId) && co.User.Status == UserStatus.Active)
+            .OrderBy(co => co.OfficerType == ComplianceOfficerTypeEnum.Primary ? 0 : 1).ThenBy(co => co.CreatedAt).Select(co => co.User).Distinct().ToListAsync();
     }
 
     /// <summary>
@@ -189,8 +188,8 @@ public class IncidentRoutingService
             var result = await _systemNotificationService.CreateNotificationAsync(new CreateSystemNotificationRequest
             {
                 UserId = userId,
-                NotificationType = SystemNotificationTypeEnum.IncidentAssigned,
-                Module = NotificationModuleEnum.Compliance,
+                NotificationType = SystemNotificationTypeEnum.ComplianceIncidentActionRequired,
+                Module = NotificationModuleEnum.IncidentManagement,
                 Audience = NotificationAudienceEnum.Admin,
                 Title = title,
                 Description = description,

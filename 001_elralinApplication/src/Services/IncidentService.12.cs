@@ -106,9 +106,9 @@ public partial class IncidentService : IIncidentService, IAppService
                 Id = incident.Id,
                 IncidentNumber = incident.IncidentNumber ?? $"INC-{incident.CreatedAt:yyMMfff}",
                 IncidentType = incident.IncidentType,
-                IncidentTypeDisplayName = incident.IncidentType.ToDisplayName(),
+                IncidentTypeDisplayName = incident.IncidentType.GetDisplayName(),
                 Category = incident.Category,
-                CategoryDisplayName = incident.Category.ToDisplayName(),
+                CategoryDisplayName = incident.Category.GetDisplayName(),
                 ReportedBy = incident.ReportedBy != null ? $"{incident.ReportedBy.FirstName} {incident.ReportedBy.LastName}".Trim() : "Unknown",
                 ReportedByUserId = incident.ReportedByUserId,
 
@@ -197,7 +197,7 @@ public partial class IncidentService : IIncidentService, IAppService
                     // The result is read through dynamic, so a missing Status or Location member
                     // only fails at run time; the surrounding catch then drops just this document.
                     // The link expires after 30 minutes.
-                    dynamic uri = await _fileStorage.GetFileUrlAsync(doc.UniqueFileName, expiryMinutes: 30);
+                    dynamic uri = await _fileStorage.GetFileUrlAsync(doc.UniqueFileName, timeOutInMinutes: 30);
 
                     // Check if the response was successful
                     if (uri.Status == 200)
@@ -288,7 +288,7 @@ public partial class IncidentService : IIncidentService, IAppService
                     // attachment, and the note is still returned.
                     try
                     {
-                        dynamic Response = await _fileStorage.GetFileUrlAsync(attachment.FilePath, expiryMinutes: 30);
+                        dynamic Response = await _fileStorage.GetFileUrlAsync(attachment.FilePath, timeOutInMinutes: 30);
                         if (Response.Status == 200)
                         {
                             noteFileUrls.Add(new DocumentFileResponse

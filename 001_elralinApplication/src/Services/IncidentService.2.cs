@@ -3,14 +3,9 @@ using Microsoft.AspNetCore.Http;
 using Microsoft.Extensions.Logging;
 using Microsoft.Extensions.Options;
 using Microsoft.Extensions.Primitives;
-using elralin.Application.Extensions;
 using elralin.Application.Interfaces;
-using elralin.Application.Queries.ComplianceManagement.Incident;
-using elralin.Application.Requests.ComplianceManagement.Dashboard;
 using elralin.Application.Requests.ComplianceManagement.Incident;
 using elralin.Application.Responses.ComplianceManagement;
-using elralin.Application.Responses.ComplianceManagement.Dashboard;
-using elralin.Application.Responses.ComplianceManagement.Incident;
 using elralin.Domain.Entities.ComplianceManagement.Incident;
 using elralin.Domain.Entities.UserAggregate;
 using elralin.Infrastructure.CloudStorage;
@@ -18,11 +13,7 @@ using elralin.Infrastructure.Data.Context;
 using elralin.Infrastructure.Security.CurrentUserExtract;
 using elralin.Domain.Repositories;
 using elralin.Shared.Abstractions;
-using elralin.Shared.Configurations;
-using elralin.Shared.DateAndTimeConverter;
 using elralin.Shared.Enums.ComplianceManagement;
-using elralin.Shared.GoogleCloud;
-using elralin.Shared.Helpers.Pdfshifts;
 using elralin.Shared.Result;
 using System;
 using System.Collections.Generic;
@@ -34,7 +25,6 @@ using System.Runtime.InteropServices;
 using System.Security.Claims;
 using System.Net.Mail;
 using Microsoft.EntityFrameworkCore;
-using elralin.Application.Deleters.ComplianceManagement.Incident;
 using elralin.Shared.Enums;
 
 namespace elralin.Application.Services
@@ -414,12 +404,12 @@ namespace elralin.Application.Services
                 var notificationRequest = new CreateSystemNotificationRequest
                 {
                     UserId = incident.ReportedByUserId,
-                    NotificationType = SystemNotificationTypeEnum.IncidentUpdated,
-                    Module = NotificationModuleEnum.Incidents,
-                    Audience = NotificationAudienceEnum.Users,
+                    NotificationType = SystemNotificationTypeEnum.ComplianceIncidentActionRequired,
+                    Module = NotificationModuleEnum.IncidentManagement,
+                    Audience = NotificationAudienceEnum.User,
                     Title = $"Incident status updated: {statusTitle}",
                     Description = description,
-                    Priority = NotificationPriorityEnum.Normal,
+                    Priority = NotificationPriorityEnum.Medium,
                     TriggeringEvent = triggeringEvent,
                     AssociatedItemType = "Incident",
                     AssociatedItemId = incident.Id,

@@ -6,53 +6,28 @@ using Microsoft.Extensions.Logging;
 using Microsoft.Extensions.Options;
 using MediatR;
 using Newtonsoft.Json;
-using elralin.Application.Extensions.Mapper;
 using elralin.Application.Interfaces;
 using elralin.Application.Requests.ComplianceManagement.Incident;
 using elralin.Application.Responses.ComplianceManagement;
 using elralin.Application.Requests.ComplianceManagement.HIPPA_Compliance;
 using elralin.Domain.Entities.ComplianceManagement.HIPPA_Compliance;
 using elralin.Domain.Entities.ComplianceManagement.Incident;
-using elralin.Domain.Entities.UploadLocalStorageAggregate;
 using elralin.Domain.Entities.UserAggregate;
 using elralin.Domain.Repositories;
 using elralin.Infrastructure.Data.Context;
-using elralin.Infrastructure.File;
 using elralin.Infrastructure.Security.CurrentUserExtract;
 using elralin.Infrastructure.Services;
 using elralin.Shared.Abstractions;
+using elralin.Shared.Enums.User;
 using elralin.Shared.Enums.ComplianceManagement;
 using elralin.Shared.Extensions;
 using elralin.Shared.Result;
-using elralin.Application.Requests.CMS_EDU.QuestionBank;
-using elralin.Application.Requests.CMS_EDU.ModuleContent;
-using elralin.Application.Requests.CMS_EDU.CourseAssignment;
-using elralin.Domain.Entities.CMS_EDU.ModuleContent;
-using elralin.Domain.Entities.CMS_EDU.QuestionBank;
-using elralin.Domain.Entities.CMS_EDU.CourseAssignment;
-using elralin.Domain.Entities.Action_Plan;
-using elralin.Infrastructure.Google_Cloud;
 using Google.Cloud.Storage.V1;
 using Microsoft.Extensions.Configuration;
 
-using elralin.Domain.Entities.ControlMatrix;
-using elralin.Domain.Entities.ComplianceManagement.IndependentContractors;
-using elralin.Domain.Entities.ComplianceManagement.InternalAudit;
-using elralin.Domain.Entities.Action_Plan.Enums;
-using elralin.Application.Constants;
 using elralin.Domain.ValueObjects;
 using elralin.Shared.Enums;
-using elralin.Infrastructure.Services.Emails;
-using elralin.Shared.Models.Emails;
-using elralin.Application.Requests.ComplianceManagement.IndependentContractors;
-using elralin.Application.Requests.ComplianceManagement.InternalAudit;
-using elralin.Application.Services.Action_Plan;
-using elralin.Application.Services.Configurations;
-using elralin.Application.Services.Configurations.Request_Models_for_Configuration;
-using elralin.Domain.Entities.ComplianceManagement.Risks;
-using elralin.Domain.Entities.ComplianceManagement.Policies;
 using elralin.Domain.Entities.OrganizationAggregate;
-using elralin.Domain.Entities.ComplianceManagement.BAAManagement;
 
 namespace elralin.Application.Services
 {
@@ -143,7 +118,7 @@ namespace elralin.Application.Services
 
                 // This block runs after the date branch, and DateReported has no case in the
                 // switch, so a date search is never applied twice.
-                if (request.QueryType != GetAllIncidentsRequestQueryType.None && !string.IsNullOrEmpty(request.SearchQuery))
+                if (request.QueryType != GetAllIncidentsRequestQueryType.All && !string.IsNullOrEmpty(request.SearchQuery))
                 {
                     switch (request.QueryType)
                     {
@@ -209,7 +184,6 @@ namespace elralin.Application.Services
 
                 // The rollup, file paths and date formatting work on the mapped responses, not on
                 // the entities, so they are applied after mapping and only to the current page.
-                await ApplyNotificationRollupAsync(incidentsResponse.Items, parentId);
                 await SetFilesPaths(incidentsResponse.Items);
                 FormatDates(incidentsResponse.Items);
 
@@ -247,33 +221,10 @@ namespace elralin.Application.Services
         /// <returns>A tuple containing the unique file identifier and the original file name.</returns>
         private async Task<(string UniqueFileName, string OriginalFileName)> UploadIncidentDocument(IFormFile file)
         {
-            // A storage client is created for each uploaded file and is not shared between
-            // uploads.
-            var storageClient = await StorageClient.CreateAsync();
-            string bucketName = _configuration["GoogleAuth:BucketName"]!;
-            var memoryStream = new MemoryStream();
-            await file.CopyToAsync(memoryStream);
-            // The stream is rewound after the copy; without this the upload would start at the end
-            // and send no bytes.
-            memoryStream.Position = 0;
-
-            string? user = _currentUser.GetCurrentUser().Id.ToString();
-            Domain.Entities.UploadLocalStorageAggregate.UploadLocalStorage uploadFile = new Domain.Entities.UploadLocalStorageAggregate.UploadLocalStorage()
-            {
-                CreatedById = user,
-            };
-
-            // The returned unique name is the stored object key; the original name is kept only
-            // for display.
-            var (uniqueFileName, size) = await UploadLocalStorage.UploadWithUniqueIdentifierAsync(
-                bucketName!,
-                "HIPPA_COMPLIANCE",
-                file.FileName,
-                memoryStream,
-                storageClient.CreateObjectAsync,
-                uploadFile);
-
-            // The size reported by the upload is not used.
+            // The object key keeps the original name after a new GUID prefix, under the
+            // HIPPA_COMPLIANCE folder; the original name is kept only for display.
+            var uniqueFileName = $"HIPPA_COMPLIANCE/{Guid.NewGuid()}_{Path.GetFileName(file.FileName)}";
+            await _fileStorage.UploadFileAsync(file, uniqueFileName);
             return (uniqueFileName, file.FileName);
         }
 
@@ -391,99 +342,6 @@ namespace elralin.Application.Services
             }
         }
 
-        public async Task<ApiResult<IncidentDetailResponse>> GetIncidentDetailAsync(Guid incidentId)
-        {
-            try
-            {
-                var userInfo = _currentUser.GetCurrentUser();
-                var parentId = await _extractParent.GetParentIdAsync(userInfo.Id);
-
-                // The organisation check in the filter makes an incident from another organisation
-                // look not found, instead of forbidden.
-                var incident = await _context.Incidents
-                    .Include(i => i.ReportedBy)
-                    .Include(i => i.InvestigatorUser)
-                    .Include(i => i.ComplianceDocuments)
-                    .AsNoTracking()
-                    .FirstOrDefaultAsync(i => i.Id == incidentId && !i.IsDeleted && i.UserId == parentId);
-
-                if (incident is null)
-                {
-                    return ApiResult<IncidentDetailResponse>.ResponseNotFound("Incident not found.");
-                }
-
-                var response = _mapper.Map<IncidentDetailResponse>(incident);
-
-                // A null document list is replaced with an empty one, so the path setter never
-                // receives null.
-                await SetFilesPaths(response.ComplianceDocuments ?? new List<ComplianceDocumentResponse>());
-                
-                var notificationRollup = await _routingService.GetNotificationRollupAsync(incidentId);
-                response.OpenNotificationItemCount = notificationRollup.ItemCount;
-                response.OpenNotificationSummary = notificationRollup.Summary;
-                response.PrimaryOpenNotificationId = notificationRollup.PrimaryNotificationId;
-                response.PrimaryOpenNotificationTitle = notificationRollup.PrimaryNotificationTitle;
-                response.PrimaryOpenNotificationMessage = notificationRollup.PrimaryNotificationMessage;
-
-                return ApiResult<IncidentDetailResponse>.ResponseSuccess(response);
-            }
-            catch (Exception ex)
-            {
-                _logger.LogError(ex, "Error in IncidentService.GetIncidentDetailAsync: {Message}", ex.Message);
-                return ApiResult<IncidentDetailResponse>.ResponseServerError($"{ex.InnerException?.Message ?? ex.Message}");
-            }
-        }
-
-        public async Task<ApiResult<InvestigationResponse>> GetInvestigationAsync(Guid incidentId)
-        {
-            try
-            {
-                var userInfo = _currentUser.GetCurrentUser();
-                var parentId = await _extractParent.GetParentIdAsync(userInfo.Id);
-
-                var incident = await _context.Incidents
-                    .Include(i => i.Investigation)
-                    .Include(i => i.InvestigatorUser)
-                    .Include(i => i.ReportedBy)
-                    .AsNoTracking()
-                    .FirstOrDefaultAsync(i => i.Id == incidentId && !i.IsDeleted && i.UserId == parentId);
-
-                if (incident is null)
-                {
-                    return ApiResult<InvestigationResponse>.ResponseNotFound("Incident not found.");
-                }
-
-                // An incident that has no investigation yet returns an empty response that carries
-                // only the incident id, not a not-found result.
-                if (incident.Investigation is null)
-                {
-                    return ApiResult<InvestigationResponse>.ResponseSuccess(new InvestigationResponse { IncidentId = incidentId });
-                }
-
-                var response = _mapper.Map<InvestigationResponse>(incident.Investigation);
-                response.IncidentNumber = incident.IncidentNumber;
-                // The trim removes the leftover space when the first or last name is empty.
-                response.InvestigatorName = incident.InvestigatorUser != null
-                    ? $"{incident.InvestigatorUser.FirstName} {incident.InvestigatorUser.LastName}".Trim()
-                    : null;
-                response.InvestigatorEmail = incident.InvestigatorUser?.Email;
-
-                var notificationRollup = await _routingService.GetNotificationRollupAsync(incidentId);
-                response.OpenNotificationItemCount = notificationRollup.ItemCount;
-                response.OpenNotificationSummary = notificationRollup.Summary;
-                response.PrimaryOpenNotificationId = notificationRollup.PrimaryNotificationId;
-                response.PrimaryOpenNotificationTitle = notificationRollup.PrimaryNotificationTitle;
-                response.PrimaryOpenNotificationMessage = notificationRollup.PrimaryNotificationMessage;
-
-                return ApiResult<InvestigationResponse>.ResponseSuccess(response);
-            }
-            catch (Exception ex)
-            {
-                _logger.LogError(ex, "Error in IncidentService.GetInvestigationAsync: {Message}", ex.Message);
-                return ApiResult<InvestigationResponse>.ResponseServerError($"{ex.InnerException?.Message ?? ex.Message}");
-            }
-        }
-
         public async Task<ApiResult> ReassignIncidentAsync(ReassignIncidentRequest request)
         {
             try
@@ -532,7 +390,7 @@ namespace elralin.Application.Services
                         co.ComplianceUserId == request.NewInvestigatorUserId &&
                         (co.User.ParentId == parentId || co.User.Id == parentId) &&
                         co.ComplianceRole.UserId == parentId &&
-                        co.User.Status == UserStatusEnum.Active);
+                        co.User.Status == UserStatus.Active);
 
                 if (!isComplianceOfficer)
                 {

@@ -1,39 +1,25 @@
 using MediatR;
 using System.Linq.Expressions;
 using elralin.Infrastructure.Security.CurrentUserExtract;
-using elralin.Infrastructure.Security.GenerateGuid;
-using elralin.Infrastructure.Services.Notification;
 using elralin.Infrastructure.Data.Context;
-using elralin.Infrastructure.Utils.Encrypt;
-using elralin.Infrastructure.Utils.FileUploadService;
-using elralin.Infrastructure.Utils.InformationMessage;
-using elralin.Infrastructure.Views;
 using AutoMapper;
 using Microsoft.EntityFrameworkCore;
-using elralin.Application.Requests.Tenancy;
 using elralin.Application.Requests.ComplianceManagement;
 using elralin.Application.Responses.ComplianceManagement;
-using elralin.Application.Responses.TenantManagement;
-using elralin.Domain.Common;
-using elralin.Domain.Entities.ComplianceManagement.Compliances;
 using elralin.Domain.Entities.ComplianceManagement.Incident;
 using elralin.Domain.Entities.UserAggregate;
 using elralin.Shared.Abstractions;
 using elralin.Shared.Enums.ComplianceManagement;
-using elralin.Shared.Enums.Others;
 using elralin.Shared.Enums.User;
 using elralin.Shared.Result;
-using elralin.Shared.WrapperFilters;
 using Microsoft.AspNetCore.Http;
 using Microsoft.Extensions.Configuration;
 using Microsoft.Extensions.Hosting;
 using Microsoft.Extensions.Logging;
 using Microsoft.Extensions.Options;
 using elralin.Application.Interfaces;
-using elralin.Infrastructure.Services.Excel;
 using PuppeteerSharp;
 using PuppeteerSharp.Media;
-using LicenseType = EPPlus.LicenseType;
 
 namespace elralin.Application.Services
 {
@@ -99,7 +85,7 @@ namespace elralin.Application.Services
                             ? $"{incident.InvestigatorUser.FirstName} {incident.InvestigatorUser.LastName}".Trim()
                             : "Unknown",
                         AssessorId = incident.InvestigatorUserId,
-                        Result = BreachAssessmentResultEnum.Inconclusive,
+                        Result = BreachAssessmentResultEnum.Pending,
                         ResultDisplayName = "Pending",
                         DeterminedAt = DateTime.UtcNow,
                         // Initialize all 4 factors with empty data
@@ -116,24 +102,24 @@ namespace elralin.Application.Services
 
             // Check if assessment has any meaningful data (all answers are Unknown and no justification)
             // If so, treat it as an empty assessment
-            bool isEmptyAssessment = assessment.Result == BreachAssessmentResultEnum.Inconclusive
+            bool isEmptyAssessment = assessment.Result == BreachAssessmentResultEnum.Pending
                 && string.IsNullOrWhiteSpace(assessment.Justification)
-                && assessment.Factor1IncludesPHI == FactorAnswerEnum.Unknown
-                && assessment.Factor1IncludesSensitiveIdentifiers == FactorAnswerEnum.Unknown
-                && assessment.Factor1PotentiallyInvolvesMoreThan500 == FactorAnswerEnum.Unknown
-                && assessment.Factor1WasPHIUnreadableOrUnusable == FactorAnswerEnum.Unknown
-                && assessment.Factor2DisclosedToUnauthorizedPerson == FactorAnswerEnum.Unknown
-                && assessment.Factor2WasPHIAccessedByMaliciousActor == FactorAnswerEnum.Unknown
-                && assessment.Factor2RecipientIdentityKnown == FactorAnswerEnum.Unknown
-                && assessment.Factor2RecipientObligatedToProtectPHI == FactorAnswerEnum.Unknown
-                && assessment.Factor3EvidencePHIAccessed == FactorAnswerEnum.Unknown
-                && assessment.Factor3EvidencePHIWasViewedOrUnderstood == FactorAnswerEnum.Unknown
-                && assessment.Factor3EvidencePHIWasCopiedDownloadedOrExfiltrated == FactorAnswerEnum.Unknown
-                && assessment.Factor3EvidencePHIWasUsedInHarmfulManner == FactorAnswerEnum.Unknown
-                && assessment.Factor4WereSafeguardsInPlace == FactorAnswerEnum.Unknown
-                && assessment.Factor4WereMitigationStepsTakenPromptly == FactorAnswerEnum.Unknown
-                && assessment.Factor4RecipientAskedToDeleteOrDestroy == FactorAnswerEnum.Unknown
-                && assessment.Factor4RecipientConfirmedCompliance == FactorAnswerEnum.Unknown;
+                && assessment.Factor1IncludesPHI == FactorAnswerEnum.Unsure
+                && assessment.Factor1IncludesSensitiveIdentifiers == FactorAnswerEnum.Unsure
+                && assessment.Factor1PotentiallyInvolvesMoreThan500 == FactorAnswerEnum.Unsure
+                && assessment.Factor1WasPHIUnreadableOrUnusable == FactorAnswerEnum.Unsure
+                && assessment.Factor2DisclosedToUnauthorizedPerson == FactorAnswerEnum.Unsure
+                && assessment.Factor2WasPHIAccessedByMaliciousActor == FactorAnswerEnum.Unsure
+                && assessment.Factor2RecipientIdentityKnown == FactorAnswerEnum.Unsure
+                && assessment.Factor2RecipientObligatedToProtectPHI == FactorAnswerEnum.Unsure
+                && assessment.Factor3EvidencePHIAccessed == FactorAnswerEnum.Unsure
+                && assessment.Factor3EvidencePHIWasViewedOrUnderstood == FactorAnswerEnum.Unsure
+                && assessment.Factor3EvidencePHIWasCopiedDownloadedOrExfiltrated == FactorAnswerEnum.Unsure
+                && assessment.Factor3EvidencePHIWasUsedInHarmfulManner == FactorAnswerEnum.Unsure
+                && assessment.Factor4WereSafeguardsInPlace == FactorAnswerEnum.Unsure
+                && assessment.Factor4WereMitigationStepsTakenPromptly == FactorAnswerEnum.Unsure
+                && assessment.Factor4RecipientAskedToDeleteOrDestroy == FactorAnswerEnum.Unsure
+                && assessment.Factor4RecipientConfirmedCompliance == FactorAnswerEnum.Unsure;
 
             // Assessor names are "First Last" trimmed, so a missing first or last name leaves no
             // stray space. A missing assessor gives "Unknown". ResultDisplayName is the enum

@@ -6,21 +6,17 @@ using Google.Cloud.Storage.V1;
 using Microsoft.Extensions.Hosting;
 using Microsoft.Extensions.Logging;
 using elralin.Application.Interfaces;
-using elralin.Application.Notifications.Commands;
 using elralin.Application.Requests.ComplianceManagement.Incident;
-using elralin.Application.Responses.ComplianceManagement.Incident;
 using elralin.Domain.Entities;
 using elralin.Domain.Entities.ComplianceManagement.Incident;
-using elralin.Domain.Exceptions;
 using elralin.Domain.Interfaces;
 using elralin.Domain.Repositories;
 using elralin.Infrastructure.Data.Context;
-using elralin.Infrastructure.Email.Template;
 using elralin.Infrastructure.Security.CurrentUserExtract;
 using elralin.Shared.Abstractions;
+using elralin.Shared.Enums.User;
 using elralin.Shared.Enums;
 using elralin.Shared.Enums.ComplianceManagement;
-using elralin.Shared.Models;
 using elralin.Shared.Result;
 using OneOf;
 
@@ -76,8 +72,8 @@ public partial class IncidentService : IIncidentService, IAppService
             // Assessments are accepted only while the incident is under investigation or already
             // marked as breach assessment. Resubmitting in BreachAssessment updates the existing
             // record.
-            if (incident.Status != IncidentStatusEnum.UnderInvestigation &&
-                incident.Status != IncidentStatusEnum.BreachAssessment)
+            if (incident.Status != IncidentStatusEnum.Investigating &&
+                incident.Status != IncidentStatusEnum.Breach)
             {
                 return ApiResult.ResponseBadRequest(
                     "Breach assessment can only be submitted for incidents under investigation or already marked as breach.");
@@ -95,7 +91,7 @@ public partial class IncidentService : IIncidentService, IAppService
             // for a Breach or Not a Breach result. Other users are not held to this rule.
             if (isCurrentComplianceOfficer)
             {
-                if (request.Result == BreachAssessmentResultEnum.BreachConfirmed ||
+                if (request.Result == BreachAssessmentResultEnum.Breach ||
                     request.Result == BreachAssessmentResultEnum.NotABreach)
                 {
                     if (string.IsNullOrWhiteSpace(request.Justification) &&
@@ -250,7 +246,7 @@ public partial class IncidentService : IIncidentService, IAppService
 
             // The discovery date and size class are overwritten only by a compliance officer's
             // final confirmed breach. Missing values keep whatever is stored.
-            if (request.Result == BreachAssessmentResultEnum.BreachConfirmed
+            if (request.Result == BreachAssessmentResultEnum.Breach
                 && !request.IsInitialDetermination
                 && isCurrentComplianceOfficer)
             {
@@ -310,23 +306,23 @@ public partial class IncidentService : IIncidentService, IAppService
             {
                 // Result values other than BreachConfirmed and NotABreach leave the status
                 // unchanged for final assessments.
-                if (request.Result == BreachAssessmentResultEnum.BreachConfirmed)
+                if (request.Result == BreachAssessmentResultEnum.Breach)
                 {
                     var previousStatusForBreach = incident.Status;
                     try
                     {
                         _statusTransitionService.ValidateTransition(
                             incident.Status,
-                            IncidentStatusEnum.BreachAssessment);
+                            IncidentStatusEnum.Breach);
 
-                        incident.Status = IncidentStatusEnum.BreachAssessment;
+                        incident.Status = IncidentStatusEnum.Breach;
                         incident.UpdatedAt = DateTime.UtcNow;
 
                         await _auditLogService.LogStatusUpdatedAsync(
                             incident.Id,
                             user.Id,
                             previousStatusForBreach,
-                            IncidentStatusEnum.BreachAssessment);
+                            IncidentStatusEnum.Breach);
 
                         await NotifyReporterStatusChangedAsync(
                             incident,
@@ -345,16 +341,16 @@ public partial class IncidentService : IIncidentService, IAppService
                     {
                         _statusTransitionService.ValidateTransition(
                             incident.Status,
-                            IncidentStatusEnum.NotABreachAssessment);
+                            IncidentStatusEnum.NotABreach);
 
-                        incident.Status = IncidentStatusEnum.NotABreachAssessment;
+                        incident.Status = IncidentStatusEnum.NotABreach;
                         incident.UpdatedAt = DateTime.UtcNow;
 
                         await _auditLogService.LogStatusUpdatedAsync(
                             incident.Id,
                             user.Id,
                             previousStatusForNotBreach,
-                            IncidentStatusEnum.NotABreachAssessment);
+                            IncidentStatusEnum.NotABreach);
 
                         await NotifyReporterStatusChangedAsync(
                             incident,
@@ -375,7 +371,7 @@ public partial class IncidentService : IIncidentService, IAppService
             // - The assessment result is Not a Breach.
             if (incident.UserId != Guid.Empty &&
                 (request.IsInitialDetermination ||
-                 request.Result == BreachAssessmentResultEnum.BreachConfirmed ||
+                 request.Result == BreachAssessmentResultEnum.Breach ||
                  request.Result == BreachAssessmentResultEnum.NotABreach))
             {
                 string title;
@@ -391,7 +387,7 @@ public partial class IncidentService : IIncidentService, IAppService
                 {
                     // In this branch the result can only be BreachConfirmed or NotABreach, so any
                     // non-breach result reads as Not a Breach.
-                    if (request.Result != BreachAssessmentResultEnum.BreachConfirmed)
+                    if (request.Result != BreachAssessmentResultEnum.Breach)
                     {
                         message = $"Incident {incident.IncidentNumber} has been assessed as Not a Breach.";
                         title = $"Not a breach assessment submitted";
@@ -411,7 +407,7 @@ public partial class IncidentService : IIncidentService, IAppService
                         new CreateSystemNotificationRequest
                         {
                             UserId = incident.UserId,
-                            NotificationType = SystemNotificationTypeEnum.IncidentManagement,
+                            NotificationType = SystemNotificationTypeEnum.ComplianceIncidentActionRequired,
                             Module = NotificationModuleEnum.IncidentManagement,
                             Audience = NotificationAudienceEnum.User,
                             Title = title,
@@ -460,7 +456,7 @@ public partial class IncidentService : IIncidentService, IAppService
             // Deadlines are handled only for a final confirmed breach. Initial determinations and
             // Not a Breach results never create or change them.
             if (!request.IsInitialDetermination &&
-                request.Result == BreachAssessmentResultEnum.BreachConfirmed)
+                request.Result == BreachAssessmentResultEnum.Breach)
             {
                 // Active (non-deleted) deadlines for this incident.
                 var existingDeadlines = await _context.IncidentDeadlines
@@ -497,13 +493,13 @@ public partial class IncidentService : IIncidentService, IAppService
                         incident.Id,
                         DateTime.UtcNow,
                         parentId,
-                        breachAssessmentAffectedCount: request.AffectedIndividualCount);
+                        affectedIndividualCount: request.AffectedIndividualCount);
 
                 }
                 else if (request.AffectedIndividualCount is not null)
                 {
                     var existingDeadline = existingDeadlines.FirstOrDefault(
-                        d => d.DeadlineType is DeadlineTypeEnum.IndividualNotification60Days);
+                        d => d.DeadlineType is DeadlineTypeEnum.IndividualNotification);
 
                     if (existingDeadline is not null &&
                         existingDeadline.AffectedIndividualCount !=
@@ -572,7 +568,7 @@ public partial class IncidentService : IIncidentService, IAppService
                      co.User.Id == parentId) &&
                     co.ComplianceRole.UserId == parentId &&
                     co.ComplianceRole.Name == "Compliance Officer" &&
-                    co.User.Status == UserStatusEnum.Active)
+                    co.User.Status == UserStatus.Active)
                 .ToListAsync();
 
             string frontendUrl1 = _configuration["FrontEnd:URL"];
@@ -603,7 +599,7 @@ public partial class IncidentService : IIncidentService, IAppService
                         new CreateSystemNotificationRequest
                         {
                             UserId = complianceOfficerAssignment.User!.Id,
-                            NotificationType = SystemNotificationTypeEnum.IncidentManagement,
+                            NotificationType = SystemNotificationTypeEnum.ComplianceIncidentActionRequired,
                             Module = NotificationModuleEnum.IncidentManagement,
                             Audience = NotificationAudienceEnum.User,
                             Title = "Incident Pending Compliance Review",

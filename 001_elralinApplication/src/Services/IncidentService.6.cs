@@ -11,11 +11,14 @@ using elralin.Infrastructure.Data.Context;
 using elralin.Infrastructure.Security.CurrentUserExtract;
 using elralin.Infrastructure.Services;
 using elralin.Shared.Abstractions;
+using elralin.Shared.Enums.User;
 using elralin.Shared.Enums;
-using elralin.Shared.Enums.Account;
 using elralin.Shared.Enums.ComplianceManagement;
-using elralin.Shared.Models;
 using elralin.Shared.Result;
+using elralin.Application.Requests.ComplianceManagement.HIPPA_Compliance;
+using elralin.Application.Responses.ComplianceManagement;
+using elralin.Domain.Entities.ComplianceManagement;
+using elralin.Domain.Entities.ComplianceManagement.HIPPA_Compliance;
 using Microsoft.Extensions.Logging;
 
 namespace elralin.Application.Services
@@ -104,7 +107,7 @@ namespace elralin.Application.Services
                     .Include(co => co.ComplianceRole)
                     .Where(co => (co.User.ParentId == parentId || co.User.Parent == null || co.User.Id == parentId) && 
                                  co.ComplianceRole.UserId == parentId && 
-                                 co.User.Status == UserStatusEnum.Active)
+                                 co.User.Status == UserStatus.Active)
                     .ToListAsync();
 
                 var response = new List<Application.Responses.ComplianceManagement.ComplianceOfficerResponse>();
@@ -142,8 +145,8 @@ namespace elralin.Application.Services
                                     (co.User.ParentId == parentId || (co.User.Parent == null && co.User.Id == userId)) && 
                                     co.ComplianceRole.UserId == parentId &&
                                     co.ComplianceRole.Name == "Compliance Officer" &&
-                                    co.User.Status == UserStatusEnum.Active &&
-                                    (co.OfficerType == ComplianceOfficerType.Primary || co.OfficerType == ComplianceOfficerType.Secondary));
+                                    co.User.Status == UserStatus.Active &&
+                                    (co.OfficerType == ComplianceOfficerTypeEnum.Primary || co.OfficerType == ComplianceOfficerTypeEnum.Secondary));
             }
             catch (Exception ex)
             {
@@ -338,6 +341,218 @@ namespace elralin.Application.Services
                 return ApiResult.ResponseServerError(ex.InnerException?.Message ?? ex.Message);
             }
             #endregion
+        }
+
+        /// <summary>
+        /// Appoints each listed user of the caller's organisation to the given compliance role of
+        /// the organisation; users already holding that role are skipped.
+        /// </summary>
+        public async Task<ApiResult> AddComplianceOfficer(CreateComplianceOfficerRequest request)
+        {
+            try
+            {
+                await request.ValidateAsync();
+                if (!request.IsValid)
+                    return ApiResult.ResponseBadRequest(new ErrorList(request.ValidationResult.Errors));
+
+                var userInfo = _currentUser.GetCurrentUser();
+                var parentId = await _extractParent.GetParentIdAsync(userInfo.Id);
+
+                var role = await _context.ComplianceRoles.FirstOrDefaultAsync(r => r.Id == request.RoleId && r.UserId == parentId && !r.IsDeleted);
+                if (role is null)
+                    return ApiResult.ResponseNotFound("Compliance role not found.");
+
+                foreach (var userId in request.UserIdList.Distinct())
+                {
+                    var belongs = await _context.Users.AnyAsync(u => u.Id == userId && (u.Id == parentId || u.ParentId == parentId));
+                    if (!belongs)
+                        return ApiResult.ResponseNotFound("User not found.");
+
+                    if (await _context.ComplianceOfficers.AnyAsync(co => co.ComplianceUserId == userId && co.ComplianceRoleId == role.Id && !co.IsDeleted))
+                        continue;
+
+                    _context.ComplianceOfficers.Add(new ComplianceOfficer
+                    {
+                        ComplianceUserId = userId,
+                        ComplianceRoleId = role.Id,
+                        OfficerType = ComplianceOfficerTypeEnum.Primary,
+                        CreatedAt = DateTime.UtcNow
+                    });
+                }
+
+                await _context.SaveChangesAsync();
+                return ApiResult.ResponseSuccess("Compliance officer added successfully.");
+            }
+            catch (Exception ex)
+            {
+                _logger.LogError(ex, "Error in IncidentService: {Message}", ex.Message);
+                return ApiResult.ResponseServerError(ex.InnerException?.Message ?? ex.Message);
+            }
+        }
+
+        public async Task<ApiResult> IsAuthenticatedUser()
+        {
+            var userInfo = _currentUser.GetCurrentUser();
+            return await _context.Users.AnyAsync(u => u.Id == userInfo.Id)
+                ? ApiResult.ResponseSuccess("Authenticated.")
+                : ApiResult.ResponseUnauthorized("There is no active user session found. Please log in to continue.");
+        }
+
+        public async Task<ApiResult> AddInvestigationNoteAsync(AddInvestigationNoteRequest request)
+        {
+            try
+            {
+                await request.ValidateAsync();
+                if (!request.IsValid)
+                    return ApiResult.ResponseBadRequest(new ErrorList(request.ValidationResult.Errors));
+
+                var userInfo = _currentUser.GetCurrentUser();
+                var parentId = await _extractParent.GetParentIdAsync(userInfo.Id);
+
+                var incident = await _context.Incidents.FirstOrDefaultAsync(i => i.Id == request.IncidentId && !i.IsDeleted && i.UserId == parentId);
+                if (incident is null)
+                    return ApiResult.ResponseNotFound("Incident not found.");
+
+                var note = new InvestigationNote
+                {
+                    IncidentId = incident.Id,
+                    Note = request.Note,
+                    CreatedById = userInfo.Id,
+                    UserId = parentId,
+                    CreatedAt = DateTime.UtcNow
+                };
+                _context.InvestigationNotes.Add(note);
+                await _context.SaveChangesAsync();
+
+                await _auditLogService.LogNoteAddedAsync(incident.Id, userInfo.Id, note.Id);
+                return ApiResult.ResponseSuccess("Investigation note added successfully.");
+            }
+            catch (Exception ex)
+            {
+                _logger.LogError(ex, "Error in IncidentService: {Message}", ex.Message);
+                return ApiResult.ResponseServerError(ex.InnerException?.Message ?? ex.Message);
+            }
+        }
+
+        /// <summary>
+        /// Stores each file as an incident document, so it is listed with the incident's supportive
+        /// documents.
+        /// </summary>
+        public async Task<ApiResult> UploadInvestigationFilesAsync(UploadInvestigationFilesRequest request)
+        {
+            try
+            {
+                await request.ValidateAsync();
+                if (!request.IsValid)
+                    return ApiResult.ResponseBadRequest(new ErrorList(request.ValidationResult.Errors));
+
+                var userInfo = _currentUser.GetCurrentUser();
+                var parentId = await _extractParent.GetParentIdAsync(userInfo.Id);
+
+                var incident = await _context.Incidents.FirstOrDefaultAsync(i => i.Id == request.IncidentId && !i.IsDeleted && i.UserId == parentId);
+                if (incident is null)
+                    return ApiResult.ResponseNotFound("Incident not found.");
+
+                foreach (var file in request.Files.Where(f => f.Length > 0))
+                {
+                    var (uniqueFileName, originalFileName) = await UploadIncidentDocument(file);
+                    _context.ComplianceDocuments.Add(new ComplianceDocument
+                    {
+                        CreatedById = userInfo.Id,
+                        FileName = originalFileName,
+                        UniqueFileName = uniqueFileName,
+                        IncidentId = incident.Id,
+                        EntityType = EntityTypeEnum.Incident,
+                        UserId = parentId,
+                        CreatedAt = DateTime.UtcNow
+                    });
+                    await _auditLogService.LogFileUploadedAsync(incident.Id, userInfo.Id, originalFileName);
+                }
+
+                await _context.SaveChangesAsync();
+                return ApiResult.ResponseSuccess("Investigation files uploaded successfully.");
+            }
+            catch (Exception ex)
+            {
+                _logger.LogError(ex, "Error in IncidentService: {Message}", ex.Message);
+                return ApiResult.ResponseServerError(ex.InnerException?.Message ?? ex.Message);
+            }
+        }
+
+        /// <summary>
+        /// Moves the incident to the requested status when the workflow allows it.
+        /// </summary>
+        public async Task<ApiResult> UpdateIncidentStatusAsync(UpdateIncidentStatusRequest request)
+        {
+            try
+            {
+                await request.ValidateAsync();
+                if (!request.IsValid)
+                    return ApiResult.ResponseBadRequest(new ErrorList(request.ValidationResult.Errors));
+
+                var userInfo = _currentUser.GetCurrentUser();
+                var parentId = await _extractParent.GetParentIdAsync(userInfo.Id);
+
+                var incident = await _context.Incidents.FirstOrDefaultAsync(i => i.Id == request.IncidentId && !i.IsDeleted && i.UserId == parentId);
+                if (incident is null)
+                    return ApiResult.ResponseNotFound("Incident not found.");
+
+                var oldStatus = incident.Status;
+                try
+                {
+                    _statusTransitionService.ValidateTransition(oldStatus, request.Status);
+                }
+                catch (InvalidStatusTransitionException ex)
+                {
+                    return ApiResult.ResponseBadRequest(ex.Message);
+                }
+
+                incident.Status = request.Status;
+                incident.UpdatedAt = DateTime.UtcNow;
+                await _context.SaveChangesAsync();
+
+                await _auditLogService.LogStatusUpdatedAsync(incident.Id, userInfo.Id, oldStatus, request.Status);
+                return ApiResult.ResponseSuccess("Incident status updated successfully.");
+            }
+            catch (Exception ex)
+            {
+                _logger.LogError(ex, "Error in IncidentService: {Message}", ex.Message);
+                return ApiResult.ResponseServerError(ex.InnerException?.Message ?? ex.Message);
+            }
+        }
+
+        /// <summary>
+        /// The current user's incident notifications, newest first.
+        /// </summary>
+        public async Task<ApiResult<List<IncidentNotificationResponse>>> GetIncidentNotificationsAsync()
+        {
+            try
+            {
+                var userInfo = _currentUser.GetCurrentUser();
+                var notifications = await _context.IncidentNotifications
+                    .Where(n => n.UserId == userInfo.Id && !n.IsDeleted)
+                    .OrderByDescending(n => n.CreatedAt)
+                    .ToListAsync();
+
+                return ApiResult.ResponseSuccess(notifications.Select(n => new IncidentNotificationResponse
+                {
+                    Id = n.Id,
+                    Title = n.Title,
+                    Description = n.Description,
+                    Type = n.Type,
+                    Priority = n.Priority,
+                    IsRead = n.IsRead,
+                    CreatedAt = n.CreatedAt,
+                    IncidentNumber = n.IncidentNumber ?? string.Empty,
+                    IncidentId = n.IncidentId,
+                    Labels = n.GetLabels()
+                }).ToList());
+            }
+            catch (Exception ex)
+            {
+                _logger.LogError(ex, "Error in IncidentService: {Message}", ex.Message);
+                return ApiResult.ResponseServerError(ex.InnerException?.Message ?? ex.Message);
+            }
         }
     }
 }

@@ -13,20 +13,14 @@ using elralin.Application.Responses.ComplianceManagement;
 using elralin.Domain.Entities.ComplianceManagement.Incident;
 using elralin.Domain.Entities.UserAggregate;
 using elralin.Domain.Entities.ComplianceManagement.HIPPA_Compliance;
-using elralin.Domain.Entities.LookupAggregate;
 using elralin.Domain.Entities;
-using elralin.Domain.Enum.LookupAggregate;
 using elralin.Domain.Repositories;
-using elralin.Domain.Repositories.LookupAggregate;
 using elralin.Infrastructure.Data.Context;
 using elralin.Infrastructure.Services;
 using elralin.Infrastructure.Security.CurrentUserExtract;
-using elralin.Utility;
 using elralin.Shared.Abstractions;
 using elralin.Shared.Enums.ComplianceManagement;
 using elralin.Shared.Extensions;
-using elralin.Shared.Responses.ComplianceMangement;
-using elralin.Shared.Responses.Lookup;
 using elralin.Shared.Result;
 using IncidentStatusEnum = elralin.Shared.Enums.ComplianceManagement.IncidentStatusEnum;
 using BreachAssessmentResultEnum = elralin.Shared.Enums.ComplianceManagement.BreachAssessmentResultEnum;
@@ -147,7 +141,7 @@ namespace elralin.Application.Services
                 // Determine final status based on revised result
                 if (request.Result == BreachAssessmentResultEnum.Breach)
                 {
-                    incident.Status = IncidentStatusEnum.BreachNotificationInProgress;
+                    incident.Status = IncidentStatusEnum.Breach;
                     // This query reads the database, not the tracked changes, so the status just
                     // set above is not yet saved when it runs. If it closes the incident,
                     // CloseIncidentAsync saves the pending revision fields along with the closed
@@ -302,11 +296,11 @@ namespace elralin.Application.Services
             }
         }
 
-        public async Task<(byte[] Content, string ContentType, string FileName)> GenerateEvidencePackAsync(Guid incidentId, string format)
+        public async Task<(byte[] Content, string FileName, string ContentType)> GenerateEvidencePackAsync(Guid incidentId, string format)
         {
             // An unrecognised or empty format falls back to PDF instead of failing. Matching is
             // case-insensitive, and a numeric string is accepted too.
-            var evidenceFormat = Enum.TryParse<EvidencePackFormat>(format, true, out var f) ? f : EvidencePackFormat.Pdf;
+            var evidenceFormat = Enum.TryParse<EvidencePackFormat>(format, true, out var f) ? f : EvidencePackFormat.PDF;
             return await _evidencePackService.GenerateEvidencePackAsync(incidentId, evidenceFormat);
         }
 

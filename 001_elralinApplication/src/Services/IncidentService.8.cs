@@ -5,18 +5,14 @@ using Microsoft.Extensions.Logging;
 using elralin.Application.Interfaces;
 using elralin.Application.Requests.ComplianceManagement.Incident;
 using elralin.Application.Responses.ComplianceManagement;
-using elralin.Application.Services.ServicesDTO.ComplianceManagement.IncidentDTO;
 using elralin.Domain.Entities.ComplianceManagement.Incident;
-using elralin.Domain.Entities.ComplianceManagement.Notifications;
 using elralin.Domain.Entities.UserAggregate;
 using elralin.Infrastructure.Data.Context;
 using elralin.Infrastructure.Security.CurrentUserExtract;
 using elralin.Infrastructure.Services;
 using elralin.Shared.Abstractions;
 using elralin.Shared.Enums;
-using elralin.Shared.Enums.Account;
 using elralin.Shared.Enums.ComplianceManagement;
-using elralin.Shared.Events;
 using elralin.Shared.Result;
 using OneOf;
 
@@ -171,6 +167,103 @@ namespace elralin.Application.Services
             }
         }
 
+        /// <summary>
+        /// One entry per reassignment log, oldest first (from IncidentService.11's
+        /// GetReassignmentHistoryAsync). Logs whose payload names no existing new investigator are
+        /// left out.
+        /// </summary>
+        private async Task<List<IncidentHistoryEntryResponse>> BuildReassignedEntriesAsync(Incident incident, List<IncidentAuditLog> auditLogs, Guid parentId, string userTimezone, string userDateFormat, string userTimeFormat)
+        {
+            var reassignmentHistory = new List<IncidentHistoryEntryResponse>();
+            var reassignmentLogs = auditLogs
+                .Where(log => log.Action == IncidentActionEnum.Reassigned)
+                .OrderBy(log => log.Timestamp)
+                .ToList();
+
+            foreach (var log in reassignmentLogs)
+            {
+                var payload = ParseReassignmentPayload(log.PayloadJson);
+                if (payload?.NewInvestigatorId == null)
+                    continue;
+
+                var newInvestigatorUser = await _context.Users
+                    .FirstOrDefaultAsync(u => u.Id == payload.NewInvestigatorId.Value);
+                if (newInvestigatorUser == null)
+                    continue;
+
+                var fromRole = await GetUserRoleAsync(log.UserId, parentId);
+                var toRole = await GetUserRoleAsync(payload.NewInvestigatorId.Value, parentId);
+                var performedBy = log.User != null
+                    ? $"{log.User.FirstName} {log.User.LastName}".Trim()
+                    : "Unknown";
+                var reassignedTo = $"{newInvestigatorUser.FirstName} {newInvestigatorUser.LastName}".Trim();
+
+                var (formattedTimestamp, formattedDate, formattedTime) = FormatHistoryDate(log.Timestamp, userTimezone, userDateFormat, userTimeFormat);
+
+                reassignmentHistory.Add(new IncidentHistoryEntryResponse
+                {
+                    Id = log.Id,
+                    EntryType = IncidentHistoryEntryTypeEnum.InvestigationReassigned,
+                    Description = $"{performedBy} reassigned investigation",
+                    UserName = performedBy,
+                    UserRole = fromRole,
+                    Timestamp = log.Timestamp,
+                    FormattedTimestamp = formattedTimestamp,
+                    FormattedDate = formattedDate,
+                    FormattedTime = formattedTime,
+                    Status = IncidentStatusEnum.Open,
+                    StatusDisplayName = "Open",
+                    ReassignedTo = reassignedTo,
+                    ReassignedToRole = toRole,
+                    ReassignedAt = log.Timestamp,
+                    ReassignedAtFormatted = formattedTimestamp,
+                    ReassignedAtDate = formattedDate,
+                    ReassignedAtTime = formattedTime,
+                    ReassignmentReason = payload.Reason
+                });
+            }
+
+            return reassignmentHistory;
+        }
+
+        /// <summary>
+        /// The investigation-started entry (from IncidentService.10's CreateInvestigationStartEntry),
+        /// taken from the earliest InvestigationBegun log; none when the investigation has not begun.
+        /// </summary>
+        private async Task<IncidentHistoryEntryResponse?> BuildInvestigationStartedEntryAsync(Incident incident, List<IncidentAuditLog> auditLogs, Guid parentId, string userTimezone, string userDateFormat, string userTimeFormat)
+        {
+            var investigationStartLog = auditLogs
+                .Where(log => log.Action == IncidentActionEnum.InvestigationBegun)
+                .OrderBy(log => log.Timestamp)
+                .FirstOrDefault();
+            if (investigationStartLog == null)
+                return null;
+
+            var user = investigationStartLog.User ?? incident.InvestigatorUser;
+            if (user == null)
+                return null;
+            var userRole = await GetUserRoleAsync(user.Id, parentId);
+            var userName = $"{user.FirstName} {user.LastName}".Trim();
+            var (formattedDateTime, formattedDate, formattedTime) = FormatHistoryDate(investigationStartLog.Timestamp, userTimezone, userDateFormat, userTimeFormat);
+
+            return new IncidentHistoryEntryResponse
+            {
+                Id = investigationStartLog.Id,
+                EntryType = IncidentHistoryEntryTypeEnum.InvestigationStarted,
+                Description = $"Investigation started by {userName}",
+                UserName = userName,
+                UserRole = userRole,
+                Timestamp = investigationStartLog.Timestamp,
+                FormattedTimestamp = formattedDateTime,
+                FormattedDate = formattedDate,
+                FormattedTime = formattedTime,
+                Status = IncidentStatusEnum.Investigating,
+                StatusDisplayName = "Investigating",
+                InvestigationStartedAt = investigationStartLog.Timestamp,
+                InvestigationStartedAtFormatted = formattedDateTime
+            };
+        }
+
         private async Task<IncidentHistoryEntryResponse?> BuildIncidentReportedEntryAsync(Incident incident, Guid parentId, string userTimezone, string userDateFormat, string userTimeFormat)
         {
             // If the reporter is not loaded, there is no reported entry at all. A missing
@@ -194,7 +287,7 @@ namespace elralin.Application.Services
                 FormattedTimestamp = formattedDateTime,
                 FormattedDate = formattedDate,
                 FormattedTime = formattedTime,
-                Status = IncidentStatusEnum.New,
+                Status = IncidentStatusEnum.Open,
                 StatusDisplayName = "Open",
                 AssignedTo = assignedToName,
                 AssignedToRole = assignedToRole,
@@ -210,7 +303,7 @@ namespace elralin.Application.Services
             if (incident.InitialDeterminationResult == null || incident.InitialDeterminationDate == null) return null;
 
             var assessmentLog = auditLogs
-                .Where(log => log.Action == IncidentActionEnum.BreachAssessmentSubmitted)
+                .Where(log => log.Action == IncidentActionEnum.AssessmentCompleted)
                 .OrderByDescending(log => log.Timestamp)
                 .FirstOrDefault();
 
@@ -237,7 +330,7 @@ namespace elralin.Application.Services
                 FormattedTimestamp = formattedDateTime,
                 FormattedDate = formattedDate,
                 FormattedTime = formattedTime,
-                Status = IncidentStatusEnum.PendingConfirmation,
+                Status = IncidentStatusEnum.PendingComplianceReview,
                 StatusDisplayName = "Pending Compliance Review",
                 MarkedAs = markedAs,
                 DeterminationResult = incident.InitialDeterminationResult.Value,
@@ -268,7 +361,7 @@ namespace elralin.Application.Services
                 // spaces after the colon or with the property under another name will not match,
                 // and no confirmed entry is produced.
                 var confirmLog = auditLogs
-                    .Where(log => log.Action == IncidentActionEnum.DeterminationOverridden &&
+                    .Where(log => log.Action == IncidentActionEnum.DeterminationChanged &&
                                   !string.IsNullOrWhiteSpace(log.PayloadJson) &&
                                   log.PayloadJson.Contains("\"Action\":\"Confirmed\"", StringComparison.OrdinalIgnoreCase))
                     .OrderByDescending(log => log.Timestamp)
@@ -294,7 +387,7 @@ namespace elralin.Application.Services
                 return new IncidentHistoryEntryResponse
                 {
                     Id = confirmLog.Id,
-                    EntryType = IncidentHistoryEntryTypeEnum.InitialDeterminationConfirmed,
+                    EntryType = IncidentHistoryEntryTypeEnum.DeterminationConfirmed,
                     Description = $"Initial determination confirmed by {confirmerName}",
                     UserName = confirmerName,
                     UserRole = confirmerRole,

@@ -3,29 +3,19 @@ using Microsoft.Extensions.Logging;
 using MediatR;
 using AutoMapper;
 using elralin.Application.Interfaces;
-using elralin.Application.Requests.FileBucket;
-using elralin.Application.Requests.Incident;
-using elralin.Application.Responses.Incident;
-using elralin.Application.Validations.Incident;
 using elralin.Domain.Entities.ComplianceManagement.Incident;
 using elralin.Domain.Entities.UserAggregate;
 using elralin.Domain.Entities.ComplianceManagement.HIPPA_Compliance;
-using elralin.Domain.Entities.DocumentAggregate;
-using elralin.Domain.Requests.ComplianceManagement.Incident;
 using elralin.Infrastructure.Data.Context;
 using elralin.Infrastructure.Services;
 using elralin.Shared.Abstractions;
-using elralin.Shared.Dtos;
-using elralin.Application.Dtos;
 using elralin.Application.Requests;
 using elralin.Shared.Enums.ComplianceManagement;
 using System.Linq.Expressions;
 using Microsoft.Extensions.Options;
 using elralin.Shared.Constants;
 using System.Web;
-using elralin.Application.Commands.Incident;
 using elralin.Application.Responses.ComplianceManagement;
-using elralin.Application.Responses.Breach;
 using elralin.Shared.Enums;
 
 namespace elralin.Application.Services;
@@ -54,7 +44,7 @@ public partial class IncidentService : IIncidentService, IAppService
         // Latest FinalDeterminationRevised log, if any. Its Id gives the entry a stable identity,
         // and its user is the reviser only when the incident has no FinalDeterminer.
         var revisionLog = auditLogs
-            .Where(al => al.Action == IncidentActionEnum.FinalDeterminationRevised)
+            .Where(al => al.Action == IncidentActionEnum.DeterminationChanged)
             .OrderByDescending(al => al.Timestamp)
             .FirstOrDefault();
         
@@ -84,7 +74,7 @@ public partial class IncidentService : IIncidentService, IAppService
         return new IncidentHistoryEntryResponse
         {
             Id = revisionLog?.Id ?? Guid.NewGuid(),
-            EntryType = IncidentHistoryEntryTypeEnum.Revision,
+            EntryType = IncidentHistoryEntryTypeEnum.DeterminationRevised,
             Description = $"Initial determination reviewed and revised by {reviserName}",
             UserName = reviserName,
             UserRole = reviserRole,
@@ -141,23 +131,23 @@ public partial class IncidentService : IIncidentService, IAppService
             userTimeFormat);
         
         // Format IncidentDate, FinalDeterminationDate, and DiscoveryDate
-        var incidentDateFormatted = FormatHistoryDate(incident.DateAndTimeOfIncident, userTimezone, userDateFormat, userTimeFormat).formatted;
+        var incidentDateFormatted = FormatHistoryDate(incident.DateAndTimeOfIncident, userTimezone, userDateFormat, userTimeFormat).formattedDateTime;
         // This repeats the formatting of the same instant as FormatHistoryDate above, so it always
         // equals FormattedTimestamp and CompletedAtFormatted.
-        var determinationDateFormatted = FormatHistoryDate(incident.FinalDeterminationDate.Value, userTimezone, userDateFormat, userTimeFormat).formatted;
+        var determinationDateFormatted = FormatHistoryDate(incident.FinalDeterminationDate.Value, userTimezone, userDateFormat, userTimeFormat).formattedDateTime;
         // The discovery date is optional. Its formatted text stays null rather than empty when it
         // is absent.
         string? discoveryDateFormatted = null;
         if (incident.DiscoveryDate != null)
         {
-            discoveryDateFormatted = FormatHistoryDate(incident.DiscoveryDate.Value, userTimezone, userDateFormat, userTimeFormat).formatted;
+            discoveryDateFormatted = FormatHistoryDate(incident.DiscoveryDate.Value, userTimezone, userDateFormat, userTimeFormat).formattedDateTime;
         }
         
         // A new Guid on every call, so this entry's Id is not stable between history requests.
         return new IncidentHistoryEntryResponse
         {
             Id = Guid.NewGuid(),
-            EntryType = IncidentHistoryEntryTypeEnum.FinalDetermination,
+            EntryType = IncidentHistoryEntryTypeEnum.FinalDeterminationCompleted,
             Description = $"Final determination completed by {userName}",
             UserName = userName,
             UserRole = userRole,
@@ -165,9 +155,9 @@ public partial class IncidentService : IIncidentService, IAppService
             FormattedTimestamp = formatted,
             FormattedDate = date,
             FormattedTime = time,
-            Status = incident.FinalDeterminationResult == BreachAssessmentResultEnum.Exception 
+            Status = incident.FinalDeterminationResult == BreachAssessmentResultEnum.NotABreach 
                 ? IncidentStatusEnum.Closed 
-                : IncidentStatusEnum.BreachConfirmed,
+                : IncidentStatusEnum.Breach,
             StatusDisplayName = resultText,
             DeterminationResult = incident.FinalDeterminationResult.Value,
             Narrative = incident.FinalDeterminationNarrative,
@@ -226,7 +216,7 @@ public partial class IncidentService : IIncidentService, IAppService
             incident.InitialDeterminationDate.Value,
             userTimezone,
             userDateFormat,
-            userTimeFormat).formatted;
+            userTimeFormat).formattedDateTime;
         
         // The result, date and narrative come from the incident, while the justification,
         // reasoning and factor answers come from the assessment. The two are linked only by
@@ -342,12 +332,12 @@ public partial class IncidentService : IIncidentService, IAppService
             incident.FinalDeterminationDate.Value,
             userTimezone,
             userDateFormat,
-            userTimeFormat).formatted;
+            userTimeFormat).formattedDateTime;
         
         string? discoveryDateFormatted = null;
         if (incident.DiscoveryDate != null)
         {
-            discoveryDateFormatted = FormatHistoryDate(incident.DiscoveryDate.Value, userTimezone, userDateFormat, userTimeFormat).formatted;
+            discoveryDateFormatted = FormatHistoryDate(incident.DiscoveryDate.Value, userTimezone, userDateFormat, userTimeFormat).formattedDateTime;
         }
         
         // Unlike the initial response, this is built even with no assessment. Id, Justification

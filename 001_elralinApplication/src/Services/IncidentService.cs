@@ -4,26 +4,17 @@ using Microsoft.AspNetCore.Http;
 using Microsoft.EntityFrameworkCore;
 using Microsoft.Extensions.Configuration;
 using Microsoft.Extensions.Logging;
-using elralin.Application.DTOs.ComplianceManagement.Incident;
 using elralin.Application.Interfaces;
 using elralin.Application.Interfaces.common;
-using elralin.Application.Interfaces.Common;
-using elralin.Application.Requests.ComplianceManagement.Common;
 using elralin.Application.Responses.ComplianceManagement;
 using elralin.Domain.Entities.ComplianceManagement;
 using elralin.Domain.Entities.ComplianceManagement.Incident;
-using elralin.Domain.Entities.Enums;
 using elralin.Domain.Entities.UserAggregate;
-using elralin.Domain.Helpers;
 using elralin.Infrastructure.Data.Context;
 using elralin.Infrastructure.Extensions;
 using elralin.Infrastructure.Security.CurrentUserExtract;
-using elralin.Infrastructure.Services.Notification;
-using elralin.Infrastructure.Strategies;
 using elralin.Shared.Abstractions;
-using elralin.Shared.Configuration;
 using elralin.Shared.Constants;
-using elralin.Shared.Models.Notification;
 using elralin.Shared.Result;
 using System;
 using System.Collections.Generic;
@@ -34,10 +25,7 @@ using System.Security.Claims;
 using System.Text.Json;
 using System.Text.Json.Serialization;
 using System.Threading.Tasks;
-using ValidationException = elralin.Shared.Exceptions.ValidationException;
 using elralin.Domain.Interfaces;
-using elralin.Domain.Entities.ComplianceManagement.Incident.Forms;
-using elralin.Domain.Entities.ComplianceManagement.Incident.SupportingData;
 using Microsoft.Extensions.Hosting;
 
 namespace elralin.Application.Services;
@@ -154,7 +142,6 @@ public partial class IncidentService : IIncidentService, IAppService
             // Run the banner flags and the file links before FormatDates. FormatDates replaces the
             // date strings with display text, so any later step parsing them would see the user's
             // format instead of the stored value.
-            await ApplyNotificationRollupAsync(response.ToList(), parentId);
             await SetFilesPaths(response.ToList());
             FormatDates(response.ToList());
 
@@ -279,85 +266,6 @@ public partial class IncidentService : IIncidentService, IAppService
             _logger.LogError(ex, "Error in FormatDates: {Message}, StackTrace: {StackTrace}", ex.Message, ex.StackTrace);
             throw;
         }
-    }
-
-    /// <summary>
-    /// Bulk-populates the per-banner triple-condition and review-cadence flags
-    /// (NOT_ACTIONED, OVERDUE_FINAL, DUE_FOR_FINALISATION, ESCALATED, AWAITING_REVIEW, REVIEW_OVERDUE)
-    /// on list responses.
-    /// Pulls ApplicabilityAssignments + NotificationRecords from the DB for every incident in `response`
-    /// in two grouped queries, builds per-incident context, then runs IncidentBannerCalculator once per
-    /// incident.
-    /// </summary>
-    private async Task ApplyNotificationRollupAsync(List<IncidentResponse> response, Guid parentId)
-    {
-        // With nothing to flag, skip the three queries entirely.
-        if (response.Count == 0) return;
-
-        var incidentIds = response.Select(r => r.Id).ToList();
-
-        // Two grouped queries cover every listed incident. An incident with no rows has no key
-        // here, and TryGetValue then leaves the value null.
-        var applicabilityLookup = await _context.ApplicabilityAssignments
-            .AsNoTracking()
-            .Where(a => !a.IsDeleted && a.IncidentId.HasValue && incidentIds.Contains(a.IncidentId!.Value))
-            .GroupBy(a => a.IncidentId!.Value)
-            .Select(g => new { IncidentId = g.Key, Items = g.ToList() })
-            .ToDictionaryAsync(x => x.IncidentId, x => (IReadOnlyList<ApplicabilityAssignment>)x.Items);
-
-        var notificationLookup = await _context.IncidentNotificationRecords
-            .AsNoTracking()
-            .Where(n => !n.IsDeleted && incidentIds.Contains(n.IncidentId))
-            .GroupBy(n => n.IncidentId)
-            .Select(g => new { IncidentId = g.Key, Items = g.ToList() })
-            .ToDictionaryAsync(x => x.IncidentId, x => (IReadOnlyList<IncidentNotificationRecord>)x.Items);
-
-        var settingsRow = await _context.PortalSystemSettings.AsNoTracking().FirstOrDefaultAsync();
-        // With no settings row, the review settings default to a 15-day window and a reminder
-        // every 3 days. Otherwise the single stored row supplies both values.
-        var reviewSettings = settingsRow is null
-            ? (15, 3)
-            : (settingsRow.ReviewWindowDays, settingsRow.ReviewReminderFrequencyDays);
-
-        var now = _dateTimeService.NowUtc;
-
-        foreach (var row in response)
-        {
-            applicabilityLookup.TryGetValue(row.Id, out var applicability);
-            notificationLookup.TryGetValue(row.Id, out var notifications);
-
-            var approvalStatus = ParseApprovalStatus(row.ApprovalStatus);
-            var context = new IncidentBannerCalculator.Context
-            {
-                ApprovalStatus = approvalStatus,
-                Notifications = notifications ?? Array.Empty<IncidentNotificationRecord>(),
-                UnresolvedCount = applicability?.Count(a => a.Status != ApplicabilityStatus.Resolved) ?? 0,
-                PendingCount = applicability?.Count(a => a.Status == ApplicabilityStatus.Pending) ?? 0,
-                OverdueCount = applicability?.Count(a => a.IsPastDeadline && a.Status != ApplicabilityStatus.Resolved) ?? 0,
-                NowUtc = now,
-            };
-
-            // Use the copy already tracked from the list query so no extra round trip is needed.
-            // Only when it is not tracked does this fall back to one query per row.
-            var ic = _context.Incidents.Local.FirstOrDefault(i => i.Id == row.Id)
-                     ?? _context.Incidents.AsNoTracking().FirstOrDefault(i => i.Id == row.Id);
-            // With no incident row, ActiveReviewCycle stays unset. Only the first cycle whose
-            // status is not Closed is handed to the calculator.
-            if (ic is not null)
-                context.ActiveReviewCycle = ic.ReviewCycles.FirstOrDefault(r => r.Status != ReviewCycleStatus.Closed);
-
-            // The calculator gets the per-incident context and the shared review settings. Its six
-            // flags are then copied onto the row.
-            var banner = IncidentBannerCalculator.Calculate(context, reviewSettings);
-            row.NotActioned = banner.NotActioned;
-            row.OverdueFinal = banner.OverdueFinal;
-            row.DueForFinalisation = banner.DueForFinalisation;
-            row.Escalated = banner.Escalated;
-            row.AwaitingReview = banner.AwaitingReview;
-            row.ReviewOverdue = banner.ReviewOverdue;
-        }
-
-        _ = parentId;
     }
 
     public async Task<ApiResult<IncidentResponse>> GetByIdAsync(Guid id)

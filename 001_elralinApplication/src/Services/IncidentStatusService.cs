@@ -1,3 +1,4 @@
+using elralin.Shared.Abstractions;
 using elralin.Shared.Enums.ComplianceManagement;
 using System;
 using System.Collections.Generic;
@@ -16,19 +17,19 @@ namespace elralin.Application.Services
     /// Enforces the incident review workflow: Draft, Submitted, then PendingComplianceReview or a
     /// direct Breach or NotABreach, then Closed. Closed has no outgoing transitions.
     /// </summary>
-    public class IncidentStatusTransitionService
+    public class IncidentStatusTransitionService : IAppService
     {
         // Define valid status transitions for incident workflow
         private static readonly Dictionary<IncidentStatusEnum, List<IncidentStatusEnum>> AllowedTransitions = new()
         {
             // From Draft: Can go to Submitted
-            [IncidentStatusEnum.Draft] = new List<IncidentStatusEnum>
+            [IncidentStatusEnum.Open] = new List<IncidentStatusEnum>
             {
-                IncidentStatusEnum.Submitted
+                IncidentStatusEnum.Investigating
             },
 
             // From Submitted: Can go to Pending Compliance Review, Breach or Not a Breach
-            [IncidentStatusEnum.Submitted] = new List<IncidentStatusEnum>
+            [IncidentStatusEnum.Investigating] = new List<IncidentStatusEnum>
             {
                 IncidentStatusEnum.PendingComplianceReview,
                 IncidentStatusEnum.Breach,

@@ -64,6 +64,8 @@ namespace elralin.PublicApi.Controllers
         [Produces("application/json")]
         [ProducesResponseType(typeof(ApiResponse<List<IncidentResponse>>), StatusCodes.Status200OK)]
         [ProducesResponseType(typeof(ApiResponse<List<IncidentResponse>>), StatusCodes.Status500InternalServerError)]
+        // Same route as in AdminControllers/Compliance/IncidentsController, which serves it.
+        [NonAction]
         public async Task<IActionResult> GetAllIncidentsByFilter([FromQuery] GetAllIncidentsRequest request)
         {
             var result = await _incidentService.GetAllIncidentsByFilter(request);
@@ -80,6 +82,8 @@ namespace elralin.PublicApi.Controllers
         [ProducesResponseType(typeof(ApiResponse), StatusCodes.Status200OK)]
         [ProducesResponseType(typeof(ApiResponse), StatusCodes.Status404NotFound)]
         [ProducesResponseType(typeof(ApiResponse), StatusCodes.Status500InternalServerError)]
+        // Same route as in AdminControllers/Compliance/IncidentsController, which serves it.
+        [NonAction]
         public async Task<IActionResult> Create([FromForm] CreateIncidentRequest request)
         {
             // ApiController model binding normally rejects an absent body before the action runs,
@@ -99,6 +103,8 @@ namespace elralin.PublicApi.Controllers
         /// fields use the same form-data endpoint.
         /// </summary>
         [HttpPut("update-incident")]
+        // Same route as in AdminControllers/Compliance/IncidentsController, which serves it.
+        [NonAction]
         public async Task<IActionResult> Update([FromForm] UpdateIncidentRequest request)
         {
             if (request == null)
@@ -271,6 +277,8 @@ namespace elralin.PublicApi.Controllers
         [ProducesResponseType(typeof(ApiResponse), StatusCodes.Status200OK)]
         [ProducesResponseType(typeof(ApiResponse), StatusCodes.Status400BadRequest)]
         [ProducesResponseType(typeof(ApiResponse), StatusCodes.Status500InternalServerError)]
+        // Same route as in AdminControllers/Compliance/IncidentsController, which serves it.
+        [NonAction]
         public async Task<IActionResult> ReassignIncident([FromBody] ReassignIncidentRequest request)
         {
             {

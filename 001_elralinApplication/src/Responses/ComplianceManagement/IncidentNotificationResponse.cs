@@ -1,3 +1,4 @@
+using elralin.Shared.Enums.ComplianceManagement;
 namespace elralin.Application.Responses.ComplianceManagement
 {
     public class IncidentNotificationResponse

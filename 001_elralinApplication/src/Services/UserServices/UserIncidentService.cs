@@ -115,7 +115,7 @@ public class UserIncidentService : IUserIncidentService, IAppService
                     {
                         GetUserIncidentsQueryType.Category => queryable.Where(i =>
                             i.Category!.ToString().Contains(search, StringComparison.OrdinalIgnoreCase) ||
-                            EnumExtensions.ToDisplayName((Enum)i.Category!).Contains(search, StringComparison.OrdinalIgnoreCase)),
+                            EnumExtensions.GetDisplayName((Enum)i.Category!).Contains(search, StringComparison.OrdinalIgnoreCase)),
                         GetUserIncidentsQueryType.ReferenceId => queryable.Where(i => i.IncidentNumber != null && i.IncidentNumber.Contains(search, StringComparison.OrdinalIgnoreCase)),
                         GetUserIncidentsQueryType.Title => queryable.Where(i => i.Title != null && i.Title.Contains(search, StringComparison.OrdinalIgnoreCase)),
                         _ => queryable
@@ -300,9 +300,9 @@ public class UserIncidentService : IUserIncidentService, IAppService
             Id = incident.Id,
             IncidentNumber = incident.IncidentNumber ?? $"INC-{incident.CreatedAt:yyMMfff}",
             IncidentType = incident.IncidentType,
-            IncidentTypeDisplayName = incident.IncidentType.ToDisplayName(),
+            IncidentTypeDisplayName = incident.IncidentType.GetDisplayName(),
             Category = incident.Category,
-            CategoryDisplayName = incident.Category.ToDisplayName(),
+            CategoryDisplayName = incident.Category.GetDisplayName(),
             ReportedBy = incident.ReportedBy != null ? $"{incident.ReportedBy.FirstName} {incident.ReportedBy.LastName}".Trim() : "Unknown",
             ReportedByUserId = incident.ReportedByUserId,
             DateAndTimeOfIncident = localIncidentDate.ToString($"{dateFormat} {timeFormat}"),
@@ -522,7 +522,7 @@ public class UserIncidentService : IUserIncidentService, IAppService
         try
         {
             // Only request.IsValid is consulted after validation; the returned result is not used.
-            var validationResult = await request.ValidateAsync();
+            await request.ValidateAsync();
             if (!request.IsValid)
                 return ApiResult.ResponseBadRequest(new ErrorList(request.ValidationResult.Errors));
 
@@ -622,7 +622,7 @@ public class UserIncidentService : IUserIncidentService, IAppService
     {
         try
         {
-            var validationResult = await request.ValidateAsync();
+            await request.ValidateAsync();
             if (!request.IsValid)
                 return ApiResult.ResponseBadRequest(new ErrorList(request.ValidationResult.Errors));
 

@@ -29,6 +29,8 @@ namespace elralin.Shared.Enums.ComplianceManagement
         [Display(Name = "Completed")]
         Completed,
         [Display(Name = "Scheduled")]
-        Scheduled
+        Scheduled,
+        [Display(Name = "Pending Compliance Review")]
+        PendingComplianceReview
     }
 }

@@ -1,4 +1,5 @@
 using elralin.Application.Abstractions;
+using FluentValidation;
 using elralin.Application.CqrsAbstractions;
 using elralin.Application.Responses;
 using elralin.Shared.Constants;
@@ -11,20 +12,13 @@ namespace elralin.Application.Requests.ComplianceManagement.Incident;
 /// <summary>
 /// Paged query for the current user's own incidents, with an extra status and date filter.
 /// </summary>
-public class GetUserIncidentsRequest : PaginatedQueryRequestBase, IQuery<PagedResult<GetUserIncidentsResponse>>
+public partial class GetUserIncidentsRequest
 {
-    /// <summary>
-    /// A null status and All are both accepted. How they differ is up to the handler.
-    /// </summary>
-    public UserIncidentStatusFilterEnum? Status { get; set; }
-
     /// <summary>
     /// Kept as text and checked by the validator below, so a bad date gives a validation message
     /// instead of a binding error.
     /// </summary>
     public string? ReportDateUtc { get; set; }
-
-    public GetUserIncidentsQueryType? QueryType { get; set; }
 }
 
 public enum GetUserIncidentsQueryType
@@ -47,7 +41,7 @@ public enum UserIncidentStatusFilterEnum
     UnderReview,
 }
 
-public class GetUserIncidentsRequestValidator : GetRequestValidator<GetUserIncidentsRequest>
+public class GetUserIncidentsRequestValidator : AbstractValidator<GetUserIncidentsRequest>
 {
     public GetUserIncidentsRequestValidator()
     {
@@ -56,6 +50,6 @@ public class GetUserIncidentsRequestValidator : GetRequestValidator<GetUserIncid
         RuleFor(req => req)
             .Must(req => string.IsNullOrWhiteSpace(req.ReportDateUtc)
                 || DateOnly.TryParse(req.ReportDateUtc, out _))
-            .WithMessage(ErrorMessages.InvalidValue("Report Date"));
+            .WithMessage("Report Date is not a valid value.");
     }
 }

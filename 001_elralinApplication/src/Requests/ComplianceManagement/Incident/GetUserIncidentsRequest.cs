@@ -4,7 +4,7 @@ using elralin.Shared.Enums.ComplianceManagement;
 namespace elralin.Application.Requests.ComplianceManagement.Incident
 {
 
-    public class GetUserIncidentsRequest : PagedRequest
+    public partial class GetUserIncidentsRequest : PagedRequest
     {
         public string? SearchQuery { get; set; }
         /// <summary>

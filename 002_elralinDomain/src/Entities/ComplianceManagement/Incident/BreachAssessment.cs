@@ -18,6 +18,11 @@ public class BreachAssessment : BaseEntity, IAggregateRoot, IAuditableEntity
     public User? Assessor { get; set; }
 
     public BreachAssessmentResultEnum Result { get; set; }
+    public BreachAssessmentResultEnum? PreviousResult { get; set; }
+    [ForeignKey("ChangedBy")]
+    public Guid? ChangedById { get; set; }
+    public User? ChangedBy { get; set; }
+    public DateTime? ChangedAt { get; set; }
     public string? Justification { get; set; }
     public string? MitigationSummary { get; set; }
     /// <summary>
