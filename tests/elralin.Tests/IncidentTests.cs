@@ -69,6 +69,39 @@ public class IncidentTests : IDisposable
         return (Guid)list["items"]!.First(i => (string)i["title"]! == title)["id"]!;
     }
 
+    private static async Task<JToken> OkAsync(Task<HttpResponseMessage> call)
+    {
+        var response = await call;
+        var body = await response.Content.ReadAsStringAsync();
+        Assert.True(response.IsSuccessStatusCode, body);
+        return body.StartsWith('{') ? JObject.Parse(body)["data"] ?? new JObject() : new JObject();
+    }
+
+    private Task<HttpResponseMessage> PostAsync(string path, HttpContent? content = null) => SendAsync(HttpMethod.Post, path, content);
+
+    private async Task<JToken> IncidentAsync(Guid id) => await OkAsync(GetAsync($"/api/Incidents/get-incident-detail/{id}"));
+
+    /// <summary>Reports, investigates and submits an initial Breach determination.</summary>
+    private async Task<Guid> PendingReviewAsync()
+    {
+        var id = await ReportAsync();
+        await OkAsync(PostAsync($"/api/Incidents/{id}/begin-investigation"));
+        await OkAsync(PostAsync($"/api/Incidents/{id}/submit-breach-assessment", Form(("Result", "Breach"), ("IsInitialDetermination", "true"),
+            ("Justification", "PHI reached a pharmacy."), ("DeterminationNarrative", "Lab results were read by a third party."),
+            ("AffectedIndividualCount", "12"), ("Factor1IncludesPHI", "Yes"), ("Factor2DisclosedToUnauthorizedPerson", "Yes"))));
+        return id;
+    }
+
+    /// <summary>The compliance officer reviews and confirms the Breach determination.</summary>
+    private async Task<Guid> ConfirmedBreachAsync()
+    {
+        var id = await PendingReviewAsync();
+        await OkAsync(JsonAsync(HttpMethod.Post, $"/api/Incidents/{id}/compliance-review", new { reviewComments = "Reviewed." }));
+        await OkAsync(PostAsync($"/api/Incidents/{id}/confirm-determination",
+            Form(("FinalOutcome", "Breach confirmed."), ("DiscoveryDate", "2026-12-02"), ("BreachSizeClassification", "FewerThan500"))));
+        return id;
+    }
+
     [Fact]
     public async Task A_reported_incident_with_files_is_listed_filtered_and_read_in_detail()
     {
@@ -82,5 +115,55 @@ public class IncidentTests : IDisposable
         var detail = await Accounts.DataAsync(await GetAsync($"/api/Incidents/get-incident-detail/{id}"));
         Assert.Equal("Fax sent to wrong number", (string)detail["title"]!);
         Assert.Equal("fax-log.txt", (string)detail["supportiveDocumentUrls"]![0]!["fileName"]!);
+    }
+
+    [Fact]
+    public async Task The_investigator_is_reassigned_begins_the_investigation_and_adds_notes_and_files()
+    {
+        await SignUpAsync("grace@clinic.test");
+        var id = await ReportAsync();
+
+        await OkAsync(JsonAsync(HttpMethod.Post, "/api/Incidents/reassign-incident", new { incidentId = id, newInvestigatorUserId = _adminId, reason = "Privacy lead" }));
+        await OkAsync(PostAsync($"/api/Incidents/{id}/begin-investigation"));
+        Assert.Equal(HttpStatusCode.BadRequest, (await PostAsync($"/api/Incidents/{id}/begin-investigation")).StatusCode);
+        await OkAsync(JsonAsync(HttpMethod.Post, "/api/Incidents/add-investigation-note", new { incidentId = id, note = "Called the pharmacy." }));
+        await OkAsync(PostAsync("/api/Incidents/upload-investigation-files", WithFile(Form(("IncidentId", id.ToString())), "Files", "call-notes.txt")));
+
+        var detail = await IncidentAsync(id);
+        Assert.Equal("Investigating", (string)detail["statusDisplayName"]!);
+        Assert.Equal("Called the pharmacy.", (string)detail["investigationNotes"]![0]!["note"]!);
+        Assert.Contains(detail["supportiveDocumentUrls"]!, d => (string)d["fileName"]! == "call-notes.txt");
+        var investigation = await OkAsync(GetAsync($"/api/Incidents/get-investigation?incidentId={id}"));
+        Assert.Single(investigation["notes"]!);
+    }
+
+    [Fact]
+    public async Task An_initial_breach_determination_is_reviewed_and_confirmed_by_the_compliance_officer()
+    {
+        await SignUpAsync("joan@clinic.test");
+        var id = await PendingReviewAsync();
+        Assert.Equal("PendingComplianceReview", (string)(await IncidentAsync(id))["statusDisplayName"]!);
+
+        var assessment = await OkAsync(GetAsync($"/api/Incidents/{id}/get-breach-assessment"));
+        Assert.Equal("PHI reached a pharmacy.", (string)assessment["justification"]!);
+        Assert.True((bool)assessment["isInitialDetermination"]!);
+
+        await OkAsync(JsonAsync(HttpMethod.Post, $"/api/Incidents/{id}/compliance-review", new { reviewComments = "Reviewed." }));
+        Assert.Equal(HttpStatusCode.BadRequest, (await PostAsync($"/api/Incidents/{id}/confirm-determination", Form(("FinalOutcome", "Breach confirmed.")))).StatusCode);
+        await OkAsync(PostAsync($"/api/Incidents/{id}/confirm-determination",
+            Form(("FinalOutcome", "Breach confirmed."), ("DiscoveryDate", "2026-12-02"), ("BreachSizeClassification", "FewerThan500"))));
+        Assert.Equal("Breach", (string)(await IncidentAsync(id))["statusDisplayName"]!);
+    }
+
+    [Fact]
+    public async Task A_revised_determination_of_not_a_breach_closes_the_incident()
+    {
+        await SignUpAsync("mary@clinic.test");
+        var id = await PendingReviewAsync();
+
+        await OkAsync(PostAsync($"/api/Incidents/{id}/revise-determination",
+            Form(("Result", "NotABreach"), ("RevisionReason", "The fax reached our own pharmacy."), ("FinalOutcome", "Not a breach."))));
+
+        Assert.Equal("Closed", (string)(await IncidentAsync(id))["statusDisplayName"]!);
     }
 }
