@@ -2,6 +2,7 @@ using System.Net;
 using System.Net.Http.Headers;
 using System.Net.Http.Json;
 using elralin.Infrastructure.Data.Context;
+using elralin.Shared.Enums.ComplianceManagement;
 using Microsoft.EntityFrameworkCore;
 using Microsoft.Extensions.DependencyInjection;
 using Newtonsoft.Json.Linq;
@@ -165,5 +166,64 @@ public class IncidentTests : IDisposable
             Form(("Result", "NotABreach"), ("RevisionReason", "The fax reached our own pharmacy."), ("FinalOutcome", "Not a breach."))));
 
         Assert.Equal("Closed", (string)(await IncidentAsync(id))["statusDisplayName"]!);
+    }
+
+    [Fact]
+    public async Task Breach_notifications_are_read_updated_and_marked_before_the_incident_is_closed()
+    {
+        await SignUpAsync("lise@clinic.test");
+        var id = await ConfirmedBreachAsync();
+        Assert.Equal(HttpStatusCode.BadRequest, (await JsonAsync(HttpMethod.Post, $"/api/Incidents/{id}/close", new { closureSummary = "Too early." })).StatusCode);
+
+        var notifications = (await OkAsync(GetAsync($"/api/Incidents/{id}/breach-notifications")))["notifications"]!;
+        Assert.Equal(4, notifications.Count());
+        foreach (var notification in notifications)
+            await OkAsync(JsonAsync(HttpMethod.Put, $"/api/Incidents/{id}/breach-notifications/{notification["id"]}",
+                new { internalDeadline = "2027-01-15T00:00:00Z", note = "Letters drafted." }));
+        await OkAsync(JsonAsync(HttpMethod.Post, $"/api/Incidents/{id}/breach-notifications/{notifications[0]!["id"]}/changestatus", new { status = "Completed" }));
+
+        var updated = (await OkAsync(GetAsync($"/api/Incidents/{id}/breach-notifications")))["notifications"]!;
+        Assert.All(updated, n => Assert.Equal("Letters drafted.", (string)n["note"]!));
+        Assert.Single(updated, n => (string)n["statusDisplayName"]! == "Completed");
+
+        await OkAsync(JsonAsync(HttpMethod.Post, $"/api/Incidents/{id}/close", new { closureSummary = "Individuals and HHS notified." }));
+        Assert.Equal("Closed", (string)(await IncidentAsync(id))["statusDisplayName"]!);
+    }
+
+    [Fact]
+    public async Task Notice_letters_the_OCR_form_and_the_evidence_pack_are_generated_for_a_breach()
+    {
+        await SignUpAsync("rosalind@clinic.test");
+        var id = await ConfirmedBreachAsync();
+
+        var letter = await GetAsync($"/api/Incidents/{id}/notification-templates/individual-notice?customContent=Call%20us");
+        Assert.Equal("text/html", letter.Content.Headers.ContentType!.MediaType);
+        Assert.Contains("Call us", await letter.Content.ReadAsStringAsync());
+        var form = await GetAsync($"/api/Incidents/{id}/notification-templates/ocr-form");
+        Assert.Contains("2026-12-01", await form.Content.ReadAsStringAsync());
+
+        var pack = await GetAsync($"/api/Incidents/{id}/evidence-pack");
+        Assert.Equal("application/pdf", pack.Content.Headers.ContentType!.MediaType);
+        Assert.StartsWith("%PDF", System.Text.Encoding.ASCII.GetString((await pack.Content.ReadAsByteArrayAsync())[..4]));
+    }
+
+    [Fact]
+    public async Task A_confirmed_not_a_breach_closes_the_incident_and_shows_in_its_audit_log_and_history()
+    {
+        await SignUpAsync("emmy@clinic.test");
+        var id = await ReportAsync();
+        await OkAsync(PostAsync($"/api/Incidents/{id}/begin-investigation"));
+        await OkAsync(PostAsync($"/api/Incidents/{id}/submit-breach-assessment", Form(("Result", "NotABreach"), ("IsInitialDetermination", "true"),
+            ("Justification", "Encrypted fax."), ("DeterminationNarrative", "The PHI was unreadable."))));
+        await OkAsync(PostAsync($"/api/Incidents/{id}/confirm-determination", Form(("FinalOutcome", "Not a breach."))));
+        Assert.Equal(HttpStatusCode.BadRequest, (await JsonAsync(HttpMethod.Post, $"/api/Incidents/{id}/close", new { closureSummary = "Again." })).StatusCode);
+
+        Assert.Equal("Closed", (string)(await IncidentAsync(id))["statusDisplayName"]!);
+        var actions = (await OkAsync(GetAsync($"/api/Incidents/{id}/audit-logs"))).Select(l => (int)l["action"]!).ToList();
+        Assert.Contains((int)IncidentActionEnum.InvestigationBegun, actions);
+        Assert.Contains((int)IncidentActionEnum.Closed, actions);
+        var history = await OkAsync(GetAsync($"/api/Incidents/{id}/history"));
+        Assert.Equal((int)BreachAssessmentResultEnum.NotABreach, (int)history["finalDetermination"]!["result"]!);
+        Assert.Contains(history["historyEntries"]!, e => (int)e["entryType"]! == (int)IncidentHistoryEntryTypeEnum.InvestigationStarted);
     }
 }

@@ -64,7 +64,7 @@ public class IncidentNotificationTemplateService : IAppService
 
             // customContent is only HTML-encoded inside the template. A null or empty value drops
             // the Additional Information section entirely, and any markup in it is shown as text.
-            return ApiResult.ResponseSuccess(GenerateIndividualNoticeTemplate(incident, deadline, customContent));
+            return ApiResult.ResponseSuccess<string>(GenerateIndividualNoticeTemplate(incident, deadline, customContent));
         }
         catch (Exception ex)
         {
@@ -104,7 +104,7 @@ public class IncidentNotificationTemplateService : IAppService
                                         d.DeadlineType == DeadlineTypeEnum.OcrNotification && 
                                         !d.IsDeleted);
 
-            return ApiResult.ResponseSuccess(GenerateOcrNotificationTemplate(incident, deadline));
+            return ApiResult.ResponseSuccess<string>(GenerateOcrNotificationTemplate(incident, deadline));
         }
         catch (Exception ex)
         {
@@ -151,7 +151,7 @@ public class IncidentNotificationTemplateService : IAppService
                 return ApiResult.ResponseBadRequest("Media notice is only required for breaches affecting more than 500 individuals.");
             }
 
-            return ApiResult.ResponseSuccess(GenerateMediaNoticeTemplate(incident, deadline));
+            return ApiResult.ResponseSuccess<string>(GenerateMediaNoticeTemplate(incident, deadline));
         }
         catch (Exception ex)
         {
