@@ -226,4 +226,33 @@ public class IncidentTests : IDisposable
         Assert.Equal((int)BreachAssessmentResultEnum.NotABreach, (int)history["finalDetermination"]!["result"]!);
         Assert.Contains(history["historyEntries"]!, e => (int)e["entryType"]! == (int)IncidentHistoryEntryTypeEnum.InvestigationStarted);
     }
+
+    [Fact]
+    public async Task Incident_categories_are_created_listed_updated_and_deleted()
+    {
+        await SignUpAsync("hedy@clinic.test");
+        await OkAsync(JsonAsync(HttpMethod.Post, "/api/IncidentCategories/create-incident-category", new { category = "Lost laptop", assigneeType = "User" }));
+        var created = (await OkAsync(GetAsync("/api/IncidentCategories/get-all-incident-categories"))).Single();
+        var id = (Guid)created["id"]!;
+
+        await OkAsync(JsonAsync(HttpMethod.Put, "/api/IncidentCategories/update-incident-category", new { id, category = "Stolen laptop", assigneeType = "Team" }));
+        Assert.Equal("Stolen laptop", (string)(await OkAsync(GetAsync($"/api/IncidentCategories/get-incident-category-by-id?id={id}")))["category"]!);
+
+        await OkAsync(SendAsync(HttpMethod.Delete, $"/api/IncidentCategories/delete-incident-category?id={id}"));
+        Assert.Equal(HttpStatusCode.NotFound, (await GetAsync($"/api/IncidentCategories/get-incident-category-by-id?id={id}")).StatusCode);
+    }
+
+    [Fact]
+    public async Task The_incident_configuration_is_read_and_updated()
+    {
+        await SignUpAsync("barbara@clinic.test");
+        await OkAsync(GetAsync("/api/admin/incidents/configuration"));
+
+        await OkAsync(JsonAsync(HttpMethod.Put, "/api/admin/incidents/configuration",
+            new { usersCanViewSubmittedIncidents = false, requiredFieldsJson = "[\"Title\"]", requireComplianceOfficerReview = true }));
+
+        var configuration = await OkAsync(GetAsync("/api/admin/incidents/configuration"));
+        Assert.True((bool)configuration["requireComplianceOfficerReview"]!);
+        Assert.False((bool)configuration["usersCanViewSubmittedIncidents"]!);
+    }
 }
