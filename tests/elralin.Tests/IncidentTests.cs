@@ -125,6 +125,8 @@ public class IncidentTests : IDisposable
         var id = await ReportAsync();
 
         await OkAsync(JsonAsync(HttpMethod.Post, "/api/Incidents/reassign-incident", new { incidentId = id, newInvestigatorUserId = _adminId, reason = "Privacy lead" }));
+        Assert.Equal(HttpStatusCode.BadRequest, (await PostAsync($"/api/Incidents/{id}/submit-breach-assessment",
+            Form(("Result", "Breach"), ("IsInitialDetermination", "true"), ("Justification", "Too early."), ("DeterminationNarrative", "Too early.")))).StatusCode);
         await OkAsync(PostAsync($"/api/Incidents/{id}/begin-investigation"));
         Assert.Equal(HttpStatusCode.BadRequest, (await PostAsync($"/api/Incidents/{id}/begin-investigation")).StatusCode);
         await OkAsync(JsonAsync(HttpMethod.Post, "/api/Incidents/add-investigation-note", new { incidentId = id, note = "Called the pharmacy." }));
