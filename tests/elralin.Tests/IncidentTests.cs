@@ -112,6 +112,8 @@ public class IncidentTests : IDisposable
         var open = await Accounts.DataAsync(await GetAsync("/api/Incidents/get-incidents-by-filter?Status=Open&QueryType=Title&SearchQuery=fax"));
         Assert.Equal(1, (int)open["totalCount"]!);
         Assert.Equal(HttpStatusCode.NotFound, (await GetAsync("/api/Incidents/get-incidents-by-filter?Status=Closed")).StatusCode);
+        Assert.Equal(id, (Guid)(await OkAsync(GetAsync("/api/Incidents/get-all-incidents"))).Single()["id"]!);
+        Assert.Equal("Ada Lovelace", (string)(await OkAsync(GetAsync($"/api/Incidents/get-incident-by-id?id={id}")))["reportedBy"]!);
 
         var detail = await Accounts.DataAsync(await GetAsync($"/api/Incidents/get-incident-detail/{id}"));
         Assert.Equal("Fax sent to wrong number", (string)detail["title"]!);
@@ -124,6 +126,7 @@ public class IncidentTests : IDisposable
         await SignUpAsync("grace@clinic.test");
         var id = await ReportAsync();
 
+        Assert.Equal(_adminId, (Guid)(await OkAsync(GetAsync("/api/Incidents/get-compliance-officers"))).Single()["id"]!);
         await OkAsync(JsonAsync(HttpMethod.Post, "/api/Incidents/reassign-incident", new { incidentId = id, newInvestigatorUserId = _adminId, reason = "Privacy lead" }));
         Assert.Equal(HttpStatusCode.BadRequest, (await PostAsync($"/api/Incidents/{id}/submit-breach-assessment",
             Form(("Result", "Breach"), ("IsInitialDetermination", "true"), ("Justification", "Too early."), ("DeterminationNarrative", "Too early.")))).StatusCode);
