@@ -68,9 +68,9 @@ services.AddApplicationServices();
 services.AddScoped<ICurrentUserProvider, CurrentUserProvider>();
 services.AddScoped<IPathService, PathService>();
 services.AddScoped<IUserRepository, UserRepository>();
-services.AddScoped<IComplianceDashboardRepository, ComplianceDashboardRepository>();
 services.AddHubSessionNotifier();
 services.AddHttpContextAccessor();
+services.AddScoped<IComplianceDashboardRepository, ComplianceDashboardRepository>();
 
 // Files: the Google Cloud Storage bucket, or the local stand-in when LocalStorage:Folder is set.
 if (configuration["LocalStorage:Folder"] is not null)
