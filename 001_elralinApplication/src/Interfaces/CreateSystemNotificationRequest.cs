@@ -1,5 +1,4 @@
 using elralin.Application.Responses;
-using elralin.Application.Responses.ComplianceManagement;
 using elralin.Shared.Enums;
 using elralin.Shared.Enums.ComplianceManagement;
 
