@@ -4,7 +4,13 @@ using System.Net.Http.Json;
 using elralin.Infrastructure.Data.Context;
 using elralin.Shared.Enums.ComplianceManagement;
 using Microsoft.EntityFrameworkCore;
+using System.Reflection;
+using elralin.Domain.Entities.UserAggregate;
+using elralin.Domain.ValueObjects;
+using elralin.Infrastructure.BackgroundServices;
+using elralin.Shared.Enums.User;
 using Microsoft.Extensions.DependencyInjection;
+using Microsoft.Extensions.Hosting;
 using Newtonsoft.Json.Linq;
 
 namespace elralin.Tests;
@@ -259,5 +265,30 @@ public class IncidentTests : IDisposable
         var configuration = await OkAsync(GetAsync("/api/admin/incidents/configuration"));
         Assert.True((bool)configuration["requireComplianceOfficerReview"]!);
         Assert.False((bool)configuration["usersCanViewSubmittedIncidents"]!);
+    }
+
+    [Fact]
+    public async Task The_daily_digest_mails_the_organisations_compliance_officers_the_new_incidents()
+    {
+        await SignUpAsync("dorothy@clinic.test");
+        var officer = new User
+        {
+            FirstName = "Frances", LastName = "Allen", Email = new Email("frances@clinic.test"), JobTitle = "Privacy Officer",
+            HashedPassword = "-", CountryCode = "+1", PhoneNumber = "5550000000", ParentId = _adminId, Status = UserStatus.Active
+        };
+        using (var scope = _factory.Services.CreateScope())
+        {
+            var context = scope.ServiceProvider.GetRequiredService<DatabaseContext>();
+            context.Users.Add(officer);
+            await context.SaveChangesAsync();
+            var role = await context.ComplianceRoles.SingleAsync(r => r.UserId == _adminId && r.Name == "Compliance Officer");
+            await OkAsync(JsonAsync(HttpMethod.Post, "/api/Incidents/add-compliance-officer", new { userIdList = new[] { officer.Id }, roleId = role.Id }));
+        }
+        await ReportAsync("Unlocked records room");
+
+        var digest = _factory.Services.GetServices<IHostedService>().OfType<IncidentDigestBackgroundService>().Single();
+        typeof(IncidentDigestBackgroundService).GetMethod("SendDailyDigest", BindingFlags.NonPublic | BindingFlags.Instance)!.Invoke(digest, [null]);
+
+        Assert.Contains("Unlocked records room", await _accounts.MailAsync("frances@clinic.test", "Daily Incident Management Digest"));
     }
 }

@@ -22,13 +22,13 @@ namespace elralin.Application.Services
         // Define valid status transitions for incident workflow
         private static readonly Dictionary<IncidentStatusEnum, List<IncidentStatusEnum>> AllowedTransitions = new()
         {
-            // From Draft: Can go to Submitted
+            // From Open: Can go to Investigating
             [IncidentStatusEnum.Open] = new List<IncidentStatusEnum>
             {
                 IncidentStatusEnum.Investigating
             },
 
-            // From Submitted: Can go to Pending Compliance Review, Breach or Not a Breach
+            // From Investigating: Can go to Pending Compliance Review, Breach or Not a Breach
             [IncidentStatusEnum.Investigating] = new List<IncidentStatusEnum>
             {
                 IncidentStatusEnum.PendingComplianceReview,
