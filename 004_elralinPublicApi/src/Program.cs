@@ -75,6 +75,7 @@ services.AddScoped<ITrainingCategoryMetadataFactory, TrainingCategoryMetadataFac
 services.AddScoped<ITrainingCompletionStrategy, TrainingCompletionStrategy>();
 services.AddHubSessionNotifier();
 services.AddHttpContextAccessor();
+services.AddScoped<IComplianceDashboardRepository, ComplianceDashboardRepository>();
 
 // Files: the Google Cloud Storage bucket, or the local stand-in when LocalStorage:Folder is set.
 if (configuration["LocalStorage:Folder"] is not null)
