@@ -192,6 +192,16 @@ public class OrganizationTests : IDisposable
     }
 
     [Fact]
+    public async Task The_users_lookup_lists_the_organisations_own_users_only()
+    {
+        var (token, userId) = await AdminAsync("lookup-admin@clinic.test");
+        await AdminAsync("other-admin@clinic.test");
+
+        var users = await GetDataAsync("/api/Lookups/users", token);
+        Assert.Equal([userId.ToString()], users.Select(user => (string)user["id"]!));
+    }
+
+    [Fact]
     public async Task An_admin_creates_and_lists_its_categories_whose_titles_are_unique_within_the_organisation()
     {
         var (token, _) = await AdminAsync("ada@clinic.test");

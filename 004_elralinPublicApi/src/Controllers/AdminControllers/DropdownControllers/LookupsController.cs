@@ -3,8 +3,6 @@ using elralin.PublicApi.Extensions;
 using elralin.PublicApi.Models;
 using elralin.PublicApi.ValidationAttributes;
 using elralin.Shared.Enums.ComplianceManagement;
-using elralin.Shared.Enums.Configurations;
-using elralin.Shared.Enums.Roles;
 using elralin.Shared.Enums.Training;
 using Microsoft.AspNetCore.Authorization;
 using Microsoft.AspNetCore.Mvc;
