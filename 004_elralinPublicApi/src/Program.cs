@@ -68,6 +68,8 @@ services.AddApplicationServices();
 services.AddScoped<ICurrentUserProvider, CurrentUserProvider>();
 services.AddScoped<IPathService, PathService>();
 services.AddScoped<IUserRepository, UserRepository>();
+services.AddScoped<elralin.Domain.Repositories.IComplianceDashboardRepository, elralin.Infrastructure.Data.Repositories.ComplianceDashboardRepository>();
+services.AddScoped<elralin.Application.Interfaces.IRemediationStatusTransitionService, elralin.Application.Services.RemediationStatusTransitionService>();
 services.AddHubSessionNotifier();
 services.AddHttpContextAccessor();
 

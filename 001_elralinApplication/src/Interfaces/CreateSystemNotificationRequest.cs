@@ -1,8 +1,8 @@
 using elralin.Application.Responses;
 using elralin.Application.Responses.ComplianceManagement;
-using elralin.Domain.Entities.SystemAggregate;
 using elralin.Shared.Enums;
 using elralin.Shared.Enums.ComplianceManagement;
+using NotificationPriorityEnum = elralin.Shared.Enums.ComplianceManagement.NotificationPriorityEnum;
 
 namespace elralin.Application.Interfaces;
 

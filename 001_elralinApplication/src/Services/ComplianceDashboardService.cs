@@ -63,7 +63,7 @@ namespace elralin.Application.Services
             ComplianceDashboardKPI_Dto dashboardDto =
                 await _repository.GetComplianceDashboardDataAsync(parentId);
 
-            return ApiResult<ApiResult>.ResponseSuccess(
+            return ApiResult<ComplianceDashboardKPIsResponse>.ResponseSuccess(
                 _mapper.Map<ComplianceDashboardKPIsResponse>(dashboardDto));
         }
     }

@@ -27,10 +27,10 @@ namespace elralin.Application.Services
         // 4. Approved (Final - no transitions allowed)
         private static readonly Dictionary<ComplianceRemediationStatus, List<ComplianceRemediationStatus>> AllowedTransitions = new()
         {
-            { ComplianceRemediationStatus.PendingReview, new List<ComplianceRemediationStatus> { ComplianceRemediationStatus.KickedBack, ComplianceRemediationStatus.Approved } },
+            { ComplianceRemediationStatus.PendingReview, new List<ComplianceRemediationStatus> { ComplianceRemediationStatus.KickedBack, ComplianceRemediationStatus.Completed } },
             { ComplianceRemediationStatus.KickedBack, new List<ComplianceRemediationStatus> { ComplianceRemediationStatus.RemediationSubmitted } },
-            { ComplianceRemediationStatus.RemediationSubmitted, new List<ComplianceRemediationStatus> { ComplianceRemediationStatus.Approved } },
-            { ComplianceRemediationStatus.Approved, new List<ComplianceRemediationStatus>() } // Final state
+            { ComplianceRemediationStatus.RemediationSubmitted, new List<ComplianceRemediationStatus> { ComplianceRemediationStatus.Completed } },
+            { ComplianceRemediationStatus.Completed, new List<ComplianceRemediationStatus>() } // Final state
         };
 
         public bool IsTransitionAllowed(ComplianceRemediationStatus fromStatus, ComplianceRemediationStatus toStatus)

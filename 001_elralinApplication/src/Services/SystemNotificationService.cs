@@ -186,7 +186,7 @@ namespace elralin.Application.Services
                     var adminCount = await _context.SystemNotifications
                         .Include(n => n.Deliveries)
                         .CountAsync(n => n.UserId == request.UserId && !n.IsDeleted
-                            && n.Audience == SystemNotificationAudienceEnum.Admin
+                            && n.Audience == NotificationAudienceEnum.Admin
                             && n.Deliveries.Any(d =>
                                 d.DeliveryChannel == DeliveryChannelEnum.InApp &&
                                 d.DeliveryStatus == DeliveryStatusEnum.Delivered &&
@@ -195,7 +195,7 @@ namespace elralin.Application.Services
                     var userCount = await _context.SystemNotifications
                         .Include(n => n.Deliveries)
                         .CountAsync(n => n.UserId == request.UserId && !n.IsDeleted
-                            && n.Audience == SystemNotificationAudienceEnum.User
+                            && n.Audience == NotificationAudienceEnum.User
                             && n.Deliveries.Any(d =>
                                 d.DeliveryChannel == DeliveryChannelEnum.InApp &&
                                 d.DeliveryStatus == DeliveryStatusEnum.Delivered &&
@@ -247,23 +247,23 @@ namespace elralin.Application.Services
 
             var fixedSubject = request.NotificationType switch
             {
-                SystemNotificationTypeEnum.RetakeRequestCreated => "Action required: Retake Request submitted",
-                SystemNotificationTypeEnum.GeneratedReportReady => "Your report is ready",
-                SystemNotificationTypeEnum.EndOfDaySummary => "Daily summary: Items pending completion",
-                SystemNotificationTypeEnum.AdminDailyCompletionSummary => "Daily compliance summary: Action required",
-                SystemNotificationTypeEnum.TrainingAssignmentReassignedAfterCertificationExpired => $"Certification expired: Training reassigned – {itemTitle}",
-                SystemNotificationTypeEnum.MyCertificationExpired => "Your certification has expired",
-                SystemNotificationTypeEnum.RoadmapStepStatusUpdated => "HIPAA Compliance Roadmap step updated",
-                SystemNotificationTypeEnum.TrainingCompleted => $"User completed training: {itemTitle}",
-                SystemNotificationTypeEnum.PathwayCompleted => $"User completed learning path: {itemTitle}",
-                SystemNotificationTypeEnum.AssessmentCompleted => $"User completed knowledge assessment: {itemTitle}",
-                SystemNotificationTypeEnum.PolicyVersionUpdatedAttestationRequired => "Policy version updated – reattestation required",
-                SystemNotificationTypeEnum.PolicyAddedToRequiredList => "HIPAA agreement added for service provider",
+                SystemNotificationTypeEnum.RetakeRequest => "Action required: Retake Request submitted",
+                SystemNotificationTypeEnum.AnalyticsReportsReady => "Your report is ready",
+                SystemNotificationTypeEnum.DailyPendingCompletionSummary => "Daily summary: Items pending completion",
+                SystemNotificationTypeEnum.DailyComplianceActionSummary => "Daily compliance summary: Action required",
+                SystemNotificationTypeEnum.CertificationExpiredReassignment => $"Certification expired: Training reassigned – {itemTitle}",
+                SystemNotificationTypeEnum.CertificationExpired => "Your certification has expired",
+                SystemNotificationTypeEnum.ComplianceRoadmapStepUpdated => "HIPAA Compliance Roadmap step updated",
+                SystemNotificationTypeEnum.UserCompletedTraining => $"User completed training: {itemTitle}",
+                SystemNotificationTypeEnum.UserCompletedLearningPath => $"User completed learning path: {itemTitle}",
+                SystemNotificationTypeEnum.UserCompletedKnowledgeAssessment => $"User completed knowledge assessment: {itemTitle}",
+                SystemNotificationTypeEnum.PolicyVersionUpdateReattestation => "Policy version updated – reattestation required",
+                SystemNotificationTypeEnum.HipaaAgreementAddedForServiceProvider => "HIPAA agreement added for service provider",
                 SystemNotificationTypeEnum.RiskAssessmentAssigned => "Risk assessment assigned",
-                SystemNotificationTypeEnum.RiskAssessmentStatusUpdated => "Risk assessment status updated",
-                SystemNotificationTypeEnum.KnowledgeAssessmentStarted => $"Assessment started: {itemTitle}",
-                SystemNotificationTypeEnum.KnowledgeAssessmentTaken => $"Assessment completed: {itemTitle}",
-                SystemNotificationTypeEnum.RemediationUpdated => "Remediation status updated",
+                SystemNotificationTypeEnum.RiskAssessmentStatusUpdate => "Risk assessment status updated",
+                SystemNotificationTypeEnum.AssessmentStartedByUser => $"Assessment started: {itemTitle}",
+                SystemNotificationTypeEnum.AssessmentCompletedByUser => $"Assessment completed: {itemTitle}",
+                SystemNotificationTypeEnum.RemediationStatusUpdate => "Remediation status updated",
                 SystemNotificationTypeEnum.IncidentStatusChanged => $"Incident Status Chanegd – {itemTitle}",
                 _ => $"You have been assigned: {itemType} – {itemTitle}"
             };

@@ -127,5 +127,6 @@ namespace elralin.Shared.Enums
 
         [Display(Name = "Overdue Deadline")]
         OverdueDeadline = 32,
+        IncidentStatusChanged = 33,
     }
 }

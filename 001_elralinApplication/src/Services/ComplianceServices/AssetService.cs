@@ -84,35 +84,35 @@ public class AssetService : IAssetService, IAppService
                 .Where(a => a.UserId == parentId);
 
             // Filter by inventory type (checkbox filter)
-            if (request.InventoryType == InventoryTypes.Software)
+            if (request.InventoryType == InventoryTypes.SoftwareInventory)
             {
                 // AssetTypeId holds the InventoryTypes value as an int. Any other InventoryType,
                 // such as an unset one, applies no type filter.
-                query = query.Where(p => p.AssetTypeId == (int)InventoryTypes.Software);
+                query = query.Where(p => p.AssetTypeId == (int)InventoryTypes.SoftwareInventory);
             }
-            else if (request.InventoryType == InventoryTypes.Hardware)
+            else if (request.InventoryType == InventoryTypes.HardwareInventory)
             {
-                query = query.Where(p => p.AssetTypeId == (int)InventoryTypes.Hardware);
+                query = query.Where(p => p.AssetTypeId == (int)InventoryTypes.HardwareInventory);
             }
 
             // Text-based query (QueryType)
-            if (request.QueryType != Shared.Enums.ComplianceManagement.GetAllAssetsRequestQueryType.undefined
+            if (request.QueryType != Shared.Enums.ComplianceManagement.GetAllAssetsRequestQueryType.All
                 && !string.IsNullOrWhiteSpace(request.SearchQuery))
             {
                 query = request.QueryType switch
                 {
-                    Shared.Enums.ComplianceManagement.GetAllAssetsRequestQueryType.query => query.Where(p =>
+                    Shared.Enums.ComplianceManagement.GetAllAssetsRequestQueryType.RiskLevel => query.Where(p =>
                         (p.RiskLevel == RiskLevel.High && EF.Functions.Like("High", $"%{request.SearchQuery.Trim()}%")) ||
-                        (p.RiskLevel == RiskLevel.Moderate && EF.Functions.Like("Moderate", $"%{request.SearchQuery.Trim()}%")) ||
+                        (p.RiskLevel == RiskLevel.Medium && EF.Functions.Like("Moderate", $"%{request.SearchQuery.Trim()}%")) ||
                         (p.RiskLevel == RiskLevel.Low && EF.Functions.Like("Low", $"%{request.SearchQuery.Trim()}%"))),
 
-                    Shared.Enums.ComplianceManagement.GetAllAssetsRequestQueryType.locations => query.Where(p =>
+                    Shared.Enums.ComplianceManagement.GetAllAssetsRequestQueryType.Locations => query.Where(p =>
                         p.AssetLocations.Any(x => EF.Functions.Like(x.Location.Name, $"%{request.SearchQuery.Trim()}%"))),
 
-                    Shared.Enums.ComplianceManagement.GetAllAssetsRequestQueryType.assets => query.Where(p =>
+                    Shared.Enums.ComplianceManagement.GetAllAssetsRequestQueryType.AssetName => query.Where(p =>
                         EF.Functions.Like(p.Name, $"%{request.SearchQuery.Trim()}%")),
 
-                    Shared.Enums.ComplianceManagement.GetAllAssetsRequestQueryType.inventoryId => query.Where(p =>
+                    Shared.Enums.ComplianceManagement.GetAllAssetsRequestQueryType.InventoryId => query.Where(p =>
                         p.InventoryId.HasValue && EF.Functions.Like(p.InventoryId.Value.ToString(), $"%{request.SearchQuery.Trim()}%")),
 
                     _ => query
@@ -120,13 +120,13 @@ public class AssetService : IAssetService, IAppService
             }
 
             // Filters
-            if (request.QueryType == Shared.Enums.ComplianceManagement.GetAllAssetsRequestQueryType.hardware)
+            if (request.QueryType == Shared.Enums.ComplianceManagement.GetAllAssetsRequestQueryType.Type)
             {
-                if (request.InventoryType == InventoryTypes.Hardware && request.HardwareType != null)
+                if (request.InventoryType == InventoryTypes.HardwareInventory && request.HardwareType != null)
                 {
                     query = query.Where(p => p.HardwareTypeId == (int?)request.HardwareType);
                 }
-                else if (request.InventoryType == InventoryTypes.Software && request.SoftwareSystemType != null)
+                else if (request.InventoryType == InventoryTypes.SoftwareInventory && request.SoftwareSystemType != null)
                 {
                     query = query.Where(p => p.SoftwareSystemTypeId == (int?)request.SoftwareSystemType);
                 }
@@ -144,13 +144,13 @@ public class AssetService : IAssetService, IAppService
 
             // Outside hardware mode the type filters apply regardless of InventoryType. Sending
             // both types can therefore empty the result.
-            if (request.QueryType != Shared.Enums.ComplianceManagement.GetAllAssetsRequestQueryType.hardware && 
+            if (request.QueryType != Shared.Enums.ComplianceManagement.GetAllAssetsRequestQueryType.Type && 
                 request.HardwareType != null)
             {
                 query = query.Where(p => p.HardwareTypeId == (int?)request.HardwareType);
             }
 
-            if (request.QueryType != Shared.Enums.ComplianceManagement.GetAllAssetsRequestQueryType.hardware &&
+            if (request.QueryType != Shared.Enums.ComplianceManagement.GetAllAssetsRequestQueryType.Type &&
                 request.SoftwareSystemType != null)
             {
                 query = query.Where(p => p.SoftwareSystemTypeId == (int?)request.SoftwareSystemType);
@@ -173,7 +173,7 @@ public class AssetService : IAssetService, IAppService
 
             // Order by risk level: High (2), Moderate (1), Low (0) - highest first
             // Then by name for consistent ordering
-            query = query.OrderBy(q => q.RiskLevel == RiskLevel.High ? 0 : q.RiskLevel == RiskLevel.Moderate ? 1 : 2)
+            query = query.OrderBy(q => q.RiskLevel == RiskLevel.High ? 0 : q.RiskLevel == RiskLevel.Medium ? 1 : 2)
                          .ThenBy(q => q.Name);
 
             var assets = await query.ToPagedResultAsync(request.PageNumber, request.PageSize);
@@ -312,7 +312,7 @@ public class AssetService : IAssetService, IAppService
             var parentId = await _extractParent.GetParentIdAsync(user.Id);
 
             // Calculate risk level server-side based on request.AssetType
-            var riskLevel = request.AssetType == InventoryTypes.Hardware
+            var riskLevel = request.AssetType == InventoryTypes.HardwareInventory
                 ? CalculateHardwareRiskLevel(request)
                 : CalculateSoftwareRiskLevel(request);
 
@@ -473,7 +473,7 @@ public class AssetService : IAssetService, IAppService
             }
 
             // Calculate risk level server-side based on request.AssetType
-            var riskLevel = request.AssetType == InventoryTypes.Hardware
+            var riskLevel = request.AssetType == InventoryTypes.HardwareInventory
                 ? CalculateHardwareRiskLevel(request)
                 : CalculateSoftwareRiskLevel(request);
 
@@ -495,8 +495,8 @@ public class AssetService : IAssetService, IAppService
             // Automatically determined based on SystemOwnershipType and HIPAA agreement file upload
             // User cannot set Compliant (1) directly - it's automatically set when HIPAA agreement file is uploaded
             // Proprietary -> N/A if not already Compliant, ThirdParty -> Pending if not already Compliant
-            existing.HipaaAgreementStatus = existing.HipaaAgreementStatus == HipaaAgreementStatusEnum.Compliant
-                ? HipaaAgreementStatusEnum.Compliant // Preserve Compliant status (only set via file upload)
+            existing.HipaaAgreementStatus = existing.HipaaAgreementStatus == HipaaAgreementStatusEnum.OnFile
+                ? HipaaAgreementStatusEnum.OnFile // Preserve Compliant status (only set via file upload)
                 : CalculateHipaaAgreementStatus(
                     request.SystemOwnershipType, 
                     null); // Always calculate from SystemOwnershipType if not Compliant, user cannot set directly
@@ -725,7 +725,7 @@ public class AssetService : IAssetService, IAppService
         if (isRemoteWipeOrMDMConfigured) enabledCount++;
 
         // Optional safeguard adjustments
-        if (enabledCount == 8 && operationalImpact == OperationalImpactEnum.minimal)
+        if (enabledCount == 8 && operationalImpact == OperationalImpactEnum.NoneMinimal)
         {
             // The count covers eight flags and leaves out isRestrictedPhysicalAccessEnabled, so a
             // value of 8 means every counted safeguard is on. Only minimal impact earns the full
@@ -735,7 +735,7 @@ public class AssetService : IAssetService, IAppService
 
         if (enabledCount >= 5 && isFullDiskEncryptionEnabled && 
             isMultiFactorAuthenticationRequired && 
-            operationalImpact == OperationalImpactEnum.significant)
+            operationalImpact == OperationalImpactEnum.Moderate)
         {
             // Reached only when the -6 case did not apply. Example: five counted safeguards on,
             // including disk encryption and MFA, with significant impact gives -3. With a
@@ -773,7 +773,7 @@ public class AssetService : IAssetService, IAppService
         if (isAccessGovernedByOrganizationalPolicies) enabledCount++;
 
         // Optional safeguard adjustments
-        if (enabledCount == 6 && operationalImpact == OperationalImpactEnum.minimal)
+        if (enabledCount == 6 && operationalImpact == OperationalImpactEnum.NoneMinimal)
         {
             // All six software safeguards on with minimal impact. Example: substantialPHI (2) +
             // storage yes (1) + number1000 (2) - 6 + minimal (0) = -1, which is raised to 1 and
@@ -783,7 +783,7 @@ public class AssetService : IAssetService, IAppService
 
         if (enabledCount >= 4 && isMultiFactorAuthenticationRequired && 
             isRoleBasedAccessLeastPrivilegeEnforced && 
-            operationalImpact == OperationalImpactEnum.significant)
+            operationalImpact == OperationalImpactEnum.Moderate)
         {
             // Four or more safeguards plus MFA and role-based access, with significant impact.
             // Because the mandatory check above already requires four flags, every software asset
@@ -799,7 +799,7 @@ public class AssetService : IAssetService, IAppService
     {
         // Hardware counts records only when data is stored locally. Otherwise the records term
         // becomes 0, because the null falls to the default arm.
-        var estimatedRecords = request.LocalDataStorage == LocalDataStorageEnum.yes ? request.EstimatedRecords : null;
+        var estimatedRecords = request.LocalDataStorage == LocalDataStorageEnum.Yes ? request.EstimatedRecords : null;
         var safeguardsAdjustment = DeriveHardwareSafeguardsLevel(
             request.IsUniqueUserAccountRequired,
             request.IsLeastPrivilegeEnforced,
@@ -822,7 +822,7 @@ public class AssetService : IAssetService, IAppService
 
     private RiskLevel CalculateHardwareRiskLevel(UpdateAssetRequest request)
     {
-        var estimatedRecords = request.LocalDataStorage == LocalDataStorageEnum.yes ? request.EstimatedRecords : null;
+        var estimatedRecords = request.LocalDataStorage == LocalDataStorageEnum.Yes ? request.EstimatedRecords : null;
         var safeguardsAdjustment = DeriveHardwareSafeguardsLevel(
             request.IsUniqueUserAccountRequired,
             request.IsLeastPrivilegeEnforced,
@@ -847,7 +847,7 @@ public class AssetService : IAssetService, IAppService
     {
         // Software with no answer for records is scored as number100, which adds 1. Hardware with
         // no local storage adds 0 instead.
-        var estimatedRecords = request.EstimatedRecords ?? EstimatedRecordsEnum.number100;
+        var estimatedRecords = request.EstimatedRecords ?? EstimatedRecordsEnum.LessThan500;
         var safeguardsAdjustment = DeriveSoftwareSafeguardsLevel(
             request.IsUniqueUserAccountRequired,
             request.IsRoleBasedAccessLeastPrivilegeEnforced,
@@ -867,7 +867,7 @@ public class AssetService : IAssetService, IAppService
 
     private RiskLevel CalculateSoftwareRiskLevel(UpdateAssetRequest request)
     {
-        var estimatedRecords = request.EstimatedRecords ?? EstimatedRecordsEnum.number100;
+        var estimatedRecords = request.EstimatedRecords ?? EstimatedRecordsEnum.LessThan500;
         var safeguardsAdjustment = DeriveSoftwareSafeguardsLevel(
             request.IsUniqueUserAccountRequired,
             request.IsRoleBasedAccessLeastPrivilegeEnforced,
@@ -900,33 +900,33 @@ public class AssetService : IAssetService, IAppService
         // DataSensitivity adjustment: +1 for limitedPHI, +2 for substantialPHI
         var dataSensitivityAdjustment = dataSensitivity switch
         {
-            DataSensitivityEnum.limitedPHI => 1,
-            DataSensitivityEnum.substantialPHI => 2,
+            DataSensitivityEnum.StandardEPHI => 1,
+            DataSensitivityEnum.HighlySensitiveEPHI => 2,
             _ => 1
         };
 
         // LocalDataStorage adjustment: no (0) -> 0, yes (1) -> +1
         var localDataStorageAdjustment = localDataStorage switch
         {
-            LocalDataStorageEnum.no => 0,
-            LocalDataStorageEnum.yes => 1,
+            LocalDataStorageEnum.None => 0,
+            LocalDataStorageEnum.Yes => 1,
             _ => 0
         };
 
         // EstimatedRecords adjustment: 100 or less -> 1, 1000 or more -> +2
         var estimatedRecordsAdjustment = estimatedRecords switch
         {
-            EstimatedRecordsEnum.number100 => 1,
-            EstimatedRecordsEnum.number1000 => 2,
+            EstimatedRecordsEnum.LessThan500 => 1,
+            EstimatedRecordsEnum.FiveHundredOrMore => 2,
             _ => 0
         };
 
         // OperationalImpact adjustment: minimal (0) -> 0, significant (1) -> +1, restricted (2) -> +2
         var operationalImpactAdjustment = operationalImpact switch
         {
-            OperationalImpactEnum.minimal => 0,
-            OperationalImpactEnum.significant => 1,
-            OperationalImpactEnum.restricted => 2,
+            OperationalImpactEnum.NoneMinimal => 0,
+            OperationalImpactEnum.Moderate => 1,
+            OperationalImpactEnum.HighCritical => 2,
             _ => 0
         };
 
@@ -954,7 +954,7 @@ public class AssetService : IAssetService, IAppService
         {
             1 => RiskLevel.Low,
             >= 5 => RiskLevel.High,
-            _ => RiskLevel.Moderate
+            _ => RiskLevel.Medium
         };
     }
     #endregion
@@ -977,16 +977,16 @@ public class AssetService : IAssetService, IAppService
         }
 
         // A Compliant status is kept as it is
-        if (providedStatus == HipaaAgreementStatusEnum.Compliant)
+        if (providedStatus == HipaaAgreementStatusEnum.OnFile)
         {
-            return HipaaAgreementStatusEnum.Compliant;
+            return HipaaAgreementStatusEnum.OnFile;
         }
 
         // ThirdParty -> Pending, Proprietary -> N/A
         return systemOwnershipType.Value switch
         {
-            SystemOwnershipTypeEnum.ThirdParty => HipaaAgreementStatusEnum.Pending,
-            SystemOwnershipTypeEnum.Proprietary => HipaaAgreementStatusEnum.NotApplicable,
+            SystemOwnershipTypeEnum.Vendor => HipaaAgreementStatusEnum.RequiredMissing,
+            SystemOwnershipTypeEnum.Proprietary => HipaaAgreementStatusEnum.NotRequired,
             _ => null
         };
     }
@@ -1028,14 +1028,14 @@ public class AssetService : IAssetService, IAppService
             }
 
             // Check if asset is Software
-            if (asset.AssetTypeId != (int)InventoryTypes.Software)
+            if (asset.AssetTypeId != (int)InventoryTypes.SoftwareInventory)
             {
                 return ApiResult.ResponseBadRequest("HIPAA agreements can only be added to software assets.");
             }
 
             // A software asset with no ownership type is rejected here as well, because null is
             // not equal to ThirdParty.
-            if (asset.SystemOwnershipType != SystemOwnershipTypeEnum.ThirdParty)
+            if (asset.SystemOwnershipType != SystemOwnershipTypeEnum.Vendor)
             {
                 return ApiResult.ResponseBadRequest("HIPAA agreements are only required for vendor-provided systems. This asset is marked as proprietary.");
             }
@@ -1057,7 +1057,7 @@ public class AssetService : IAssetService, IAppService
 
             // Update asset with agreement type and automatically set status to Compliant when file is uploaded successfully
             asset.HipaaAgreementType = request.HipaaAgreementType;
-            asset.HipaaAgreementStatus = HipaaAgreementStatusEnum.Compliant;
+            asset.HipaaAgreementStatus = HipaaAgreementStatusEnum.OnFile;
             asset.UpdatedAt = DateTime.UtcNow;
 
             _context.Assets.Update(asset);
@@ -1101,7 +1101,7 @@ public class AssetService : IAssetService, IAppService
             }
 
             // Check if asset is Software
-            if (asset.AssetTypeId != (int)InventoryTypes.Software)
+            if (asset.AssetTypeId != (int)InventoryTypes.SoftwareInventory)
             {
                 return ApiResult.ResponseBadRequest<HipaaAgreementResponse>("HIPAA agreements are only available for software assets.");
             }

@@ -9,7 +9,6 @@ using Microsoft.Extensions.Configuration;
 using Microsoft.Extensions.Hosting;
 using Microsoft.Extensions.Logging;
 using elralin.Application.Interfaces;
-using elralin.Application.Interfaces.ComplianceManagementInterfaces;
 using elralin.Application.Interfaces.common;
 using elralin.Application.Requests.ComplianceManagement.ComplianceAssessment;
 using elralin.Application.Responses.ComplianceManagement.ComplianceAssessment;
@@ -161,8 +160,8 @@ public class ComplianceRemediationService : IComplianceRemediationService, IAppS
             {
                 UserId = parentId,
                 NotificationType = SystemNotificationTypeEnum.RemediationCreated,
-                Module = NotificationModuleEnum.SecurityRiskAssessment,
-                Audience = NotificationAudienceEnum.Staff,
+                Module = NotificationModuleEnum.RiskAssessments,
+                Audience = NotificationAudienceEnum.User,
                 Title = "Remediation created for gap",
                 Description = $"Remediation \"{remediation.Title}\" has been created for assessment.",
                 Priority = NotificationPriorityEnum.Medium,
@@ -555,8 +554,8 @@ public class ComplianceRemediationService : IComplianceRemediationService, IAppS
                     {
                         UserId = userId,
                         NotificationType = SystemNotificationTypeEnum.RemediationAssigned,
-                        Module = NotificationModuleEnum.SecurityRiskAssessment,
-                        Audience = NotificationAudienceEnum.Staff,
+                        Module = NotificationModuleEnum.RiskAssessments,
+                        Audience = NotificationAudienceEnum.User,
                         Title = "Remediation assigned to you",
                         Description = $"You have been assigned to remediation \"{remediation.Title}\".",
                         Priority = NotificationPriorityEnum.Medium,
@@ -619,9 +618,9 @@ public class ComplianceRemediationService : IComplianceRemediationService, IAppS
                 await _systemNotificationService.CreateNotificationAsync(new Interfaces.CreateSystemNotificationRequest
                 {
                     UserId = remediation.UserId,
-                    NotificationType = SystemNotificationTypeEnum.RemediationStatusUpdated,
-                    Module = NotificationModuleEnum.SecurityRiskAssessment,
-                    Audience = NotificationAudienceEnum.Staff,
+                    NotificationType = SystemNotificationTypeEnum.RemediationStatusUpdate,
+                    Module = NotificationModuleEnum.RiskAssessments,
+                    Audience = NotificationAudienceEnum.User,
                     Title = "Remediation status updated",
                     Description = $"Remediation \"{remediation.Title}\" status changed from {oldStatus} to {request.Status}.",
                     Priority = NotificationPriorityEnum.Medium,
@@ -726,7 +725,7 @@ public class ComplianceRemediationService : IComplianceRemediationService, IAppS
     private ComplianceRemediationCategory MapQuestionCategoryToRemediationCategory(string questionCategory)
     {
         if (string.IsNullOrWhiteSpace(questionCategory))
-            return ComplianceRemediationCategory.General;
+            return ComplianceRemediationCategory.GeneralSecurity;
 
         var normalized = questionCategory.ToLower().Trim();
 
@@ -742,7 +741,7 @@ public class ComplianceRemediationService : IComplianceRemediationService, IAppS
         if (normalized.Contains("contingency"))
             return ComplianceRemediationCategory.Contingency;
 
-        return ComplianceRemediationCategory.General;
+        return ComplianceRemediationCategory.GeneralSecurity;
     }
     private async Task<ComplianceRemediationResponse> MapToResponseAsync(ComplianceRemediation remediation)
     {

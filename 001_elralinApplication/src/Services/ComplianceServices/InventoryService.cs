@@ -158,16 +158,16 @@ public class InventoryService : IInventoryService
             {
                 // The type filter compares raw ids: Software is stored as 1 and Hardware as 0. Any
                 // other InventoryTypes value adds no filter.
-                case InventoryTypes.Software: // Software
+                case InventoryTypes.SoftwareInventory: // Software
                     baseQuery = baseQuery.Where(p => p.InventoryTypeId == 1);
                     break;
-                case InventoryTypes.Hardware: // Hardware
+                case InventoryTypes.HardwareInventory: // Hardware
                     baseQuery = baseQuery.Where(p => p.InventoryTypeId == 0);
                     break;
             }
 
             // Filter by QueryType if specified
-            if (request.QueryType != GetInventoriesRequestQueryType.None)
+            if (request.QueryType != GetInventoriesRequestQueryType.All)
             {
                 // The search text can be null. Defaulting it to empty makes the pattern "%%",
                 // which matches every row the case accepts.

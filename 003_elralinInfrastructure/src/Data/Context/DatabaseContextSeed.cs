@@ -2,6 +2,7 @@ using Ardalis.GuardClauses;
 using System.Reflection;
 using Microsoft.EntityFrameworkCore;
 using elralin.Domain.Entities.PermissionAggregate;
+using elralin.Domain.Entities.ComplianceManagement.ComplianceAssessment;
 using elralin.Shared.Extensions;
 
 namespace elralin.Infrastructure.Data.Context;
@@ -29,6 +30,8 @@ public static class DatabaseContextSeed
         //any possible optimization you can do to improve the speed of SaveChanges
         context.ChangeTracker.AutoDetectChangesEnabled = false;
         context.ChangeTracker.QueryTrackingBehavior = QueryTrackingBehavior.NoTracking;
+
+        await AddEntitiesIfNotExistsAsync<ComplianceAssessmentTemplate>(context, "ComplianceAssessmentTemplates.json");
 
         await context.SaveChangesAsync();
 

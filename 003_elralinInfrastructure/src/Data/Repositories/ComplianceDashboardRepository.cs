@@ -21,93 +21,87 @@ public partial class ComplianceDashboardRepository : IComplianceDashboardReposit
         _hub = hub ?? throw new ArgumentNullException(nameof(hub));
     }
 
+    /// <summary>
+    /// Fills the figures the current model holds for the parent account: roadmap steps, officers,
+    /// risk assessments and their open high-risk gaps, remediations, assets, service providers and
+    /// incidents. Figures with no source in the model stay 0.
+    /// </summary>
     public async Task<ComplianceDashboardKPI_Dto> GetComplianceDashboardDataAsync(Guid parentId)
     {
-        // Fetch the ComplianceRole entity based on the provided ParentId
-        var complianceRole = await _context.ComplianceRoles
-            .FirstOrDefaultAsync(x => x.RelatedUserId == parentId);
-        
-        // This expects a ComplianceRole for parentId that has a non-null RelatedUserId. Otherwise
-        // the dereference or the Guid cast throws.
-        var userIds = new List<Guid> {
-            (Guid)complianceRole.RelatedUserId
-        };
-
-        var completedAssessmentIds = await _context.RiskAssessments
-        .Where(s => s.Status == RiskAssessmentStatusEnum.Completed)
-        .Select(s => s.Id)
-        .ToListAsync();
-
-        // Fetch Business Associate Service Provider IDs
-
-        var businessAssociateServiceProviderIds = await _context.ServiceProvider
-        .Where(s => s.ComplianceRoleId == complianceRole.Id)
-        .Select(s => s.Id)
-        .ToListAsync();
-
         var now = DateTime.UtcNow;
 
+        var roadmaps = await _context.ComplianceRoadmaps
+            .Where(r => r.UserId == parentId && !r.IsDeleted)
+            .Select(r => r.Status)
+            .ToListAsync();
+        var implementedSteps = roadmaps.Count(s => s == ComplianceStepStatusEnum.Implemented);
 
-        // Fetch Service Provider IDs with completed HIPAA agreements
+        var officersAssigned = await _context.ComplianceOfficers
+            .CountAsync(o => o.ComplianceRole.UserId == parentId && !o.IsDeleted);
 
-        var serviceProvidersWithCompletedHipaaAgreement = await _context.BaasHipaaAgreements
-        .Where(s => s.Status == HIPAAAgreementStatusEnum.Completed)
-        .Select(s => s.ServiceProviderId)
-        .Distinct()
-        .ToListAsync();
+        var internalAssessments = _context.ComplianceAssessmentInstances
+            .Where(i => i.UserId == parentId && !i.IsDeleted
+                && (i.AssessmentType == null || i.AssessmentType == ComplianceAssessmentType.Internal));
 
-        // Calculations
-        var noncompliantRequirementsCount = (await _context.ComplianceRoadmaps
-        .Where(s => s.Status != ComplianceStepStatusEnum.Completed)
-        .Select(s => (Guid)s.ParentId)
-        .Distinct()
-        .CountAsync());
+        // An open high-risk finding: a "No" or "I Don't Know" answer to a high-risk question of a
+        // completed assessment, with no completed remediation for that question of that assessment.
+        var highRiskGaps = await _context.ComplianceAssessmentAnswers
+            .Where(a => !a.IsDeleted
+                && (a.Answer == ComplianceAssessmentAnswerType.No || a.Answer == ComplianceAssessmentAnswerType.IDontKnow)
+                && a.ComplianceAssessmentQuestion.HhsRiskRating == RiskRatingHHS.High
+                && internalAssessments.Any(i => i.Id == a.ComplianceAssessmentInstanceId
+                    && i.Status == ComplianceAssessmentInstanceStatus.Completed))
+            .Select(a => new { a.ComplianceAssessmentInstanceId, a.ComplianceAssessmentQuestionId })
+            .ToListAsync();
 
-        var complianceRoadmaps = await GetComplianceRoadmapsAsync(userIds);
-        decimal percentageComplianceExecuted = 0;
-        // The non-empty check keeps the denominator above zero, so a user with no roadmaps shows
-        // 0.
-        if(complianceRoadmaps != null && complianceRoadmaps.Any())
+        var remediations = await _context.ComplianceRemediations
+            .Where(r => r.UserId == parentId && !r.IsDeleted)
+            .Select(r => new { r.Status, r.DueDate, r.LinkedAssessmentInstanceId, r.QuestionId })
+            .ToListAsync();
+        var completedRemediations = remediations.Where(r => r.Status == ComplianceRemediationStatus.Completed).ToList();
+
+        var assets = await _context.Assets
+            .Where(a => a.UserId == parentId && !a.IsDeleted)
+            .Select(a => new { a.AssetTypeId, a.RiskLevel, a.SystemOwnershipType, a.HipaaAgreementStatus })
+            .ToListAsync();
+        var hardware = assets.Where(a => a.AssetTypeId == (int)InventoryTypes.HardwareInventory).ToList();
+        var software = assets.Where(a => a.AssetTypeId == (int)InventoryTypes.SoftwareInventory).ToList();
+        var vendorSystems = software.Where(a => a.SystemOwnershipType == SystemOwnershipTypeEnum.Vendor).ToList();
+
+        var serviceProviders = await _context.ServiceProviders
+            .Where(s => s.UserId == parentId && !s.IsDeleted)
+            .Select(s => new { s.IsBusinessAssociate, HasHipaaDocumentation = s.HipaaDocumentations.Any(d => !d.IsDeleted) })
+            .ToListAsync();
+
+        var incidentStatuses = await _context.Incidents
+            .Where(i => i.UserId == parentId && !i.IsDeleted)
+            .Select(i => i.Status)
+            .ToListAsync();
+
+        return new ComplianceDashboardKPI_Dto
         {
-            // Both counts are distinct ParentIds, and the decimal cast makes the division
-            // fractional. For example, 3 of 4 distinct parents completed gives 3/4*100 = 75. A
-            // parent counts as completed if any one of its rows is Completed.
-            percentageComplianceExecuted = (decimal)complianceRoadmaps
-            .Where(s => s.Status == ComplianceStepStatusEnum.Completed)
-            .DistinctBy(u => u.ParentId)
-            .Count() / complianceRoadmaps.DistinctBy(u => u.ParentId).Count() * 100;
-        }
-        
-        // There is no source for campaigns here, so this is always reported as 0.
-        var activeCampaignsCount = 0;
-        // The officer evidence count needs an officer row for parentId, just as the role lookups
-        // need a role row.
-        var officer = await _context.ComplianceOfficers.FirstOrDefaultAsync(s=> s.RelatedUserId == parentId );
-
-        var evidenceCountDireactlyForOfficer = await _context.ComplianceRequirementEvidences.Where( s=> s.ComplianceOfficerId == officer.Id ). CountAsync();
-        var evidenceCountForSP = await _context.ComplianceRequirementEvidences.Where( s=> s.ComplianceRoleId == complianceRole.Id && s.WorkforceComplianceProfileID != null ). CountAsync();
-        var evidenceCountForWF = await _context.ComplianceRequirementEvidences.Where( s=> s.ComplianceRoleId == complianceRole.Id && s.ServiceProviderComplianceProfileID != null ). CountAsync();
-        var evidenceCountDirectlyForSP = await _context.ComplianceRequirementEvidences.Where( s=> s.ComplianceRoleId == complianceRole.Id ). CountAsync();
-
-        var totalEvidence = evidenceCountForSP + evidenceCountForWF + evidenceCountDireactlyForOfficer  +  evidenceCountDirectlyForSP;
-        // Construct Response Object
-        var response = new ComplianceDashboardKPI_Dto
-        {
-            PkMetaData = new PkMetaData
-            {
-                PrimaryKeyId = parentId,
-            },
-            NonCompliantRequirements = noncompliantRequirementsCount,
-            PercentageComplianceExecuted = percentageComplianceExecuted,
-            ActiveCampaigns = activeCampaignsCount,
-            TotalAssessment = complianceRole.TotalRequirements,
-            CompletedAssessment = complianceRole.CompletedRequirements,
-            TotalServiceProvider = businessAssociateServiceProviderIds.Count,
-            TotalHIPPAAgreement = businessAssociateServiceProviderIds.Count(id => !serviceProvidersWithCompletedHipaaAgreement.Contains(id)),
-            TotalEvidence = totalEvidence,
+            StepsPendingCompletion = roadmaps.Count - implementedSteps,
+            RoadmapProgressPercentage = roadmaps.Count == 0 ? 0 : Math.Round(implementedSteps * 100m / roadmaps.Count, 2),
+            ComplianceOfficersAssigned = officersAssigned,
+            ComplianceOfficerPendingAssignment = officersAssigned == 0,
+            RiskAssessmentsPendingCompletion = await internalAssessments
+                .AnyAsync(i => i.Status == ComplianceAssessmentInstanceStatus.InProgress),
+            HighRiskFindingsOpen = highRiskGaps.Count(g => !completedRemediations.Any(r =>
+                r.LinkedAssessmentInstanceId == g.ComplianceAssessmentInstanceId && r.QuestionId == g.ComplianceAssessmentQuestionId)),
+            AssignedRemediations = remediations.Count,
+            RemediationsPendingCompletion = remediations.Count - completedRemediations.Count,
+            OverdueRemediations = remediations.Count(r => r.Status != ComplianceRemediationStatus.Completed && r.DueDate < now),
+            TotalHardwareAssets = hardware.Count,
+            TotalHighRiskHardwareAssets = hardware.Count(a => a.RiskLevel == RiskLevel.High),
+            TotalSoftwareSystemAssets = software.Count,
+            TotalHighRiskSoftwareSystemAssets = software.Count(a => a.RiskLevel == RiskLevel.High),
+            TotalSoftwareSystemVendors = vendorSystems.Count,
+            SoftwareSystemVendorsMissingHipaaAgreement = vendorSystems.Count(a => a.HipaaAgreementStatus == HipaaAgreementStatusEnum.RequiredMissing),
+            TotalServiceProviders = serviceProviders.Count,
+            ServiceProvidersMissingHipaaAgreement = serviceProviders.Count(s => s.IsBusinessAssociate && !s.HasHipaaDocumentation),
+            OpenIncidents = incidentStatuses.Count(s => s == IncidentStatusEnum.Open),
+            IncidentsUnderInvestigation = incidentStatuses.Count(s => s == IncidentStatusEnum.Investigating)
         };
-
-        return response;
     }
 
     /// <summary>

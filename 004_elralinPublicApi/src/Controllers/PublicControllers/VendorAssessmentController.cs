@@ -89,7 +89,7 @@ public class VendorAssessmentController : ControllerBase
                 .FirstOrDefaultAsync(i =>
                     i.Id == assessmentInstanceId &&
                     i.ServiceProviderId == serviceProviderId &&
-                    i.AssessmentType == ComplianceAssessmentType.VendorRiskAssessment &&
+                    i.AssessmentType == ComplianceAssessmentType.Vendor &&
                     !i.IsDeleted);
             if (assessmentInstance == null)
             {
@@ -99,7 +99,7 @@ public class VendorAssessmentController : ControllerBase
             // Set VendorStatus to InProgress when assessment is first opened (token used for first time)
             if (assessmentInstance.VendorStatus == VendorRiskAssessmentStatus.Sent)
             {
-                assessmentInstance.VendorStatus = VendorRiskAssessmentStatus.InProgress;
+                assessmentInstance.VendorStatus = VendorRiskAssessmentStatus.Viewed;
                 assessmentInstance.UpdatedAt = DateTime.UtcNow;
                 // The status is saved before notifying. Because notification failures are
                 // swallowed, the status change persists even if the notification fails.
@@ -291,7 +291,7 @@ public class VendorAssessmentController : ControllerBase
                 .FirstOrDefaultAsync(i =>
                     i.Id == assessmentInstanceId &&
                     i.ServiceProviderId == serviceProviderId &&
-                    i.AssessmentType == ComplianceAssessmentType.VendorRiskAssessment &&
+                    i.AssessmentType == ComplianceAssessmentType.Vendor &&
                     !i.IsDeleted);
             if (assessmentInstance == null)
             {
@@ -300,7 +300,7 @@ public class VendorAssessmentController : ControllerBase
             // Mark as InProgress (in-progress period has started)
             if (assessmentInstance.VendorStatus == VendorRiskAssessmentStatus.Sent)
             {
-                assessmentInstance.VendorStatus = VendorRiskAssessmentStatus.InProgress;
+                assessmentInstance.VendorStatus = VendorRiskAssessmentStatus.Viewed;
                 assessmentInstance.UpdatedAt = DateTime.UtcNow;
                 await _context.SaveChangesAsync();
                 await NotifyRiskAssessmentStatusUpdateAsync(assessmentInstance, "Viewed");
@@ -420,7 +420,7 @@ public class VendorAssessmentController : ControllerBase
                 .FirstOrDefaultAsync(i =>
                     i.Id == assessmentInstanceId &&
                     i.ServiceProviderId == serviceProviderId &&
-                    i.AssessmentType == ComplianceAssessmentType.VendorRiskAssessment &&
+                    i.AssessmentType == ComplianceAssessmentType.Vendor &&
                     !i.IsDeleted);
             if (assessmentInstance == null)
             {
@@ -457,9 +457,9 @@ public class VendorAssessmentController : ControllerBase
             await _systemNotificationService.CreateNotificationAsync(new CreateSystemNotificationRequest
             {
                 UserId = instance.UserId,
-                NotificationType = SystemNotificationTypeEnum.RiskAssessmentStatusUpdated,
+                NotificationType = SystemNotificationTypeEnum.RiskAssessmentStatusUpdate,
                 Module = NotificationModuleEnum.RiskAssessments,
-                Audience = NotificationAudienceEnum.Personal,
+                Audience = NotificationAudienceEnum.User,
                 Title = "Risk assessment status updated",
                 Description = $"Vendor risk assessment \"{assessmentName}\" has been {statusDescription.ToLowerInvariant()}.",
                 Priority = NotificationPriorityEnum.Medium,

@@ -50,5 +50,9 @@ namespace elralin.Shared.Enums.ComplianceManagement
         PendingReview,
         [Display(Name="Completed")]
         Completed,
+        [Display(Name="Kicked Back")]
+        KickedBack,
+        [Display(Name="Remediation Submitted")]
+        RemediationSubmitted,
     }
 }

@@ -3,7 +3,7 @@ using elralin.Application.Contracts;
 
 namespace elralin.Application.Requests.ComplianceManagement.ComplianceAssessment;
 
-public class GetAssessmentsByTypeRequest : PagedRequest
+public partial class GetAssessmentsByTypeRequest : PagedRequest
 {
     public Guid TemplateId { get; set; }
     public string SearchQuery { get; set; }

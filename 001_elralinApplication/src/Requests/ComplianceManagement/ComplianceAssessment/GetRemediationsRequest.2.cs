@@ -1,4 +1,5 @@
 using elralin.Application.Abstractions;
+using FluentValidation;
 using elralin.Application.CqrsAbstractions;
 using elralin.Application.Responses;
 using elralin.Shared.Constants;
@@ -11,14 +12,12 @@ namespace elralin.Application.Requests.ComplianceManagement.ComplianceAssessment
 /// <summary>
 /// Paged query for remediation items of one assessment kind, given by the integer Type.
 /// </summary>
-public class GetRemediationsRequest : PaginatedQueryRequestBase, IQuery<PagedResult<GetRemediationResponse>>
+public partial class GetRemediationsRequest
 {
     public int Type { get; set; }
 
     // Ex: "10,20,30" or "20,30"
     public string? RiskLevels { get; set; }
-
-    public GetRemediationsQueryType? QueryType { get; set; }
 }
 
 public enum GetRemediationsQueryType
@@ -34,7 +33,7 @@ public enum GetRemediationsQueryType
 /// <summary>
 /// Only the shared base rules apply. RiskLevels is not format-checked here.
 /// </summary>
-public class GetRemediationsRequestValidator : GetRequestValidator<GetRemediationsRequest>
+public class GetRemediationsRequestValidator : AbstractValidator<GetRemediationsRequest>
 {
     public GetRemediationsRequestValidator()
     {

@@ -7,7 +7,7 @@ namespace elralin.Application.Requests.ComplianceManagement.ComplianceAssessment
 /// No validator runs here. Every filter may be omitted, and QueryType, which is not nullable, then
 /// takes the enum's zero value.
 /// </summary>
-public class GetRemediationsRequest : PagedRequest
+public partial class GetRemediationsRequest : PagedRequest
 {
     public ComplianceRemediationCategory? Category { get; set; }
     public ComplianceRemediationStatus? Status { get; set; }

@@ -78,7 +78,7 @@ namespace elralin.Application.Requests.ComplianceManagement.HIPPA_Compliance
 
             // Rules inside this block run only for hardware; a software asset with no locations or
             // hardware type still passes.
-            When(x => x.AssetType == InventoryTypes.Hardware, () =>
+            When(x => x.AssetType == InventoryTypes.HardwareInventory, () =>
             {
                 RuleFor(x => x.LocationIds).NotEmpty().WithMessage("At least one location is required for hardware assets.");
 
@@ -91,7 +91,7 @@ namespace elralin.Application.Requests.ComplianceManagement.HIPPA_Compliance
 
             });
 
-            When(x => x.AssetType == InventoryTypes.Software, () =>
+            When(x => x.AssetType == InventoryTypes.SoftwareInventory, () =>
             {
                 RuleFor(x => x.SoftwareSystemType).NotNull().WithMessage("Software System Type is required for software assets.");
                 RuleFor(x => x.HostingEnvironment).NotNull().WithMessage("Hosting Environment is required for software assets.");
@@ -103,7 +103,7 @@ namespace elralin.Application.Requests.ComplianceManagement.HIPPA_Compliance
 
             // This second hardware block adds to the first one; both apply, because
             // FluentValidation joins rules from each When.
-            When(x => x.AssetType == InventoryTypes.Hardware, () =>
+            When(x => x.AssetType == InventoryTypes.HardwareInventory, () =>
             {
 
                 // With LocalDataStorage other than Yes, a null EstimatedRecords passes for

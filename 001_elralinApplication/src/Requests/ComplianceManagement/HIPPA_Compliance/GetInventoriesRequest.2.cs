@@ -1,5 +1,5 @@
 using elralin.Application.Abstractions;
-using elralin.Application.Constants;
+using FluentValidation;
 using elralin.Application.CqrsAbstractions;
 using elralin.Application.Responses;
 using elralin.Shared.Constants;
@@ -12,9 +12,8 @@ namespace elralin.Application.Requests.ComplianceManagement.HIPPA_Compliance
     /// <summary>
     /// Paged query over inventory assets.
     /// </summary>
-    public class GetInventoriesRequest : PaginatedQueryRequestBase, IQuery<PagedResult<GetInventoriesResponse>>
+    public partial class GetInventoriesRequest
     {
-        public GetInventoriesRequestQueryType? QueryType { get; set; }
     }
 
     /// <summary>
@@ -33,7 +32,7 @@ namespace elralin.Application.Requests.ComplianceManagement.HIPPA_Compliance
     /// <summary>
     /// Only the inherited base rules apply to this list.
     /// </summary>
-    public class GetInventoriesRequestValidator : GetRequestValidator<GetInventoriesRequest>
+    public class GetInventoriesRequestValidator : AbstractValidator<GetInventoriesRequest>
     {
         public GetInventoriesRequestValidator()
         {

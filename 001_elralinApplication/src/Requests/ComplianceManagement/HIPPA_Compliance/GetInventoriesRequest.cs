@@ -3,7 +3,7 @@ using elralin.Shared.Enums.ComplianceManagement;
 
 namespace elralin.Application.Requests.ComplianceManagement.HIPPA_Compliance
 {
-    public class GetInventoriesRequest : PagedRequest
+    public partial class GetInventoriesRequest : PagedRequest
     {
 
         /// <summary>

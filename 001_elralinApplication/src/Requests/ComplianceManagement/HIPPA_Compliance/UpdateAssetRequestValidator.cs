@@ -18,7 +18,7 @@ public class UpdateAssetRequestValidator:AbstractValidator<UpdateAssetRequest>
             .WithName("Asset Name");
         // A null or empty location list fails. The email is optional, but whitespace-only text is
         // not skipped by IsNullOrEmpty, so it reaches the format check and fails.
-        When(x => x.AssetType == InventoryTypes.HardWare, () =>
+        When(x => x.AssetType == InventoryTypes.HardwareInventory, () =>
         {
             RuleFor(x => x.LocationIds)
                 .NotEmpty().WithMessage("At least one location is required for hardware assets.");
@@ -30,7 +30,7 @@ public class UpdateAssetRequestValidator:AbstractValidator<UpdateAssetRequest>
                 .WithMessage("Invalid email format.")
                 .WithName("Responsible User Email");
         });
-        When(x => x.AssetType == InventoryTypes.SoftWare, () =>
+        When(x => x.AssetType == InventoryTypes.SoftwareInventory, () =>
         {
             RuleFor(x => x.SoftwareSystemType)
                 .NotNull()
@@ -48,7 +48,7 @@ public class UpdateAssetRequestValidator:AbstractValidator<UpdateAssetRequest>
         // This block is separate from the first hardware block but still never applies to
         // software, so EstimatedRecords gets at most one rule. Software always needs it; hardware
         // needs it only when LocalDataStorage is Yes.
-        When(x => x.AssetType == InventoryTypes.HardWare, () =>
+        When(x => x.AssetType == InventoryTypes.HardwareInventory, () =>
         {
             RuleFor(x => x.EstimatedRecords)
                 .NotNull().When(x => x.LocalDataStorage == LocalDataStorageEnum.Yes)
