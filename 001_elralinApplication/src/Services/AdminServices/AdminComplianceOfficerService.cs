@@ -137,8 +137,8 @@ public class AdminComplianceOfficerService : IAdminComplianceOfficerService, IAp
             foreach (var role in complianceRoles)
             {
                 // Only the first match is used if several rows share a role and type.
-                var primaryOfficer = complianceOfficers.FirstOrDefault(o => o.ComplianceRoleId == role.Id && o.OfficerType == ComplianceOfficerTypeEnum.PrimaryOfficer);
-                var secondaryOfficer = complianceOfficers.FirstOrDefault(o => o.ComplianceRoleId == role.Id && o.OfficerType == ComplianceOfficerTypeEnum.SecondaryOfficer);
+                var primaryOfficer = complianceOfficers.FirstOrDefault(o => o.ComplianceRoleId == role.Id && o.OfficerType == ComplianceOfficerTypeEnum.Primary);
+                var secondaryOfficer = complianceOfficers.FirstOrDefault(o => o.ComplianceRoleId == role.Id && o.OfficerType == ComplianceOfficerTypeEnum.Secondary);
 
                 // Only the role with this exact name is flagged required. A renamed role loses the
                 // flag.
@@ -192,11 +192,11 @@ public class AdminComplianceOfficerService : IAdminComplianceOfficerService, IAp
                         .Where(r => r.Description.ToLower().Contains(searchQuery))
                         .ToList(),
 
-                    Shared.Enums.ComplianceManagement.ComplianceOfficerQueryTypeEnum.PrimaryRoleHolder => response
+                    Shared.Enums.ComplianceManagement.ComplianceOfficerQueryTypeEnum.PrimaryOfficer => response
                         .Where(r => r.PrimaryOfficerName != null && r.PrimaryOfficerName.ToLower().Contains(searchQuery))
                         .ToList(),
 
-                    Shared.Enums.ComplianceManagement.ComplianceOfficerQueryTypeEnum.SecondaryRoleHolder => response
+                    Shared.Enums.ComplianceManagement.ComplianceOfficerQueryTypeEnum.SecondaryOfficer => response
                         .Where(r => r.SecondaryOfficerName != null && r.SecondaryOfficerName.ToLower().Contains(searchQuery))
                         .ToList(),
 
@@ -272,8 +272,8 @@ public class AdminComplianceOfficerService : IAdminComplianceOfficerService, IAp
                 .ToListAsync();
 
             // Get previous assignments for notification purposes
-            var previousPrimaryOfficer = existingOfficers.FirstOrDefault(o => o.OfficerType == ComplianceOfficerTypeEnum.PrimaryOfficer);
-            var previousSecondaryOfficer = existingOfficers.FirstOrDefault(o => o.OfficerType == ComplianceOfficerTypeEnum.SecondaryOfficer);
+            var previousPrimaryOfficer = existingOfficers.FirstOrDefault(o => o.OfficerType == ComplianceOfficerTypeEnum.Primary);
+            var previousSecondaryOfficer = existingOfficers.FirstOrDefault(o => o.OfficerType == ComplianceOfficerTypeEnum.Secondary);
             // The previous holder ids are copied now because the tracked entities are changed in
             // place further down.
             var previousPrimaryUserId = previousPrimaryOfficer?.ComplianceUserId;
@@ -315,7 +315,7 @@ public class AdminComplianceOfficerService : IAdminComplianceOfficerService, IAp
                     {
                         ComplianceRoleId = request.ComplianceRoleId,
                         ComplianceUserId = request.PrimaryOfficerId.Value,
-                        OfficerType = ComplianceOfficerTypeEnum.PrimaryOfficer,
+                        OfficerType = ComplianceOfficerTypeEnum.Primary,
                         CreatedAt = DateTime.UtcNow
                     };
                     // Added rows get their CreatedAt here. Updated rows only get UpdatedAt.
@@ -356,7 +356,7 @@ public class AdminComplianceOfficerService : IAdminComplianceOfficerService, IAp
                     {
                         ComplianceRoleId = request.ComplianceRoleId,
                         ComplianceUserId = request.SecondaryOfficerId.Value,
-                        OfficerType = ComplianceOfficerTypeEnum.SecondaryOfficer,
+                        OfficerType = ComplianceOfficerTypeEnum.Secondary,
                         CreatedAt = DateTime.UtcNow
                     };
                     await _context.ComplianceOfficers.AddAsync(newSecondaryOfficer);
@@ -480,7 +480,7 @@ public class AdminComplianceOfficerService : IAdminComplianceOfficerService, IAp
                 {
                     UserId = userId.Value,
                     NotificationType = Shared.Enums.SystemNotificationTypeEnum.ComplianceOfficerAssignment,
-                    Module = Shared.Enums.NotificationModuleEnum.Admin,
+                    Module = Shared.Enums.NotificationModuleEnum.ComplianceManagement,
                     Audience = Shared.Enums.NotificationAudienceEnum.Admin,
                     Title = notificationTitle,
                     Description = notificationDescription,
@@ -534,7 +534,7 @@ public class AdminComplianceOfficerService : IAdminComplianceOfficerService, IAp
 
             // Get ALL users in the organization
             var allUsers = await _context.Users
-                .Where(u => (u.ParentId == parentId || u.Id == parentId) && u.Status == Shared.Enums.UserStatusEnum.Approved)
+                .Where(u => (u.ParentId == parentId || u.Id == parentId) && u.Status == Shared.Enums.User.UserStatus.Active)
                 .ToListAsync();
 
             // Determine which users are already assigned based on settings

@@ -116,14 +116,14 @@ namespace elralin.Application.Services.AdminServices
                     // drops back to InProgress once that stops being true. If a user manually
                     // approves step 4 while remediation is incomplete, the approval is overwritten
                     // on the next roadmap load.
-                    if (isRemediationComplete && step4.Status != ComplianceStepStatusEnum.Approved)
+                    if (isRemediationComplete && step4.Status != ComplianceStepStatusEnum.Implemented)
                     {
-                        step4.Status = ComplianceStepStatusEnum.Approved;
+                        step4.Status = ComplianceStepStatusEnum.Implemented;
                         step4.UpdatedAt = DateTime.UtcNow;
                         _context.ComplianceRoadmaps.Update(step4);
                         await _context.SaveChangesAsync();
                     }
-                    else if (!isRemediationComplete && step4.Status == ComplianceStepStatusEnum.Approved)
+                    else if (!isRemediationComplete && step4.Status == ComplianceStepStatusEnum.Implemented)
                     {
                         // Revert to in progress if remediation is incomplete or removed
                         step4.Status = ComplianceStepStatusEnum.InProgress;
@@ -149,7 +149,7 @@ namespace elralin.Application.Services.AdminServices
 
                 // Only Approved counts as completed. InProgress or any other status adds nothing
                 // to progress.
-                int completedSteps = steps.Count(s => s.Status == ComplianceStepStatusEnum.Approved);
+                int completedSteps = steps.Count(s => s.Status == ComplianceStepStatusEnum.Implemented);
                 // The total is fixed at 9 and does not use steps.Count. For example, 3 approved
                 // steps give 3 / 9 * 100 = 33.33...%. The cast to decimal keeps the fraction; with
                 // integer division the result would be 0.
@@ -240,10 +240,10 @@ namespace elralin.Application.Services.AdminServices
                     UserId = parentId,
                     NotificationType = Shared.Enums.SystemNotificationTypeEnum.ComplianceRoadmapStepUpdated,
                     Module = Shared.Enums.NotificationModuleEnum.HipaaCompliance,
-                    Audience = Shared.Enums.NotificationAudienceEnum.Administrator,
+                    Audience = Shared.Enums.NotificationAudienceEnum.Admin,
                     Title = "HIPAA Compliance Roadmap step updated",
                     Description = $"{fullName} updated step {step.StepNumber}: {step.Title} to {request.Status}.",
-                    Priority = NotificationPriorityEnum.WorkSoon,
+                    Priority = NotificationPriorityEnum.Medium,
                     TriggeringEvent = "ComplianceRoadmapStepUpdated",
                     AssociatedItemType = "Compliance Roadmap",
                     AssociatedItemId = step.Id,
@@ -283,7 +283,7 @@ namespace elralin.Application.Services.AdminServices
         {
             // 1. Find the latest completed SRA (Annual Risk Assessment) for the parent
             var annualSRA = await _context.ComplianceAssessmentInstances
-                .Where(i => !i.IsDeleted && i.UserId == parentId && i.Type == ComplianceAssessmentInstanceTypeEnum.RiskAssessment && i.Status == ComplianceAssessmentInstanceStatusEnum.Completed)
+                .Where(i => !i.IsDeleted && i.UserId == parentId && i.Type == ComplianceAssessmentInstanceType.Annual && i.Status == ComplianceAssessmentInstanceStatus.Completed)
                 .OrderByDescending(i => i.CompletedAt ?? i.CreatedAt)
                 .FirstOrDefaultAsync();
 
@@ -317,7 +317,7 @@ namespace elralin.Application.Services.AdminServices
                     StepNumber = 1,
                     Title = "Assign Compliance Officers",
                     Description = "Organizations designate their HIPAA Officers (Privacy Officer, Security Officer, and/or Compliance Officer) based on their size or program structure. These roles oversee all HIPAA compliance obligations.",
-                    Status = ComplianceStepStatusEnum.Pending,
+                    Status = ComplianceStepStatusEnum.NotStarted,
                     CreatedAt = DateTime.UtcNow
                 },
                 new ComplianceRoadmap
@@ -326,7 +326,7 @@ namespace elralin.Application.Services.AdminServices
                     StepNumber = 2,
                     Title = "Complete HIPAA Risk Assessment",
                     Description = "Organization completes its HIPAA Risk Assessment, identifying risks, vulnerabilities, and gaps across administrative, physical, and technical safeguards.",
-                    Status = ComplianceStepStatusEnum.Pending,
+                    Status = ComplianceStepStatusEnum.NotStarted,
                     CreatedAt = DateTime.UtcNow
                 },
                 new ComplianceRoadmap
@@ -335,7 +335,7 @@ namespace elralin.Application.Services.AdminServices
                     StepNumber = 3,
                     Title = "Review and Approve Risk Findings",
                     Description = "The organization reviews the assessment results, validates the identified findings, and approves the required remediation actions. This step remains separate and precedes remediation.",
-                    Status = ComplianceStepStatusEnum.Pending,
+                    Status = ComplianceStepStatusEnum.NotStarted,
                     CreatedAt = DateTime.UtcNow
                 },
                 new ComplianceRoadmap
@@ -344,7 +344,7 @@ namespace elralin.Application.Services.AdminServices
                     StepNumber = 4,
                     Title = "Implement Remediation Plan",
                     Description = "Organization implements mitigation actions based on the approved findings. This includes administrative safeguards, physical safeguards, technical safeguards, and any operational HIPAA-required corrections.",
-                    Status = ComplianceStepStatusEnum.Pending,
+                    Status = ComplianceStepStatusEnum.NotStarted,
                     CreatedAt = DateTime.UtcNow
                 },
                 new ComplianceRoadmap
@@ -353,7 +353,7 @@ namespace elralin.Application.Services.AdminServices
                     StepNumber = 5,
                     Title = "Deliver Workforce HIPAA Training",
                     Description = "Organization delivers ongoing HIPAA Privacy and Security training to both new and existing workforce members. This includes assessments and certificate issuance when configured.",
-                    Status = ComplianceStepStatusEnum.Pending,
+                    Status = ComplianceStepStatusEnum.NotStarted,
                     CreatedAt = DateTime.UtcNow
                 },
                 new ComplianceRoadmap
@@ -362,7 +362,7 @@ namespace elralin.Application.Services.AdminServices
                     StepNumber = 6,
                     Title = "Deploy Required HIPAA Policies & Procedures (with Attestations)",
                     Description = "Organization adopts HIPAA-required Policies & Procedures using the shared Policies & Procedures engine. Workforce attestation is handled through the Training module.",
-                    Status = ComplianceStepStatusEnum.Pending,
+                    Status = ComplianceStepStatusEnum.NotStarted,
                     CreatedAt = DateTime.UtcNow
                 },
                 new ComplianceRoadmap
@@ -371,7 +371,7 @@ namespace elralin.Application.Services.AdminServices
                     StepNumber = 7,
                     Title = "Maintain HIPAA-Compliant Asset Management",
                     Description = "Organization maintains an inventory of hardware and software assets that store, process, or transmit PHI. This includes classification, safeguards assessment, and ongoing risk-based updates.",
-                    Status = ComplianceStepStatusEnum.Pending,
+                    Status = ComplianceStepStatusEnum.NotStarted,
                     CreatedAt = DateTime.UtcNow
                 },
                 new ComplianceRoadmap
@@ -380,7 +380,7 @@ namespace elralin.Application.Services.AdminServices
                     StepNumber = 8,
                     Title = "Execute and Maintain Business Associate Agreements",
                     Description = "Organization establishes and maintains BAAs with all service providers handling PHI. Includes executed BAAs, renewals, inventory of providers, and review cycles.",
-                    Status = ComplianceStepStatusEnum.Pending,
+                    Status = ComplianceStepStatusEnum.NotStarted,
                     CreatedAt = DateTime.UtcNow
                 },
                 new ComplianceRoadmap
@@ -389,7 +389,7 @@ namespace elralin.Application.Services.AdminServices
                     StepNumber = 9,
                     Title = "Deploy Incident Response & Breach Reporting Processes",
                     Description = "Organization configures and maintains internal HIPAA incident and breach reporting processes. Includes detection, documentation, response, and escalation workflow setup.",
-                    Status = ComplianceStepStatusEnum.Pending,
+                    Status = ComplianceStepStatusEnum.NotStarted,
                     CreatedAt = DateTime.UtcNow
                 }
             };
@@ -444,7 +444,7 @@ namespace elralin.Application.Services.AdminServices
                     StepNumber = 7,
                     Title = "Maintain HIPAA-Compliant Asset Management",
                     Description = "Organization maintains an inventory of hardware and software assets that store, process, or transmit PHI. This includes classification, safeguards assessment, and ongoing risk-based updates.",
-                    Status = ComplianceStepStatusEnum.Pending,
+                    Status = ComplianceStepStatusEnum.NotStarted,
                     CreatedAt = DateTime.UtcNow
                 };
                 await _context.ComplianceRoadmaps.AddAsync(newAssetStepEntity);

@@ -6,7 +6,6 @@ using elralin.Application.Interfaces;
 using elralin.Application.Interfaces.common;
 using elralin.Application.Requests.ComplianceManagement.HIPPA_Compliance.Policy;
 using elralin.Application.Responses.ComplianceManagement.HIPPA_Compliance;
-using elralin.Application.Utilities;
 using elralin.Domain.Entities.ComplianceManagement.HIPPA_Compliance;
 using elralin.Domain.Entities.UserAggregate;
 using elralin.Domain.Repositories;

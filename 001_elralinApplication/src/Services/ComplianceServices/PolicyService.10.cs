@@ -10,39 +10,26 @@ using Microsoft.Extensions.Hosting;
 using Microsoft.Extensions.Logging;
 using Microsoft.VisualBasic;
 using Newtonsoft.Json;
-using elralin.Application.Extensions;
-using elralin.Application.Helper;
 using elralin.Application.Interfaces;
-using elralin.Application.Requests.CompanyManagement;
 using elralin.Application.Requests.ComplianceManagement;
-using elralin.Application.Requests.ComplianceManagement.HIPPA_Compliance.Category;
 using elralin.Application.Requests.ComplianceManagement.HIPPA_Compliance.Policy;
-using elralin.Application.Requests.FileRequest;
-using elralin.Application.Requests.UserManagement;
-using elralin.Application.Responses.BlobResponse;
 using elralin.Application.Responses.ComplianceManagement;
 using elralin.Application.Responses.ComplianceManagement.HIPPA_Compliance;
-using elralin.Application.Responses.ComplianceManagement.PolicyFileResponse;
 using elralin.Domain.Entities.ComplianceManagement;
 using elralin.Domain.Entities.ComplianceManagement.HIPPA_Compliance;
-using elralin.Domain.Entities.ComplianceManagement.PolicyManagement;
 using elralin.Domain.Entities.UserAggregate;
-using elralin.Infrastructure.Implementations.CompanyManagementRepository;
 using elralin.Shared.Abstractions;
 using elralin.Shared.Extensions;
 using elralin.Shared.Responses;
 using elralin.Shared.Result;
 using System.Dynamic;
-using elralin.Application.Responses.ComplianceManagement.PolicyManagement;
-using elralin.Application.Responses.ScormResponse;
 using static Google.Apis.Requests.BatchRequest;
-using elralin.Application.Responses.ComplianceManagement.PolicyResponse;
 
 namespace elralin.Application.Services.ComplianceServices
 {
 	public partial class PolicyService : IPolicyService, IAppService
 	{
-		public async Task<ApiResult<PagedResult<PolicyUserResponse>>> GetAllUserPolicy(GetUserPolicyRequest request)
+		public async Task<ApiResult<PagedResult<PolicyUserResponse>>> GetPolicyUsersByFilter(GetUserPolicyRequest request)
 		{
 			try
 			{
@@ -59,7 +46,7 @@ namespace elralin.Application.Services.ComplianceServices
 
 				switch (request.QueryType)
 				{
-					case GetUserPolicyRequestQueryType.NONE:
+					case GetUserPolicyRequestQueryType.All:
 						break;
 					case GetUserPolicyRequestQueryType.Policy:
 						// Substring match; SearchQuery must not be null for this query type, since
@@ -74,7 +61,7 @@ namespace elralin.Application.Services.ComplianceServices
 						// Pending rows match when the search text is part of "PendingReview",
 						// Approved rows when it is part of "Reviewed"; e.g. "review" matches both,
 						// "pending" only Pending. Rows with any other status never match.
-						policy = policy.Where(p => (int)p.Status == (int)PolicyStatus.Pending && EF.Functions.Like("PendingReview", $"%{request.SearchQuery.Trim()}%") || (int)p.Status == (int)PolicyStatus.Approved && EF.Functions.Like("Reviewed", $"%{request.SearchQuery.Trim()}%"));		
+						policy = policy.Where(p => (int)p.Status == (int)Shared.Enums.ComplianceManagement.PolicyStatus.PendingReview && EF.Functions.Like("PendingReview", $"%{request.SearchQuery.Trim()}%") || (int)p.Status == (int)Shared.Enums.ComplianceManagement.PolicyStatus.Reviewed && EF.Functions.Like("Reviewed", $"%{request.SearchQuery.Trim()}%"));		
 						break;
 					default:
 						break;

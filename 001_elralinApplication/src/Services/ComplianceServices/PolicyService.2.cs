@@ -9,13 +9,11 @@ using elralin.Domain.Entities.ComplianceManagement.HIPPA_Compliance;
 using elralin.Domain.Entities.ComplianceManagement.Incident;
 using elralin.Domain.Entities.UserAggregate;
 using elralin.Infrastructure.Data.Context;
-using elralin.Infrastructure.Helpers;
 using elralin.Infrastructure.Services;
 using elralin.Shared.Abstractions;
 using elralin.Shared.Enums.ComplianceManagement;
-using elralin.Shared.Enums.Incident;
 using elralin.Shared.Enums.Training;
-using elralin.Shared.Requests;
+using elralin.Shared.Extensions;
 using elralin.Shared.Responses;
 using elralin.Shared.Result;
 using System.ComponentModel.DataAnnotations;
@@ -88,73 +86,60 @@ namespace elralin.Application.Services.ComplianceServices
         /// </summary>
         public async Task<ApiResult<PagedResult<PolicyResponse>>> GetPoliciesByFilter(GetPoliciesRequest request)
         {
-            var violationRequest = _mapper.Map<PagedDataRequest>(request);
-            // Every later filter narrows this organization-scoped query.
-            var query = _context.Policies.Where(x => x.UserId == violationRequest.ParentId).AsQueryable();
-
-            // Apply search type(s) filtering based on the search parameter.
-            if (!string.IsNullOrWhiteSpace(request.SearchText))
+            try
             {
-                // Search runs only for non-blank text. A SearchType with no case leaves the query
-                // unfiltered by text.
-                switch (request.SearchType)
+                var user = await GetActiveUserAsync();
+                if (user is null)
+                    return ApiResult.ResponseUnauthorized("No active user session.");
+                var parentId = await _extractParent.GetParentIdAsync(user.Id);
+
+                // Every later filter narrows this organization-scoped query.
+                var query = _context.Policies
+                    .Include(x => x.CreatedBy)
+                    .Include(x => x.PolicyCategory)
+                    .Include(x => x.PolicyType)
+                    .Include(x => x.ComplianceDocument)
+                    .Include(x => x.ComplianceSignature)
+                    .Where(x => x.UserId == parentId && !x.IsDeleted)
+                    .AsQueryable();
+                query = request.Policy == PolicyEnum.Draft ? query.Where(x => !x.IsPublished) : query.Where(x => x.IsPublished);
+
+                // Search runs only for non-blank text, on the column QueryType names.
+                if (!string.IsNullOrWhiteSpace(request.SearchQuery))
                 {
-                    case WhistleBlowViolationSearch.AssigneeType:
-                        query = ApplyAssigneeTypeFilter(query, request.SearchText);
-                        break;
-                    case WhistleBlowViolationSearch.Type:
-                        query = ApplyPolicyTypeFilter(query, request.SearchText);
-                        break;
-                    case WhistleBlowViolationSearch.All:
-                        // The three Where calls in this branch combine with AND. A row is kept
-                        // only when its name, status, description or assignee name contains the
-                        // text, and its assignee type matches, and its policy type matches.
-                        query = query.Where(ci =>
-                            ci.PolicyName != null && ci.PolicyName.Contains(request.SearchText) ||
-                            ci.Status != null && ci.Status.Contains(request.SearchText) ||
-                            ci.Description != null && ci.Description.Contains(request.SearchText) ||
-                            ci.AssigneeType != null && Enum.GetName(typeof(PolicyAssigneeTypeEnum), ci.AssigneeType).Contains(request.SearchText));
-                        query = ApplyAssigneeTypeFilter(query, request.SearchText);
-                        query = ApplyPolicyTypeFilter(query, request.SearchText);
-                        break;
+                    var search = request.SearchQuery.Trim();
+                    query = request.QueryType switch
+                    {
+                        GetPoliciesRequestQueryType.PolicyName => query.Where(x => x.PolicyName != null && x.PolicyName.Contains(search)),
+                        GetPoliciesRequestQueryType.PolicyCategory => query.Where(x => x.PolicyCategory.Category != null && x.PolicyCategory.Category.Contains(search)),
+                        GetPoliciesRequestQueryType.PolicyType => ApplyPolicyTypeFilter(query, search),
+                        GetPoliciesRequestQueryType.AssignedTo => ApplyAssigneeTypeFilter(query, search),
+                        GetPoliciesRequestQueryType.CreatedBy => query.Where(x => (x.CreatedBy.FirstName + " " + x.CreatedBy.LastName).Contains(search)),
+                        _ => query.Where(x => x.PolicyName != null && x.PolicyName.Contains(search))
+                    };
                 }
+
+                var pagedResult = await query.OrderByDescending(x => x.CreatedAt).ToPagedResultAsync(request.PageNumber, request.PageSize);
+
+                var timeZone = _jwtToken.ExtractTimezone();
+                var dateFormat = _jwtToken.ExtractDateFormat();
+                var timeFormat = _jwtToken.ExtractTimeFormat();
+                // Dates are formatted per row using the caller's time zone and formats from the token.
+                var policies = pagedResult.Items.Select(c =>
+                {
+                    var response = _mapper.Map<PolicyResponse>(c);
+                    SetPolicyCreatedAtFormatted([response], timeZone, dateFormat, timeFormat);
+                    return response;
+                }).ToList();
+                // File paths are filled for the whole page in one call after mapping.
+                await SetFilesPaths(policies);
+                return ApiResult.ResponseSuccess(new PagedResult<PolicyResponse>(policies, pagedResult.TotalCount, pagedResult.PageNumber, pagedResult.PageSize));
             }
-
-            // Generic filtering from the paged request runs after the text search, then the page
-            // is cut. RowCount and PageCount reflect both filters.
-            query = query.Filter(violationRequest);
-            var pagedResult = await query
-                .Include(x => x.CreatedBy)
-                .Include(x => x.PolicyCategory)
-                .Include(x => x.PolicyType)
-                .Include(x => x.ComplianceDocument)
-                .Include(x => x.ComplianceSignature)
-                .Where(p => p.UserId == violationRequest.ParentId)
-                .Include(p => p.ComplianceSignature.ProviderSignature)
-                .Include(p => p.ComplianceSignature.SenderSignature)
-                .AsSplitQuery()
-                .GetPaginatedResult(violationRequest);
-
-            var timeZone = _jwtToken.ExtractTimezone();
-            var dateFormat = _jwtToken.ExtractDateFormat();
-            var timeFormat = _jwtToken.ExtractTimeFormat();
-            // Dates are formatted per row using the caller's time zone and formats from the token.
-            var users = pagedResult.Data.Select(c =>
+            catch (Exception ex)
             {
-                var response = _mapper.Map<PolicyResponse>(c);
-                SetPolicyCreatedAtFormatted([response], timeZone, dateFormat, timeFormat);
-                return response;
-            }).ToList();
-            // File paths are filled for the whole page in one call after mapping.
-            await SetFilesPaths(users);
-            return ApiResult.ResponseSuccess(new PagedResult<PolicyResponse>
-            {
-                Data = users,
-                CurrentPage = pagedResult.CurrentPage,
-                PageSize = pagedResult.PageSize,
-                RowCount = pagedResult.RowCount,
-                PageCount = pagedResult.PageCount
-            });
+                _logger.LogError(ex, "Error in PolicyService: {Message}", ex.Message);
+                return ApiResult.ResponseServerError(ex.InnerException?.Message ?? ex.Message);
+            }
         }
 
         /// <summary>
@@ -248,7 +233,7 @@ namespace elralin.Application.Services.ComplianceServices
                 // policy is saved with IsUploadedDocument left at its default.
                 if (request.PolicyDocument != null)
                 {
-                    (uniqueFileName, originalFileName) = await UploadPolicyDocument(request.PolicyDocument);
+                    (uniqueFileName, originalFileName) = await UploadPolicyAsync(request.PolicyDocument);
                     if (!string.IsNullOrEmpty(uniqueFileName) && !string.IsNullOrEmpty(originalFileName))
                     {
                         policy.IsUploadedDocument = true;
@@ -258,7 +243,7 @@ namespace elralin.Application.Services.ComplianceServices
                             FileName = originalFileName,
                             UniqueFileName = uniqueFileName,
                             PolicyId = policy.Id,
-                            EntityType = EntityTypeEnum.HIPPA_Policy,
+                            EntityType = EntityTypeEnum.Policy,
                             UserId = parentId
                         };
                         _context.ComplianceDocuments.Add(policyDoc);
@@ -270,7 +255,7 @@ namespace elralin.Application.Services.ComplianceServices
                 }
                 if (request.SenderSignature != null && request.SenderSignature.Signature != null)
                 {
-                    (uniqueFileName, originalFileName) = await UploadPolicyDocument(request.SenderSignature.Signature);
+                    (uniqueFileName, originalFileName) = await UploadPolicyAsync(request.SenderSignature.Signature);
                     var document = new Signature
                     {
                         Path = uniqueFileName,
@@ -283,12 +268,12 @@ namespace elralin.Application.Services.ComplianceServices
                     compSignature.SenderSignatureId = document.Id;
                     compSignature.SentAt = request.SenderSignature.At;
                     compSignature.EntityId = policy.Id;
-                    compSignature.EntityTypeId = (int)EntityTypeEnum.HIPPA_Policy;
+                    compSignature.EntityTypeId = (int)EntityTypeEnum.Policy;
                     compSignature.CreatedById = user.Id;
                 }
                 if (request.ProviderSignature != null && request.ProviderSignature.Signature != null)
                 {
-                    (uniqueFileName, originalFileName) = await UploadPolicyDocument(request.ProviderSignature.Signature);
+                    (uniqueFileName, originalFileName) = await UploadPolicyAsync(request.ProviderSignature.Signature);
                     var document = new Signature
                     {
                         Path = uniqueFileName,
@@ -300,7 +285,7 @@ namespace elralin.Application.Services.ComplianceServices
                     compSignature.ProviderSignatureId = document.Id;
                     compSignature.ProvidedAt = request.ProviderSignature.At;
                     compSignature.EntityId = policy.Id;
-                    compSignature.EntityTypeId = (int)EntityTypeEnum.HIPPA_Policy;
+                    compSignature.EntityTypeId = (int)EntityTypeEnum.Policy;
                     compSignature.CreatedById = user.Id;
                 }
                 // EntityId is assigned only inside the signature blocks. The signature row is
@@ -361,10 +346,10 @@ namespace elralin.Application.Services.ComplianceServices
                 // name, the policy is left with no document row.
                 if ((!string.IsNullOrEmpty(request.PolicyDocument?.Name)))
                 {
-                    var doc = await _context.ComplianceDocuments.FirstOrDefaultAsync(x => x.PolicyId == existing.Id && x.EntityType == EntityTypeEnum.HIPPA_Policy);
+                    var doc = await _context.ComplianceDocuments.FirstOrDefaultAsync(x => x.PolicyId == existing.Id && x.EntityType == EntityTypeEnum.Policy);
                     if (doc != null)
                         _context.ComplianceDocuments.Remove(doc);
-                    (uniqueFileName, originalFileName) = await UploadPolicyDocument(request.PolicyDocument);
+                    (uniqueFileName, originalFileName) = await UploadPolicyAsync(request.PolicyDocument);
                     if (!string.IsNullOrEmpty(uniqueFileName) && !string.IsNullOrEmpty(originalFileName))
                     {
                         var policyDoc = new ComplianceDocument
@@ -373,7 +358,7 @@ namespace elralin.Application.Services.ComplianceServices
                             FileName = originalFileName,
                             UniqueFileName = uniqueFileName,
                             PolicyId = existing.Id,
-                            EntityType = EntityTypeEnum.HIPPA_Policy,
+                            EntityType = EntityTypeEnum.Policy,
                             UserId = parentId
                         };
                         _context.ComplianceDocuments.Add(policyDoc);
@@ -383,7 +368,7 @@ namespace elralin.Application.Services.ComplianceServices
                 // Signatures are changed only when a compliance signature row already exists for
                 // this policy. An update never creates one.
                 var existingCompSignature = await _context.ComplianceSignatures
-                   .Where(p => p.EntityId == request.Id && p.EntityTypeId == (int)EntityTypeEnum.HIPPA_Policy && p.UserId == parentId)
+                   .Where(p => p.EntityId == request.Id && p.EntityTypeId == (int)EntityTypeEnum.Policy && p.UserId == parentId)
                    .FirstOrDefaultAsync();
                 if (existingCompSignature != null)
                 {
@@ -397,7 +382,7 @@ namespace elralin.Application.Services.ComplianceServices
                             if (document != null)
                                 _context.Signatures.Remove(document);
                         }
-                        (uniqueFileName, originalFileName) = await UploadPolicyDocument(request.SenderSignature.Signature);
+                        (uniqueFileName, originalFileName) = await UploadPolicyAsync(request.SenderSignature.Signature);
                         var document1 = new Signature
                         {
                             Path = uniqueFileName,
@@ -409,7 +394,7 @@ namespace elralin.Application.Services.ComplianceServices
                         existingCompSignature.SenderSignatureId = document1.Id;
                         existingCompSignature.SentAt = request.SenderSignature.At;
                         existingCompSignature.EntityId = request.Id;
-                        existingCompSignature.EntityTypeId = (int)EntityTypeEnum.HIPPA_Policy;
+                        existingCompSignature.EntityTypeId = (int)EntityTypeEnum.Policy;
                     }
                     if (request.ProviderSignature != null && request.ProviderSignature.Signature != null)
                     {
@@ -419,7 +404,7 @@ namespace elralin.Application.Services.ComplianceServices
                             if (document != null)
                                 _context.Signatures.Remove(document);
                         }
-                        (uniqueFileName, originalFileName) = await UploadPolicyDocument(request.ProviderSignature.Signature);
+                        (uniqueFileName, originalFileName) = await UploadPolicyAsync(request.ProviderSignature.Signature);
                         var document1 = new Signature
                         {
                             Path = uniqueFileName,
@@ -431,7 +416,7 @@ namespace elralin.Application.Services.ComplianceServices
                         existingCompSignature.ProviderSignatureId = document1.Id;
                         existingCompSignature.ProvidedAt = request.ProviderSignature.At;
                         existingCompSignature.EntityId = request.Id;
-                        existingCompSignature.EntityTypeId = (int)EntityTypeEnum.HIPPA_Policy;
+                        existingCompSignature.EntityTypeId = (int)EntityTypeEnum.Policy;
                         existingCompSignature.CreatedById = user.Id;
                     }
                     _context.ComplianceSignatures.Update(existingCompSignature);

@@ -6,11 +6,11 @@ using elralin.Domain.Entities.CertificateAggregate;
 using elralin.Domain.Entities.ComplianceManagement.HIPPA_Compliance;
 using elralin.Domain.Entities.ComplianceManagement.Incident;
 using elralin.Domain.Entities.UserAggregate;
-using elralin.Domain.Enums;
 using elralin.Infrastructure.CloudStorage;
 using elralin.Infrastructure.Data.Context;
 using elralin.Infrastructure.Security.CurrentUserExtract;
 using elralin.Shared.Abstractions;
+using elralin.Shared.Enums.ComplianceManagement;
 using elralin.Shared.Result;
 
 namespace elralin.Application.Services.ComplianceServices;
@@ -30,7 +30,7 @@ public partial class PolicyService : IPolicyService, IAppService
 
             // --- Delete document record ---
             var existingPolicyDocument = await _context.ComplianceDocuments
-                .FirstOrDefaultAsync(p => p.PolicyId == existing.Id && p.EntityType == EntityType.Policy);
+                .FirstOrDefaultAsync(p => p.PolicyId == existing.Id && p.EntityType == EntityTypeEnum.Policy);
             if (existingPolicyDocument is not null)
             {
                 _context.ComplianceDocuments.Remove(existingPolicyDocument);
@@ -38,7 +38,7 @@ public partial class PolicyService : IPolicyService, IAppService
 
             // --- Delete associated signatures ---
             var existingPolicySignature = await _context.ComplianceSignatures
-                .FirstOrDefaultAsync(p => p.EntityId == existing.Id && p.EntityTypeId == EntityType.Policy);
+                .FirstOrDefaultAsync(p => p.EntityId == existing.Id && p.EntityTypeId == (int)EntityTypeEnum.Policy);
             if (existingPolicySignature is not null)
             {
                 var existingPolicySenderSignature = await _context.Signatures.FirstOrDefaultAsync(p => p.Id == existingPolicySignature.SenderSignatureId);
@@ -94,7 +94,7 @@ public partial class PolicyService : IPolicyService, IAppService
         Guid parentId = await _extractParent.GetParentIdAsync(userInfo.Id);
         
         var existingPolicyDocument = await _context.ComplianceDocuments
-            .Where(p => p.PolicyId == policyId && p.EntityType == EntityType.Policy && p.UserId == parentId)
+            .Where(p => p.PolicyId == policyId && p.EntityType == EntityTypeEnum.Policy && p.UserId == parentId)
             .FirstOrDefaultAsync();
 
         if (existingPolicyDocument is null)
@@ -106,7 +106,7 @@ public partial class PolicyService : IPolicyService, IAppService
         {
             response.Url = fileUrlResult.Location;
         }
-        return response;
+        return ApiResult<Responses.DownloadFileResponse>.ResponseSuccess(response);
     }
     
     public async Task<ApiResult<ICollection<Responses.ComplianceManagement.HIPPA_Compliance.ComplianceSignatureResponse>>> GetAllSignaturesAsync()
@@ -123,7 +123,7 @@ public partial class PolicyService : IPolicyService, IAppService
                 .ToListAsync();
 
             if (!items.Any()) return ApiResult<ICollection<Responses.ComplianceManagement.HIPPA_Compliance.ComplianceSignatureResponse>>.ResponseNotFound("No policy signatures found.");
-            return ApiResult<ApiResult>.ResponseSuccess(_mapper.Map<ICollection<Responses.ComplianceManagement.HIPPA_Compliance.ComplianceSignatureResponse>>(items));
+            return ApiResult.ResponseSuccess(_mapper.Map<ICollection<Responses.ComplianceManagement.HIPPA_Compliance.ComplianceSignatureResponse>>(items));
         }
         catch (Exception ex)
         {
@@ -149,7 +149,7 @@ public partial class PolicyService : IPolicyService, IAppService
 
             if (item is null) return ApiResult<Responses.ComplianceManagement.HIPPA_Compliance.ComplianceSignatureResponse>.ResponseNotFound("Policy signature not found.");
 
-            return ApiResult<ApiResult>.ResponseSuccess(_mapper.Map<Responses.ComplianceManagement.HIPPA_Compliance.ComplianceSignatureResponse>(item));
+            return ApiResult.ResponseSuccess(_mapper.Map<Responses.ComplianceManagement.HIPPA_Compliance.ComplianceSignatureResponse>(item));
         }
         catch (Exception ex)
         {

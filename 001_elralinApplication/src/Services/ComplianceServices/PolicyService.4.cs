@@ -3,6 +3,7 @@ using Microsoft.EntityFrameworkCore;
 using Microsoft.Extensions.Logging;
 using elralin.Application.Interfaces;
 using elralin.Application.Requests.ComplianceManagement.HIPPA_Compliance;
+using elralin.Application.Requests.ComplianceManagement.HIPPA_Compliance.Policy;
 using elralin.Application.Responses.ComplianceManagement.HIPPA_Compliance;
 using elralin.Domain.Entities.ComplianceManagement.HIPPA_Compliance;
 using elralin.Domain.Entities.UserAggregate;
@@ -183,7 +184,7 @@ namespace elralin.Application.Services.ComplianceServices
 
                 #endregion
 
-                return ApiResult<ApiResult>.ResponseSuccess(viewResponse);
+                return ApiResult.ResponseSuccess(viewResponse);
             }
             catch (Exception ex)
             {
@@ -253,7 +254,7 @@ namespace elralin.Application.Services.ComplianceServices
                 }
                 #endregion
 
-                return ApiResult<ApiResult>.ResponseSuccess(viewResponse);
+                return ApiResult.ResponseSuccess(viewResponse);
             }
             catch (Exception ex)
             {
@@ -360,13 +361,89 @@ namespace elralin.Application.Services.ComplianceServices
                 }
                 #endregion
 
-                return ApiResult<ApiResult>.ResponseSuccess(
+                return ApiResult.ResponseSuccess(
                     new PagedResult<AttestationTrackingResponse>(viewResponse, result.TotalCount, result.PageNumber, result.PageSize)
                 );
             }
             catch (Exception ex)
             {
                 // Log the error
+                _logger.LogError(ex, "Error in PolicyService: {Message}", ex.Message);
+                return ApiResult.ResponseServerError(ex.InnerException?.Message ?? ex.Message);
+            }
+        }
+
+        /// <summary>
+        /// The account's published policies with how many of their assigned users have attested
+        /// them; Attested keeps policies every assignee attested, NotAttested the others, Policy
+        /// searches the name.
+        /// </summary>
+        public async Task<ApiResult<PagedResult<AttestationTrackingListResponse>>> GetHippaAttestationTrackingsAsync(GetHippaAttestationsRequest request)
+        {
+            try
+            {
+                var userInfo = _currentUser.GetCurrentUser();
+                var activeUser = await _context.Users.FirstOrDefaultAsync(u => u.Id == userInfo.Id);
+                if (activeUser is null)
+                {
+                    return ApiResult.ResponseUnauthorized("There is no active user session found. Please log in to continue.");
+                }
+                var parentId = await _extractParent.GetParentIdAsync(activeUser.Id);
+
+                var policies = await _context.Policies
+                    .Include(p => p.PolicyCategory)
+                    .Include(p => p.CreatedBy)
+                    .Include(p => p.PolicyUsers)
+                    .Where(p => p.UserId == parentId && !p.IsDeleted && p.IsPublished)
+                    .OrderByDescending(p => p.CreatedAt)
+                    .ToListAsync();
+                var policyIds = policies.Select(p => p.Id).ToList();
+                var attestations = await _context.AttestationTrackings
+                    .Where(at => !at.IsDeleted && policyIds.Contains(at.PolicyId))
+                    .Select(at => new { at.PolicyId, at.UserId })
+                    .ToListAsync();
+
+                var rows = policies.Select(p =>
+                {
+                    var assigned = p.PolicyUsers?.Where(pu => !pu.IsDeleted).Select(pu => pu.UserId).Distinct().ToList() ?? new List<Guid>();
+                    var attested = attestations.Where(a => a.PolicyId == p.Id && assigned.Contains(a.UserId)).Select(a => a.UserId).Distinct().Count();
+                    return (Policy: p, Assigned: assigned.Count, Attested: attested);
+                });
+                rows = request.QueryType switch
+                {
+                    GetHippaAttestationsRequestQueryType.Attested => rows.Where(r => r.Assigned > 0 && r.Attested == r.Assigned),
+                    GetHippaAttestationsRequestQueryType.NotAttested => rows.Where(r => r.Attested < r.Assigned),
+                    GetHippaAttestationsRequestQueryType.Policy when !string.IsNullOrWhiteSpace(request.SearchQuery) =>
+                        rows.Where(r => r.Policy.PolicyName != null && r.Policy.PolicyName.Contains(request.SearchQuery.Trim(), StringComparison.OrdinalIgnoreCase)),
+                    _ => rows
+                };
+
+                var page = await rows.ToList().AsQueryable().ToPagedResultAsync(request.PageNumber, request.PageSize);
+                string userTimezone = _jwtToken.ExtractTimezone();
+                string dateFormat = _jwtToken.ExtractDateFormat();
+                string timeFormat = _jwtToken.ExtractTimeFormat();
+                var items = page.Items.Select(r =>
+                {
+                    var createdAt = _timezoneHelper.ConvertToLocalTime(r.Policy.CreatedAt, userTimezone);
+                    return new AttestationTrackingListResponse
+                    {
+                        PolicyId = r.Policy.Id,
+                        PolicyName = r.Policy.PolicyName,
+                        PolicyCategory = r.Policy.PolicyCategory?.Category,
+                        Progress = $"{r.Attested}/{r.Assigned}",
+                        CreatedByName = r.Policy.CreatedBy is null ? string.Empty : $"{r.Policy.CreatedBy.FirstName} {r.Policy.CreatedBy.LastName}",
+                        CreatedAt = createdAt.ToString(dateFormat + " " + timeFormat),
+                        CreatedAtDate = createdAt.ToString(dateFormat),
+                        CreatedAtTime = createdAt.ToString(timeFormat),
+                        Type = r.Policy.TypeId.ToString()
+                    };
+                }).ToList();
+
+                return ApiResult<PagedResult<AttestationTrackingListResponse>>.ResponseSuccess(
+                    new PagedResult<AttestationTrackingListResponse>(items, page.TotalCount, page.PageNumber, page.PageSize));
+            }
+            catch (Exception ex)
+            {
                 _logger.LogError(ex, "Error in PolicyService: {Message}", ex.Message);
                 return ApiResult.ResponseServerError(ex.InnerException?.Message ?? ex.Message);
             }

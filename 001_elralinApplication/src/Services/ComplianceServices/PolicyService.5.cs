@@ -7,7 +7,6 @@ using elralin.Application.Responses.ComplianceManagement.HIPPA_Compliance;
 using elralin.Domain.Entities.ComplianceManagement;
 using elralin.Domain.Entities.ComplianceManagement.HIPPA_Compliance;
 using elralin.Domain.Entities.UserAggregate;
-using elralin.Domain.Entities.UserAggregate.Enums;
 using elralin.Infrastructure.Data.Context;
 using elralin.Infrastructure.Security.CurrentUserExtract;
 using elralin.Shared.Abstractions;

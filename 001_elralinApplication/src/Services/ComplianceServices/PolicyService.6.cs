@@ -41,7 +41,7 @@ public partial class PolicyService : IPolicyService, IAppService
                 case PolicyAssigneeTypeEnum.Team:
                     request.TeamIds = request.Assignees.Select(a => a.AssigneeId).ToList();
                     break;
-                case PolicyAssigneeTypeEnum.Departament:
+                case PolicyAssigneeTypeEnum.Department:
                     request.DepartmentIds = request.Assignees.Select(a => a.AssigneeId).ToList();
                     break;
             }
@@ -83,7 +83,7 @@ public partial class PolicyService : IPolicyService, IAppService
                 {
                     policyUsers.Add(new PolicyUser
                     {
-                        Status = PolicyStatus.New,
+                        Status = PolicyStatus.PendingReview,
                         UserId = userId,
                         PolicyId = request.PolicyId,
                         CreatedById = user.Id
@@ -102,7 +102,7 @@ public partial class PolicyService : IPolicyService, IAppService
                 {
                     policyTeams.Add(new PolicyTeam
                     {
-                        Status = PolicyStatus.New,
+                        Status = PolicyStatus.PendingReview,
                         TeamId = team.Id,
                         PolicyId = request.PolicyId,
                         CreatedById = user.Id
@@ -126,7 +126,7 @@ public partial class PolicyService : IPolicyService, IAppService
                     {
                         policyUsers.Add(new PolicyUser
                         {
-                            Status = PolicyStatus.New,
+                            Status = PolicyStatus.PendingReview,
                             UserId = tu.UserId,
                             PolicyId = request.PolicyId,
                             CreatedById = user.Id,
@@ -147,7 +147,7 @@ public partial class PolicyService : IPolicyService, IAppService
                 {
                     policyDepartments.Add(new PolicyDepartment
                     {
-                        Status = PolicyStatus.New,
+                        Status = PolicyStatus.PendingReview,
                         DepartmentId = department.Id,
                         PolicyId = request.PolicyId,
                         CreatedById = user.Id
@@ -175,7 +175,7 @@ public partial class PolicyService : IPolicyService, IAppService
                         {
                             policyUsers.Add(new PolicyUser
                             {
-                                Status = PolicyStatus.New,
+                                Status = PolicyStatus.PendingReview,
                                 UserId = tu.UserId,
                                 PolicyId = request.PolicyId,
                                 CreatedById = user.Id,
@@ -203,9 +203,9 @@ public partial class PolicyService : IPolicyService, IAppService
                 result = await _context.SaveChangesAsync();
             }
             if (result == 0)
-                return ApiResult.ResponseNotModified($"Policy not assigned to {(request.AssigneeType == PolicyAssigneeTypeEnum.User ? "User" : request.AssigneeType == PolicyAssigneeTypeEnum.Team ? "Team" : request.AssigneeType == PolicyAssigneeTypeEnum.Departament ? "Department" : "User")}");
+                return ApiResult.ResponseNotModified($"Policy not assigned to {(request.AssigneeType == PolicyAssigneeTypeEnum.User ? "User" : request.AssigneeType == PolicyAssigneeTypeEnum.Team ? "Team" : request.AssigneeType == PolicyAssigneeTypeEnum.Department ? "Department" : "User")}");
 
-            return ApiResult.ResponseSuccess($"Policy assigned to {(request.AssigneeType == PolicyAssigneeTypeEnum.User ? "User" : request.AssigneeType == PolicyAssigneeTypeEnum.Team ? "Team" : request.AssigneeType == PolicyAssigneeTypeEnum.Departament ? "Department" : "User")} successfully.");
+            return ApiResult.ResponseSuccess($"Policy assigned to {(request.AssigneeType == PolicyAssigneeTypeEnum.User ? "User" : request.AssigneeType == PolicyAssigneeTypeEnum.Team ? "Team" : request.AssigneeType == PolicyAssigneeTypeEnum.Department ? "Department" : "User")} successfully.");
 
 
         }
@@ -246,7 +246,7 @@ public partial class PolicyService : IPolicyService, IAppService
 
                 if (policyUser.PolicyTeamId != null)
                 {
-                    var existingTeamsUser = await _context.PolicyUsers.Where(p => p.PolicyTeamId == policyUser.PolicyTeamId && p.UserId != policyUser.UserId && p.Status == PolicyStatus.New).ToListAsync();
+                    var existingTeamsUser = await _context.PolicyUsers.Where(p => p.PolicyTeamId == policyUser.PolicyTeamId && p.UserId != policyUser.UserId && p.Status == PolicyStatus.PendingReview).ToListAsync();
                     if (existingTeamsUser != null && !existingTeamsUser.Any())
                     {
                         var team = await _context.PolicyTeams.FirstOrDefaultAsync(p => p.Id == policyUser.PolicyTeamId);
@@ -256,7 +256,7 @@ public partial class PolicyService : IPolicyService, IAppService
                 }
                 if (policyUser.PolicyDepartmentId != null)
                 {
-                    var existingDepartmentsUser = await _context.PolicyUsers.Where(p => p.PolicyDepartmentId == policyUser.PolicyDepartmentId && p.UserId != policyUser.UserId && p.Status == PolicyStatus.New).ToListAsync();
+                    var existingDepartmentsUser = await _context.PolicyUsers.Where(p => p.PolicyDepartmentId == policyUser.PolicyDepartmentId && p.UserId != policyUser.UserId && p.Status == PolicyStatus.PendingReview).ToListAsync();
                     if (existingDepartmentsUser != null && !existingDepartmentsUser.Any())
                     {
                         var department = await _context.PolicyDepartments.FirstOrDefaultAsync(p => p.Id == policyUser.PolicyDepartmentId);

@@ -7,22 +7,14 @@ using Microsoft.Extensions.Logging;
 using elralin.Application.Interfaces;
 using elralin.Application.Requests;
 using elralin.Application.Requests.ComplianceManagement.HIPPA_Compliance.Policy;
-using elralin.Application.Requests.Compliancemanagement.HIPAA_Compliance.ProcedureAccess;
-using elralin.Application.Requests.SecurityManagement.HIPPA_Compliance.BackConfigration;
-using elralin.Application.Requests.SecurityManagement.HIPPA_Compliance.Obligation;
-using elralin.Application.Requests.UserRequest;
 using elralin.Application.Responses.ComplianceManagement.HIPPA_Compliance;
-using elralin.Domain.Entities.AppConfiguration;
 using elralin.Domain.Entities.ComplianceManagement.HIPPA_Compliance;
-using elralin.Domain.Entities.ComplianceManagement.QRA_HIPPA_Compliance;
 using elralin.Domain.Entities.UserAggregate;
 using elralin.Infrastructure.Data.Context;
 using elralin.Infrastructure.Security.CurrentUserExtract;
 using elralin.Shared.Abstractions;
 using elralin.Shared.Enums.ComplianceManagement;
-using elralin.Shared.Enums.Notifications;
 using elralin.Shared.Extensions;
-using elralin.Shared.GenericRepository;
 using elralin.Shared.Result;
 using System.Linq;
 using System;
@@ -55,7 +47,7 @@ public partial class PolicyService : IPolicyService, IAppService
             foreach (var item in entityList)
             {
                 item.ReviewedAt = request.ReviewedAt;
-                item.Status = Shared.Enums.ComplianceManagement.PolicyStatus.Attested;
+                item.Status = Shared.Enums.ComplianceManagement.PolicyStatus.Reviewed;
             }
 
             _context.PolicyUsers.UpdateRange(entityList);
@@ -98,8 +90,8 @@ public partial class PolicyService : IPolicyService, IAppService
 
             // Filter on the Attested flag
             query = request.Attested
-                ? query.Where(x => x.Status == PolicyStatus.Attested)
-                : query.Where(x => x.Status == PolicyStatus.Draft);
+                ? query.Where(x => x.Status == PolicyStatus.Reviewed)
+                : query.Where(x => x.Status == PolicyStatus.PendingReview);
 
             var pagedList = await query.ToPagedResultAsync(request.PageNumber, request.PageSize);
             if (!pagedList.Items.Any())
@@ -114,7 +106,7 @@ public partial class PolicyService : IPolicyService, IAppService
                 pagedList.PageSize
             );
 
-            return ApiResult<ApiResult>.ResponseSuccess(result);
+            return ApiResult.ResponseSuccess(result);
         }
         catch (Exception ex)
         {

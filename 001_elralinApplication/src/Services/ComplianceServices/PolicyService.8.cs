@@ -1,15 +1,11 @@
 using Microsoft.EntityFrameworkCore;
 using Microsoft.Extensions.Logging;
 using elralin.Application.Interfaces;
-using elralin.Application.Requests.ComplianceManagement.HIPPA_Compliance.Attestation;
 using elralin.Application.Requests.ComplianceManagement.HIPPA_Compliance.Policy;
 using elralin.Application.Responses.ComplianceManagement.HIPPA_Compliance;
 using elralin.Domain.Entities.ComplianceManagement.HIPPA_Compliance;
 using elralin.Domain.Entities.UserAggregate;
-using elralin.Domain.Interfaces.Repositories;
-using elralin.Domain.Repositories.ErrorTrackingRepo;
 using elralin.Shared.Abstractions;
-using elralin.Shared.Common;
 using elralin.Shared.Constants;
 using elralin.Shared.Responses;
 using elralin.Shared.Result;

@@ -179,7 +179,7 @@ namespace elralin.Application.Services.ComplianceServices
             {
                 if (!string.IsNullOrEmpty(item.ProviderSignatureFileName))
                 {
-                    var fileResult = await _fileStorage.GetFileUrlAsync(item.ProviderSignatureFileName, expiryDays: 30);
+                    var fileResult = await _fileStorage.GetFileUrlAsync(item.ProviderSignatureFileName, timeOutInMinutes: 30);
                     if (fileResult.Status == 200)
                     {
                         item.ProviderSignatureFileName = fileResult.Location;
@@ -187,7 +187,7 @@ namespace elralin.Application.Services.ComplianceServices
                 }
                 if (!string.IsNullOrEmpty(item.SenderSignatureFileName))
                 {
-                    var fileResult = await _fileStorage.GetFileUrlAsync(item.SenderSignatureFileName, expiryDays: 30);
+                    var fileResult = await _fileStorage.GetFileUrlAsync(item.SenderSignatureFileName, timeOutInMinutes: 30);
                     if (fileResult.Status == 200)
                     {
                         item.SenderSignatureFileName = fileResult.Location;
@@ -195,7 +195,7 @@ namespace elralin.Application.Services.ComplianceServices
                 }
                 if (!string.IsNullOrEmpty(item.UploadedPolicyFileName))
                 {
-                    var fileResult = await _fileStorage.GetFileUrlAsync(item.UploadedPolicyFileName, expiryDays: 30);
+                    var fileResult = await _fileStorage.GetFileUrlAsync(item.UploadedPolicyFileName, timeOutInMinutes: 30);
                     if (fileResult.Status == 200)
                     {
                         item.UploadedPolicyFileName = fileResult.Location;

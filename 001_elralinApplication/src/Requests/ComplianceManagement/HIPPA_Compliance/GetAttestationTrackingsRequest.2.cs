@@ -11,9 +11,8 @@ namespace elralin.Application.Requests.ComplianceManagement.HIPPA_Compliance
     /// <summary>
     /// Paged query for attestation tracking rows.
     /// </summary>
-    public class GetAttestationTrackingsRequest : PaginatedQueryRequestBase, IQuery<PagedResult<GetAttestationTrackingsResponse>>
+    public partial class GetAttestationTrackingsRequest
     {
-        public GetAttestationTrackingsQueryType? QueryType { get; set; }
     }
 
     /// <summary>
@@ -30,7 +29,7 @@ namespace elralin.Application.Requests.ComplianceManagement.HIPPA_Compliance
     /// <summary>
     /// Only the inherited base rules apply. Any column choice is accepted.
     /// </summary>
-    public class GetAttestationTrackingsRequestValidator : GetRequestValidator<GetAttestationTrackingsRequest>
+    public class GetAttestationTrackingsRequestValidator : AbstractValidator<GetAttestationTrackingsRequest>
     {
         public GetAttestationTrackingsRequestValidator()
         {

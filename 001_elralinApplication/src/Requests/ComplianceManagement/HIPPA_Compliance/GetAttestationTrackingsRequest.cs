@@ -2,7 +2,7 @@ using elralin.Application.Contracts;
 
 namespace elralin.Application.Requests.ComplianceManagement.HIPPA_Compliance
 {
-    public class GetAttestationTrackingsRequest : PagedRequest
+    public partial class GetAttestationTrackingsRequest : PagedRequest
     {
         public Guid? PolicyId { get; set; }
         public Guid? UserId { get; set; }

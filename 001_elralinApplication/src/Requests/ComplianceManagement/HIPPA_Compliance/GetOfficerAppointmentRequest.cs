@@ -1,6 +1,5 @@
 using FluentValidation;
 using elralin.Application.Abstractions;
-using elralin.Application.Constants;
 using elralin.Application.CqrsAbstractions;
 using elralin.Application.Responses;
 using elralin.Shared.Constants;
@@ -13,7 +12,7 @@ namespace elralin.Application.Requests.ComplianceManagement.HIPPA_Compliance
     /// <summary>
     /// Paged query for officer appointments filtered by role.
     /// </summary>
-    public class GetOfficerAppointmentRequest: PaginatedQueryRequestBase, IQuery<PagedResult<GetOfficerAppointmentResponse>>
+    public class GetOfficerAppointmentRequest: PaginatedQueryRequestBase
     {
         /// <summary>
         /// Not nullable, so an omitted value binds to All, the first member.

@@ -1,4 +1,5 @@
 using elralin.Application.Abstractions;
+using FluentValidation;
 using elralin.Application.CqrsAbstractions;
 using elralin.Application.Responses;
 using elralin.Shared.Constants;
@@ -11,12 +12,8 @@ namespace elralin.Application.Requests.ComplianceManagement.Incident
     /// <summary>
     /// Paged query for the full incident list.
     /// </summary>
-    public class GetAllIncidentsRequest : PaginatedQueryRequestBase, IQuery<PagedResult<GetAllIncidentsResponse>>
+    public partial class GetAllIncidentsRequest
     {
-        /// <summary>
-        /// Column the search text applies to. It can be left null.
-        /// </summary>
-        public GetAllIncidentsRequestQueryType? QueryType { get; set; }
     }
 
     public enum GetAllIncidentsRequestQueryType
@@ -41,7 +38,7 @@ namespace elralin.Application.Requests.ComplianceManagement.Incident
     /// <summary>
     /// Only the inherited base rules apply to the incident list.
     /// </summary>
-    public class GetAllIncidentsRequestValidator : GetRequestValidator<GetAllIncidentsRequest>
+    public class GetAllIncidentsRequestValidator : AbstractValidator<GetAllIncidentsRequest>
     {
         public GetAllIncidentsRequestValidator()
         {

@@ -4,7 +4,7 @@ using elralin.Shared.Enums.ComplianceManagement;
 namespace elralin.Application.Requests.ComplianceManagement.Incident
 {
 
-    public class GetAllIncidentsRequest : PagedRequest
+    public partial class GetAllIncidentsRequest : PagedRequest
     {
         public string? SearchQuery { get; set; }
         /// <summary>

@@ -2,7 +2,7 @@ using System.ComponentModel;
 using elralin.Application.Contracts;
 
 namespace elralin.Application.Requests.ComplianceManagement.HIPPA_Compliance.Policy;
-public class GetHippaAttestationsRequest : PagedRequest
+public partial class GetHippaAttestationsRequest : PagedRequest
 {
     public string? SearchQuery { get; set; }
     public GetHippaAttestationsRequestQueryType QueryType { get; set; }

@@ -1,6 +1,5 @@
 using FluentValidation;
 using elralin.Application.Abstractions;
-using elralin.Application.Constants;
 using elralin.Application.CqrsAbstractions;
 using elralin.Application.Responses;
 using elralin.Shared.Constants;
@@ -12,9 +11,8 @@ namespace elralin.Application.Requests.ComplianceManagement.HIPPA_Compliance.Pol
     /// <summary>
     /// Paged query for the administrator policy list.
     /// </summary>
-    public class GetPoliciesRequest: PaginatedQueryRequestBase, IQuery<PagedResult<GetPoliciesResponse>>
+    public partial class GetPoliciesRequest
     {
-        public GetPoliciesRequestQueryType? QueryType { get; set; }
     }
 
     /// <summary>
@@ -48,7 +46,7 @@ namespace elralin.Application.Requests.ComplianceManagement.HIPPA_Compliance.Pol
     /// <summary>
     /// Only the inherited base rules apply. No column is required alongside search text.
     /// </summary>
-    public class GetPoliciesRequestValidator : GetRequestValidator<GetPoliciesRequest>
+    public class GetPoliciesRequestValidator : AbstractValidator<GetPoliciesRequest>
     {
         public GetPoliciesRequestValidator()
         {

@@ -11,9 +11,8 @@ namespace elralin.Application.Requests.ComplianceManagement.HIPPA_Compliance.Pol
     /// <summary>
     /// Paged query over policy categories.
     /// </summary>
-    public class GetPolicyCategoriesRequest : PaginatedQueryRequestBase, IQuery<PagedResult<GetPolicyCategoryResponse>>
+    public partial class GetPolicyCategoriesRequest
     {
-        public GetPolicyCategoriesRequestQueryType? QueryType { get; set; }
     }
 
     /// <summary>
@@ -29,7 +28,7 @@ namespace elralin.Application.Requests.ComplianceManagement.HIPPA_Compliance.Pol
     /// <summary>
     /// Only the inherited base rules apply. Search text with a null QueryType is allowed.
     /// </summary>
-    public class GetPolicyCategoriesRequestValidator : GetRequestValidator<GetPolicyCategoriesRequest>
+    public class GetPolicyCategoriesRequestValidator : AbstractValidator<GetPolicyCategoriesRequest>
     {
         public GetPolicyCategoriesRequestValidator()
         {

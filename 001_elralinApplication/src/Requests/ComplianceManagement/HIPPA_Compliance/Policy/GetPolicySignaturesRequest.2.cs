@@ -11,27 +11,15 @@ namespace elralin.Application.Requests.ComplianceManagement.HIPPA_Compliance.Pol
     /// <summary>
     /// Paged query over policy signatures, searchable by sender or provider, company or person.
     /// </summary>
-    public class GetPolicySignaturesRequest : PaginatedQueryRequestBase, IQuery<PagedResult<GetPolicySignatureResponse>>
+    public partial class GetPolicySignaturesRequest
     {
-        public GetPolicySignaturesRequestQueryType? QueryType { get; set; }
     }
 
-    /// <summary>
-    /// Sender and provider each offer a company column and a name column.
-    /// </summary>
-    public enum GetPolicySignaturesRequestQueryType
-    {
-        All,
-        SenderCompany,
-        SenderName,
-        ProviderCompany,
-        ProviderName
-    }
 
     /// <summary>
     /// Only the inherited base rules apply to this list.
     /// </summary>
-    public class GetPolicySignaturesRequestValidator : GetRequestValidator<GetPolicySignaturesRequest>
+    public class GetPolicySignaturesRequestValidator : AbstractValidator<GetPolicySignaturesRequest>
     {
         public GetPolicySignaturesRequestValidator()
         {

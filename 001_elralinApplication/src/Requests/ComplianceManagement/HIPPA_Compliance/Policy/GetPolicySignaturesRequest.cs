@@ -2,7 +2,7 @@ using System.ComponentModel;
 using elralin.Application.Contracts;
 
 namespace elralin.Application.Requests.ComplianceManagement.HIPPA_Compliance.Policy;
-public class GetPolicySignaturesRequest :PagedRequest
+public partial class GetPolicySignaturesRequest :PagedRequest
 {
     public string? SearchQuery { get; set; }
     public GetPolicySignaturesRequestQueryType QueryType { get; set; }

@@ -11,9 +11,8 @@ namespace elralin.Application.Requests.ComplianceManagement.HIPPA_Compliance.Pol
     /// <summary>
     /// Paged query over policy types.
     /// </summary>
-    public class GetPolicyTypesRequest : PaginatedQueryRequestBase, IQuery<PagedResult<GetPolicyTypeResponse>>
+    public partial class GetPolicyTypesRequest
     {
-        public GetPolicyTypesRequestQueryType? QueryType { get; set; }
     }
 
     /// <summary>
@@ -29,7 +28,7 @@ namespace elralin.Application.Requests.ComplianceManagement.HIPPA_Compliance.Pol
     /// <summary>
     /// Only the inherited base rules apply to this list.
     /// </summary>
-    public class GetPolicyTypesRequestValidator : GetRequestValidator<GetPolicyTypesRequest>
+    public class GetPolicyTypesRequestValidator : AbstractValidator<GetPolicyTypesRequest>
     {
         public GetPolicyTypesRequestValidator()
         {

@@ -1,3 +1,4 @@
+using FluentValidation;
 using elralin.Application.Abstractions;
 using elralin.Application.CqrsAbstractions;
 using elralin.Application.Responses;
@@ -11,9 +12,8 @@ namespace elralin.Application.Requests.ComplianceManagement.HIPPA_Compliance.Pol
     /// <summary>
     /// Paged query for policies as seen by the current user.
     /// </summary>
-    public class GetUserPolicyRequest : PaginatedQueryRequestBase, IQuery<PagedResult<GetUserPolicyResponse>>
+    public partial class GetUserPolicyRequest
     {
-        public GetUserPolicyRequestQueryType? QueryType { get; set; }
     }
 
     /// <summary>
@@ -30,7 +30,7 @@ namespace elralin.Application.Requests.ComplianceManagement.HIPPA_Compliance.Pol
     /// <summary>
     /// Only the inherited base rules apply to this list.
     /// </summary>
-    public class GetUserPolicyRequestValidator : GetRequestValidator<GetUserPolicyRequest>
+    public class GetUserPolicyRequestValidator : AbstractValidator<GetUserPolicyRequest>
     {
         public GetUserPolicyRequestValidator()
         {

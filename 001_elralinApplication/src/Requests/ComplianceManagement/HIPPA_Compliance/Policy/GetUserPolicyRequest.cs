@@ -5,7 +5,7 @@ using System.ComponentModel;
 
 namespace elralin.Application.Requests.ComplianceManagement.HIPPA_Compliance.Policy;
 
-public class GetUserPolicyRequest : PagedRequest
+public partial class GetUserPolicyRequest : PagedRequest
 {
     public string? SearchQuery { get; set; } = string.Empty;
     public PolicyStatus PolicyStatus { get; set; }
@@ -13,11 +13,4 @@ public class GetUserPolicyRequest : PagedRequest
     /// An omitted QueryType gets AllPolicies, and PolicyStatus likewise takes its zero value.
     /// </summary>
     public GetUserPolicyRequestQueryType QueryType { get; set; }
-}
-public enum GetUserPolicyRequestQueryType
-{
-    [Description("All")]
-    AllPolicies,
-    Attested,
-    NotAttested
 }
