@@ -139,9 +139,9 @@ public class AgreementAssignedEventHandler : INotificationHandler<AgreementAssig
             await _systemNotificationService.CreateNotificationAsync(new CreateSystemNotificationRequest
             {
                 UserId = parentId,
-                NotificationType = SystemNotificationTypeEnum.AdminActionCompleted,
-                Module = NotificationModuleEnum.ServiceProvider,
-                Audience = NotificationAudienceEnum.Organization,
+                NotificationType = SystemNotificationTypeEnum.HipaaAgreementAddedForServiceProvider,
+                Module = NotificationModuleEnum.HipaaCompliance,
+                Audience = NotificationAudienceEnum.Admin,
                 Title = "HIPAA agreement added for service provider",
                 Description = $"HIPAA agreement has been added for service provider: {spName}.",
                 Priority = NotificationPriorityEnum.Medium,

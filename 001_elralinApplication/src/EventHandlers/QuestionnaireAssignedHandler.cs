@@ -48,7 +48,7 @@ public class QuestionnaireAssignedHandler : INotificationHandler<QuestionnaireAs
 
         // Each query value is escaped separately and null email or sp become empty strings, so the
         // link still builds with missing values.
-        var url = $"{frontendUrl}/public/view-questionnaire?email={Uri.EscapeDataString(to ?? string.Empty)}&sp={Uri.EscapeDataString(spid?.ToString() ?? string.Empty)}&assignedId={Uri.EscapeDataString(assignedId.ToString() ?? string.Empty)}";
+        var url = $"{frontendUrl}/public/view-questionnaire?email={Uri.EscapeDataString(to ?? string.Empty)}&sp={Uri.EscapeDataString(spid.ToString())}&assignedId={Uri.EscapeDataString(assignedId.ToString() ?? string.Empty)}";
         // The URL is HTML-encoded because it is placed into markup, turning each "&" into "&amp;".
         var encodedUrl = WebUtility.HtmlEncode(url);
         // Replace already swaps every occurrence, so the loop normally runs once.

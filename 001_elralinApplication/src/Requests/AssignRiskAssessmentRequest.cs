@@ -1,7 +1,6 @@
 using elralin.Shared.Messages;
 using System;
 using System.Threading.Tasks;
-using elralin.Shared.Files;
 using FluentValidation;
 
 namespace elralin.Application.Requests

@@ -1,6 +1,5 @@
 using FluentValidation;
 using Microsoft.AspNetCore.Http;
-using elralin.Shared.Files;
 using elralin.Shared.Messages;
 using System;
 using System.Threading.Tasks;

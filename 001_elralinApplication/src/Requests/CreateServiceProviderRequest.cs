@@ -2,7 +2,6 @@ using FluentValidation;
 using Microsoft.AspNetCore.Http;
 using elralin.Shared.Enums;
 using elralin.Shared.Enums.ComplianceManagement;
-using elralin.Shared.Files;
 using elralin.Shared.Messages;
 using System;
 using System.Threading.Tasks;

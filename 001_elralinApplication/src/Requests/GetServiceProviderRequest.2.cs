@@ -1,3 +1,4 @@
+using FluentValidation;
 using elralin.Application.Abstractions;
 using elralin.Application.CqrsAbstractions;
 using elralin.Application.Responses;
@@ -11,13 +12,12 @@ namespace elralin.Application.Requests
     /// Paged query for the service provider list. Paging and search text come from the shared base
     /// class.
     /// </summary>
-    public class GetServiceProviderRequest : PaginatedQueryRequestBase, IQuery<PagedResult<ServiceProviderListResponse>>
+    public partial class GetServiceProviderRequest
     {
         /// <summary>
         /// Names the single column the search text is matched against. All, the first member, is
         /// the enum's default.
         /// </summary>
-        public GetServiceProviderRequestQueryType? QueryType { get; set; }
     }
 
     public enum GetServiceProviderRequestQueryType
@@ -34,7 +34,7 @@ namespace elralin.Application.Requests
     /// Only the rules inherited from the shared get-request validator apply. No provider-specific
     /// rule is added.
     /// </summary>
-    public class GetServiceProviderRequestValidator : GetRequestValidator<GetServiceProviderRequest>
+    public class GetServiceProviderRequestValidator : AbstractValidator<GetServiceProviderRequest>
     {
         public GetServiceProviderRequestValidator()
         {

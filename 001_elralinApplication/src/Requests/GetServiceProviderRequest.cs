@@ -8,7 +8,7 @@ namespace elralin.Application.Requests
     /// <summary>
     /// Paged service provider search. QueryType chooses how SearchQuery is matched.
     /// </summary>
-    public class GetServiceProviderRequest : PagedRequest
+    public partial class GetServiceProviderRequest : PagedRequest
     {
         public string? SearchQuery { get; set; }
         public GetServiceProviderRequestQueryType QueryType { get; set; }

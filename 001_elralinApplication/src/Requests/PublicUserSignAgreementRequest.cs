@@ -1,5 +1,4 @@
 using Microsoft.AspNetCore.Http;
-using elralin.Application.Extensions;
 using elralin.Shared.Messages;
 
 namespace elralin.Application.Requests

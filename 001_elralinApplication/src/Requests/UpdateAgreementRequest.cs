@@ -1,6 +1,5 @@
 using elralin.Shared.Messages;
 using Microsoft.AspNetCore.Http;
-using elralin.Application.Extensions;
 using elralin.Shared.Enums;
 
 namespace elralin.Application.Requests

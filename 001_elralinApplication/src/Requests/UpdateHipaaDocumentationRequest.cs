@@ -66,13 +66,13 @@ namespace elralin.Application.Requests
             // Required only for the URL source. Otherwise the value passes unchecked.
             RuleFor(x => x.UrlLink)
                 .NotEmpty()
-                .When(x => x.SourceType == HipaaSourceTypeEnum.URL)
+                .When(x => x.SourceType == HipaaSourceTypeEnum.UrlLink)
                 .WithMessage("URL Link is required when Source Type is URL Link.");
 
             // Required only for the text-note source. An empty string also fails.
             RuleFor(x => x.TextNote)
                 .NotEmpty()
-                .When(x => x.SourceType == HipaaSourceTypeEnum.TextNote)
+                .When(x => x.SourceType == HipaaSourceTypeEnum.TextNoteOnly)
                 .WithMessage("Text Note is required when Source Type is Text Note Only.");
 
             // Required even though the property is nullable. A null reaches no handler after

@@ -12,7 +12,7 @@ public class GetAgreementListResponse
     /// <summary>
     /// Defaults to Pending when the mapper leaves Status unset.
     /// </summary>
-    public AgreementStatusEnum Status { get; set; } = AgreementStatusEnum.Pending;
+    public AgreementStatusEnum Status { get; set; } = AgreementStatusEnum.Sent;
     public string Title { get; set; } = null!;
     public string CategoryName { get; set; } = null!;
 }

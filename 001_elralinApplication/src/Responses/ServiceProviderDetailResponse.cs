@@ -30,7 +30,7 @@ public class ServiceProviderDetailResponse
     public bool IsBusinessAssociate { get; set; } = false;
     public AgreementTypeEnum? AgreementType { get; set; }
     public string? AgreementTypeName { get; set; }
-    public ServiceProviderStatusEnum Status { get; set; } = ServiceProviderStatusEnum.Pending;
+    public ServiceProviderStatusEnum Status { get; set; } = ServiceProviderStatusEnum.Invited;
     public DateTime? AcceptedAt { get; set; }
     public string? ServiceProviderDocPath { get; set; }
     /// <summary>

@@ -82,7 +82,7 @@ public partial class AdminServiceProviderService : IAdminServiceProviderService,
             // Add attachment if file exists
             if (!string.IsNullOrWhiteSpace(hipaaDoc.FilePath) && !string.IsNullOrWhiteSpace(hipaaDoc.FileName))
             {
-                var fileUrlResult = await _fileStorage.GetFileUrlAsync(hipaaDoc.FilePath, expirationMinutes: 30);
+                var fileUrlResult = await _fileStorage.GetFileUrlAsync(hipaaDoc.FilePath, timeOutInMinutes: 30);
                 if (fileUrlResult.Status == 200)
                 {
                     var fileUrl = fileUrlResult.Location;
@@ -144,7 +144,7 @@ public partial class AdminServiceProviderService : IAdminServiceProviderService,
             };
 
             // Handle file upload if sourceType is File
-            if (request.SourceType == Shared.Enums.HipaaSourceTypeEnum.File && request.File is not null)
+            if (request.SourceType == Shared.Enums.HipaaSourceTypeEnum.UploadedFile && request.File is not null)
             {
                 var filePath = _configuration["FilePaths:HipaaDocumentation"];
                 if (string.IsNullOrWhiteSpace(filePath))
@@ -162,11 +162,11 @@ public partial class AdminServiceProviderService : IAdminServiceProviderService,
                     newHipaaDoc.FileName = request.File.FileName;
                 }
             }
-            else if (request.SourceType == Shared.Enums.HipaaSourceTypeEnum.Url)
+            else if (request.SourceType == Shared.Enums.HipaaSourceTypeEnum.UrlLink)
             {
                 newHipaaDoc.UrlLink = request.UrlLink;
             }
-            else if (request.SourceType == Shared.Enums.HipaaSourceTypeEnum.Text)
+            else if (request.SourceType == Shared.Enums.HipaaSourceTypeEnum.TextNoteOnly)
             {
                 newHipaaDoc.TextNote = request.TextNote;
             }
@@ -214,7 +214,7 @@ public partial class AdminServiceProviderService : IAdminServiceProviderService,
             hipaaDoc.UpdatedAt = DateTime.UtcNow;
 
             // Handle file upload if sourceType is File
-            if (request.SourceType == Shared.Enums.HipaaSourceTypeEnum.File)
+            if (request.SourceType == Shared.Enums.HipaaSourceTypeEnum.UploadedFile)
             {
                 if (request.File is not null)
                 {
@@ -241,7 +241,7 @@ public partial class AdminServiceProviderService : IAdminServiceProviderService,
                     }
                 }
             }
-            else if (request.SourceType == Shared.Enums.HipaaSourceTypeEnum.Url)
+            else if (request.SourceType == Shared.Enums.HipaaSourceTypeEnum.UrlLink)
             {
                 hipaaDoc.UrlLink = request.UrlLink;
                 // Clear file and text fields
@@ -249,7 +249,7 @@ public partial class AdminServiceProviderService : IAdminServiceProviderService,
                 hipaaDoc.FileName = null;
                 hipaaDoc.TextNote = null;
             }
-            else if (request.SourceType == Shared.Enums.HipaaSourceTypeEnum.Text)
+            else if (request.SourceType == Shared.Enums.HipaaSourceTypeEnum.TextNoteOnly)
             {
                 hipaaDoc.TextNote = request.TextNote;
                 // Clear file and URL fields

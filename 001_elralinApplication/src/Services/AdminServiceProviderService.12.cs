@@ -1,5 +1,4 @@
 using Microsoft.EntityFrameworkCore;
-using elralin.Application.Interfaces.AdminServiceProvider;
 using elralin.Domain.Entities.ServiceProviderAggregate;
 using elralin.Domain.Repositories;
 using elralin.Infrastructure.CloudStorage;
@@ -76,10 +75,10 @@ public partial class AdminServiceProviderService : IAdminServiceProviderService,
                     newAgreement.AssignedAtTime = null;
                 }
 
-                newAgreement.CategoryName = agreement.AgreementType.ToDisplayName();
+                newAgreement.CategoryName = agreement.AgreementType.GetDisplayName();
                 newAgreement.Status = agreement.Status.ToString();
 
-                newAgreement.UploadType = (agreement.Type == Shared.Enums.ServiceProviderUploadTypeEnum.PredefinedTemplate)
+                newAgreement.UploadType = (agreement.Type == Shared.Enums.ServiceProviderUploadTypeEnum.Create)
                     ? "Editor"
                     : agreement.Type.ToString();
 
@@ -93,7 +92,7 @@ public partial class AdminServiceProviderService : IAdminServiceProviderService,
                     newAgreement.LinkUrl = agreement.Body;
                 }
 
-                if (agreement.Type == Shared.Enums.ServiceProviderUploadTypeEnum.PredefinedTemplate)
+                if (agreement.Type == Shared.Enums.ServiceProviderUploadTypeEnum.Create)
                 {
                     newAgreement.Body = agreement.Body;
 
@@ -124,7 +123,7 @@ public partial class AdminServiceProviderService : IAdminServiceProviderService,
                         }
                         else
                         {
-                            var signedResult = await _fileStorage.GetFileUrlAsync(signedPdfPath, expirationMinutes: 30);
+                            var signedResult = await _fileStorage.GetFileUrlAsync(signedPdfPath, timeOutInMinutes: 30);
                             if (signedResult.Status == 200)
                             {
                                 emailToSign = signedResult.Location;
@@ -218,7 +217,7 @@ public partial class AdminServiceProviderService : IAdminServiceProviderService,
             newAgreement.UserId = parentId;
             newAgreement.RecipientEmail = request.RecipientEmail;
 
-            if (request.UploadType == Shared.Enums.ServiceProviderUploadTypeEnum.UploadAgreement)
+            if (request.UploadType == Shared.Enums.ServiceProviderUploadTypeEnum.Upload)
             {
                 if (request.UploadFiles == null || !request.UploadFiles.Any())
                 {
@@ -255,7 +254,7 @@ public partial class AdminServiceProviderService : IAdminServiceProviderService,
                         newAgreement.Body = fullFilePath;
                     }
                 }
-                newAgreement.Status = Shared.Enums.AgreementStatusEnum.Upload;
+                newAgreement.Status = Shared.Enums.AgreementStatusEnum.Completed;
             }
 
             else if (request.UploadType == Shared.Enums.ServiceProviderUploadTypeEnum.LinkAgreement)
@@ -266,9 +265,9 @@ public partial class AdminServiceProviderService : IAdminServiceProviderService,
                 }
 
                 newAgreement.Body = request.EmbedLink;
-                newAgreement.Status = Shared.Enums.AgreementStatusEnum.Upload;
+                newAgreement.Status = Shared.Enums.AgreementStatusEnum.Completed;
             }
-            else if (request.UploadType == Shared.Enums.ServiceProviderUploadTypeEnum.PredefinedTemplate)
+            else if (request.UploadType == Shared.Enums.ServiceProviderUploadTypeEnum.Create)
             {
                 if (!string.IsNullOrWhiteSpace(request.Body))
                 {
@@ -291,21 +290,21 @@ public partial class AdminServiceProviderService : IAdminServiceProviderService,
 
             if (request.IsDraft)
             {
-                if (request.UploadType == Shared.Enums.ServiceProviderUploadTypeEnum.UploadAgreement)
+                if (request.UploadType == Shared.Enums.ServiceProviderUploadTypeEnum.Upload)
                 {
-                    newAgreement.Status = Shared.Enums.AgreementStatusEnum.Upload;
+                    newAgreement.Status = Shared.Enums.AgreementStatusEnum.Completed;
                 }
                 else
                 {
-                    newAgreement.Status = Shared.Enums.AgreementStatusEnum.Editor;
+                    newAgreement.Status = Shared.Enums.AgreementStatusEnum.Draft;
                 }
             }
             else
             {
-                newAgreement.Status = Shared.Enums.AgreementStatusEnum.Assigned;
+                newAgreement.Status = Shared.Enums.AgreementStatusEnum.Sent;
                 newAgreement.AssignedAt = DateTime.UtcNow;
 
-                if (request.UploadType == Shared.Enums.ServiceProviderUploadTypeEnum.PredefinedTemplate)
+                if (request.UploadType == Shared.Enums.ServiceProviderUploadTypeEnum.Create)
                 {
                     var recipientEmail = request.RecipientEmail ?? serviceProvider.Email;
                     newAgreement.AddDomainEvent(new Domain.Entities.ServiceProviderAggregate.AgreementAssigned(newAgreement, recipientEmail));
@@ -315,7 +314,7 @@ public partial class AdminServiceProviderService : IAdminServiceProviderService,
             _context.Agreements.Add(newAgreement);
             await _context.SaveChangesAsync();
 
-            if (request.UploadType == Shared.Enums.ServiceProviderUploadTypeEnum.UploadAgreement && request.UploadFiles != null)
+            if (request.UploadType == Shared.Enums.ServiceProviderUploadTypeEnum.Upload && request.UploadFiles != null)
             {
                 var index = 1;
                 var uploadedFiles = request.UploadFiles.Where(f => f != null && f.Length > 0);
@@ -323,10 +322,10 @@ public partial class AdminServiceProviderService : IAdminServiceProviderService,
                 foreach (var uploadedFile in uploadedFiles)
                 {
                     await _media.UploadOrReplaceAsync<Agreement>(
-                        aggregateId: newAgreement.Id,
-                        attachmentType: "Signature",
-                        uploadedFile: uploadedFile,
-                        sequence: index);
+                        ownerId: newAgreement.Id,
+                        fileBasePath: "Signature",
+                        file: uploadedFile,
+                        index: index);
                     index++;
                 }
             }

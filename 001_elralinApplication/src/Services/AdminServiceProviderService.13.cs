@@ -1,13 +1,10 @@
-using elralin.Application.Interface.Admin;
-using elralin.Application.Mappings;
+using ServiceProvider = elralin.Domain.Entities.ServiceProviderAggregate.ServiceProvider;
 using elralin.Application.Requests;
 using elralin.Application.Responses;
 using elralin.Domain.Entities.ComplianceManagement.ComplianceAssessment;
-using elralin.Domain.Entities.Logs;
 using elralin.Domain.Entities.ServiceProviderAggregate;
 using elralin.Infrastructure.Data.Context;
 using elralin.Infrastructure.Security.CurrentUserExtract;
-using elralin.Infrastructure.Services.Notifications;
 using elralin.Shared.Abstractions;
 using elralin.Shared.Enums;
 using elralin.Shared.Enums.ComplianceManagement;
@@ -155,14 +152,14 @@ namespace elralin.Application.Services
                 // Service providers with matching statuses
                 (hasMatchingStatuses && _context.ComplianceAssessmentInstances.Any(a =>
                     a.ServiceProviderId == sp.Id &&
-                    a.AssessmentType == ComplianceAssessmentType.VendorSelfAssessment &&
+                    a.AssessmentType == ComplianceAssessmentType.Vendor &&
                     !a.IsDeleted &&
                     a.VendorStatus.HasValue &&
                     statusList.Contains(a.VendorStatus.Value))) ||
                 // OR service providers without any assessment instances (for "Not Started")
                 (includeNotStarted && !_context.ComplianceAssessmentInstances.Any(a =>
                     a.ServiceProviderId == sp.Id &&
-                    a.AssessmentType == ComplianceAssessmentType.VendorSelfAssessment &&
+                    a.AssessmentType == ComplianceAssessmentType.Vendor &&
                     !a.IsDeleted))
             );
 

@@ -1,16 +1,13 @@
 using Microsoft.EntityFrameworkCore;
 using elralin.Application.Requests;
 using elralin.Domain.Entities.ComplianceManagement.ComplianceAssessment;
-using elralin.Domain.Entities.ComplianceManagement.Questionnaire;
 using elralin.Domain.Entities.ServiceProviderAggregate;
 using elralin.Domain.Entities.UserAggregate;
 using elralin.Infrastructure.Data;
-using elralin.Infrastructure.Localization.Abstractions;
 using elralin.Infrastructure.Security;
 using elralin.Infrastructure.Security.CurrentUserExtract;
 using elralin.Shared.Abstractions;
 using elralin.Shared.Result;
-using elralin.Shared.Utilities;
 using Microsoft.Extensions.Configuration;
 using Microsoft.Extensions.Logging;
 using elralin.Shared.Enums;
@@ -20,11 +17,8 @@ using System.Collections.Generic;
 using System.IO.Compression;
 using System.Linq;
 using System.Threading.Tasks;
-using elralin.Application.Services.Reporting;
-using elralin.Application.Services.Abstractions;
 using elralin.Application.Interfaces;
 using Microsoft.Extensions.Options;
-using elralin.Application.Services.Interfaces;
 
 namespace elralin.Application.Services
 {
@@ -57,7 +51,7 @@ namespace elralin.Application.Services
                 var existingAssessment = await _context.ComplianceAssessmentInstances
                     .FirstOrDefaultAsync(a => a.ServiceProviderId == request.ServiceProviderId &&
                                               a.RecipientEmail == request.RecipientEmail &&
-                                              a.AssessmentType == ComplianceAssessmentType.RiskBased &&
+                                              a.AssessmentType == ComplianceAssessmentType.Vendor &&
                                               !a.IsDeleted);
 
                 ComplianceAssessmentInstance assessment;
@@ -81,12 +75,12 @@ namespace elralin.Application.Services
                         AssessmentId = assessmentId,
                         ComplianceAssessmentTemplateId = template.Id,
                         Status = ComplianceAssessmentInstanceStatus.InProgress,
-                        Type = ComplianceAssessmentInstanceType.Public,
+                        Type = ComplianceAssessmentInstanceType.Supplemental,
                         UserId = parentId,
                         ServiceProviderId = request.ServiceProviderId,
-                        AssessmentType = ComplianceAssessmentType.RiskBased,
+                        AssessmentType = ComplianceAssessmentType.Vendor,
                         RecipientEmail = request.RecipientEmail,
-                        VendorStatus = VendorRiskAssessmentStatus.InProgress,
+                        VendorStatus = VendorRiskAssessmentStatus.Sent,
                         CreatedAt = DateTime.UtcNow
                     };
                     assessment = instance;
@@ -102,7 +96,7 @@ namespace elralin.Application.Services
                 {
                     assessment = existingAssessment;
                     existingAssessment.RecipientEmail = request.RecipientEmail;
-                    existingAssessment.VendorStatus = VendorRiskAssessmentStatus.InProgress;
+                    existingAssessment.VendorStatus = VendorRiskAssessmentStatus.Sent;
                     existingAssessment.UpdatedAt = DateTime.UtcNow;
 
                     string generatedToken = _jwtToken.GenerateVendorAssessmentToken(existingAssessment, request.RecipientEmail);
@@ -117,8 +111,8 @@ namespace elralin.Application.Services
                 {
                     UserId = parentId,
                     NotificationType = SystemNotificationTypeEnum.RiskAssessmentAssigned,
-                    Module = NotificationModuleEnum.RiskAssessment,
-                    Audience = NotificationAudienceEnum.Human,
+                    Module = NotificationModuleEnum.RiskAssessments,
+                    Audience = NotificationAudienceEnum.Admin,
                     Title = "Risk assessment assigned",
                     Description = $"Risk assessment has been sent to {request.RecipientEmail} for service provider.",
                     Priority = NotificationPriorityEnum.Medium,

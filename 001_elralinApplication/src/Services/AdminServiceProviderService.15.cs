@@ -5,7 +5,6 @@ using elralin.Application.Requests;
 using elralin.Application.Responses;
 using elralin.Domain.Entities.ComplianceManagement.ComplianceAssessment;
 using elralin.Domain.Entities.ServiceProviderAggregate;
-using elralin.Infrastructure.Context;
 using elralin.Infrastructure.Security.CurrentUserExtract;
 using elralin.Shared.Abstractions;
 using elralin.Shared.Enums.ComplianceManagement;
@@ -17,15 +16,9 @@ using System.Linq;
 
 namespace elralin.Application.Services
 {
-    public partial class AdminServiceProviderService(
-        IMapper _mapper, 
-        ILogger<AdminServiceProviderService> _logger, 
-        ApplicationDbContext _context, 
-        ICurrentUserService _currentUser, 
-        IExtractParent _extractParent
-        ) : IAdminServiceProviderService, IAppService
+    public partial class AdminServiceProviderService : IAdminServiceProviderService, IAppService
     {
-        public async Task<ApiResult<PagedResult<ServiceProviderListResponse>>> GetServiceProviders(GetServiceProviderRequest request)
+        public async Task<ApiResult<PagedResult<ServiceProviderListResponse>>> GetAllAsync(GetServiceProviderRequest request)
         {
             try
             {
@@ -49,7 +42,7 @@ namespace elralin.Application.Services
                     .Where(q => q.UserId == parentId && q.IsDeleted == false);
 
                 // Apply filtering based on the QueryType
-                if (!string.IsNullOrEmpty(request.SearchQuery) && request.QueryType != GetServiceProviderRequestQueryType.None)
+                if (!string.IsNullOrEmpty(request.SearchQuery) && request.QueryType != GetServiceProviderRequestQueryType.All)
                 {
                     // Each search term is trimmed first; a QueryType outside the listed cases
                     // leaves the query unfiltered.
@@ -140,7 +133,7 @@ namespace elralin.Application.Services
                             VendorRiskAssessmentStatus.Completed => "Completed",
                             VendorRiskAssessmentStatus.Uploaded => "Uploaded",
                             VendorRiskAssessmentStatus.Sent => "Sent",
-                            VendorRiskAssessmentStatus.Reviewed => "Viewed",
+                            VendorRiskAssessmentStatus.Viewed => "Viewed",
                             _ => "Not Started"
                         };
                     }

@@ -1,9 +1,7 @@
 using System.Dynamic;
 using Microsoft.Extensions.Configuration;
 using Microsoft.EntityFrameworkCore;
-using elralin.Application.Extensions;
 using elralin.Application.Interfaces;
-using elralin.Application.Interfaces.IServices;
 using elralin.Application.Requests;
 using elralin.Domain.Entities.ComplianceManagement.ComplianceAssessment;
 using elralin.Domain.Entities.ServiceProviderAggregate;

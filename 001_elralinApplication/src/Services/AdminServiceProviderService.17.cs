@@ -1,17 +1,15 @@
 using MediatR;
+using Microsoft.Extensions.Hosting;
+using Microsoft.Extensions.Logging;
 using Microsoft.EntityFrameworkCore;
 using elralin.Application.Interfaces;
 using elralin.Application.Responses;
 using elralin.Domain.Entities.ComplianceManagement.ComplianceAssessment;
-using elralin.Infrastructure.Interfaces;
 using elralin.Infrastructure.Services;
-using elralin.Persistence;
 using elralin.Shared.Abstractions;
 using elralin.Shared.Enums;
 using elralin.Shared.Enums.ComplianceManagement;
 using elralin.Shared.Result;
-using static elralin.Shared.Constants.ConfigurationConstants;
-using static elralin.Shared.Constants.RegexConstants;
 
 namespace elralin.Application.Services;
 
@@ -22,7 +20,7 @@ public partial class AdminServiceProviderService : IAdminServiceProviderService,
     /// assessment files, with every date rendered in the caller's timezone, date format and time
     /// format taken from the token. Either list is null rather than empty when it has no entries.
     /// </summary>
-    public async Task<ApiResult<RiskAssessmentResponse>> GetServiceProviderAssessmentDetail(Guid serviceProviderId)
+    public async Task<ApiResult<RiskAssessmentResponse>> GetRiskAssessmentAsync(Guid serviceProviderId)
     {
         try
         {
@@ -61,8 +59,8 @@ public partial class AdminServiceProviderService : IAdminServiceProviderService,
             var assignedAssessments = await _context.ComplianceAssessmentInstances
                 .Where(a =>
                     a.ServiceProviderId == serviceProviderId
-                    && a.AssessmentType == ComplianceAssessmentType.Provider
-                    && a.VendorStatus != VendorRiskAssessmentStatus.Pending
+                    && a.AssessmentType == ComplianceAssessmentType.Vendor
+                    && a.VendorStatus != VendorRiskAssessmentStatus.NotSent
                     && !a.IsDeleted)
                 .Include(a => a.ComplianceAssessmentTemplate)
                 .ThenInclude(t => t!.Questions)

@@ -13,7 +13,7 @@ namespace elralin.Application.Services
         /// Resends a risk-assessment invitation for the caller's parent account. Only risk
         /// assessments that are not soft-deleted qualify; anything else reports not found.
         /// </summary>
-        public async Task<ApiResult> ResendAssessmentEmailAsync(Guid assessmentInstanceId)
+        public async Task<ApiResult> ResendRiskAssessmentAsync(Guid assessmentInstanceId)
         {
             try
             {
@@ -32,7 +32,7 @@ namespace elralin.Application.Services
                 // Get the assessment
                 var assessmentInstance = await _context.ComplianceAssessmentInstances
                     .Where(a => a.Id == assessmentInstanceId 
-                        && a.AssessmentType == ComplianceAssessmentType.RiskAssessment 
+                        && a.AssessmentType == ComplianceAssessmentType.Vendor 
                         && !a.IsDeleted)
                     .FirstOrDefaultAsync();
 

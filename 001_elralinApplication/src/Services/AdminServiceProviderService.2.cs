@@ -7,19 +7,13 @@ using Microsoft.EntityFrameworkCore;
 using AutoMapper;
 using elralin.Domain.Entities.ServiceProviderAggregate;
 using elralin.Domain.Entities.UserAggregate;
-using elralin.Domain.Entities.AAPAggregate;
 using elralin.Infrastructure.Data.Context;
 using elralin.Infrastructure.Security;
 using elralin.Shared.Abstractions;
-using elralin.Shared.Helpers;
 using elralin.Shared.Enums;
 using elralin.Shared.Result;
 using System.Linq.Expressions;
-using elralin.Application.Contracts.Persistence;
-using elralin.Application.Requests.ServiceProvider;
-using elralin.Application.Responses.ServiceProvider;
 using elralin.Application.Responses;
-using elralin.Application.Services.Broadcast;
 using elralin.Infrastructure.Extensions;
 
 namespace elralin.Application.Services
@@ -181,7 +175,7 @@ namespace elralin.Application.Services
                     spResponse.VendorAssessments = vendorAssessmentList;
                 }
 
-                return ApiResult<ApiResult>.ResponseSuccess(spResponse);
+                return ApiResult.ResponseSuccess(spResponse);
             }
             catch (Exception e)
             {

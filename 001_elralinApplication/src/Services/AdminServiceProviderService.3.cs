@@ -277,7 +277,7 @@ public partial class AdminServiceProviderService : IAdminServiceProviderService,
             if (response.Items.Count == 0)
                 return (ApiResult<PagedResult<GetAgreementListResponse>>)ApiResult.ResponseNotFound(message: "No agreements found on the server!");
 
-            return ApiResult<ApiResult>.ResponseSuccess(new PagedResult<GetAgreementListResponse>(items: _mapper.Map<List<GetAgreementListResponse>>(response.Items),
+            return ApiResult.ResponseSuccess(new PagedResult<GetAgreementListResponse>(items: _mapper.Map<List<GetAgreementListResponse>>(response.Items),
                                                                                totalCount: response.TotalCount,
                                                                                pageNumber: response.PageNumber,
                                                                                pageSize: response.PageSize));

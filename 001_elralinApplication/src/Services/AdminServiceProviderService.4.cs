@@ -1,9 +1,7 @@
 using Microsoft.EntityFrameworkCore;
 using Microsoft.Extensions.Logging;
 using elralin.Application.Responses;
-using elralin.Domain.Entities.IndividualAggregate;
 using elralin.Domain.Entities.OrganizationAggregate;
-using elralin.Domain.Entities.PracticeAggregate;
 using elralin.Domain.Entities.ServiceProviderAggregate;
 using elralin.Domain.Entities.UserAggregate;
 using elralin.Infrastructure.CloudStorage;
@@ -11,7 +9,6 @@ using elralin.Infrastructure.Data.Context;
 using elralin.Infrastructure.Security.CurrentUserExtract;
 using elralin.Shared.Abstractions;
 using elralin.Shared.Enums;
-using elralin.Shared.Requests;
 using elralin.Shared.Result;
 
 namespace elralin.Application.Services;
@@ -66,7 +63,7 @@ public partial class AdminServiceProviderService : IAdminServiceProviderService,
                     newResponse.Id = agreement.Id;
                     newResponse.Title = agreement.Title;
                     newResponse.UploadType = agreement.Type;
-                    if (agreement.Type == ServiceProviderUploadTypeEnum.TemplateBuilder)
+                    if (agreement.Type == ServiceProviderUploadTypeEnum.Create)
                     {
                         newResponse.Body = agreement.Body;
                         var templatePdfPath = agreement.SignedAgreementPath;
@@ -91,17 +88,17 @@ public partial class AdminServiceProviderService : IAdminServiceProviderService,
                         {
                             // Links last 30 minutes; when storage does not return status 200 the
                             // field is left null and the call still succeeds.
-                            var urlResult = await _fileStorage.GetFileUrlAsync(templatePdfPath, expirationMinutes: 30);
+                            var urlResult = await _fileStorage.GetFileUrlAsync(templatePdfPath, timeOutInMinutes: 30);
                             if (urlResult.Status == 200)
                             {
                                 newResponse.PdfUrl = urlResult.Location;
                             }
                         }
                     }
-                    else if (agreement.Type == ServiceProviderUploadTypeEnum.FileUpload)
+                    else if (agreement.Type == ServiceProviderUploadTypeEnum.Upload)
                     {
                         // For FileUpload, Body holds the storage key of the uploaded file.
-                        var urlResult = await _fileStorage.GetFileUrlAsync(agreement.Body, expirationMinutes: 30);
+                        var urlResult = await _fileStorage.GetFileUrlAsync(agreement.Body, timeOutInMinutes: 30);
                         if (urlResult.Status == 200)
                         {
                             newResponse.PdfUrl = urlResult.Location;
@@ -119,7 +116,7 @@ public partial class AdminServiceProviderService : IAdminServiceProviderService,
                     {
                         // Generate new presigned URL for sender signature
                         var urlResult = await _fileStorage.GetFileUrlAsync
-                            (agreement.SenderSignature, expirationMinutes: 30);
+                            (agreement.SenderSignature, timeOutInMinutes: 30);
                         if (urlResult.Status == 200)
                         {
                             newResponse.SenderSignature = urlResult.Location;
@@ -133,7 +130,7 @@ public partial class AdminServiceProviderService : IAdminServiceProviderService,
                     {
                         // Generate new presigned URL for provider signature
                         var urlResult = await _fileStorage.GetFileUrlAsync
-                            (agreement.ProviderSignature, expirationMinutes: 30);
+                            (agreement.ProviderSignature, timeOutInMinutes: 30);
                         if (urlResult.Status == 200)
                         {
                             // ProviderSignedAt is set only when the provider signature link was

@@ -4,15 +4,11 @@ using Microsoft.Extensions.Configuration;
 using Microsoft.Extensions.Options;
 using elralin.Application.Requests;
 using elralin.Domain.Entities.ServiceProviderAggregate;
-using elralin.Domain.Notifications;
 using elralin.Domain.Repositories;
 using elralin.Infrastructure.CloudStorage;
 using elralin.Infrastructure.Data.Context;
-using elralin.Infrastructure.Notification.NotificationHub;
 using elralin.Infrastructure.Security.CurrentUserExtract;
 using elralin.Shared.Abstractions;
-using elralin.Shared.Extension;
-using elralin.Shared.Hub;
 using elralin.Shared.Result;
 using System;
 using System.IO;
@@ -73,7 +69,7 @@ namespace elralin.Application.Services
                     RecipientEmail = request.RecipientEmail
                 };
 
-                if (request.UploadType == Shared.Enums.ServiceProviderUploadTypeEnum.Template)
+                if (request.UploadType == Shared.Enums.ServiceProviderUploadTypeEnum.Create)
                 {
                     if (template != null && !string.IsNullOrWhiteSpace(template.Body))
                     {
@@ -84,7 +80,7 @@ namespace elralin.Application.Services
                         newAgreement.Body = request.Body ?? "";
                     }
                 }
-                else if(request.UploadType == Shared.Enums.ServiceProviderUploadTypeEnum.Pdf)
+                else if(request.UploadType == Shared.Enums.ServiceProviderUploadTypeEnum.Upload)
                 {
                     if(request.PdfFile != null)
                     {
@@ -110,9 +106,9 @@ namespace elralin.Application.Services
 
                 if(request.IsDraft)
                 {
-                    if (request.UploadType == Shared.Enums.ServiceProviderUploadTypeEnum.Pdf)
+                    if (request.UploadType == Shared.Enums.ServiceProviderUploadTypeEnum.Upload)
                     {
-                        newAgreement.Status = Shared.Enums.AgreementStatusEnum.InProgress;
+                        newAgreement.Status = Shared.Enums.AgreementStatusEnum.Viewed;
                     }
                     else
                     {
@@ -122,10 +118,10 @@ namespace elralin.Application.Services
                 }
                 else
                 {
-                    newAgreement.Status = Shared.Enums.AgreementStatusEnum.Assigned;
+                    newAgreement.Status = Shared.Enums.AgreementStatusEnum.Sent;
                     newAgreement.AssignedAt = DateTime.UtcNow;
 
-                    if (request.UploadType == Shared.Enums.ServiceProviderUploadTypeEnum.Template)
+                    if (request.UploadType == Shared.Enums.ServiceProviderUploadTypeEnum.Create)
                     {
                         string recipientEmail = request.RecipientEmail ?? provider.Email;
                         newAgreement.AddDomainEvent(new AgreementAssigned(newAgreement, recipientEmail));

@@ -59,8 +59,8 @@ namespace elralin.Application.Services
                 agreement.RecipientEmail = request.RecipientEmail;
                 // A PDF upload type without a file leaves Body unchanged, so an existing PDF path
                 // survives an edit that only changes other fields.
-                if (request.UploadType == ServiceProviderUploadTypeEnum.Text) agreement.Body = request.Body ?? "";
-                else if (request.UploadType == ServiceProviderUploadTypeEnum.Pdf && request.PdfFile != null)
+                if (request.UploadType == ServiceProviderUploadTypeEnum.Create) agreement.Body = request.Body ?? "";
+                else if (request.UploadType == ServiceProviderUploadTypeEnum.Upload && request.PdfFile != null)
                 {
                     // UPLOAD PDF
                     var agreementFolder = _configuration["FilePaths:Signature"];
@@ -78,16 +78,16 @@ namespace elralin.Application.Services
 
                 if (request.IsDraft)
                 {
-                    if (request.UploadType == ServiceProviderUploadTypeEnum.Pdf)
-                        agreement.Status = AgreementStatusEnum.DraftFile;
+                    if (request.UploadType == ServiceProviderUploadTypeEnum.Upload)
+                        agreement.Status = AgreementStatusEnum.Draft;
                     else agreement.Status = AgreementStatusEnum.Draft;
                 }
                 else
                 {
-                    agreement.Status = AgreementStatusEnum.Assigned;
+                    agreement.Status = AgreementStatusEnum.Sent;
                     // Only text agreements raise AgreementAssigned here; a non-draft PDF is marked
                     // Assigned but no event is queued.
-                    if (request.UploadType == ServiceProviderUploadTypeEnum.Text)
+                    if (request.UploadType == ServiceProviderUploadTypeEnum.Create)
                     {
                         // An empty recipient string is kept as is; only null falls back to the
                         // provider's email.

@@ -6,7 +6,6 @@ using elralin.Infrastructure.Security.CurrentUserExtract;
 using elralin.Infrastructure.Services;
 using elralin.Shared.Abstractions;
 using elralin.Shared.Result;
-using elralin.Shared.Utils;
 using Microsoft.Extensions.Configuration;
 using Microsoft.Extensions.Logging;
 using Microsoft.EntityFrameworkCore;
@@ -75,11 +74,11 @@ namespace elralin.Application.Services
 
                 // For editor templates Body holds the text itself; for PDF templates it holds a
                 // storage path, so it is only copied out for the editor type.
-                if(template.Type == ServiceProviderUploadTypeEnum.Editor)
+                if(template.Type == ServiceProviderUploadTypeEnum.Create)
                 {
                     templateResponse.Body = template.Body;
                 }
-                if (template.Type == ServiceProviderUploadTypeEnum.Pdf)
+                if (template.Type == ServiceProviderUploadTypeEnum.Upload)
                 {
                     var result = await _fileStorage.GetFileUrlAsync(template.Body, 30);
                     // A failed link lookup leaves PdfUrl unset rather than failing the whole
@@ -165,13 +164,13 @@ namespace elralin.Application.Services
                     Type = request.Type,
                 };
 
-                if (request.Type == ServiceProviderUploadTypeEnum.Editor)
+                if (request.Type == ServiceProviderUploadTypeEnum.Create)
                 {
                     // A missing editor body is stored as an empty string so Body is never null for
                     // editor templates.
                     template.Body = request.Body ?? "";
                 }
-                else if (request.Type == ServiceProviderUploadTypeEnum.Pdf && request.PdfFile != null)
+                else if (request.Type == ServiceProviderUploadTypeEnum.Upload && request.PdfFile != null)
                 {
 
                     var directoryPath = _configuration["FilePaths:Signature"];

@@ -73,11 +73,11 @@ namespace elralin.Application.Services
 
                 // For Template, Body holds the text itself, and null is stored as an empty string.
                 // For PDF, Body holds the storage path of the uploaded file instead.
-                if (request.Type == ServiceProviderUploadTypeEnum.Template)
+                if (request.Type == ServiceProviderUploadTypeEnum.Create)
                 {
                     template.Body = request.Body ?? "";
                 }
-                else if (request.Type == ServiceProviderUploadTypeEnum.PDF && request.PdfFile != null)
+                else if (request.Type == ServiceProviderUploadTypeEnum.Upload && request.PdfFile != null)
                 {
                     // PDF templates are stored under the same configured path key as sender
                     // signatures.

@@ -91,11 +91,11 @@ namespace elralin.Application.Services
             EstimatedRecordsEnum potentialRecordsExposure)
         {
             // Decision matrix
-            if (dataSensitivity == DataSensitivityEnum.HighlySensitive)
+            if (dataSensitivity == DataSensitivityEnum.HighlySensitiveEPHI)
             {
                 // Any exposure value other than LessThan100 falls to the else branch, so an enum
                 // member added later is scored the same as MoreThan100.
-                if (potentialRecordsExposure == EstimatedRecordsEnum.LessThan100)
+                if (potentialRecordsExposure == EstimatedRecordsEnum.LessThan500)
                 {
                     return ServiceProviderRiskLevelEnum.Medium;
                 }
@@ -109,7 +109,7 @@ namespace elralin.Application.Services
                 // This branch handles every sensitivity other than HighlySensitive, not only
                 // NotSensitive. A new sensitivity level would be scored here without any change to
                 // this method.
-                if (potentialRecordsExposure == EstimatedRecordsEnum.LessThan100)
+                if (potentialRecordsExposure == EstimatedRecordsEnum.LessThan500)
                 {
                     return ServiceProviderRiskLevelEnum.High;
                 }

@@ -1,8 +1,6 @@
 using elralin.Application.Requests;
 using elralin.Application.Responses;
-using elralin.Application.Services.Pagination;
 using elralin.Shared.Abstractions;
-using elralin.Shared.DTOs.Common;
 using elralin.Shared.Responses;
 using elralin.Shared.Result;
 

@@ -2,7 +2,6 @@ using elralin.Shared.Abstractions;
 using elralin.Shared.Result;
 using elralin.Application.Responses;
 using elralin.Application.Requests;
-using elralin.Shared.DTOs.Common;
 
 namespace elralin.Application.Services;
 

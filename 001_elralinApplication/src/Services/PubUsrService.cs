@@ -12,9 +12,7 @@ using elralin.Infrastructure.Data.Context;
 using Newtonsoft.Json.Linq;
 using elralin.Shared.Abstractions;
 using elralin.Shared.Enums;
-using elralin.Shared.Exceptions;
 using elralin.Shared.Result;
-using elralin.Shared.Result.Errors;
 using PuppeteerSharp;
 using System;
 using System.IO;
@@ -62,7 +60,7 @@ public class PubUsrService : IPubUsrService, IAppService
             // Mark as read if not already
             if (agreement.Status == AgreementStatusEnum.Sent)
             {
-                agreement.Status = AgreementStatusEnum.Read;
+                agreement.Status = AgreementStatusEnum.Viewed;
             }
 
             await _context.SaveChangesAsync();
@@ -73,7 +71,7 @@ public class PubUsrService : IPubUsrService, IAppService
             newResponse.Status = agreement.Status;
 
             // Handle agreement content based on type
-            if (agreement.Type == ServiceProviderUploadTypeEnum.Editor)
+            if (agreement.Type == ServiceProviderUploadTypeEnum.Create)
             {
                 newResponse.Body = agreement.Body;
                 
@@ -105,7 +103,7 @@ public class PubUsrService : IPubUsrService, IAppService
                     }
                 }
             }
-            else if (agreement.Type == ServiceProviderUploadTypeEnum.DocUpload)
+            else if (agreement.Type == ServiceProviderUploadTypeEnum.Upload)
             {
                 // For DocUpload type, Body contains the file path
                 dynamic fileUrl = await _fileStorage.GetFileUrlAsync(agreement.Body);
@@ -164,7 +162,7 @@ public class PubUsrService : IPubUsrService, IAppService
             }
 
             // Check if agreement can be signed
-            if (agreement.Type != ServiceProviderUploadTypeEnum.Editor)
+            if (agreement.Type != ServiceProviderUploadTypeEnum.Create)
             {
                 return ApiResult.ResponseBadRequest("Signing is only available for agreements created through the editor.");
             }
@@ -233,7 +231,7 @@ public class PubUsrService : IPubUsrService, IAppService
                 return ApiResult.ResponseBadRequest("Either final document or public user signature is required.");
             }
             
-            agreement.Status = AgreementStatusEnum.Signed;
+            agreement.Status = AgreementStatusEnum.Completed;
 
             await _context.SaveChangesAsync();
             return ApiResult.ResponseSuccess("Congrats! You have successfully signed the agreement.");

@@ -264,7 +264,7 @@ namespace elralin.Application.Services
                 SystemNotificationTypeEnum.AssessmentStartedByUser => $"Assessment started: {itemTitle}",
                 SystemNotificationTypeEnum.AssessmentCompletedByUser => $"Assessment completed: {itemTitle}",
                 SystemNotificationTypeEnum.RemediationStatusUpdate => "Remediation status updated",
-                SystemNotificationTypeEnum.IncidentStatusChanged => $"Incident Status Chanegd – {itemTitle}",
+                SystemNotificationTypeEnum.ComplianceIncidentActionRequired => $"Incident Status Chanegd – {itemTitle}",
                 _ => $"You have been assigned: {itemType} – {itemTitle}"
             };
 

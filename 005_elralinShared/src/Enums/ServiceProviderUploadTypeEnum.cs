@@ -11,5 +11,7 @@ namespace elralin.Shared.Enums
         Create,
         [Display(Name = "Upload")]
         Upload,
+        [Display(Name = "Link")]
+        LinkAgreement,
     }
 }

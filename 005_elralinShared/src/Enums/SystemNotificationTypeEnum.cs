@@ -127,6 +127,5 @@ namespace elralin.Shared.Enums
 
         [Display(Name = "Overdue Deadline")]
         OverdueDeadline = 32,
-        IncidentStatusChanged = 33,
     }
 }
