@@ -38,6 +38,11 @@ public partial class DomainToResponseMapper : Profile
                     : new List<InventoryLocationResponse>()));
 
         CreateMap<elralin.Domain.Dtos.ComplianceDashboardKPI_Dto, elralin.Application.Responses.ComplianceDashboardKPIsResponse>();
+        CreateMap<elralin.Domain.Entities.ServiceProviderAggregate.ServiceProvider, elralin.Application.Responses.ServiceProviderListResponse>();
+        CreateMap<elralin.Domain.Entities.ServiceProviderAggregate.ServiceProvider, elralin.Application.Responses.ServiceProviderDetailResponse>();
+        CreateMap<elralin.Domain.Entities.ServiceProviderAggregate.ServiceProviderDocument, elralin.Application.Responses.ServiceProviderDetailDocumentsResponse>();
+        CreateMap<elralin.Domain.Entities.ServiceProviderAggregate.ServiceProviderHipaaDocumentation, elralin.Application.Responses.HipaaDocumentationResponse>();
+        CreateMap<elralin.Domain.Entities.ServiceProviderAggregate.Agreement, elralin.Application.Responses.GetAgreementListResponse>();
 
         // The asset type is also read through InventoryTypes, with the same numeric fallback.
         // Hardware and software type names use their display names only when the id has a value;

@@ -43,8 +43,7 @@ namespace elralin.Application.Services
 
                 var template = await _context.ComplianceAssessmentTemplates
                     .FirstOrDefaultAsync(t => t.Name == "Security Risk Assessment" &&
-                                              !t.IsDeleted &&
-                                              t.UserId == parentId);
+                                              !t.IsDeleted);
                 if (template == null)
                     return ApiResult.ResponseNotFound("Security Risk Assessment template not found. Please ensure the template is configured.");
 
