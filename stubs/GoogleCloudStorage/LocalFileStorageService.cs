@@ -16,10 +16,10 @@ public class LocalFileStorageService(IConfiguration configuration) : IFileStorag
     public Task<dynamic> GetFileUrlAsync(string fileName, int timeOutInMinutes = 30)
     {
         if (fileName == null)
-            return Task.FromResult(Response(404, "Please provide a filename", ""));
+            return Task.FromResult<dynamic>(Response(404, "Please provide a filename", ""));
 
         var location = $"{_baseUrl}/{string.Join('/', fileName.Split('/').Select(Uri.EscapeDataString))}";
-        return Task.FromResult(Response(200, "File url fetched successfully!", location));
+        return Task.FromResult<dynamic>(Response(200, "File url fetched successfully!", location));
     }
 
     public async Task<dynamic> UploadFileAsync(IFormFile fileContent, string fileName, string? fileContentType = null)
@@ -67,11 +67,11 @@ public class LocalFileStorageService(IConfiguration configuration) : IFileStorag
         try
         {
             action();
-            return Task.FromResult(Response(200, message));
+            return Task.FromResult<dynamic>(Response(200, message));
         }
         catch (Exception ex)
         {
-            return Task.FromResult(Response(500, ex.Message));
+            return Task.FromResult<dynamic>(Response(500, ex.Message));
         }
     }
 

@@ -101,4 +101,75 @@ public class ServiceProviderTests : IDisposable
         Assert.NotNull(assessment);
         (await SendAsync(HttpMethod.Post, $"{Providers}/resend-risk-assessment/{opened["id"]}", bearer)).EnsureSuccessStatusCode();
     }
+
+    [Fact]
+    public async Task An_admin_manages_agreement_categories_templates_and_agreements_and_resends_one()
+    {
+        var (bearer, provider) = await AdminWithProviderAsync("baa@clinic.test");
+        (await SendAsync(HttpMethod.Post, "/api/Agreement/categories", bearer, JsonContent.Create(new { title = "BAA" }))).EnsureSuccessStatusCode();
+        var category = (await DataOf(await SendAsync(HttpMethod.Get, "/api/Agreement/categories", bearer)))!.Single();
+
+        (await SendAsync(HttpMethod.Post, "/api/Agreement/templates", bearer, Form("Title", "Standard BAA", "Body", "<p>Terms</p>",
+            "Type", ServiceProviderUploadTypeEnum.Create, "ServiceProviderCategoryId", category["id"]!))).EnsureSuccessStatusCode();
+        var template = (await DataOf(await SendAsync(HttpMethod.Get, "/api/Agreement/templates", bearer)))!.Single();
+        Assert.Equal("Standard BAA", (string)template["title"]!);
+
+        (await SendAsync(HttpMethod.Post, "/api/Agreement", bearer, Form("Title", "BAA 2026", "Type", AgreementTypeEnum.BusinessAssociateAgreement,
+            "ServiceProviderId", provider["id"]!, "Body", "<p>Terms</p>", "UploadType", ServiceProviderUploadTypeEnum.Create,
+            "RecipientEmail", "legal@vendor.test", "IsDraft", "false"))).EnsureSuccessStatusCode();
+        await _accounts.MailAsync("legal@vendor.test", "HIPAA Agreement");
+
+        var agreements = await DataOf(await SendAsync(HttpMethod.Get, "/api/Agreement?pageNumber=1&pageSize=10", bearer));
+        var agreement = agreements!["items"]!.Single();
+        (await SendAsync(HttpMethod.Post, $"/api/Agreement/{agreement["id"]}/resend", bearer)).EnsureSuccessStatusCode();
+        await _accounts.MailAsync("contact@vendor.test", "HIPAA Agreement");
+
+        (await SendAsync(HttpMethod.Delete, $"/api/Agreement/{agreement["id"]}", bearer)).EnsureSuccessStatusCode();
+        (await SendAsync(HttpMethod.Delete, $"/api/Agreement/templates/{template["id"]}", bearer)).EnsureSuccessStatusCode();
+        (await SendAsync(HttpMethod.Delete, $"/api/Agreement/categories/{category["id"]}", bearer)).EnsureSuccessStatusCode();
+    }
+
+    private static MultipartFormDataContent WithFile(MultipartFormDataContent form, string field, string name)
+    {
+        form.Add(new ByteArrayContent("%PDF-1.4 test"u8.ToArray()) { Headers = { ContentType = new MediaTypeHeaderValue("application/pdf") } }, field, name);
+        return form;
+    }
+
+    [Fact]
+    public async Task An_admin_keeps_documents_hipaa_documentation_and_an_uploaded_assessment_that_sets_the_risk_level()
+    {
+        var (bearer, provider) = await AdminWithProviderAsync("docs@clinic.test");
+        var id = (string)provider["id"]!;
+
+        (await SendAsync(HttpMethod.Post, $"{Providers}/upload-doc", bearer, WithFile(Form("ServiceProviderId", id), "DocFiles", "soc2.pdf"))).EnsureSuccessStatusCode();
+        var document = (await DataOf(await SendAsync(HttpMethod.Get, $"{Providers}/{id}", bearer)))!["serviceProviderDocuments"]!.Single();
+        (await SendAsync(HttpMethod.Delete, $"{Providers}/remove-uploaded-doc/{document["id"]}", bearer)).EnsureSuccessStatusCode();
+
+        (await SendAsync(HttpMethod.Post, $"{Providers}/hipaa-documentation", bearer, Form("ServiceProviderId", id, "DocumentType", 0,
+            "SourceType", HipaaSourceTypeEnum.UrlLink, "UrlLink", "https://vendor.test/baa", "EffectiveDate", "2026-01-01"))).EnsureSuccessStatusCode();
+        var hipaa = (await DataOf(await SendAsync(HttpMethod.Get, $"{Providers}/{id}/hipaa-documentation", bearer)))!.Single();
+        (await SendAsync(HttpMethod.Put, $"{Providers}/hipaa-documentation/{hipaa["id"]}", bearer, Form("ServiceProviderId", id, "DocumentType", 0,
+            "SourceType", HipaaSourceTypeEnum.TextNoteOnly, "TextNote", "Signed on paper", "EffectiveDate", "2026-01-01"))).EnsureSuccessStatusCode();
+        Assert.Equal("Signed on paper", (string)(await DataOf(await SendAsync(HttpMethod.Get, $"{Providers}/hipaa-documentation/{hipaa["id"]}", bearer)))!["textNote"]!);
+        (await SendAsync(HttpMethod.Delete, $"{Providers}/hipaa-documentation/{hipaa["id"]}", bearer)).EnsureSuccessStatusCode();
+
+        (await SendAsync(HttpMethod.Post, $"{Providers}/upload-vendor-assessment", bearer,
+            WithFile(Form("ServiceProviderId", id, "ManualRiskLevel", ServiceProviderRiskLevelEnum.Low), "File", "assessment.pdf"))).EnsureSuccessStatusCode();
+        Assert.Equal((int)ServiceProviderRiskLevelEnum.Low, (int)(await DataOf(await SendAsync(HttpMethod.Get, $"{Providers}/{id}", bearer)))!["riskLevel"]!);
+    }
+
+    [Fact]
+    public async Task A_providers_own_agreements_are_added_listed_and_deleted()
+    {
+        var (bearer, provider) = await AdminWithProviderAsync("own@clinic.test");
+        var path = $"{Providers}/{provider["id"]}/agreements";
+        Assert.Equal(HttpStatusCode.BadRequest, (await SendAsync(HttpMethod.Post, path, bearer, Form("Title", "Online BAA", "UploadType", ServiceProviderUploadTypeEnum.LinkAgreement))).StatusCode);
+        (await SendAsync(HttpMethod.Post, path, bearer, Form("Title", "Online BAA", "Type", AgreementTypeEnum.BusinessAssociateAgreement,
+            "UploadType", ServiceProviderUploadTypeEnum.LinkAgreement, "EmbedLink", "https://vendor.test/baa"))).EnsureSuccessStatusCode();
+
+        var agreement = (await DataOf(await SendAsync(HttpMethod.Get, path, bearer)))!.Single();
+        Assert.Equal("Online BAA", (string)agreement["title"]!);
+        (await SendAsync(HttpMethod.Delete, $"{path}/{agreement["id"]}", bearer)).EnsureSuccessStatusCode();
+        Assert.Equal(HttpStatusCode.NotFound, (await SendAsync(HttpMethod.Get, path, bearer)).StatusCode);
+    }
 }
