@@ -121,6 +121,10 @@ public class ServiceProviderTests : IDisposable
 
         var agreements = await DataOf(await SendAsync(HttpMethod.Get, "/api/Agreement?pageNumber=1&pageSize=10", bearer));
         var agreement = agreements!["items"]!.Single();
+        (await SendAsync(HttpMethod.Put, $"/api/Agreement/{agreement["id"]}", bearer, Form("Title", "BAA 2026 v2", "Type", AgreementTypeEnum.BusinessAssociateAgreement,
+            "ServiceProviderId", provider["id"]!, "Body", "<p>New terms</p>", "UploadType", ServiceProviderUploadTypeEnum.Create, "IsDraft", "true"))).EnsureSuccessStatusCode();
+        var read = await DataOf(await SendAsync(HttpMethod.Get, $"/api/Agreement/{agreement["id"]}/service-provider/{provider["id"]}", bearer));
+        Assert.Equal("BAA 2026 v2", (string)read!["title"]!);
         (await SendAsync(HttpMethod.Post, $"/api/Agreement/{agreement["id"]}/resend", bearer)).EnsureSuccessStatusCode();
         await _accounts.MailAsync("contact@vendor.test", "HIPAA Agreement");
 
@@ -156,6 +160,11 @@ public class ServiceProviderTests : IDisposable
         (await SendAsync(HttpMethod.Post, $"{Providers}/upload-vendor-assessment", bearer,
             WithFile(Form("ServiceProviderId", id, "ManualRiskLevel", ServiceProviderRiskLevelEnum.Low), "File", "assessment.pdf"))).EnsureSuccessStatusCode();
         Assert.Equal((int)ServiceProviderRiskLevelEnum.Low, (int)(await DataOf(await SendAsync(HttpMethod.Get, $"{Providers}/{id}", bearer)))!["riskLevel"]!);
+
+        var uploaded = (await DataOf(await SendAsync(HttpMethod.Get, $"{Providers}/{id}/risk-assessment", bearer)))!["uploadedAssessments"]!.Single();
+        (await SendAsync(HttpMethod.Put, $"{Providers}/update-vendor-assessment/{uploaded["id"]}", bearer,
+            Form("ServiceProviderId", id, "ManualRiskLevel", ServiceProviderRiskLevelEnum.High))).EnsureSuccessStatusCode();
+        Assert.Equal((int)ServiceProviderRiskLevelEnum.High, (int)(await DataOf(await SendAsync(HttpMethod.Get, $"{Providers}/{id}", bearer)))!["riskLevel"]!);
     }
 
     [Fact]
