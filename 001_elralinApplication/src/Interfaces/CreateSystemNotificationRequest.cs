@@ -1,6 +1,7 @@
 using elralin.Application.Responses;
 using elralin.Shared.Enums;
 using elralin.Shared.Enums.ComplianceManagement;
+using NotificationPriorityEnum = elralin.Shared.Enums.ComplianceManagement.NotificationPriorityEnum;
 
 namespace elralin.Application.Interfaces;
 

@@ -36,6 +36,7 @@ public partial class DomainToResponseMapper : Profile
         ConfigureMaps3();
         ConfigureMaps7();
         ConfigureMaps8();
+        ConfigureMaps9();
 
         // Certificates: a training's certificate settings, read back for editing.
         CreateMap<TrainingCertificate, TrainingCertificateResponse>()

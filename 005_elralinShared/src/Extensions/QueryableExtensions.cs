@@ -11,15 +11,17 @@ public static class QueryableExtensions
 {
     /// <summary>
     /// Counts the query, then reads the asked page (pages start at 1; a page number below 1 reads
-    /// the first page).
+    /// the first page). Database queries run asynchronously, lists in memory as they are.
     /// </summary>
     public static async Task<PagedResult<T>> ToPagedResultAsync<T>(this IQueryable<T> query, int pageNumber, int pageSize)
     {
         pageNumber = Math.Max(pageNumber, 1);
-        var totalCount = await query.CountAsync();
-        var items = await query.Skip((pageNumber - 1) * pageSize).Take(pageSize).ToListAsync();
+        var page = query.Skip((pageNumber - 1) * pageSize).Take(pageSize);
+        if (query.Provider is not Microsoft.EntityFrameworkCore.Query.IAsyncQueryProvider)
+            return new PagedResult<T>(page.ToList(), query.Count(), pageNumber, pageSize);
 
-        return new PagedResult<T>(items, totalCount, pageNumber, pageSize);
+        var totalCount = await query.CountAsync();
+        return new PagedResult<T>(await page.ToListAsync(), totalCount, pageNumber, pageSize);
     }
 
     /// <summary>

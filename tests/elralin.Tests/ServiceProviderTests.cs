@@ -1,0 +1,184 @@
+using System.Net;
+using System.Net.Http.Headers;
+using System.Net.Http.Json;
+using System.Text.RegularExpressions;
+using Newtonsoft.Json.Linq;
+using elralin.Shared.Enums;
+using elralin.Shared.Enums.ComplianceManagement;
+
+namespace elralin.Tests;
+
+public class ServiceProviderTests : IDisposable
+{
+    private const string Providers = "/api/service-provider";
+    private readonly ProgramFactory _factory = new();
+    private readonly Accounts _accounts;
+
+    public ServiceProviderTests() => _accounts = new Accounts(_factory);
+
+    public void Dispose() => _factory.Dispose();
+
+    private async Task<HttpResponseMessage> SendAsync(HttpMethod method, string path, string bearer, HttpContent? content = null)
+    {
+        var request = new HttpRequestMessage(method, path) { Content = content };
+        request.Headers.Authorization = new AuthenticationHeaderValue("Bearer", bearer);
+        return await _accounts.Client.SendAsync(request);
+    }
+
+    private static async Task<JToken?> DataOf(HttpResponseMessage response)
+    {
+        var body = JObject.Parse(await response.Content.ReadAsStringAsync());
+        Assert.True(response.IsSuccessStatusCode, body.ToString());
+        return body["data"];
+    }
+
+    private static MultipartFormDataContent Form(params object[] namesAndValues)
+    {
+        var form = new MultipartFormDataContent();
+        for (var i = 0; i < namesAndValues.Length; i += 2)
+        {
+            var value = namesAndValues[i + 1];
+            form.Add(new StringContent(value is Enum e ? Convert.ToInt32(e).ToString() : value.ToString()!), (string)namesAndValues[i]);
+        }
+        return form;
+    }
+
+    private static MultipartFormDataContent Provider(string name, DataSensitivityEnum sensitivity, EstimatedRecordsEnum records) => Form(
+        "Name", name, "Type", ServiceProviderTypeEnum.Partner, "DataSensitivity", sensitivity,
+        "PotentialRecordsExposure", records, "Email", "contact@vendor.test", "FirstName", "Vera");
+
+    private async Task<(string Bearer, JToken Provider)> AdminWithProviderAsync(string email)
+    {
+        var bearer = (string)(await _accounts.SignUpAsync(email))["accessToken"]!;
+        (await SendAsync(HttpMethod.Post, Providers, bearer,
+            Provider("Cloud Billing", DataSensitivityEnum.HighlySensitiveEPHI, EstimatedRecordsEnum.FiveHundredOrMore))).EnsureSuccessStatusCode();
+        var page = await DataOf(await SendAsync(HttpMethod.Get, $"{Providers}?pageNumber=1&pageSize=10", bearer));
+        return (bearer, page!["items"]!.Single());
+    }
+
+    [Fact]
+    public async Task An_admin_creates_lists_reads_updates_and_removes_a_service_provider()
+    {
+        var (bearer, provider) = await AdminWithProviderAsync("sp@clinic.test");
+        Assert.Equal("Cloud Billing", (string)provider["name"]!);
+        var id = (string)provider["id"]!;
+        Assert.Equal(HttpStatusCode.BadRequest, (await SendAsync(HttpMethod.Post, Providers, bearer, Form("Name", ""))).StatusCode);
+
+        (await SendAsync(HttpMethod.Put, $"{Providers}/{id}", bearer,
+            Provider("Cloud Billing Inc", DataSensitivityEnum.StandardEPHI, EstimatedRecordsEnum.FiveHundredOrMore))).EnsureSuccessStatusCode();
+        var detail = await DataOf(await SendAsync(HttpMethod.Get, $"{Providers}/{id}", bearer));
+        Assert.Equal("Cloud Billing Inc", (string)detail!["name"]!);
+
+        (await SendAsync(HttpMethod.Delete, $"{Providers}/{id}", bearer)).EnsureSuccessStatusCode();
+        Assert.Equal(HttpStatusCode.NotFound, (await SendAsync(HttpMethod.Get, $"{Providers}?pageNumber=1&pageSize=10", bearer)).StatusCode);
+    }
+
+    [Fact]
+    public async Task The_providers_risk_level_follows_its_data_sensitivity_and_records()
+    {
+        var (bearer, provider) = await AdminWithProviderAsync("risk@clinic.test");
+        Assert.Equal("High", (string)provider["riskLevel"]!);
+
+        (await SendAsync(HttpMethod.Put, $"{Providers}/{provider["id"]}", bearer,
+            Provider("Cloud Billing", DataSensitivityEnum.HighlySensitiveEPHI, EstimatedRecordsEnum.LessThan500))).EnsureSuccessStatusCode();
+        var detail = await DataOf(await SendAsync(HttpMethod.Get, $"{Providers}/{provider["id"]}", bearer));
+        Assert.Equal((int)ServiceProviderRiskLevelEnum.Medium, (int)detail!["riskLevel"]!);
+    }
+
+    [Fact]
+    public async Task An_assigned_risk_assessment_mails_the_vendor_a_link_it_can_open_and_is_resent()
+    {
+        var (bearer, provider) = await AdminWithProviderAsync("assign@clinic.test");
+        await DataOf(await SendAsync(HttpMethod.Post, $"{Providers}/assign-risk-assessment", bearer,
+            JsonContent.Create(new { serviceProviderId = (Guid)provider["id"]!, recipientEmail = "it@vendor.test" })));
+
+        var mail = await _accounts.MailAsync("it@vendor.test", "Risk Assessment Assigned");
+        var token = WebUtility.HtmlDecode(Regex.Match(mail, "token=([^&\"]+)").Groups[1].Value);
+        var opened = await DataOf(await _accounts.Client.GetAsync($"/api/public/vendor-assessment?token={token}"));
+        Assert.Equal("Cloud Billing", (string)opened!["serviceProviderName"]!);
+
+        var assessment = await DataOf(await SendAsync(HttpMethod.Get, $"{Providers}/{provider["id"]}/risk-assessment", bearer));
+        Assert.NotNull(assessment);
+        (await SendAsync(HttpMethod.Post, $"{Providers}/resend-risk-assessment/{opened["id"]}", bearer)).EnsureSuccessStatusCode();
+    }
+
+    [Fact]
+    public async Task An_admin_manages_agreement_categories_templates_and_agreements_and_resends_one()
+    {
+        var (bearer, provider) = await AdminWithProviderAsync("baa@clinic.test");
+        (await SendAsync(HttpMethod.Post, "/api/Agreement/categories", bearer, JsonContent.Create(new { title = "BAA" }))).EnsureSuccessStatusCode();
+        var category = (await DataOf(await SendAsync(HttpMethod.Get, "/api/Agreement/categories", bearer)))!.Single();
+
+        (await SendAsync(HttpMethod.Post, "/api/Agreement/templates", bearer, Form("Title", "Standard BAA", "Body", "<p>Terms</p>",
+            "Type", ServiceProviderUploadTypeEnum.Create, "ServiceProviderCategoryId", category["id"]!))).EnsureSuccessStatusCode();
+        var template = (await DataOf(await SendAsync(HttpMethod.Get, "/api/Agreement/templates", bearer)))!.Single();
+        Assert.Equal("Standard BAA", (string)template["title"]!);
+
+        (await SendAsync(HttpMethod.Post, "/api/Agreement", bearer, Form("Title", "BAA 2026", "Type", AgreementTypeEnum.BusinessAssociateAgreement,
+            "ServiceProviderId", provider["id"]!, "Body", "<p>Terms</p>", "UploadType", ServiceProviderUploadTypeEnum.Create,
+            "RecipientEmail", "legal@vendor.test", "IsDraft", "false"))).EnsureSuccessStatusCode();
+        await _accounts.MailAsync("legal@vendor.test", "HIPAA Agreement");
+
+        var agreements = await DataOf(await SendAsync(HttpMethod.Get, "/api/Agreement?pageNumber=1&pageSize=10", bearer));
+        var agreement = agreements!["items"]!.Single();
+        (await SendAsync(HttpMethod.Put, $"/api/Agreement/{agreement["id"]}", bearer, Form("Title", "BAA 2026 v2", "Type", AgreementTypeEnum.BusinessAssociateAgreement,
+            "ServiceProviderId", provider["id"]!, "Body", "<p>New terms</p>", "UploadType", ServiceProviderUploadTypeEnum.Create, "IsDraft", "true"))).EnsureSuccessStatusCode();
+        var read = await DataOf(await SendAsync(HttpMethod.Get, $"/api/Agreement/{agreement["id"]}/service-provider/{provider["id"]}", bearer));
+        Assert.Equal("BAA 2026 v2", (string)read!["title"]!);
+        (await SendAsync(HttpMethod.Post, $"/api/Agreement/{agreement["id"]}/resend", bearer)).EnsureSuccessStatusCode();
+        await _accounts.MailAsync("contact@vendor.test", "HIPAA Agreement");
+
+        (await SendAsync(HttpMethod.Delete, $"/api/Agreement/{agreement["id"]}", bearer)).EnsureSuccessStatusCode();
+        (await SendAsync(HttpMethod.Delete, $"/api/Agreement/templates/{template["id"]}", bearer)).EnsureSuccessStatusCode();
+        (await SendAsync(HttpMethod.Delete, $"/api/Agreement/categories/{category["id"]}", bearer)).EnsureSuccessStatusCode();
+    }
+
+    private static MultipartFormDataContent WithFile(MultipartFormDataContent form, string field, string name)
+    {
+        form.Add(new ByteArrayContent("%PDF-1.4 test"u8.ToArray()) { Headers = { ContentType = new MediaTypeHeaderValue("application/pdf") } }, field, name);
+        return form;
+    }
+
+    [Fact]
+    public async Task An_admin_keeps_documents_hipaa_documentation_and_an_uploaded_assessment_that_sets_the_risk_level()
+    {
+        var (bearer, provider) = await AdminWithProviderAsync("docs@clinic.test");
+        var id = (string)provider["id"]!;
+
+        (await SendAsync(HttpMethod.Post, $"{Providers}/upload-doc", bearer, WithFile(Form("ServiceProviderId", id), "DocFiles", "soc2.pdf"))).EnsureSuccessStatusCode();
+        var document = (await DataOf(await SendAsync(HttpMethod.Get, $"{Providers}/{id}", bearer)))!["serviceProviderDocuments"]!.Single();
+        (await SendAsync(HttpMethod.Delete, $"{Providers}/remove-uploaded-doc/{document["id"]}", bearer)).EnsureSuccessStatusCode();
+
+        (await SendAsync(HttpMethod.Post, $"{Providers}/hipaa-documentation", bearer, Form("ServiceProviderId", id, "DocumentType", 0,
+            "SourceType", HipaaSourceTypeEnum.UrlLink, "UrlLink", "https://vendor.test/baa", "EffectiveDate", "2026-01-01"))).EnsureSuccessStatusCode();
+        var hipaa = (await DataOf(await SendAsync(HttpMethod.Get, $"{Providers}/{id}/hipaa-documentation", bearer)))!.Single();
+        (await SendAsync(HttpMethod.Put, $"{Providers}/hipaa-documentation/{hipaa["id"]}", bearer, Form("ServiceProviderId", id, "DocumentType", 0,
+            "SourceType", HipaaSourceTypeEnum.TextNoteOnly, "TextNote", "Signed on paper", "EffectiveDate", "2026-01-01"))).EnsureSuccessStatusCode();
+        Assert.Equal("Signed on paper", (string)(await DataOf(await SendAsync(HttpMethod.Get, $"{Providers}/hipaa-documentation/{hipaa["id"]}", bearer)))!["textNote"]!);
+        (await SendAsync(HttpMethod.Delete, $"{Providers}/hipaa-documentation/{hipaa["id"]}", bearer)).EnsureSuccessStatusCode();
+
+        (await SendAsync(HttpMethod.Post, $"{Providers}/upload-vendor-assessment", bearer,
+            WithFile(Form("ServiceProviderId", id, "ManualRiskLevel", ServiceProviderRiskLevelEnum.Low), "File", "assessment.pdf"))).EnsureSuccessStatusCode();
+        Assert.Equal((int)ServiceProviderRiskLevelEnum.Low, (int)(await DataOf(await SendAsync(HttpMethod.Get, $"{Providers}/{id}", bearer)))!["riskLevel"]!);
+
+        var uploaded = (await DataOf(await SendAsync(HttpMethod.Get, $"{Providers}/{id}/risk-assessment", bearer)))!["uploadedAssessments"]!.Single();
+        (await SendAsync(HttpMethod.Put, $"{Providers}/update-vendor-assessment/{uploaded["id"]}", bearer,
+            Form("ServiceProviderId", id, "ManualRiskLevel", ServiceProviderRiskLevelEnum.High))).EnsureSuccessStatusCode();
+        Assert.Equal((int)ServiceProviderRiskLevelEnum.High, (int)(await DataOf(await SendAsync(HttpMethod.Get, $"{Providers}/{id}", bearer)))!["riskLevel"]!);
+    }
+
+    [Fact]
+    public async Task A_providers_own_agreements_are_added_listed_and_deleted()
+    {
+        var (bearer, provider) = await AdminWithProviderAsync("own@clinic.test");
+        var path = $"{Providers}/{provider["id"]}/agreements";
+        Assert.Equal(HttpStatusCode.BadRequest, (await SendAsync(HttpMethod.Post, path, bearer, Form("Title", "Online BAA", "UploadType", ServiceProviderUploadTypeEnum.LinkAgreement))).StatusCode);
+        (await SendAsync(HttpMethod.Post, path, bearer, Form("Title", "Online BAA", "Type", AgreementTypeEnum.BusinessAssociateAgreement,
+            "UploadType", ServiceProviderUploadTypeEnum.LinkAgreement, "EmbedLink", "https://vendor.test/baa"))).EnsureSuccessStatusCode();
+
+        var agreement = (await DataOf(await SendAsync(HttpMethod.Get, path, bearer)))!.Single();
+        Assert.Equal("Online BAA", (string)agreement["title"]!);
+        (await SendAsync(HttpMethod.Delete, $"{path}/{agreement["id"]}", bearer)).EnsureSuccessStatusCode();
+        Assert.Equal(HttpStatusCode.NotFound, (await SendAsync(HttpMethod.Get, path, bearer)).StatusCode);
+    }
+}
