@@ -8,10 +8,9 @@ using System.Threading.Tasks;
 namespace elralin.Application.EventHandlers.RegisterNotificationHandler;
 
 /// <summary>
-/// This handler subscribes to TwoFAEnabled even though its template and subject describe disabling
-/// 2FA. Every TwoFAEnabled event therefore runs both this and TwoFA_EnableEventHandler.
+/// Mails the user that two-factor authentication was disabled.
 /// </summary>
-public class TwoFA_DisabledEventHandler : INotificationHandler<TwoFAEnabled>
+public class TwoFA_DisabledEventHandler : INotificationHandler<TwoFADisabled>
 {
 
     private readonly IEmailSender _emailSender;
@@ -22,7 +21,7 @@ public class TwoFA_DisabledEventHandler : INotificationHandler<TwoFAEnabled>
         _emailSender = emailSender;
         _templateLoader = templateLoader;
     }
-    public async Task Handle(TwoFAEnabled @event, CancellationToken cancellationToken)
+    public async Task Handle(TwoFADisabled @event, CancellationToken cancellationToken)
     {
 
         var to = @event.User.Email.Address;
