@@ -56,13 +56,13 @@ namespace elralin.Infrastructure.Reminders.BackgroundServices
 
         private async void SendEmailNotifications(object? state)
         {
-            using var scope = _serviceScopeFactory.CreateScope();
-
-            var dbContext = scope.ServiceProvider.GetRequiredService<DatabaseContext>();
-            var emailSender = scope.ServiceProvider.GetRequiredService<IEmailSender>();
-
             try
             {
+                using var scope = _serviceScopeFactory.CreateScope();
+
+                var dbContext = scope.ServiceProvider.GetRequiredService<DatabaseContext>();
+                var emailSender = scope.ServiceProvider.GetRequiredService<IEmailSender>();
+
                 // Loads every user into memory on each run. Sends go out one at a time, so an
                 // exception for one user ends the run for the remaining users.
                 List<User> users = dbContext.Users.ToList();
@@ -77,7 +77,6 @@ namespace elralin.Infrastructure.Reminders.BackgroundServices
             {
                 // Log error
                 _logger.LogError(ex, "Error in SendEmailNotifications: {Message}", ex.Message);
-                throw;
             }
         }
     }
