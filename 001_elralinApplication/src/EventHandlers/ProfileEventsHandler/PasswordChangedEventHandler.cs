@@ -1,5 +1,4 @@
 using MediatR;
-using elralin.Domain.Entities.NotificationAggregate.Dispatchers;
 using elralin.Domain.Entities.UserAggregate.Events.ProfileEvents;
 using elralin.Domain.Interfaces;
 using elralin.Shared.Enums;

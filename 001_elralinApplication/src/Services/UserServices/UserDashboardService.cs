@@ -1,5 +1,4 @@
 using AutoMapper;
-using elralin.Application.Cache.Interfaces;
 using elralin.Application.Interfaces.UserInterfaces;
 using elralin.Application.Responses;
 using elralin.Domain.Entities.UserAggregate;
@@ -32,12 +31,12 @@ namespace elralin.Application.Services.UserServices
             // 3) Validate that the current user still exists.
             if (CheckCurrentUser == null)
             {
-                return ApiResult<ApiResult>.ResponseUnauthorized<DashboardKPIsResponse>("No active user session.");
+                return ApiResult.ResponseUnauthorized<DashboardKPIsResponse>("No active user session.");
             }
             // 4) Execute the main business logic and build result payloads.
             var response = await _repository.GetDashboardDataAsync(CheckCurrentUser.Id);
             // 5) Return the final ApiResult payload to the caller.
-            return ApiResult<ApiResult>.ResponseSuccess<DashboardKPIsResponse>(_mapper.Map<DashboardKPIsResponse>(response));
+            return ApiResult.ResponseSuccess<DashboardKPIsResponse>(_mapper.Map<DashboardKPIsResponse>(response));
         }
 
     }
