@@ -200,6 +200,26 @@ public class LearningTests : IDisposable
         Assert.Contains("HIPAA basics", reminders[0].HtmlBody);
     }
 
+    [Fact]
+    public async Task The_admin_lists_and_opens_their_knowledge_assessments()
+    {
+        var (token, assessmentId) = await AssignedAssessmentAsync("lena@clinic.test");
+
+        var (list, detail) = await AsUserAsync(token, async services =>
+        {
+            var assessments = services.GetRequiredService<IAdminKnowledgeAssessmentService>();
+            return (await assessments.GetAllAsync(new GetKnowledgeAssessmentsRequest { PageNumber = 1, PageSize = 10 }),
+                await assessments.GetByIdAsync(assessmentId));
+        });
+
+        Assert.True(list.IsSuccess, list.Message);
+        var item = list.Value!.Items.Single();
+        Assert.Equal(assessmentId, item.Id);
+        Assert.Single(item.UserIds!);
+        Assert.True(detail.IsSuccess, detail.Message);
+        Assert.Equal(10, detail.Value!.Single().KnowledgeAssessmentDetailResponse.TotalScore);
+    }
+
     /// <summary>
     /// Signs up an admin who assigns themself a one-question assessment (10 points, pass at 50%).
     /// </summary>

@@ -34,6 +34,7 @@ public partial class DomainToResponseMapper : Profile
     {
         ConfigureMaps2();
         ConfigureMaps3();
+        ConfigureMaps5();
         ConfigureMaps7();
         ConfigureMaps8();
         ConfigureMaps9();

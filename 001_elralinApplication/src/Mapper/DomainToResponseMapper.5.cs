@@ -24,7 +24,7 @@ public partial class DomainToResponseMapper : Profile
         // no linked trainings it is an empty string, while the assignee, team, department and
         // location id lists come back null when empty.
         CreateMap<Assessment, KnowledgeAssessmentListResponse>()
-            .ForMember(dest => dest.TrainingName, opt => opt.MapFrom(src =>
+            .ForMember(dest => dest.LinkedCategory, opt => opt.MapFrom(src =>
                 src.LinkedTrainings != null && src.LinkedTrainings.Any()
                     ? string.Join(", ", src.LinkedTrainings.Where(t => !t.IsDeleted)
                         .Select(t => t.Category.GetDisplayName()).Distinct())
@@ -33,46 +33,42 @@ public partial class DomainToResponseMapper : Profile
                 opt => opt.MapFrom(src => src.VisibilityStatus))
             .ForMember(dest => dest.AssigneeType,
                 opt => opt.MapFrom(src => src.AssigneeType.ToString()))
-            .ForMember(dest => dest.AuthorName, opt => opt.MapFrom(src => $"{src.User.FirstName} {src.User.LastName}"))
-            .ForMember(dest => dest.LinkedPaths, opt => opt.MapFrom(src => src.LearningPaths))
-            .ForMember(dest => dest.LinkedTrainings, opt => opt.MapFrom(src => src.LinkedTrainings))
-            .ForMember(dest => dest.Category, opt => opt.MapFrom<KnowledgeAssessmentCategoryResolver<KnowledgeAssessmentListResponse>>())
-            .ForMember(dest => dest.Assignees, opt => opt.MapFrom(src => src.UserAssessments != null && src.UserAssessments.Any() ? src.UserAssessments.Select(u => u.UserId).ToList() : null))
-            .ForMember(dest => dest.TeamName,
+            .ForMember(dest => dest.CreatedByName, opt => opt.MapFrom(src => $"{src.User.FirstName} {src.User.LastName}"))
+            .ForMember(dest => dest.LearningPaths, opt => opt.MapFrom(src => src.LearningPaths))
+            .ForMember(dest => dest.Trainings, opt => opt.MapFrom(src => src.LinkedTrainings))
+            .ForMember(dest => dest.Categories, opt => opt.MapFrom<KnowledgeAssessmentCategoryResolver<KnowledgeAssessmentListResponse>>())
+            .ForMember(dest => dest.UserIds, opt => opt.MapFrom(src => src.UserAssessments != null && src.UserAssessments.Any() ? src.UserAssessments.Select(u => u.UserId).ToList() : null))
+            .ForMember(dest => dest.TeamIds,
                 opt => opt.MapFrom(src => src.TeamAssessments != null && src.TeamAssessments.Any() ? src.TeamAssessments.Select(t => t.TeamId).ToList() : null))
-            .ForMember(dest => dest.DepartmentName,
+            .ForMember(dest => dest.DepartmentIds,
                 opt => opt.MapFrom(src => src.DepartmentAssessments != null && src.DepartmentAssessments.Any() ? src.DepartmentAssessments.Select(d => d.DepartmentId).ToList() : null))
-            .ForMember(dest => dest.LocationName,
-                opt => opt.MapFrom(src => src.LocationAssessments != null && src.LocationAssessments.Any() ? src.LocationAssessments.Select(l => l.LocationId).ToList() : null))
-            .ForMember(dest => dest.LinkedTrainingList, opt => opt.Ignore())
-            .ForMember(dest => dest.LinkedPathList, opt => opt.Ignore())
-            .ForMember(dest => dest.VirtualText, opt => opt.Ignore())
-            .ForMember(dest => dest.CourseCode, opt => opt.Ignore());
+            .ForMember(dest => dest.LocationIds,
+                opt => opt.MapFrom(src => src.LocationAssessments != null && src.LocationAssessments.Any() ? src.LocationAssessments.Select(l => l.LocationId).ToList() : null));
         // AttemptCount takes the retake flag rather than a count, and MaxRetryCount takes
         // MaxAttemptCount; any change here also applies to the history map below.
         // AssessmentSetting and User are read without null checks, so they must be loaded for
         // these members to be filled.
         CreateMap<Assessment, KnowledgeAssessmentDetailResponse>()
-            .ForMember(dest => dest.AttemptCount,
+            .ForMember(dest => dest.IsRetakeEnabled,
                 opt => opt.MapFrom(src => src.AssessmentSetting.IsRetakeEnabled))
-            .ForMember(dest => dest.MaxRetryCount,
+            .ForMember(dest => dest.MaxAttemptCount,
                 opt => opt.MapFrom(src => src.AssessmentSetting.MaxAttemptCount))
-            .ForMember(dest => dest.PassingScore,
+            .ForMember(dest => dest.PassingPercentage,
                 opt => opt.MapFrom(src => src.AssessmentSetting.PassingPercentage))
-            .ForMember(dest => dest.QuizTotalScore,
+            .ForMember(dest => dest.TotalScore,
                 opt => opt.MapFrom(src => src.AssessmentSetting.TotalScore))
-            .ForMember(dest => dest.AuthorName, opt => opt.MapFrom(src => $"{src.User.FirstName} {src.User.LastName}"))
-            .ForMember(dest => dest.Category, opt => opt.MapFrom<KnowledgeAssessmentCategoryResolver<KnowledgeAssessmentDetailResponse>>())
-            .ForMember(dest => dest.AssessmentUserRepose,
+            .ForMember(dest => dest.CreatedByName, opt => opt.MapFrom(src => $"{src.User.FirstName} {src.User.LastName}"))
+            .ForMember(dest => dest.Categories, opt => opt.MapFrom<KnowledgeAssessmentCategoryResolver<KnowledgeAssessmentDetailResponse>>())
+            .ForMember(dest => dest.AssigneeDetails,
                 opt => opt.Ignore())
-            .ForMember(dest => dest.AssigneeList,
+            .ForMember(dest => dest.Assignees,
                 opt => opt.MapFrom<GenericAssessmentAssigneeResolver<KnowledgeAssessmentDetailResponse>>());
         // History records get only the two retake settings explicitly; every other detail member
         // is filled by name matching alone.
         CreateMap<AssessmentHistory, KnowledgeAssessmentDetailResponse>()
-            .ForMember(dest => dest.AttemptCount,
+            .ForMember(dest => dest.IsRetakeEnabled,
                 opt => opt.MapFrom(src => src.AssessmentSetting.IsRetakeEnabled))
-            .ForMember(dest => dest.MaxRetryCount,
+            .ForMember(dest => dest.MaxAttemptCount,
                 opt => opt.MapFrom(src => src.AssessmentSetting.MaxAttemptCount));
     }
 }
