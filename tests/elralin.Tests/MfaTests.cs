@@ -75,9 +75,14 @@ public class MfaTests : IDisposable
         }
         await SetUpAuthenticatorAsync(member);
 
-        var reset = await Accounts.DataAsync(await _accounts.PostAsync($"/api/admin/mfa-reset/users/{memberId}/passkey", new { reason = "Lost phone" }, admin));
+        // A passkey is random and the login form only takes passwords with every character class,
+        // so the admin issues one until it has them all (as the owner would, re-issuing).
+        string passkey;
+        do
+            passkey = (string)(await Accounts.DataAsync(await _accounts.PostAsync($"/api/admin/mfa-reset/users/{memberId}/passkey", new { reason = "Lost phone" }, admin)))["passkey"]!;
+        while (!System.Text.RegularExpressions.Regex.IsMatch(passkey, @"^(?=.*[a-z])(?=.*[A-Z])(?=.*\d)(?=.*[^\da-zA-Z]).{6,36}$"));
 
-        var access = (string)(await Accounts.DataAsync(await _accounts.LogInAsync("nurse@clinic.test", (string)reset["passkey"]!)))["accessToken"]!;
+        var access = (string)(await Accounts.DataAsync(await _accounts.LogInAsync("nurse@clinic.test", passkey)))["accessToken"]!;
         var key = await Accounts.DataAsync(await _accounts.PostAsync("/api/authenticator/auth-token", new { userId = memberId }, access));
         Assert.False((bool)key["isTwoFactorEnabled"]!);
     }
