@@ -57,11 +57,11 @@ public class TrainingCompletedEventHandler : INotificationHandler<TrainingComple
         {
             TrainingCategoryEnum.Policies or TrainingCategoryEnum.HippaPolicies
                 => ("Policy Completed", "Policy Completed", "policy", "See Policy"),
-            TrainingCategoryEnum.Procedure or TrainingCategoryEnum.HippaProcedures
+            TrainingCategoryEnum.Procedures or TrainingCategoryEnum.HippaProcedures
                 => ("Procedure Completed", "Procedure Completed", "procedure", "See Procedure"),
             TrainingCategoryEnum.Courses
                 => ("Course Completed", "Course Completed", "course", "See Course"),
-            TrainingCategoryEnum.ComplianceCourses
+            TrainingCategoryEnum.HippaCourses
                 => ("Compliance Course Completed", "Compliance Course Completed", "compliance course", "See Compliance Course"),
             _
                 => ("Training Completed", "Training Completed", "training", "See Training")
@@ -73,9 +73,9 @@ public class TrainingCompletedEventHandler : INotificationHandler<TrainingComple
         var trainingUrl = feUrl + "/user-mode/trainings/" + category switch
         {
             TrainingCategoryEnum.Policies or TrainingCategoryEnum.HippaPolicies => "policies",
-            TrainingCategoryEnum.Procedure or TrainingCategoryEnum.HippaProcedures => "procedures",
+            TrainingCategoryEnum.Procedures or TrainingCategoryEnum.HippaProcedures => "procedures",
             TrainingCategoryEnum.Courses => "courses",
-            TrainingCategoryEnum.ComplianceCourses => "hippa-courses",
+            TrainingCategoryEnum.HippaCourses => "hippa-courses",
             _ => "company"
         };
 
@@ -119,12 +119,12 @@ public class TrainingCompletedEventHandler : INotificationHandler<TrainingComple
             await _systemNotificationService.CreateNotificationAsync(new CreateSystemNotificationRequest
             {
                 UserId = firmAdminId,
-                NotificationType = SystemNotificationTypeEnum.LMSTrainingCompleted,
-                Module = NotificationModuleEnum.Training,
+                NotificationType = SystemNotificationTypeEnum.UserCompletedTraining,
+                Module = NotificationModuleEnum.TrainingManagement,
                 Audience = NotificationAudienceEnum.Admin,
                 Title = metadata.NotificationTitle,
                 Description = $"{learnerName} has completed \"{courseTitle}\".",
-                Priority = NotificationPriorityEnum.Normal,
+                Priority = NotificationPriorityEnum.Medium,
                 TriggeringEvent = "TrainingCompleted",
                 AssociatedItemType = metadata.AssociatedItemType,
                 AssociatedItemId = @event.trainingCOmpleted.TrainingId,

@@ -1,4 +1,3 @@
-using elralin.Domain.Entities.Training;
 
 namespace elralin.Application.Responses.UserResponses;
 

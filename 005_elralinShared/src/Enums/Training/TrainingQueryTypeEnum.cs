@@ -16,5 +16,7 @@ public enum TrainingQueryTypeEnum
     [Display(Name = "Completed")]
     Completed = 3,
     [Display(Name = "Scheduled")]
-    Scheduled = 4
+    Scheduled = 4,
+    [Display(Name = "Expired")]
+    Expired = 5
 }

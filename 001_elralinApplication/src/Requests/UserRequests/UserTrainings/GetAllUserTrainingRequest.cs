@@ -17,3 +17,15 @@ public class GetAllUserTrainingRequest : PagedRequest
     public ICollection<Guid>? CategoryIds { get; set; }
     public bool UnCategorized { get; set; }
 }
+
+/// <summary>
+/// Columns for searching the user's trainings. All is the default value.
+/// </summary>
+public enum GetAllUserTrainingRequestQueryType
+{
+    All,
+    TrainingName,
+    AssignedBy,
+    AssignedAt,
+    Status
+}

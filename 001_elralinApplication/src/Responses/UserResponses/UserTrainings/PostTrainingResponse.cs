@@ -1,4 +1,3 @@
-using elralin.Domain.Entities.Training;
 using elralin.Shared.Enums.Training;
 
 namespace elralin.Application.Responses.UserResponses.UserTrainings;

@@ -2,14 +2,11 @@ using System.Net;
 using System.Text;
 using Microsoft.EntityFrameworkCore;
 using Microsoft.Extensions.Logging;
-using elralin.Application.AppExceptions;
 using elralin.Application.Interfaces.UserInterfaces;
-using elralin.Domain.Enums.TrainingEnums;
 using elralin.Shared.Abstractions;
-using elralin.Shared.Responses.BaseResponse;
 using elralin.Domain.Entities.RelationshipEntitiesAggregate;
 using elralin.Domain.Entities.OrganizationAggregate;
-using elralin.Application.Interfaces.Sharedinterfaces;
+using elralin.Shared.Enums.Training;
 using elralin.Shared.Result;
 using elralin.Application.Responses.UserResponses;
 using PuppeteerSharp;
@@ -23,7 +20,7 @@ namespace elralin.Application.Services.UserServices.TrainingServices
 {
     public partial class UserTrainingService : IUserTrainingService, IAppService
     {
-       public async Task<ApiResult<AttestationPdfDownloadResponse>> DownloadAttestationPdfAsync(Guid assignedTrainingId, TrainingCategoryEnums type)
+       public async Task<ApiResult<AttestationPdfDownloadResponse>> DownloadAttestationPdfAsync(TrainingCategoryEnum type, Guid assignedTrainingId)
         {
             try
             {

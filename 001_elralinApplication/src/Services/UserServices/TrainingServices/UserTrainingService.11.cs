@@ -3,29 +3,12 @@ using Microsoft.EntityFrameworkCore;
 using Microsoft.Extensions.Logging;
 using elralin.Application.Interfaces;
 using elralin.Application.Interfaces.UserInterfaces;
-using elralin.Application.Interfaces.UserInterfaces.IUserPolicyService;
-using elralin.Application.Requests.UserRequests.UserTraining;
 using elralin.Application.Responses.UserResponses;
-using elralin.Application.Responses.UserResponses.Dashboard;
-using elralin.Application.Responses.UserResponses.UserManagement;
-using elralin.Application.Responses.UserResponses.UserPolicy;
-using elralin.Application.Responses.UserResponses.UserPolicy.GetUserPolicyByIdResponses;
 using elralin.Application.Responses.UserResponses.UserTrainings;
-using elralin.Application.Shared.Models.HtmlModels;
-using elralin.Domain.Entities.PolicyAggregate;
 using elralin.Domain.Entities.UserAggregate;
 using elralin.Infrastructure;
-using elralin.Infrastructure.Behaviors;
-using elralin.Infrastructure.Helpers;
-using elralin.Infrastructure.IntegrationService.Google;
-using elralin.Infrastructure.IntegrationService.Google.GoogleDriveService;
-using elralin.Infrastructure.IntegrationService.Google.StorageFolder;
-using elralin.Infrastructure.Persistence.Repository;
 using elralin.Infrastructure.Security.CurrentUserExtract;
-using elralin.Infrastructure.Security.JWT.Extracter.Services.IServices;
-using elralin.Infrastructure.Services.Html_to_Pdf;
 using elralin.Shared.Abstractions;
-using elralin.Shared.Enums.Policy;
 using elralin.Shared.Enums.Training;
 using elralin.Shared.Result;
 using System.Text.Json;
@@ -39,7 +22,7 @@ namespace elralin.Application.Services.UserServices.TrainingServices
         /// Returns the attempts of one assigned training, newest first. Only the assignee can read
         /// them, and the training must be of the requested category.
         /// </summary>
-        public async Task<ApiResult<List<UserTrainingAttemptResponse>>> GetAttemptsAsync(Guid assignedTrainingId, TrainingCategoryEnum type)
+        public async Task<ApiResult<List<UserTrainingAttemptResponse>>> GetAttemptsAsync(TrainingCategoryEnum type, Guid assignedTrainingId)
         {
             var userInfo = _currentUser.GetCurrentUser();
             var timezone = _jwtToken.ExtractTimezone();

@@ -6,7 +6,6 @@ using elralin.Application.Interfaces.UserInterfaces;
 using elralin.Application.Requests.UserRequests.CertificateRequest;
 using elralin.Application.Responses.CertificateResponses;
 using elralin.Application.Responses.UserResponses.UserTrainings;
-using elralin.Application.TimeZoneService;
 using elralin.Domain.Entities.AssessmentAggregate;
 using elralin.Domain.Entities.RelationshipEntitiesAggregate;
 using elralin.Domain.Entities.TrainingAggregate;
@@ -31,7 +30,7 @@ namespace elralin.Application.Services.UserServices.TrainingServices
         /// account and match both the id and the category passed in as an int. Any exception is
         /// logged and returned as a server error rather than thrown.
         /// </summary>
-        public async Task<ApiResult<UserTrainingDetailResponse>> GetUserTrainingContentAsync(Guid id, int type)
+        public async Task<ApiResult<UserTrainingDetailResponse>> GetByIdAsync(Guid id, TrainingCategoryEnum type)
         {
             try
             {
@@ -77,7 +76,7 @@ namespace elralin.Application.Services.UserServices.TrainingServices
                     .ThenInclude(query => query.Location)
                     .Include(query => query.Reminder)
                     .ThenInclude(query => query.ReminderSettings)
-                    .FirstOrDefaultAsync(query => query.UserId == parentId && query.Id == id && (int)query.Category == type);
+                    .FirstOrDefaultAsync(query => query.UserId == parentId && query.Id == id && query.Category == type);
 
                 // The category filter is part of the lookup, so a matching id with a different
                 // type also lands here.
@@ -145,7 +144,7 @@ namespace elralin.Application.Services.UserServices.TrainingServices
                 }
                 // Self-assigned trainings list every module, in creation order. Admin-assigned
                 // trainings list only the first module, in the branch below.
-                if (training.InitiatedType == TrainingInitiatedTypeEnum.SelfAssigning && assignedTraining != null)
+                if (training.InitiatedType == TrainingInitiatedTypeEnum.Created && assignedTraining != null)
                 {
                     var modules = new List<UserTrainingDetailModulesResponse>();
                     var assessments = new List<UserTrainingDetailModulesResponse>();
@@ -327,7 +326,7 @@ namespace elralin.Application.Services.UserServices.TrainingServices
                     response.Assessments = assessments;
                 }
 
-                else if (training.InitiatedType == TrainingInitiatedTypeEnum.AdminAssigning && assignedTraining != null)
+                else if (training.InitiatedType == TrainingInitiatedTypeEnum.Uploaded && assignedTraining != null)
                 {
                     #region Default Module
                     // Admin-assigned trainings show only the first module, in creation order. A

@@ -9,28 +9,13 @@ using Microsoft.EntityFrameworkCore;
 using Microsoft.EntityFrameworkCore.Metadata.Internal;
 using Microsoft.Extensions.DependencyInjection;
 using Microsoft.Extensions.Logging;
-using elralin.Application.DTOs.AdminDto.CourseManagement.ModuleDto;
-using elralin.Application.DTOs.AdminDto.TrainingManagement.TrainingReviewManagementDto;
-using elralin.Application.DTOs.UserDto.ProofOfReadingDto;
-using elralin.Application.DTOs.UserDto.TrainingDto;
-using elralin.Application.FileHandler;
 using elralin.Application.Interfaces.UserInterfaces;
-using elralin.Application.Responses.AdminResponses.TrainingResponse;
 using elralin.Application.Responses.UserResponses;
-using elralin.Domain.Entities.CourseAggregate.CourseManagement;
 using elralin.Domain.Entities.TrainingAggregate;
 using elralin.Domain.Entities.UserAggregate;
-using elralin.Domain.Interfaces.IUnitOfWork;
-using elralin.Infrastructure.Context;
-using elralin.Infrastructure.Genertics;
 using elralin.Infrastructure.Security.CurrentUserExtract;
-using elralin.Infrastructure.Services.PreQuizMetTracker;
-using elralin.Infrastructure.Services.UserServices;
-using elralin.Shared.Constant;
-using elralin.Shared.Dtos.EmployeeManagementDtos;
 using elralin.Shared.Extensions;
-using elralin.Shared.Helper;
-using elralin.Shared.Paging;
+using elralin.Shared.Enums.Training;
 using elralin.Shared.Result;
 
 namespace elralin.Application.Services.UserServices.TrainingServices;
@@ -41,7 +26,7 @@ public partial class UserTrainingService : IUserTrainingService
     /// Returns a link to English WebVTT subtitles for one content attachment, regenerated and
     /// uploaded on every call.
     /// </summary>
-    public async Task<ApiResult<UserVideoSubtitlesResponse>> GetTrainingVideoSubtitles(Guid attachmentId)
+    public async Task<ApiResult<UserVideoSubtitlesResponse>> GetVideoSubtitleAsync(TrainingCategoryEnum type, Guid contentId, Guid attachmentId)
     {
         try
         {

@@ -15,7 +15,7 @@ namespace elralin.Application.Services.UserServices.TrainingServices
         /// assessments and attempts, then resets it so it can be taken again. The training must
         /// belong to the caller, must not be deleted, and must match the requested category.
         /// </summary>
-        public async Task<ApiResult> StartExpiredRetakeAsync(Guid assignedTrainingId, TrainingCategoryEnum type)
+        public async Task<ApiResult> StartExpiredRetakeAsync(TrainingCategoryEnum type, Guid assignedTrainingId)
         {
             try
             {

@@ -9,24 +9,15 @@ using Microsoft.AspNetCore.Http;
 using Microsoft.EntityFrameworkCore;
 using Microsoft.Extensions.Logging;
 using Microsoft.IdentityModel.Tokens;
-using elralin.Application.Interfaces.CommonInterfaces;
-using elralin.Application.Interfaces.TrainingInterfaces;
 using elralin.Application.Interfaces.UserInterfaces;
-using elralin.Application.Requests.AnalyticRequests;
-using elralin.Application.Requests.TrainingRequests;
-using elralin.Application.Requests.UserRequests.UserTrainingRequests;
 using elralin.Application.Requests.UserRequests.UserTrainings;
-using elralin.Application.Responses.TrainingResponses;
-using elralin.Application.Responses.UserResponses.UserTrainingResponses;
 using elralin.Application.Responses.UserResponses.UserTrainings;
 using elralin.Domain.Entities.RelationshipEntitiesAggregate;
 using elralin.Infrastructure.Data;
-using elralin.Infrastructure.Exceptions;
 using elralin.Infrastructure.Security;
 using elralin.Shared.Abstractions;
 using elralin.Shared.Enums.Training;
 using elralin.Shared.Extensions;
-using elralin.Shared.IPagedList;
 using elralin.Shared.Responses;
 using elralin.Shared.Result;
 
@@ -41,7 +32,7 @@ public partial class UserTrainingService : IUserTrainingService, IAppService
             var userTimezone = _jwtToken.ExtractTimezone();
             var userDateFormat = _jwtToken.ExtractDateFormat();
             var userTimeFormat = _jwtToken.ExtractTimeFormat();
-            CurrentUserExtract.CurrentUser userInfo = _currentUser.GetCurrentUser();
+            var userInfo = _currentUser.GetCurrentUser();
             var isUserExist = await _context.Users
                 .Where(query => query.Id == userInfo.Id)
                 .FirstOrDefaultAsync();
@@ -109,7 +100,7 @@ public partial class UserTrainingService : IUserTrainingService, IAppService
                 .Include(q => q.Training).ThenInclude(q => q.TrainingCategories).ThenInclude(tc => tc.Category)
                 .Include(q => q.AssignedTrainingCertificate)
                 .Where(q => q.AssignedToId == userInfo.Id && q.IsDeleted == false && 
-                            ((q.Training.Category == type && q.Training.Status == TrainingStatus.Live) || 
+                            ((q.Training.Category == type && q.Training.Status == TrainingStatusEnum.Published) || 
                              learningPathTrainingIds.Contains(q.TrainingId)));
             
             switch (request.TrainingType)
@@ -117,7 +108,7 @@ public partial class UserTrainingService : IUserTrainingService, IAppService
                 case TrainingQueryTypeEnum.Scheduled:
                     assignedTrainings = assignedTrainings.Where(q => q.Training.ScheduledAt.HasValue);
                     break;
-                case TrainingQueryTypeEnum.NotStarted:
+                case TrainingQueryTypeEnum.Pending:
                     assignedTrainings = assignedTrainings.Where(q => q.ProgressStatus == TrainingProgressStatus.NotStarted);
                     break;
                 case TrainingQueryTypeEnum.InProgress:
@@ -144,7 +135,7 @@ public partial class UserTrainingService : IUserTrainingService, IAppService
                 ? DateTime.TryParse(request.SearchQuery, out var parsedDate) ? parsedDate.Date : default
                 : default;
             
-            if (!string.IsNullOrEmpty(request.SearchQuery) && request.QueryType != GetAllUserTrainingRequestQueryType.None)
+            if (!string.IsNullOrEmpty(request.SearchQuery) && request.QueryType != GetAllUserTrainingRequestQueryType.All)
             {
                 switch (request.QueryType)
                 {

@@ -6,14 +6,12 @@ using elralin.Application.Interfaces.UserInterfaces;
 using elralin.Application.Requests.UserRequests.UserTrainings;
 using elralin.Application.Responses.UserResponses.UserTrainings;
 using elralin.Domain.Entities.AssessmentAggregate;
-using elralin.Domain.Entities.CompanyAggregate;
 using elralin.Domain.Entities.RelationshipEntitiesAggregate;
 using elralin.Domain.Entities.TrainingAggregate;
 using elralin.Domain.Entities.UserAggregate;
 using elralin.Infrastructure.Data.Context;
 using elralin.Infrastructure.Security.CurrentUserExtract;
 using elralin.Shared.Abstractions;
-using elralin.Shared.Enums.Common;
 using elralin.Shared.Enums.Training;
 using elralin.Shared.Result;
 
@@ -118,7 +116,7 @@ namespace elralin.Application.Services.UserServices.TrainingServices
             var percentage = (obtainedMarks / moduleTotalScore) * 100;
 
             // Populate response
-            assessmentResponse.AssessmentStatus = percentage >= currentAssessment.PassingPercentage ? PostAssessmentResultTypeEnum.Passed : PostAssessmentResultTypeEnum.Failed;
+            assessmentResponse.AssessmentStatus = percentage >= currentAssessment.PassingPercentage ? PostAssessmentResultTypeEnum.Pass : PostAssessmentResultTypeEnum.Fail;
             assessmentResponse.ObtainedPercentage = percentage.ToString("F2");
             assessmentResponse.ObtainedScore = (int)obtainedMarks;
             assessmentResponse.RemainingRetake = currentAssessment.MaxAttemptCount - currentAssessment.CurrentAttemptCount;
@@ -128,7 +126,7 @@ namespace elralin.Application.Services.UserServices.TrainingServices
 
             // Update assigned assessment
             currentAssessment.ObtainedScore = (int)obtainedMarks;
-            currentAssessment.AssessmentStatus = percentage >= currentAssessment.PassingPercentage ? AssessmentStatusEnum.Passed : AssessmentStatusEnum.Failed;
+            currentAssessment.AssessmentStatus = percentage >= currentAssessment.PassingPercentage ? AssessmentStatusEnum.Pass : AssessmentStatusEnum.Fail;
             
             // Calculate time taken
             var timeTaken = currentAssessment.StartedAt.HasValue ? (currentDateTime - currentAssessment.StartedAt.Value) : TimeSpan.Zero;
@@ -146,7 +144,7 @@ namespace elralin.Application.Services.UserServices.TrainingServices
                 Score = (int)obtainedMarks,
                 Attempt = currentAssessment.CurrentAttemptCount,
                 TimeTaken = request.TimeTaken != null && request.TimeTaken.Length > 0 ? TimeSpan.FromSeconds(double.Parse(request.TimeTaken)).FormatTimeTaken() : "",
-                Status = percentage >= currentAssessment.PassingPercentage ? AssessmentStatusEnum.Passed : AssessmentStatusEnum.Failed,
+                Status = percentage >= currentAssessment.PassingPercentage ? AssessmentStatusEnum.Pass : AssessmentStatusEnum.Fail,
                 AssignedAssessmentId = currentAssessment.Id
             };
             _context.AssignedAssessmentAttempts.Add(earnedScore);
@@ -193,7 +191,7 @@ namespace elralin.Application.Services.UserServices.TrainingServices
             var percentage = (obtainedMarks / moduleTotalScore) * 100;
 
             // Populate response
-            assessmentResponse.AssessmentStatus = percentage >= assignedTraining.PassingPercentage ? PostAssessmentResultTypeEnum.Passed : PostAssessmentResultTypeEnum.Failed;
+            assessmentResponse.AssessmentStatus = percentage >= assignedTraining.PassingPercentage ? PostAssessmentResultTypeEnum.Pass : PostAssessmentResultTypeEnum.Fail;
             assessmentResponse.ObtainedPercentage = percentage.ToString("F2");
             assessmentResponse.ObtainedScore = (int)obtainedMarks;
             assessmentResponse.RemainingRetake = assignedTraining.MaxAttemptCount - assignedTraining.CurrentAttemptCount;
@@ -203,7 +201,7 @@ namespace elralin.Application.Services.UserServices.TrainingServices
 
             // Update assigned training
             assignedTraining.ObtainedScore = (int)obtainedMarks;
-            assignedTraining.AssignedAssessmentStatus = percentage >= assignedTraining.PassingPercentage ? AssessmentStatusEnum.Passed : AssessmentStatusEnum.Failed;
+            assignedTraining.AssignedAssessmentStatus = percentage >= assignedTraining.PassingPercentage ? AssessmentStatusEnum.Pass : AssessmentStatusEnum.Fail;
             if (percentage >= assignedTraining.PassingPercentage)
             {
                 assignedTraining.AssignedAssessmentProgressStatus = TrainingProgressStatus.Completed;
@@ -257,7 +255,7 @@ namespace elralin.Application.Services.UserServices.TrainingServices
                     var correctAnswers = DeserializeCorrectAnswers(assessmentQuestion.CorrectAnswer);
 
                     // Handle Single Choice (Type 2)
-                    if (assessmentQuestion.QuestionType == QuestionTypeEnum.SingleChoice)
+                    if (assessmentQuestion.QuestionType != QuestionTypeEnum.MultiOptions)
                     {
                         if (question.AnswerIds.Count == 1 && Guid.TryParse(question.AnswerIds.First(), out var answerId))
                         {
@@ -274,7 +272,7 @@ namespace elralin.Application.Services.UserServices.TrainingServices
                         }
                     }
                     // Handle Multiple Choice (Type 3)
-                    else if (assessmentQuestion.QuestionType == QuestionTypeEnum.MultipleChoice)
+                    else if (assessmentQuestion.QuestionType == QuestionTypeEnum.MultiOptions)
                     {
                         var selectedAnswerLabels = new List<string>();
                         foreach (var answerIdText in question.AnswerIds)

@@ -6,20 +6,12 @@ using Microsoft.Extensions.Logging;
 using elralin.Application.Interfaces.AdminInterfaces.CertificateInterfaces;
 using elralin.Application.Interfaces.TrainingCategoryInfo;
 using elralin.Application.Interfaces.UserInterfaces;
-using elralin.Application.Interfaces.UserInterfaces.AssessmentInterfaces;
-using elralin.Application.Interfaces.UserInterfaces.DashboardInterfaces;
-using elralin.Application.Interfaces.UserInterfaces.NotificationInterface;
 using elralin.Application.Requests.AdminRequests;
 using elralin.Application.Requests.UserRequests.UserTrainings;
 using elralin.Application.Responses.UserResponses.UserTrainings;
-using elralin.Application.Services.UserServices.CourseServices;
-using elralin.Application.Services.UserServices.PersonalizedPdfGenerator;
-using elralin.Application.Services.UserServices.RegisterAccountServices;
 using elralin.Domain.Entities.AssessmentAggregate;
-using elralin.Domain.Entities.NotificationAggregate;
 using elralin.Domain.Entities.RelationshipEntitiesAggregate;
 using elralin.Domain.Entities.TrainingAggregate;
-using elralin.Domain.Entities.TrainingCatModulesAggregate.DocumentAggregate;
 using elralin.Domain.Entities.UserAggregate;
 using elralin.Domain.Entities.UserAggregate.Events.RegisterAccountEvents;
 using elralin.Domain.Interfaces;
@@ -27,18 +19,10 @@ using elralin.Domain.Repositories;
 using elralin.Infrastructure.CloudStorage;
 using elralin.Infrastructure.Data.Context;
 using elralin.Infrastructure.Security.CurrentUserExtract;
-using elralin.Infrastructure.Utils;
 using elralin.Shared.Abstractions;
 using elralin.Shared.Enums;
-using elralin.Shared.Enums.AssessmentEnums;
-using elralin.Shared.Enums.Notification;
 using elralin.Shared.Enums.Training;
-using elralin.Shared.Enums.UserEnums;
-using elralin.Shared.Helpers;
-using elralin.Shared.Localizations;
-using elralin.Shared.Response;
 using elralin.Shared.Result;
-using elralin.Shared.ViewModels.UserViewModels;
 using System;
 using System.IO;
 using System.Linq;
@@ -91,7 +75,7 @@ public partial class UserTrainingService : IUserTrainingService, IAppService
             var areAllModuleCompleted = await _context.AssignedTrainingModules.Where(q => q.AssignedTrainingId == request.TrainingId)
                                                  .AllAsync(q => q.Status == TrainingProgressStatus.Completed);
 
-            if (assignedTraining.Training.InitiatedType == TrainingInitiatedTypeEnum.AssignedBy || assignedTraining.Training.TrainingType == TrainingTypeSimpleAdvncEnum.Standard || (assignedTraining.Training.TrainingType == TrainingTypeSimpleAdvncEnum.Advanced && areAllModuleCompleted == true))
+            if (assignedTraining.Training.InitiatedType == TrainingInitiatedTypeEnum.Uploaded || assignedTraining.Training.TrainingType == TrainingTypeSimpleAdvncEnum.Simple || (assignedTraining.Training.TrainingType == TrainingTypeSimpleAdvncEnum.Advanced && areAllModuleCompleted == true))
             {
                 var markTrainingAsCompleted = new MarkedAsCompleteTrainingRequest
                 {
@@ -181,7 +165,7 @@ public partial class UserTrainingService : IUserTrainingService, IAppService
             if (_completionStrategy.RequiresAttestationOnCompletion(type))
             {
                 assignedTraining.AttestedAt = currentDateTime;
-                assignedTraining.AttestationStatus = AttestationStatusEnum.Approved;
+                assignedTraining.AttestationStatus = AttestationStatusEnum.Attested;
 
                 if (request.Signature != null)
                 {
@@ -203,7 +187,7 @@ public partial class UserTrainingService : IUserTrainingService, IAppService
             assignedTraining.TimeTaken = formattedTimeTaken;
 
 
-            var token = new Token(string.Empty, string.Empty, _dateTimeService.Now, _dateTimeService.Now.AddDays(1), TokenTypeEnum.AccountActivation);
+            var token = new Token(string.Empty, string.Empty, _dateTimeService.Now, _dateTimeService.Now.AddDays(1), TokenTypeEnum.AccountVerification);
             assignedTraining.AddDomainEvent(new TrainingCompleted(assignedTraining, token));
 
 
@@ -218,7 +202,7 @@ public partial class UserTrainingService : IUserTrainingService, IAppService
 
             if (!_completionStrategy.RequiresAttestationOnCompletion(type))
             {
-                var noAssessmentToken = new Token(string.Empty, string.Empty, _dateTimeService.Now, _dateTimeService.Now.AddDays(1), TokenTypeEnum.AccountActivation);
+                var noAssessmentToken = new Token(string.Empty, string.Empty, _dateTimeService.Now, _dateTimeService.Now.AddDays(1), TokenTypeEnum.AccountVerification);
                 assignedTraining.AddDomainEvent(new TrainingCompleted(assignedTraining, noAssessmentToken));
             }
 

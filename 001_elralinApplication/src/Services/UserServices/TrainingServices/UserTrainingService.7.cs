@@ -13,48 +13,23 @@ using Microsoft.Extensions.Logging;
 using Microsoft.EntityFrameworkCore;
 using Microsoft.EntityFrameworkCore.Infrastructure;
 using Microsoft.EntityFrameworkCore.Storage;
-using elralin.Application.Exceptions;
 using elralin.Application.Interfaces.AdminInterfaces;
 using elralin.Application.Interfaces.UserInterfaces;
-using elralin.Application.Mappers;
-using elralin.Application.Modals.AuditTrailModals;
-using elralin.Application.Modals.NotificationModals;
-using elralin.Application.ModelResponses.AuthResponses;
 using elralin.Application.Requests;
 using elralin.Application.Requests.AuthRequests;
-using elralin.Application.Requests.TrainingRequests;
 using elralin.Application.Requests.UserRequests;
-using elralin.Application.Requests.UserTrainingRequests;
 using elralin.Application.Responses;
-using elralin.Application.Responses.CommonResponses;
 using elralin.Application.Responses.UserResponses;
-using elralin.Application.Responses.UserResponses.UserPlanLogging;
 using elralin.Application.Responses.UserResponses.UserTrainings;
-using elralin.Application.Services.AuthServices;
 using elralin.Domain.Entities;
-using elralin.Domain.Entities.AuthAggregate;
-using elralin.Domain.Entities.ContainerAggregate;
-using elralin.Domain.Entities.LookupEntitiesAggregate;
 using elralin.Domain.Entities.RelationshipEntitiesAggregate;
-using elralin.Domain.Entities.ReportAndAnalyticsAggregate;
-using elralin.Domain.Entities.StepAggregate;
 using elralin.Domain.Entities.TrainingAggregate;
 using elralin.Domain.Entities.UserAggregate;
-using elralin.Domain.Entities.UserRequestAggregate;
-using elralin.Domain.QueryExtensions;
 using elralin.Infrastructure.CloudStorage;
 using elralin.Infrastructure.Data.Context;
-using elralin.Infrastructure.EmailSender;
 using elralin.Infrastructure.Security.CurrentUserExtract;
 using elralin.Shared.Abstractions;
-using elralin.Shared.Enums.Auth;
-using elralin.Shared.Enums.Compliances;
-using elralin.Shared.Enums.Container;
-using elralin.Shared.Enums.Notification;
-using elralin.Shared.Enums.Plan;
 using elralin.Shared.Enums.Training;
-using elralin.Shared.Enums.Users;
-using elralin.Shared.Images;
 using elralin.Shared.Result;
 using OneOf;
 using QRCoder;
@@ -378,115 +353,6 @@ public partial class UserTrainingService : IUserTrainingService, IAppService
         }
     }
 
-    public async Task<ApiResult> StartExpiredRetakeAsync(
-        TrainingCategoryEnum type, Guid assignedTrainingId)
-    {
-        try
-        {
-            var userInfo = _currentUser.GetCurrentUser();
-            var userExists = await _context.Users.FirstOrDefaultAsync(u => u.Id == userInfo.Id);
-            if (userExists is null)
-                return ApiResult.ResponseUnauthorized("There is no active user session found. Please log in to continue.");
-
-            // ── 1. Load assigned training with attempts (tracking for mutation) ──────
-            var assignedTraining = await _context.AssignedTrainings
-                .Include(at => at.Attempts)
-                .Where(at => at.Id == assignedTrainingId
-                          && at.AssignedToId == userInfo.Id
-                          && !at.IsDeleted)
-                .FirstOrDefaultAsync();
-
-            if (assignedTraining is null)
-                return ApiResult.ResponseNotFound("No assigned training found against the provided Id.");
-
-            // ── 2. Verify current status is Expired ───────────────────────────────────
-            if (assignedTraining.CurrentStatus != TrainingStatusEnum.Expired)
-                return ApiResult.ResponseConflict("Training must be in expired state to start a retake.");
-
-            // ── 3. Attempt-count gate: only from 3rd attempt onwards requires email send
-            var requiresEmailSend = assignedTraining.AttemptCount >= 2;
-
-            if (requiresEmailSend)
-            {
-                if (!assignedTraining.IsEmailSent)
-                    return ApiResult.ResponseConflict("Email not send.");
-
-                if (!assignedTraining.IsLinkClicked)
-                    return ApiResult.ResponseConflict("Please verify through mail before you start training.");
-            }
-
-            // ── 4. Reset all assigned modules to NotStarted ──────────────────────────
-            var assignedModules = await _context.AssignedTrainingModules
-                .Where(m => m.AssignedTrainingId == assignedTraining.Id
-                         && m.AssignedToId == userInfo.Id
-                         && !m.IsDeleted)
-                .ToListAsync();
-
-            foreach (var assignedModule in assignedModules)
-            {
-                assignedModule.Status = TrainingProgressStatus.NotStarted;
-                assignedModule.CompletedAt = null;
-                assignedModule.Signature = null;
-            }
-
-            // ── 5. Reset parent aggregate to NotStarted ──────────────────────────────
-            assignedTraining.CurrentStatus = TrainingStatusEnum.NotStarted;
-            assignedTraining.ShowResponse = false;
-            assignedTraining.RedirectTo = null;
-            assignedTraining.BasicTrainingSignature = null;
-            assignedTraining.IsEmailSent = false;
-            assignedTraining.ExpiresAt = DateTime.UtcNow.AddDays(30);
-            await _context.SaveChangesAsync();
-            return ApiResult.ResponseSuccess("Training reset successfully. You can now retake the training.");
-        }
-        catch (Exception ex)
-        {
-            _logger.LogError(ex, "Error in UserTrainingService.StartExpiredRetakeAsync");
-            return ApiResult.ResponseServerError(ex.InnerException?.Message ?? ex.Message);
-        }
-    }
-
-    public async Task<ApiResult<List<UserTrainingAttemptResponse>>> GetAttemptsAsync(TrainingCategoryEnum type, Guid assignedTrainingId)
-    {
-        try
-        {
-            var userInfo = _currentUser.GetCurrentUser();
-            var userExists = await _context.Users.FirstOrDefaultAsync(u => u.Id == userInfo.Id);
-            if (userExists is null)
-                return ApiResult.ResponseUnauthorized("There is no active user session found. Please log in to continue.");
-
-            var assignedTraining = await _context.AssignedTrainings
-                .Include(at => at.Training)
-                .Include(at => at.Attempts.OrderByDescending(a => a.AttemptNumber))
-                .Where(at => at.Id == assignedTrainingId && at.AssignedToId == userInfo.Id && !at.IsDeleted)
-                .FirstOrDefaultAsync();
-
-            if (assignedTraining is null)
-                return ApiResult.ResponseNotFound("Training assignment not found or you do not have access to it.");
-
-            if (assignedTraining.Training.Category != type)
-                return ApiResult.ResponseBadRequest("Training category does not match");
-
-            var response = assignedTraining.Attempts.Select(a => new UserTrainingAttemptResponse
-            {
-                Id = a.Id,
-                AttemptNumber = a.AttemptNumber,
-                StartedAt = a.StartedAt,
-                CompletedAt = a.CompletedAt,
-                FinalScore = a.FinalScore,
-                PreTestScore = a.PreTestScore,
-                PerformanceTestScore = a.PerformanceTestScore
-            }).ToList();
-
-            return ApiResult<List<UserTrainingAttemptResponse>>.ResponseSuccess(response);
-        }
-        catch (Exception ex)
-        {
-            _logger.LogError(ex, "Error in UserTrainingService.GetAttemptsAsync");
-            return ApiResult.ResponseServerError(ex.InnerException?.Message ?? ex.Message);
-        }
-    }
-
     /// <summary>
     /// training module completion by module (content or practical).
     /// </summary>
@@ -507,7 +373,7 @@ public partial class UserTrainingService : IUserTrainingService, IAppService
             await _extractParent.GetParentIdAsync(userInfo.Id);
 
             var training = await _context.AssignedTrainingModules
-                .Where(q => q.AssignedToId == userInfo.Id && q.Status == TrainingProgressStatus.NotStarted
+                .Where(q => q.AssignedTraining.AssignedToId == userInfo.Id && q.Status == TrainingProgressStatus.NotStarted
                 ).ToListAsync();
 
             if (training.Count <= 0)

@@ -27,7 +27,7 @@ public partial class UserTrainingService : IUserTrainingService, IAppService
 		var grouped = await trainingsQuery
 				.GroupBy(a => new
 				{
-					a.Category,
+					a.Training.Category,
 					a.ProgressStatus
 				})
 				.Select(g => new
@@ -42,27 +42,30 @@ public partial class UserTrainingService : IUserTrainingService, IAppService
 		int CountOf(TrainingCategoryEnum cat, TrainingProgressStatus? status)
 			=> grouped.FirstOrDefault(x => x.Category == cat && x.ProgressStatus == status)
 													?.Count ?? 0;
+		int AssignedOf(TrainingCategoryEnum cat) => grouped.Where(x => x.Category == cat).Sum(x => x.Count);
 
 		return new UserTrainingAnalyticsResponse
 		{
-			AllCount =
-					CountOf(TrainingCategoryEnum.AccessToFinancialRegulations, TrainingProgressStatus.Pending),
-			CompletedCount =
-					CountOf(TrainingCategoryEnum.Policy, TrainingProgressStatus.Completed),
-			PassedCount =
-					CountOf(TrainingCategoryEnum.Risk, TrainingProgressStatus.Completed),
+			AssignedCompany = AssignedOf(TrainingCategoryEnum.Company),
+			AssignedPolicy = AssignedOf(TrainingCategoryEnum.Policies),
+			AssignedProcedure = AssignedOf(TrainingCategoryEnum.Procedures),
+			AssignedCourse = AssignedOf(TrainingCategoryEnum.Courses),
+			AssignedHippaCourse = AssignedOf(TrainingCategoryEnum.HippaCourses),
+			AssignedHippaPolicy = AssignedOf(TrainingCategoryEnum.HippaPolicies),
 
-			FailedCount =
-					CountOf(TrainingCategoryEnum.GarroRening, TrainingProgressStatus.Overdue),
+			PendingCompany = CountOf(TrainingCategoryEnum.Company, TrainingProgressStatus.Pending),
+			PendingPolicy = CountOf(TrainingCategoryEnum.Policies, TrainingProgressStatus.Pending),
+			PendingProcedure = CountOf(TrainingCategoryEnum.Procedures, TrainingProgressStatus.Pending),
+			PendingCourse = CountOf(TrainingCategoryEnum.Courses, TrainingProgressStatus.Pending),
+			PendingHippaCourse = CountOf(TrainingCategoryEnum.HippaCourses, TrainingProgressStatus.Pending),
+			PendingHippaPolicy = CountOf(TrainingCategoryEnum.HippaPolicies, TrainingProgressStatus.Pending),
 
-			IncompletedCount =
-					CountOf(TrainingCategoryEnum.Video, TrainingProgressStatus.Pending),
-
-			DeclinedCount =
-					CountOf(TrainingCategoryEnum.Policy, TrainingProgressStatus.Pending),
-
-			PendingUploadCount =
-					CountOf(TrainingCategoryEnum.Quiz, TrainingProgressStatus.Overdue)
+			CompletedCompany = CountOf(TrainingCategoryEnum.Company, TrainingProgressStatus.Completed),
+			CompletedPolicy = CountOf(TrainingCategoryEnum.Policies, TrainingProgressStatus.Completed),
+			CompletedProcedure = CountOf(TrainingCategoryEnum.Procedures, TrainingProgressStatus.Completed),
+			CompletedCourse = CountOf(TrainingCategoryEnum.Courses, TrainingProgressStatus.Completed),
+			CompletedHippaCourse = CountOf(TrainingCategoryEnum.HippaCourses, TrainingProgressStatus.Completed),
+			CompletedHippaPolicy = CountOf(TrainingCategoryEnum.HippaPolicies, TrainingProgressStatus.Completed),
 		};
 	}
 

@@ -5,35 +5,18 @@ using MediatR;
 using Microsoft.AspNetCore.Http.Features;
 using Microsoft.Extensions.Configuration;
 using Microsoft.Extensions.Logging;
-using elralin.Application.DTOs.AdminDTOs.AdminTrainingSession;
-using elralin.Application.DTOs.AdminDTOs.TrainingCategoryDTO;
-using elralin.Application.DTOs.CollectionDTO;
-using elralin.Application.DTOs.CommonDTOs.AnswerDTO;
-using elralin.Application.DTOs.CommonDTOs.AttachmentDTOs;
-using elralin.Application.DTOs.CommonDTOs.QuestionDTOs;
-using elralin.Application.DTOs.CommonDTOs.SlideDTOs;
-using elralin.Application.DTOs.UserDTOs;
-using elralin.Application.DTOs.UserDTOs.UserAnswerDTO;
-using elralin.Application.DTOs.UserDTOs.UserQuestionDTO;
-using elralin.Application.DTOs.UserDTOs.UserTrainingDTO;
-using elralin.Application.DTOs.UserDTOs.UserTrainingProgressDTO;
 using elralin.Application.Interfaces.AdminInterfaces.CertificateInterfaces;
 using elralin.Application.Interfaces.common;
 using elralin.Application.Interfaces.TrainingCategoryInfo;
 using elralin.Application.Interfaces.UserInterfaces;
-using elralin.Domain.Entities.User;
-using elralin.Domain.Entities.User.QuestionEntity;
-using elralin.Domain.Enums;
 using elralin.Domain.Repositories;
 using elralin.Infrastructure.CloudStorage;
 using elralin.Infrastructure.Data.Context;
 using elralin.Infrastructure.Security.CurrentUserExtract;
 using elralin.Infrastructure.Services;
 using elralin.Shared.Abstractions;
-using elralin.Shared.Common;
 using System.IO.Compression;
 using System.Web;
-using static elralin.Domain.Entities.Admin.Attachments;
 
 
 namespace elralin.Application.Services.UserServices.TrainingServices

@@ -32,7 +32,7 @@ namespace elralin.PublicApi.Controllers.UserControllers.UserTrainings
         /// This override is what keeps these endpoints on HIPPA_POLICY trainings; the base Core
         /// methods are given no category argument, so they must read it from here.
         /// </summary>
-        protected override TrainingCategoryEnum Type => TrainingCategoryEnum.HIPPA_POLICY;
+        protected override TrainingCategoryEnum Type => TrainingCategoryEnum.HippaPolicies;
 
         /// <summary>
         /// Paging and filtering come from the query string; results stay within this controller's

@@ -32,7 +32,7 @@ namespace elralin.PublicApi.Controllers.UserControllers.UserTrainings
         /// Every call routed through this controller is scoped to the ProcedureAndPolicy category,
         /// so an id belonging to another category is looked up under the wrong type by the service.
         /// </summary>
-        protected override TrainingCategoryEnum Type => TrainingCategoryEnum.ProcedureAndPolicy;
+        protected override TrainingCategoryEnum Type => TrainingCategoryEnum.Procedures;
 
         /// <summary>
         /// All read and assessment actions require only the view permission; the download actions
