@@ -37,6 +37,7 @@ public partial class DomainToResponseMapper : Profile
         ConfigureMaps7();
         ConfigureMaps8();
         ConfigureMaps9();
+        ConfigureMaps6();
 
         // Certificates: a training's certificate settings, read back for editing.
         CreateMap<TrainingCertificate, TrainingCertificateResponse>()

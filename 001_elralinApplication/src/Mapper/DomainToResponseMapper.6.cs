@@ -2,15 +2,12 @@ using AutoMapper;
 using elralin.Application.Responses;
 using elralin.Application.Responses.AdminResponses;
 using elralin.Application.Responses.AdminResponses.KnowledgeAssessmentResponse;
-using elralin.Application.Responses.TrainingAdminResponses.GetTraining;
-using elralin.Application.Responses.TrainingAssigneeResponses.ContinueTraining;
 using elralin.Application.Responses.UserResponses.UserTrainings;
-using elralin.Application.Responses.UserResponses.UserAssessments;
 using elralin.Application.Resolver;
 using elralin.Domain.Entities.AssessmentAggregate;
-using elralin.Domain.Entities.AuthenticationAggregate;
 using elralin.Domain.Entities.RelationshipEntitiesAggregate;
 using elralin.Domain.Entities.TrainingHistoryAggregate;
+using elralin.Domain.Entities.TrainingAggregate;
 
 namespace elralin.Application.Mapper;
 
@@ -29,42 +26,27 @@ public partial class DomainToResponseMapper : Profile
         // resolver, and the retake and score settings are flattened from AssessmentSetting, which
         // needs to be loaded along with User.
         CreateMap<AssessmentHistory, KnowledgeAssessmentDetailResponse>()
-            .ForMember(dest => dest.AssessmentTitle, opt => opt.MapFrom(src => src.Title))
-            .ForMember(dest => dest.AssessmentDescription, opt => opt.MapFrom(src => src.Description))
-            .ForMember(dest => dest.AssessmentVersion, opt => opt.MapFrom(src => src.Version))
             .ForMember(dest => dest.IsRetakeEnabled, opt => opt.MapFrom(src => src.AssessmentSetting.IsRetakeEnabled))
             .ForMember(dest => dest.MaxAttemptCount, opt => opt.MapFrom(src => src.AssessmentSetting.MaxAttemptCount))
             .ForMember(dest => dest.PassingPercentage, opt => opt.MapFrom(src => src.AssessmentSetting.PassingPercentage))
             .ForMember(dest => dest.TotalScore, opt => opt.MapFrom(src => src.AssessmentSetting.TotalScore))
-            .ForMember(dest => dest.CreatedBy, opt => opt.MapFrom(src => string.Format("{0} {1}", src.User.FirstName, src.User.LastName)))
             .ForMember(dest => dest.Categories, opt => opt.Ignore())
-            .ForMember(dest => dest.Users, opt => opt.Ignore())
             .ForMember(dest => dest.Assignees, opt => opt.MapFrom<GenericAssessmentHistoryAssigneeResolver<KnowledgeAssessmentDetailResponse>>());
 
         // Full detail of a live assessment, including its question list. DueDate, Link and
         // ResultReleaseMode are not derived from the entity and are ignored here, to be set after
         // mapping. ShuffleQuestions reads the setting named ShuffleQuestionsAns.
         CreateMap<Assessment, KnowledgeAssessmentFullDetailResponse>()
-            .ForMember(dest => dest.AssessmentTitle, opt => opt.MapFrom(src => src.Title))
-            .ForMember(dest => dest.AssessmentDescription, opt => opt.MapFrom(src => src.Description))
-            .ForMember(dest => dest.AssessmentVersion, opt => opt.MapFrom(src => src.Version))
             .ForMember(dest => dest.IsRetakeEnabled, opt => opt.MapFrom(src => src.AssessmentSetting.IsRetakeEnabled))
             .ForMember(dest => dest.MaxAttemptCount, opt => opt.MapFrom(src => src.AssessmentSetting.MaxAttemptCount))
             .ForMember(dest => dest.PassingPercentage, opt => opt.MapFrom(src => src.AssessmentSetting.PassingPercentage))
             .ForMember(dest => dest.TotalScore, opt => opt.MapFrom(src => src.AssessmentSetting.TotalScore))
             .ForMember(dest => dest.RetakeDelay, opt => opt.MapFrom(src => src.AssessmentSetting.RetakeDelay))
-            .ForMember(dest => dest.ShuffleQuestions, opt => opt.MapFrom(src => src.AssessmentSetting.ShuffleQuestionsAns))
-            .ForMember(dest => dest.CreatedBy, opt => opt.MapFrom(src => string.Format("{0} {1}", src.User.FirstName, src.User.LastName)))
             .ForMember(dest => dest.Categories, opt => opt.MapFrom<KnowledgeAssessmentCategoryResolver<KnowledgeAssessmentFullDetailResponse>>())
-            .ForMember(dest => dest.Assignees, opt => opt.MapFrom<GenericAssessmentAssigneeResolver<KnowledgeAssessmentFullDetailResponse>>())
-            .ForMember(dest => dest.QuestionLists, opt => opt.MapFrom(src => src.AssessmentQuestions))
-            .ForMember(dest => dest.DueDate, opt => opt.Ignore())
-            .ForMember(dest => dest.Link, opt => opt.Ignore())
-            .ForMember(dest => dest.ResultReleaseMode, opt => opt.Ignore());
+            .ForMember(dest => dest.Assignees, opt => opt.MapFrom<GenericAssessmentAssigneeResolver<KnowledgeAssessmentFullDetailResponse>>());
 
         // The question's answers map from QuestionAnswers; CorrectAnswer is sent along with them.
         CreateMap<AssessmentQuestion, KnowledgeAssessmentFullDetailQuestionList>()
-            .ForMember(dest => dest.CorrectAnswer, opt => opt.MapFrom(src => src.CorrectAnswer))
             .ForMember(dest => dest.Answers, opt => opt.MapFrom(src => src.QuestionAnswers));
 
         // Status is sent as the enum member's name rather than its number. The per-question
@@ -79,8 +61,7 @@ public partial class DomainToResponseMapper : Profile
         CreateMap<AssessmentResult, AssessmentResultDetailResponse>()
             .ForMember(dest => dest.Score, opt => opt.MapFrom(src => src.Score))
             .ForMember(dest => dest.Answer, opt => opt.MapFrom(src => src.Answer))
-            .ForMember(dest => dest.IsCorrect, opt => opt.MapFrom(src => src.IsCorrect))
-            .ForMember(dest => dest.AssessmentQuestion, opt => opt.MapFrom(src => src.AssessmentQuestion.Title));
+            .ForMember(dest => dest.IsCorrect, opt => opt.MapFrom(src => src.IsCorrect));
 
         // AssignedAt is sent as text. When it is null, ToString on the empty nullable gives an
         // empty string rather than throwing, so unassigned rows carry "" instead of a date. The
@@ -88,13 +69,18 @@ public partial class DomainToResponseMapper : Profile
         // leaves no stray space; with both missing the result is "".
         CreateMap<AssignedTraining, UserTrainingListResponse>()
             .ForMember(dest => dest.AssignedAt, opt => opt.MapFrom(src => src.AssignedAt != null ? src.AssignedAt.Value.ToString() : src.AssignedAt.ToString()))
-            .ForMember(dest => dest.ContentId, opt => opt.MapFrom(src => src.Training.Id))
-            .ForMember(dest => dest.NotificationId, opt => opt.MapFrom(src => src.Id))
-            .ForMember(dest => dest.TargetName, opt => opt.MapFrom(src => src.Training.Title))
-            .ForMember(dest => dest.AssignedBy, opt => opt.MapFrom(src => string.Format("{0} {1}", src.AssignedBy.FirstName ?? "", src.AssignedBy.LastName ?? "").Trim()))
-            .ForMember(dest => dest.AssignedTo, opt => opt.MapFrom(src => string.Format("{0} {1}", src.AssignedTo.FirstName ?? "", src.AssignedTo.LastName ?? "").Trim()))
-            .ForMember(dest => dest.SuccessLink, opt => opt.Ignore())
+            .ForMember(dest => dest.Id, opt => opt.MapFrom(src => src.Training.Id))
+            .ForMember(dest => dest.AssignedTrainingId, opt => opt.MapFrom(src => src.Id))
+            .ForMember(dest => dest.Title, opt => opt.MapFrom(src => src.Training.Title))
+            .ForMember(dest => dest.AssignedByName, opt => opt.MapFrom(src => string.Format("{0} {1}", src.AssignedBy.FirstName ?? "", src.AssignedBy.LastName ?? "").Trim()))
+            .ForMember(dest => dest.AssignedToName, opt => opt.MapFrom(src => string.Format("{0} {1}", src.AssignedTo.FirstName ?? "", src.AssignedTo.LastName ?? "").Trim()))
 
             .ForMember(dest => dest.IsTrainingDownloadEnabled, opt => opt.MapFrom(src => src.Training.IsTrainingDownloadEnabled));
+
+        // The service fills modules, assessments and the watermark after mapping.
+        CreateMap<Training, UserTrainingDetailResponse>()
+            .ForMember(dest => dest.Modules, opt => opt.Ignore())
+            .ForMember(dest => dest.Assessments, opt => opt.Ignore())
+            .ForMember(dest => dest.WaterMarkSetting, opt => opt.Ignore());
     }
 }

@@ -58,7 +58,7 @@ namespace elralin.Application.Services.UserServices.TrainingServices
                     .Include(query => query.Assessment)
                     .ThenInclude(query => query.AssessmentQuestions.OrderBy(x => x.Index))
                     .ThenInclude(query => query.QuestionAnswers.OrderBy(x => x.Index))
-                    .Include(query => query.Modules.OrderBy(m => m.CreatedAt))
+                    .Include(query => query.Modules.OrderBy(mod => mod.CreatedAt))
                     .ThenInclude(query => query.ModuleAssessment)
                     .ThenInclude(query => query.AssessmentQuestions.OrderBy(x => x.Index))
                     .ThenInclude(query => query.QuestionAnswers.OrderBy(x => x.Index))

@@ -1,0 +1,116 @@
+using Microsoft.Extensions.DependencyInjection;
+using System.Net.Http.Headers;
+using System.Net.Http.Json;
+using Newtonsoft.Json.Linq;
+using elralin.Infrastructure.Data.Context;
+using elralin.Shared.Enums.Training;
+
+namespace elralin.Tests;
+
+public class UserTrainingTests : IDisposable
+{
+    private readonly ProgramFactory _factory = new();
+    private readonly Accounts _accounts;
+
+    public UserTrainingTests() => _accounts = new Accounts(_factory);
+
+    public void Dispose() => _factory.Dispose();
+
+    private async Task<HttpResponseMessage> SendAsync(HttpMethod method, string path, string bearer, HttpContent? content = null)
+    {
+        var request = new HttpRequestMessage(method, path) { Content = content };
+        request.Headers.Authorization = new AuthenticationHeaderValue("Bearer", bearer);
+        return await _accounts.Client.SendAsync(request);
+    }
+
+    private T Seed<T>(Func<DatabaseContext, T> seed)
+    {
+        using var scope = _factory.Services.CreateScope();
+        var context = scope.ServiceProvider.GetRequiredService<DatabaseContext>();
+        var result = seed(context);
+        context.SaveChanges();
+        return result;
+    }
+
+    private static MultipartFormDataContent TrainingForm(string title) => new()
+    {
+        { new StringContent(title), "Title" },
+        { new StringContent("Simple"), "TrainingType" },
+        { new StringContent("30"), "Duration" },
+        { new StringContent("true"), "HasAttestation" },
+        { new StringContent("true"), "IsCertificateAttestationDownloadEnabled" },
+        { new StringContent("I have read {{policy_title}}."), "AttestationText" },
+        { new StringContent("0"), "Modules[0].Index" },
+        { new StringContent("Privacy basics"), "Modules[0].Title" },
+        { new StringContent("<p>Protect patient data.</p>"), "Modules[0].MainContent" },
+        { new StringContent("Module quiz"), "Modules[0].Assessment.Title" },
+        { new StringContent("80"), "Modules[0].Assessment.PassingPercentage" },
+        { new StringContent("2"), "Modules[0].Assessment.MaxAttemptCount" },
+        { new StringContent("Is PHI protected?"), "Modules[0].Assessment.Questions[0].Title" },
+        { new StringContent("YesNo"), "Modules[0].Assessment.Questions[0].QuestionType" },
+        { new StringContent("10"), "Modules[0].Assessment.Questions[0].Score" },
+        { new StringContent("A"), "Modules[0].Assessment.Questions[0].AcceptedAnswerLabels[0]" },
+        { new StringContent("Yes"), "Modules[0].Assessment.Questions[0].Answers[0].Title" },
+        { new StringContent("A"), "Modules[0].Assessment.Questions[0].Answers[0].Label" },
+        { new StringContent("No"), "Modules[0].Assessment.Questions[0].Answers[1].Title" },
+        { new StringContent("B"), "Modules[0].Assessment.Questions[0].Answers[1].Label" },
+    };
+
+    /// <summary>
+    /// An admin creates a training through the admin route (as a procedure, then moved to the
+    /// category under test) and assigns it to a member of the organisation, who is logged in.
+    /// </summary>
+    private async Task<(string Member, Guid TrainingId, Guid AssignedId)> AssignedAsync(TrainingCategoryEnum category, string title)
+    {
+        var (adminEmail, memberEmail) = ($"admin-{(int)category}@clinic.test", $"nurse-{(int)category}@clinic.test");
+        var admin = (string)(await _accounts.SignUpAsync(adminEmail))["accessToken"]!;
+        var member = (string)(await _accounts.SignUpAsync(memberEmail))["accessToken"]!;
+        var (adminId, memberId) = Seed(context =>
+        {
+            var adminUser = context.Users.Single(u => u.Email.Address == adminEmail);
+            var memberUser = context.Users.Single(u => u.Email.Address == memberEmail);
+            memberUser.ParentId = adminUser.Id;
+            return (adminUser.Id, memberUser.Id);
+        });
+        await Accounts.DataAsync(await SendAsync(HttpMethod.Post, "/api/trainings/procedures", admin, TrainingForm(title)));
+        var list = await Accounts.DataAsync(await SendAsync(HttpMethod.Get, "/api/trainings/procedures?PageNumber=1&PageSize=50", admin));
+        var trainingId = Guid.Parse((string)list["items"]!.Single(item => (string)item["title"]! == title)["id"]!);
+        await Accounts.DataAsync(await SendAsync(HttpMethod.Post, "/api/trainings/procedures/assign", admin,
+            JsonContent.Create(new { trainingId, userIds = new[] { memberId } })));
+        var assignedId = Seed(context =>
+        {
+            context.Trainings.Single(t => t.Id == trainingId).Category = category;
+            return context.AssignedTrainings.Single(a => a.TrainingId == trainingId && a.AssignedToId == memberId).Id;
+        });
+        return (member, trainingId, assignedId);
+    }
+
+    private static string Area(TrainingCategoryEnum category) => category switch
+    {
+        TrainingCategoryEnum.HippaPolicies => "hippa-policies",
+        TrainingCategoryEnum.Policies => "policies",
+        _ => "procedures"
+    };
+
+    [Theory]
+    [InlineData(TrainingCategoryEnum.HippaPolicies)]
+    [InlineData(TrainingCategoryEnum.Policies)]
+    [InlineData(TrainingCategoryEnum.Procedures)]
+    public async Task A_member_lists_opens_and_reads_the_analytics_of_an_assigned_training(TrainingCategoryEnum category)
+    {
+        var (member, trainingId, assignedId) = await AssignedAsync(category, "Breach response");
+        var area = Area(category);
+
+        var list = await Accounts.DataAsync(await SendAsync(HttpMethod.Get, $"/api/user/trainings/{area}?PageNumber=1&PageSize=10", member));
+        var item = list["items"]!.Single();
+        Assert.Equal(("Breach response", assignedId.ToString()), ((string)item["title"]!, (string)item["assignedTrainingId"]!));
+
+        var detail = await Accounts.DataAsync(await SendAsync(HttpMethod.Get, $"/api/user/trainings/{area}/{trainingId}", member));
+        Assert.Equal("Privacy basics", (string)detail["modules"]!.Single()["title"]!);
+        Assert.Equal("Is PHI protected?", (string)detail["assessments"]!.Single()["questions"]![0]!["title"]!);
+
+        var analytics = await Accounts.DataAsync(await SendAsync(HttpMethod.Get, $"/api/user/trainings/{area}/analytics", member));
+        var suffix = category switch { TrainingCategoryEnum.HippaPolicies => "HippaPolicy", TrainingCategoryEnum.Policies => "Policy", _ => "Procedure" };
+        Assert.Equal((1, 1), ((int)analytics["assigned" + suffix]!, (int)analytics["pending" + suffix]!));
+    }
+}
