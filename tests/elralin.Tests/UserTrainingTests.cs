@@ -113,4 +113,55 @@ public class UserTrainingTests : IDisposable
         var suffix = category switch { TrainingCategoryEnum.HippaPolicies => "HippaPolicy", TrainingCategoryEnum.Policies => "Policy", _ => "Procedure" };
         Assert.Equal((1, 1), ((int)analytics["assigned" + suffix]!, (int)analytics["pending" + suffix]!));
     }
+
+    private async Task<JObject> PostAnswerAsync(string area, string member, Guid trainingId, JToken assessment, string label)
+    {
+        var question = assessment["questions"]![0]!;
+        var answerId = (string)question["answers"]!.Single(a => (string)a["label"]! == label)["id"]!;
+        return (JObject)await Accounts.DataAsync(await SendAsync(HttpMethod.Post, $"/api/user/trainings/{area}/post-assessment", member, JsonContent.Create(new
+        {
+            trainingId, assessmentId = (string)assessment["assignedAssessmentId"]!, timeTaken = "60", assessmentType = "module",
+            questions = new[] { new { id = (string)question["id"]!, answerIds = new[] { answerId } } }
+        })));
+    }
+
+    [Theory]
+    [InlineData(TrainingCategoryEnum.HippaPolicies)]
+    [InlineData(TrainingCategoryEnum.Policies)]
+    [InlineData(TrainingCategoryEnum.Procedures)]
+    public async Task A_member_takes_the_assessment_completes_the_training_downloads_its_pdfs_and_retakes_it_when_expired(TrainingCategoryEnum category)
+    {
+        var (member, trainingId, assignedId) = await AssignedAsync(category, "Hand-off");
+        var area = Area(category);
+        var detail = await Accounts.DataAsync(await SendAsync(HttpMethod.Get, $"/api/user/trainings/{area}/{trainingId}", member));
+        var moduleId = (string)detail["modules"]![0]!["id"]!;
+        var assessment = detail["assessments"]![0]!;
+
+        await Accounts.DataAsync(await SendAsync(HttpMethod.Post, $"/api/user/trainings/{area}/start-assessment", member, JsonContent.Create(new { trainingId, moduleId })));
+        await Accounts.DataAsync(await SendAsync(HttpMethod.Post, $"/api/user/trainings/{area}/start-main-assessment", member, JsonContent.Create(new { trainingId, assessmentId = (string)assessment["id"]! })));
+        var failed = await PostAnswerAsync(area, member, trainingId, assessment, "B");
+        Assert.Equal((1, 1), ((int)failed["assessmentStatus"]!, (int)failed["remainingRetake"]!));
+        var passed = await PostAnswerAsync(area, member, trainingId, assessment, "A");
+        Assert.Equal((0, "100.00"), ((int)passed["assessmentStatus"]!, (string)passed["obtainedPercentage"]!));
+
+        await Accounts.DataAsync(await SendAsync(HttpMethod.Post, $"/api/user/trainings/{area}/mark-module-as-completed", member, new MultipartFormDataContent
+        {
+            { new StringContent(moduleId), "ModuleId" }, { new StringContent(trainingId.ToString()), "TrainingId" },
+            { new ByteArrayContent("sig"u8.ToArray()), "Signature", "sig.png" }
+        }));
+        Assert.Equal(TrainingProgressStatus.Completed, Seed(context => context.AssignedTrainings.Single(a => a.Id == assignedId).ProgressStatus));
+
+        foreach (var download in new[] { "download-attestation", "download-training" })
+        {
+            var pdf = await SendAsync(HttpMethod.Get, $"/api/user/trainings/{area}/{download}/{assignedId}", member);
+            Assert.Equal("application/pdf", pdf.Content.Headers.ContentType!.MediaType);
+            Assert.StartsWith("%PDF", System.Text.Encoding.ASCII.GetString(await pdf.Content.ReadAsByteArrayAsync()));
+        }
+
+        Seed(context => context.AssignedTrainings.Single(a => a.Id == assignedId).IsExpired = true);
+        await Accounts.DataAsync(await SendAsync(HttpMethod.Post, $"/api/user/trainings/{area}/{assignedId}/start-expired-retake", member));
+        var attempts = JObject.Parse(await (await SendAsync(HttpMethod.Get, $"/api/user/trainings/{area}/{assignedId}/attempts", member)).Content.ReadAsStringAsync());
+        Assert.Equal("Completed", (string)attempts["data"]!.Single()["progressStatus"]!);
+        Assert.NotEqual(TrainingProgressStatus.Completed, Seed(context => context.AssignedTrainings.Single(a => a.Id == assignedId).ProgressStatus));
+    }
 }
