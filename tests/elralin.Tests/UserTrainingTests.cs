@@ -32,10 +32,11 @@ public class UserTrainingTests : IDisposable
         return result;
     }
 
-    private static MultipartFormDataContent TrainingForm(string title) => new()
+    private static MultipartFormDataContent TrainingForm(string title, params (string Name, string Value)[] more)
+    {
+        var form = new MultipartFormDataContent
     {
         { new StringContent(title), "Title" },
-        { new StringContent("Simple"), "TrainingType" },
         { new StringContent("30"), "Duration" },
         { new StringContent("true"), "HasAttestation" },
         { new StringContent("true"), "IsCertificateAttestationDownloadEnabled" },
@@ -55,12 +56,16 @@ public class UserTrainingTests : IDisposable
         { new StringContent("No"), "Modules[0].Assessment.Questions[0].Answers[1].Title" },
         { new StringContent("B"), "Modules[0].Assessment.Questions[0].Answers[1].Label" },
     };
+        if (!more.Any(m => m.Name == "TrainingType")) form.Add(new StringContent("Simple"), "TrainingType");
+        foreach (var (name, value) in more) form.Add(new StringContent(value), name);
+        return form;
+    }
 
     /// <summary>
     /// An admin creates a training through the admin route (as a procedure, then moved to the
     /// category under test) and assigns it to a member of the organisation, who is logged in.
     /// </summary>
-    private async Task<(string Member, Guid TrainingId, Guid AssignedId)> AssignedAsync(TrainingCategoryEnum category, string title)
+    private async Task<(string Member, Guid TrainingId, Guid AssignedId)> AssignedAsync(TrainingCategoryEnum category, string title, params (string Name, string Value)[] more)
     {
         var (adminEmail, memberEmail) = ($"admin-{(int)category}@clinic.test", $"nurse-{(int)category}@clinic.test");
         var admin = (string)(await _accounts.SignUpAsync(adminEmail))["accessToken"]!;
@@ -72,7 +77,7 @@ public class UserTrainingTests : IDisposable
             memberUser.ParentId = adminUser.Id;
             return (adminUser.Id, memberUser.Id);
         });
-        await Accounts.DataAsync(await SendAsync(HttpMethod.Post, "/api/trainings/procedures", admin, TrainingForm(title)));
+        await Accounts.DataAsync(await SendAsync(HttpMethod.Post, "/api/trainings/procedures", admin, TrainingForm(title, more)));
         var list = await Accounts.DataAsync(await SendAsync(HttpMethod.Get, "/api/trainings/procedures?PageNumber=1&PageSize=50", admin));
         var trainingId = Guid.Parse((string)list["items"]!.Single(item => (string)item["title"]! == title)["id"]!);
         await Accounts.DataAsync(await SendAsync(HttpMethod.Post, "/api/trainings/procedures/assign", admin,
@@ -163,5 +168,48 @@ public class UserTrainingTests : IDisposable
         var attempts = JObject.Parse(await (await SendAsync(HttpMethod.Get, $"/api/user/trainings/{area}/{assignedId}/attempts", member)).Content.ReadAsStringAsync());
         Assert.Equal("Completed", (string)attempts["data"]!.Single()["progressStatus"]!);
         Assert.NotEqual(TrainingProgressStatus.Completed, Seed(context => context.AssignedTrainings.Single(a => a.Id == assignedId).ProgressStatus));
+    }
+
+    private async Task MarkModuleAsync(string area, string member, Guid trainingId, string moduleId) =>
+        await Accounts.DataAsync(await SendAsync(HttpMethod.Post, $"/api/user/trainings/{area}/mark-module-as-completed", member, new MultipartFormDataContent
+        {
+            { new StringContent(moduleId), "ModuleId" }, { new StringContent(trainingId.ToString()), "TrainingId" },
+            { new ByteArrayContent("sig"u8.ToArray()), "Signature", "sig.png" }
+        }));
+
+    [Fact]
+    public async Task Answers_stop_counting_after_the_attempt_limit_and_an_advanced_training_completes_only_after_every_module()
+    {
+        var (member, trainingId, assignedId) = await AssignedAsync(TrainingCategoryEnum.Policies, "Two parts",
+            ("TrainingType", "Advanced"), ("Modules[0].Assessment.IsRetakeEnabled", "true"), ("Modules[1].Index", "1"), ("Modules[1].Title", "Part two"), ("Modules[1].MainContent", "<p>More.</p>"));
+        var detail = await Accounts.DataAsync(await SendAsync(HttpMethod.Get, $"/api/user/trainings/policies/{trainingId}", member));
+        var assessment = detail["assessments"]![0]!;
+
+        await PostAnswerAsync("policies", member, trainingId, assessment, "B");
+        await PostAnswerAsync("policies", member, trainingId, assessment, "B");
+        var third = await PostAnswerAsync("policies", member, trainingId, assessment, "A");
+        Assert.Equal((3, 0, 0), ((int)third["assessmentStatus"]!, (int)third["obtainedScore"]!, (int)third["remainingRetake"]!));
+
+        var modules = detail["modules"]!.Select(m => (string)m["id"]!).ToList();
+        await MarkModuleAsync("policies", member, trainingId, modules[0]);
+        var afterFirst = Seed(context => context.AssignedTrainings.Single(a => a.Id == assignedId).ProgressStatus);
+        await MarkModuleAsync("policies", member, trainingId, modules[1]);
+        var afterSecond = Seed(context => context.AssignedTrainings.Single(a => a.Id == assignedId).ProgressStatus);
+        Assert.Equal((TrainingProgressStatus.Pending, TrainingProgressStatus.Completed), (afterFirst, afterSecond));
+        var again = await SendAsync(HttpMethod.Post, "/api/user/trainings/policies/mark-training-as-completed", member,
+            new MultipartFormDataContent { { new StringContent(trainingId.ToString()), "TrainingId" } });
+        Assert.Equal(System.Net.HttpStatusCode.Conflict, again.StatusCode);
+    }
+
+    [Fact]
+    public async Task A_member_marks_a_training_completed_and_a_policy_has_no_certificate_to_download()
+    {
+        var (member, trainingId, assignedId) = await AssignedAsync(TrainingCategoryEnum.HippaPolicies, "Minimum necessary");
+
+        await Accounts.DataAsync(await SendAsync(HttpMethod.Post, "/api/user/trainings/hippa-policies/mark-training-as-completed", member,
+            new MultipartFormDataContent { { new StringContent(trainingId.ToString()), "TrainingId" } }));
+        Assert.Equal(TrainingProgressStatus.Completed, Seed(context => context.AssignedTrainings.Single(a => a.Id == assignedId).ProgressStatus));
+        var certificate = await SendAsync(HttpMethod.Get, $"/api/user/trainings/hippa-policies/download-certificate/{trainingId}", member);
+        Assert.Equal(System.Net.HttpStatusCode.Conflict, certificate.StatusCode);
     }
 }
