@@ -73,12 +73,12 @@ services.AddScoped<ICurrentUserProvider, CurrentUserProvider>();
 services.AddScoped<IPathService, PathService>();
 services.AddScoped<IUserRepository, UserRepository>();
 services.AddScoped<IDashboardRepository, DashboardRepository>();
+services.AddScoped<IComplianceDashboardRepository, ComplianceDashboardRepository>();
 services.AddScoped<ITrainingCategoryMetadataFactory, TrainingCategoryMetadataFactory>();
 services.AddScoped<ITrainingCompletionStrategy, TrainingCompletionStrategy>();
 services.AddScoped<IRemediationStatusTransitionService, RemediationStatusTransitionService>();
 services.AddHubSessionNotifier();
 services.AddHttpContextAccessor();
-services.AddScoped<IComplianceDashboardRepository, ComplianceDashboardRepository>();
 
 // Files: the Google Cloud Storage bucket, or the local stand-in when LocalStorage:Folder is set.
 if (configuration["LocalStorage:Folder"] is not null)
