@@ -57,7 +57,8 @@ services.AddDbContext<DatabaseContext>(options =>
 {
     if (inMemory.Database)
         options.UseInMemoryDatabase(connectionStrings.Database, inMemoryOptions => inMemoryOptions.EnableNullChecks(false))
-               .ConfigureWarnings(warnings => warnings.Ignore(InMemoryEventId.TransactionIgnoredWarning));
+               .ConfigureWarnings(warnings => warnings.Ignore(InMemoryEventId.TransactionIgnoredWarning))
+               .AddInterceptors(new InMemoryComputedColumnsInterceptor());
     else
         options.UseSqlServer(connectionStrings.Database);
 });

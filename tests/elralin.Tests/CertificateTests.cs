@@ -141,6 +141,7 @@ public class CertificateTests : IDisposable
         Assert.True(download.IsSuccessStatusCode, await download.Content.ReadAsStringAsync());
 
         Assert.Equal(HttpStatusCode.NotFound, (await _accounts.Client.GetAsync($"/api/public/certificates/verify/{Guid.NewGuid()}")).StatusCode);
+        Assert.Equal(HttpStatusCode.NotFound, (await _accounts.Client.GetAsync($"/api/public/certificates/download/{Guid.NewGuid()}")).StatusCode);
     }
 
     [Fact]

@@ -60,7 +60,7 @@ public class ComplianceTests : IDisposable
     /// </summary>
     private Task<HttpResponseMessage> SubmitAsync(string bearer, string instanceId, IEnumerable<(JToken Question, string Answer)> answers, bool completed)
     {
-        var json = new JArray(answers.Select(a => new JObject { ["questionId"] = a.Question["id"], ["answer"] = a.Answer, ["notes"] = "checked" }));
+        var json = new JArray(answers.Select(a => new JObject { ["questionId"] = a.Question["id"], ["answer"] = a.Answer, ["answerNotes"] = "checked" }));
         return SendAsync(HttpMethod.Post, $"{Assessments}/submit", bearer, new MultipartFormDataContent
         {
             { new StringContent(instanceId), "InstanceId" },
@@ -104,10 +104,16 @@ public class ComplianceTests : IDisposable
         var (id, questions) = await StartAsync(bearer);
         Assert.Equal(7, questions.Count);
 
+        (await SendAsync(HttpMethod.Post, $"{Assessments}/submit", bearer, new MultipartFormDataContent
+        {
+            { new StringContent(id), "InstanceId" }, { new StringContent((string)questions[3]["id"]!), "Answers[0].QuestionId" },
+            { new StringContent("Yes"), "Answers[0].Answer" }, { new ByteArrayContent("%PDF-1.4"u8.ToArray()), "Answers[0].SupportingDocuments", "policy.pdf" }
+        })).EnsureSuccessStatusCode();
         (await SubmitAsync(bearer, id, [(questions[2], "Yes")], completed: false)).EnsureSuccessStatusCode();
         var continued = await GetAsync($"{Assessments}/continue/{id}", bearer);
+        Assert.Single(continued["questionsAndAnswers"]![3]!["supportingDocumentUrls"]!);
         Assert.Equal((int)ComplianceAssessmentCategory.PhysicalSafeguards, (int)continued["lastAnsweredCategory"]!);
-        Assert.Equal((int)ComplianceAssessmentAnswerType.Yes, (int)continued["questionsAndAnswers"]![2]!["answer"]!);
+        Assert.Equal(((int)ComplianceAssessmentAnswerType.Yes, "checked"), ((int)continued["questionsAndAnswers"]![2]!["answer"]!, (string)continued["questionsAndAnswers"]![2]!["answerNotes"]!));
         Assert.Equal(JTokenType.Null, continued["questionsAndAnswers"]![0]!["answer"]!.Type);
 
         var page = await GetAsync($"{Assessments}/get-by-type?type=0&pageNumber=1&pageSize=10", bearer);

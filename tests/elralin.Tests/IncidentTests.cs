@@ -212,6 +212,7 @@ public class IncidentTests : IDisposable
         Assert.Contains("Call us", await letter.Content.ReadAsStringAsync());
         var form = await GetAsync($"/api/Incidents/{id}/notification-templates/ocr-form");
         Assert.Contains("2026-12-01", await form.Content.ReadAsStringAsync());
+        Assert.Equal(HttpStatusCode.NotFound, (await GetAsync($"/api/Incidents/{Guid.NewGuid()}/notification-templates/media-notice")).StatusCode);
 
         var pack = await GetAsync($"/api/Incidents/{id}/evidence-pack");
         Assert.Equal("application/pdf", pack.Content.Headers.ContentType!.MediaType);

@@ -69,9 +69,9 @@ public class TrainingTests : IDisposable
         return (token, context.Users.Single(u => u.Email.Address == email).Id);
     }
 
-    private async Task<JObject> CreateAsync(string area, string token, string title)
+    private async Task<JObject> CreateAsync(string area, string token, string title, params (string Name, string Value)[] more)
     {
-        await Accounts.DataAsync(await SendAsync(HttpMethod.Post, $"/api/trainings/{area}", token, TrainingForm(title)));
+        await Accounts.DataAsync(await SendAsync(HttpMethod.Post, $"/api/trainings/{area}", token, TrainingForm(title, more)));
         var list = await Accounts.DataAsync(await SendAsync(HttpMethod.Get, $"/api/trainings/{area}?PageNumber=1&PageSize=50", token));
         return (JObject)list["items"]!.Single(item => (string)item["title"]! == title);
     }
@@ -109,8 +109,11 @@ public class TrainingTests : IDisposable
     public async Task An_admin_creates_uploads_lists_reads_and_updates_trainings(string area)
     {
         var (token, _) = await AdminAsync($"creator-{area}@clinic.test");
-        var created = await CreateAsync(area, token, "Privacy rule");
+        await Accounts.DataAsync(await SendAsync(HttpMethod.Post, "/api/Categories", token, JsonContent.Create(new { title = "Onboarding" })));
+        var categoryId = (string)(await Accounts.DataAsync(await SendAsync(HttpMethod.Get, "/api/Categories?pageNumber=1&pageSize=10", token)))["items"]![0]!["id"]!;
+        var created = await CreateAsync(area, token, "Privacy rule", ("CategoryIds[0]", categoryId));
         var id = (string)created["id"]!;
+        Assert.Equal("Onboarding", (string)created["categories"]!.Single()["title"]!);
 
         var upload = new MultipartFormDataContent
         {
@@ -209,6 +212,7 @@ public class TrainingTests : IDisposable
         var pdf = await SendAsync(HttpMethod.Get, $"/api/trainings/procedures/attestation/download/{first["assignedTrainingId"]}", token);
         Assert.Equal("application/pdf", pdf.Content.Headers.ContentType!.MediaType);
         Assert.StartsWith("%PDF", System.Text.Encoding.ASCII.GetString(await pdf.Content.ReadAsByteArrayAsync())[..4]);
+        Assert.Equal(HttpStatusCode.NotFound, (await SendAsync(HttpMethod.Get, $"/api/trainings/procedures/attestation/download/{Guid.NewGuid()}", token)).StatusCode);
     }
 
     [Fact]
@@ -280,6 +284,8 @@ public class TrainingTests : IDisposable
 
         await Accounts.DataAsync(await SendAsync(HttpMethod.Put, $"/api/trainings/{area}/archive/{id}", token));
         Assert.Equal(elralin.Shared.Enums.Training.TrainingStatusEnum.Archived, Seed(context => context.Trainings.Single(t => t.Id == id).Status));
+        var archived = await Accounts.DataAsync(await SendAsync(HttpMethod.Get, $"/api/trainings/{area}?PageNumber=1&PageSize=10&QueryType=Status&SearchQuery=Archived", token));
+        Assert.Equal(id.ToString(), (string)archived["items"]!.Single()["id"]!);
         await Accounts.DataAsync(await SendAsync(HttpMethod.Delete, $"/api/trainings/{area}/{id}", token));
         Assert.True(Seed(context => context.Trainings.IgnoreQueryFilters().Single(t => t.Id == id).IsDeleted));
         await Accounts.DataAsync(await SendAsync(HttpMethod.Patch, $"/api/trainings/{area}/{id}/recover", token));

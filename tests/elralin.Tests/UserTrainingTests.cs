@@ -108,7 +108,7 @@ public class UserTrainingTests : IDisposable
 
         var list = await Accounts.DataAsync(await SendAsync(HttpMethod.Get, $"/api/user/trainings/{area}?PageNumber=1&PageSize=10", member));
         var item = list["items"]!.Single();
-        Assert.Equal(("Breach response", assignedId.ToString()), ((string)item["title"]!, (string)item["assignedTrainingId"]!));
+        Assert.Equal(("Breach response", assignedId.ToString(), "Pending"), ((string)item["title"]!, (string)item["assignedTrainingId"]!, (string)item["status"]!));
 
         var detail = await Accounts.DataAsync(await SendAsync(HttpMethod.Get, $"/api/user/trainings/{area}/{trainingId}", member));
         Assert.Equal("Privacy basics", (string)detail["modules"]!.Single()["title"]!);
@@ -155,6 +155,8 @@ public class UserTrainingTests : IDisposable
             { new ByteArrayContent("sig"u8.ToArray()), "Signature", "sig.png" }
         }));
         Assert.Equal(TrainingProgressStatus.Completed, Seed(context => context.AssignedTrainings.Single(a => a.Id == assignedId).ProgressStatus));
+        var list = await Accounts.DataAsync(await SendAsync(HttpMethod.Get, $"/api/user/trainings/{area}?PageNumber=1&PageSize=10", member));
+        Assert.Equal("Completed", (string)list["items"]!.Single()["status"]!);
 
         foreach (var download in new[] { "download-attestation", "download-training" })
         {

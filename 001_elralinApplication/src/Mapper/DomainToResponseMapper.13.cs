@@ -57,6 +57,9 @@ public partial class DomainToResponseMapper : Profile
         CreateMap<Location, LookupResponse>();
         CreateMap<Department, LookupResponse>();
         CreateMap<Category, LookupResponse>();
+        CreateMap<Category, GetCategoryResponse>()
+            .ForMember(des => des.Title, opt => opt.MapFrom(src => src.Name))
+            .ForMember(des => des.CreatedBy, opt => opt.MapFrom(src => src.CreatedBy != null ? $"{src.CreatedBy.FirstName} {src.CreatedBy.LastName}" : null));
         CreateMap<ServiceProvider, LookupResponse>();
         CreateMap<Assessment, LookupResponse>().ForMember(des => des.Name, opt => opt.MapFrom(src => src.Title));
         CreateMap<LearningPath, LookupResponse>().ForMember(des => des.Name, opt => opt.MapFrom(src => src.Title));

@@ -1,18 +1,18 @@
-using System.Text.Json;
-using System.Text.Json.Serialization;
+using Newtonsoft.Json;
+using Newtonsoft.Json.Converters;
 
 namespace elralin.Shared.Extensions;
 
 /// <summary>
-/// Reads JSON text into objects; property names match without regard to case and enums may be
-/// written by name.
+/// Reads JSON text into objects with Newtonsoft.Json, so the [JsonProperty] names on the types are
+/// honoured; property names match without regard to case and enums may be written by name.
 /// </summary>
 public static class JsonExtensions
 {
-    private static readonly JsonSerializerOptions Options = new(JsonSerializerDefaults.Web)
+    private static readonly JsonSerializerSettings Settings = new()
     {
-        Converters = { new JsonStringEnumConverter() }
+        Converters = { new StringEnumConverter() }
     };
 
-    public static T? FromJson<T>(this string json) => JsonSerializer.Deserialize<T>(json, Options);
+    public static T? FromJson<T>(this string json) => JsonConvert.DeserializeObject<T>(json, Settings);
 }

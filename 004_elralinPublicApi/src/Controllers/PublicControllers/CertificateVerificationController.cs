@@ -96,7 +96,7 @@ public class CertificateVerificationController : ControllerBase
     /// Public endpoint to download a certificate PDF
     /// </summary>
     [HttpGet("download/{certificateId:guid}")]
-    [Produces("application/pdf")]
+    [Produces("application/pdf", "application/json")]
     [ProducesResponseType(typeof(FileResult), StatusCodes.Status200OK)]
     [ProducesResponseType(typeof(ApiResponse), StatusCodes.Status404NotFound)]
     [ProducesResponseType(typeof(ApiResponse), StatusCodes.Status500InternalServerError)]

@@ -466,7 +466,7 @@ namespace elralin.PublicApi.Controllers.AdminControllers.Compliance
         [HttpGet("{incidentId}/notification-templates/individual-notice")]
         [ProducesResponseType(typeof(string), StatusCodes.Status200OK)]
         [ProducesResponseType(typeof(ApiResponse), StatusCodes.Status404NotFound)]
-        [Produces("text/html")]
+        [Produces("text/html", "application/json")]
         public async Task<IActionResult> GenerateIndividualNoticeLetter(
             [FromRoute] Guid incidentId,
             [FromQuery] string? customContent = null)
@@ -476,7 +476,7 @@ namespace elralin.PublicApi.Controllers.AdminControllers.Compliance
             var response = await _templateService.GenerateIndividualNoticeLetterAsync(incidentId, customContent);
             
             // On failure the result goes through the standard ApiResponse path and is returned as
-            // JSON, not HTML, even though the action declares text/html.
+            // JSON, not HTML.
             if (!response.IsSuccess)
             {
                 return response.ToActionResult<string>();
@@ -490,7 +490,7 @@ namespace elralin.PublicApi.Controllers.AdminControllers.Compliance
         [HttpGet("{incidentId}/notification-templates/ocr-form")]
         [ProducesResponseType(typeof(string), StatusCodes.Status200OK)]
         [ProducesResponseType(typeof(ApiResponse), StatusCodes.Status404NotFound)]
-        [Produces("text/html")]
+        [Produces("text/html", "application/json")]
         public async Task<IActionResult> GenerateOcrNotificationForm([FromRoute] Guid incidentId)
         {
             var response = await _templateService.GenerateOcrNotificationFormAsync(incidentId);
@@ -507,7 +507,7 @@ namespace elralin.PublicApi.Controllers.AdminControllers.Compliance
         [HttpGet("{incidentId}/notification-templates/media-notice")]
         [ProducesResponseType(typeof(string), StatusCodes.Status200OK)]
         [ProducesResponseType(typeof(ApiResponse), StatusCodes.Status404NotFound)]
-        [Produces("text/html")]
+        [Produces("text/html", "application/json")]
         public async Task<IActionResult> GenerateMediaNotice([FromRoute] Guid incidentId)
         {
             var response = await _templateService.GenerateMediaNoticeAsync(incidentId);

@@ -131,7 +131,7 @@ public class ProcedureTrainingsController : AdminTrainingControllerBase
     /// Downloads the PDF attestation document for a completed training.
     /// </summary>
     [HttpGet("attestation/download/{assignedTrainingId:guid}")]
-    [Produces("application/pdf")]
+    [Produces("application/pdf", "application/json")]
     [ProducesResponseType(typeof(FileResult), 200)]
     [ProducesResponseType(typeof(ApiResponse), 404)]
     [ProducesResponseType(typeof(ApiResponse), 500)]
