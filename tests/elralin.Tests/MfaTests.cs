@@ -75,17 +75,19 @@ public class MfaTests : IDisposable
         }
         await SetUpAuthenticatorAsync(member);
 
-        // A passkey is random and the login form only takes passwords with every character class,
-        // so the admin issues one until it has them all (as the owner would, re-issuing).
-        string passkey;
-        do
-            passkey = (string)(await Accounts.DataAsync(await _accounts.PostAsync($"/api/admin/mfa-reset/users/{memberId}/passkey", new { reason = "Lost phone" }, admin)))["passkey"]!;
-        while (!System.Text.RegularExpressions.Regex.IsMatch(passkey, @"^(?=.*[a-z])(?=.*[A-Z])(?=.*\d)(?=.*[^\da-zA-Z]).{6,36}$"));
+        var passkey = await IssuePasskeyAsync(admin, memberId);
 
         var access = (string)(await Accounts.DataAsync(await _accounts.LogInAsync("nurse@clinic.test", passkey)))["accessToken"]!;
         var key = await Accounts.DataAsync(await _accounts.PostAsync("/api/authenticator/auth-token", new { userId = memberId }, access));
         Assert.False((bool)key["isTwoFactorEnabled"]!);
+
+        // Every passkey meets the login form's password rule, not only most of them.
+        for (var i = 0; i < 20; i++)
+            Assert.Equal(HttpStatusCode.OK, (await _accounts.LogInAsync("nurse@clinic.test", await IssuePasskeyAsync(admin, memberId))).StatusCode);
     }
+
+    private async Task<string> IssuePasskeyAsync(string admin, string memberId) =>
+        (string)(await Accounts.DataAsync(await _accounts.PostAsync($"/api/admin/mfa-reset/users/{memberId}/passkey", new { reason = "Lost phone" }, admin)))["passkey"]!;
 
     [Fact]
     public async Task Expired_codes_and_codes_before_setup_are_refused()

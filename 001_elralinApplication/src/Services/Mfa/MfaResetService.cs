@@ -234,7 +234,8 @@ public class MfaResetService : IMfaResetService, IAppService
 
     /// <summary>
     /// Builds 16 characters, each from one random byte taken modulo the alphabet size. The alphabet
-    /// has 63 characters, so a byte of 130 gives index 4, which is 'E'.
+    /// has 63 characters, so a byte of 130 gives index 4, which is 'E'. Draws again until the passkey
+    /// holds every character class that the login form requires of a password.
     /// </summary>
     private static string GeneratePasskey()
     {
@@ -246,6 +247,9 @@ public class MfaResetService : IMfaResetService, IAppService
         {
             chars[i] = PasskeyAlphabet[bytes[i] % alphabetLen];
         }
-        return new string(chars);
+        var passkey = new string(chars);
+        return passkey.Any(char.IsUpper) && passkey.Any(char.IsLower) && passkey.Any(char.IsDigit) && passkey.Any(c => !char.IsLetterOrDigit(c))
+            ? passkey
+            : GeneratePasskey();
     }
 }
