@@ -111,9 +111,10 @@ public class TrainingTests : IDisposable
         var (token, _) = await AdminAsync($"creator-{area}@clinic.test");
         await Accounts.DataAsync(await SendAsync(HttpMethod.Post, "/api/Categories", token, JsonContent.Create(new { title = "Onboarding" })));
         var categoryId = (string)(await Accounts.DataAsync(await SendAsync(HttpMethod.Get, "/api/Categories?pageNumber=1&pageSize=10", token)))["items"]![0]!["id"]!;
-        var created = await CreateAsync(area, token, "Privacy rule", ("CategoryIds[0]", categoryId));
+        var created = await CreateAsync(area, token, "Privacy rule", ("CategoryIds[0]", categoryId), ("Modules[0].Assessment.Questions[0].Answers[0].Index", "1"));
         var id = (string)created["id"]!;
         Assert.Equal("Onboarding", (string)created["categories"]!.Single()["title"]!);
+        Assert.Equal((1, "Ada Lovelace", "Published"), ((int)created["totalModulesCount"]!, (string)created["createdByName"]!, (string)created["status"]!));
 
         var upload = new MultipartFormDataContent
         {
@@ -131,6 +132,8 @@ public class TrainingTests : IDisposable
         Assert.Equal("Privacy basics", (string)module["title"]!);
         Assert.Single(module["attachments"]!);
         Assert.Equal("Is PHI protected?", (string)module["assessment"]!["questions"]![0]!["title"]!);
+        Assert.Equal(new[] { ("No", 0), ("Yes", 1) }, module["assessment"]!["questions"]![0]!["answers"]!.Select(a => ((string)a["title"]!, (int)a["index"]!)));
+        Assert.Equal((80.0, 3), ((double)module["assessment"]!["passingPercentage"]!, (int)module["assessment"]!["maxAttemptCount"]!));
 
         var edit = await Accounts.DataAsync(await SendAsync(HttpMethod.Get, $"/api/trainings/{area}/{id}/edit-details", token));
         Assert.Equal("v1.0", (string)edit["version"]!);
@@ -239,6 +242,9 @@ public class TrainingTests : IDisposable
 
         var history = await Accounts.DataAsync(await SendAsync(HttpMethod.Get, $"/api/trainings/procedures/history?Id={id}&PageNumber=1&PageSize=10", token));
         Assert.Equal(new[] { "v2.0", "v1.1", "v1.0" }, history["items"]!.Select(item => (string)item["version"]!));
+        var snapshot = await Accounts.DataAsync(await SendAsync(HttpMethod.Get, $"/api/trainings/procedures/history/{history["items"]![2]!["id"]}", token));
+        var quiz = snapshot["modules"]!.Single()["assessment"]!;
+        Assert.Equal(("Is PHI protected?", 80.0), ((string)quiz["questions"]![0]!["title"]!, (double)quiz["passingPercentage"]!));
     }
 
     [Theory]
@@ -272,6 +278,8 @@ public class TrainingTests : IDisposable
         await Accounts.DataAsync(await SendAsync(HttpMethod.Post, $"/api/trainings/{area}/link-knowledge-assessment", token,
             JsonContent.Create(new { trainingId = id, assessmentId })));
         Assert.Equal(assessmentId, Seed(context => context.Trainings.Single(t => t.Id == Guid.Parse(id)).AssessmentId));
+        var row = (await Accounts.DataAsync(await SendAsync(HttpMethod.Get, $"/api/trainings/{area}?PageNumber=1&PageSize=10", token)))["items"]!.Single();
+        Assert.Equal(("Security quiz", assessmentId.ToString()), ((string)row["linkedAssessment"]!, (string)row["linkedAssessmentId"]!));
     }
 
     [Theory]

@@ -51,7 +51,11 @@ namespace elralin.Application.Mapper
                        : null))
                 .ForMember(dest => dest.Version, opt => opt.MapFrom(src => src.Version))
                 .ForMember(dest => dest.Categories, opt => opt.MapFrom<CategoryResolver<TrainingListResponse>>())
-                .ForMember(dest => dest.Status, opt => opt.Ignore());
+                .ForMember(dest => dest.TotalModulesCount, opt => opt.MapFrom(src => src.Modules.Count))
+                .ForMember(dest => dest.CreatedByName, opt => opt.MapFrom(src => $"{src.CreatedBy.FirstName} {src.CreatedBy.LastName}"))
+                .ForMember(dest => dest.LinkedAssessment, opt => opt.MapFrom(src => src.Assessment!.Title))
+                .ForMember(dest => dest.LinkedAssessmentId, opt => opt.MapFrom(src => src.AssessmentId))
+                .ForMember(dest => dest.Status, opt => opt.MapFrom(src => src.Status.ToString()));
 
 
             // An empty or null Version is shown as "v1.0". Modules and Attachments both take the
@@ -102,6 +106,11 @@ namespace elralin.Application.Mapper
                ? new List<string>() : System.Text.Json.JsonSerializer.Deserialize<List<string>>(src.CorrectAnswer)!))
            .ForMember(dest => dest.Answers, opt => opt.MapFrom(src => src.QuestionAnswers.OrderBy(q => q.Index)));
             CreateMap<QuestionAnswer, TrainingDetailAssessmentQuestionAnswerResponse>();
+            CreateMap<AssessmentQuestionHistory, TrainingDetailAssessmentQuestionResponse>()
+           .ForMember(dest => dest.AcceptedAnswerLabels, opt => opt.MapFrom((src, dest) => string.IsNullOrWhiteSpace(src.CorrectAnswer)
+               ? new List<string>() : System.Text.Json.JsonSerializer.Deserialize<List<string>>(src.CorrectAnswer)!))
+           .ForMember(dest => dest.Answers, opt => opt.MapFrom(src => src.QuestionAnswers.OrderBy(q => q.Index)));
+            CreateMap<AssessmentQuestionAnswerHistory, TrainingDetailAssessmentQuestionAnswerResponse>();
 
             // One row per published version of a training; the publish time is filled by the caller.
             CreateMap<TrainingAuditLog, TrainingHistoryListResponse>()

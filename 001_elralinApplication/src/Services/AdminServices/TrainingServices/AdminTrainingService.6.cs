@@ -290,7 +290,8 @@ namespace elralin.Application.Services.AdminServices.TrainingServices
                              {
                                  AssessmentQuestionId = newAssessmentQuestion.Id,
                                  Title = !string.IsNullOrWhiteSpace(answer.Title) ? answer.Title : string.Empty,
-                                 Label = answer.Label ?? string.Empty
+                                 Label = answer.Label ?? string.Empty,
+                                 Index = answer.Index
                              };
                             _context.QuestionAnswers.Add(newQuestionAnswer);
                         }
