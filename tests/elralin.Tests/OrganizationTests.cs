@@ -192,13 +192,20 @@ public class OrganizationTests : IDisposable
     }
 
     [Fact]
-    public async Task The_users_lookup_lists_the_organisations_own_users_only()
+    public async Task The_users_and_compliance_lookups_list_the_organisations_own_only()
     {
         var (token, userId) = await AdminAsync("lookup-admin@clinic.test");
         await AdminAsync("other-admin@clinic.test");
 
         var users = await GetDataAsync("/api/Lookups/users", token);
         Assert.Equal([userId.ToString()], users.Select(user => (string)user["id"]!));
+
+        var roles = await GetDataAsync("/api/Lookups/get-compliance-roles", token);
+        Assert.Equal(["Compliance Officer", "Privacy Officer", "Security Officer"], roles.Select(role => (string)role["name"]!));
+        var member = Member(userId, "bob@clinic.test");
+        await SeedAsync(context => context.Users.Add(member));
+        Assert.True((await SendAsync(HttpMethod.Post, "/api/Incidents/add-compliance-officer", token, new { userIdList = new[] { member.Id }, roleId = (Guid)roles[0]!["id"]! })).IsSuccessStatusCode);
+        Assert.Equal("Bob Stone", (string)(await GetDataAsync("/api/Lookups/get-compliance-users", token)).Single()["name"]!);
     }
 
     [Fact]

@@ -45,7 +45,8 @@ public class ServiceProviderTests : IDisposable
 
     private static MultipartFormDataContent Provider(string name, DataSensitivityEnum sensitivity, EstimatedRecordsEnum records) => Form(
         "Name", name, "Type", ServiceProviderTypeEnum.Partner, "DataSensitivity", sensitivity,
-        "PotentialRecordsExposure", records, "Email", "contact@vendor.test", "FirstName", "Vera");
+        "PotentialRecordsExposure", records, "Email", "contact@vendor.test", "FirstName", "Vera", "LastName", "Lane",
+        "AgreementType", AgreementTypeEnum.BusinessAssociateAgreement);
 
     private async Task<(string Bearer, JToken Provider)> AdminWithProviderAsync(string email)
     {
@@ -68,6 +69,8 @@ public class ServiceProviderTests : IDisposable
             Provider("Cloud Billing Inc", DataSensitivityEnum.StandardEPHI, EstimatedRecordsEnum.FiveHundredOrMore))).EnsureSuccessStatusCode();
         var detail = await DataOf(await SendAsync(HttpMethod.Get, $"{Providers}/{id}", bearer));
         Assert.Equal("Cloud Billing Inc", (string)detail!["name"]!);
+        Assert.Equal(["Standard ePHI", "More than 500 records", "Business Associate Agreement (BAA)"],
+            new[] { "dataSensitivityName", "potentialRecordsExposureName", "agreementTypeName" }.Select(name => (string?)detail[name]));
 
         (await SendAsync(HttpMethod.Delete, $"{Providers}/{id}", bearer)).EnsureSuccessStatusCode();
         Assert.Equal(HttpStatusCode.NotFound, (await SendAsync(HttpMethod.Get, $"{Providers}?pageNumber=1&pageSize=10", bearer)).StatusCode);
@@ -121,12 +124,19 @@ public class ServiceProviderTests : IDisposable
 
         var agreements = await DataOf(await SendAsync(HttpMethod.Get, "/api/Agreement?pageNumber=1&pageSize=10", bearer));
         var agreement = agreements!["items"]!.Single();
+        Assert.Equal([provider["id"]!.ToString(), "Cloud Billing", "Vera Lane", "Business Associate Agreement (BAA)"],
+            new[] { "providerId", "providerName", "providerContactName", "categoryName" }.Select(name => (string?)agreement[name]));
         (await SendAsync(HttpMethod.Put, $"/api/Agreement/{agreement["id"]}", bearer, Form("Title", "BAA 2026 v2", "Type", AgreementTypeEnum.BusinessAssociateAgreement,
             "ServiceProviderId", provider["id"]!, "Body", "<p>New terms</p>", "UploadType", ServiceProviderUploadTypeEnum.Create, "IsDraft", "true"))).EnsureSuccessStatusCode();
         var read = await DataOf(await SendAsync(HttpMethod.Get, $"/api/Agreement/{agreement["id"]}/service-provider/{provider["id"]}", bearer));
         Assert.Equal("BAA 2026 v2", (string)read!["title"]!);
         (await SendAsync(HttpMethod.Post, $"/api/Agreement/{agreement["id"]}/resend", bearer)).EnsureSuccessStatusCode();
         await _accounts.MailAsync("contact@vendor.test", "HIPAA Agreement");
+
+        (await SendAsync(HttpMethod.Post, "/api/Agreement", bearer, WithFile(Form("Title", "Signed BAA", "Type", AgreementTypeEnum.BusinessAssociateAgreement,
+            "ServiceProviderId", provider["id"]!, "UploadType", ServiceProviderUploadTypeEnum.Upload, "IsDraft", "true"), "PdfFile", "baa.pdf"))).EnsureSuccessStatusCode();
+        var pdf = (await DataOf(await SendAsync(HttpMethod.Get, "/api/Agreement?pageNumber=1&pageSize=10", bearer)))!["items"]!.Single(a => (string)a["title"]! == "Signed BAA");
+        Assert.Equal((int)AgreementStatusEnum.Draft, (int)pdf["status"]!);
 
         (await SendAsync(HttpMethod.Delete, $"/api/Agreement/{agreement["id"]}", bearer)).EnsureSuccessStatusCode();
         (await SendAsync(HttpMethod.Delete, $"/api/Agreement/templates/{template["id"]}", bearer)).EnsureSuccessStatusCode();
@@ -146,12 +156,15 @@ public class ServiceProviderTests : IDisposable
         var id = (string)provider["id"]!;
 
         (await SendAsync(HttpMethod.Post, $"{Providers}/upload-doc", bearer, WithFile(Form("ServiceProviderId", id), "DocFiles", "soc2.pdf"))).EnsureSuccessStatusCode();
-        var document = (await DataOf(await SendAsync(HttpMethod.Get, $"{Providers}/{id}", bearer)))!["serviceProviderDocuments"]!.Single();
+        var withDocument = await DataOf(await SendAsync(HttpMethod.Get, $"{Providers}/{id}", bearer));
+        Assert.Equal(JTokenType.Null, withDocument!["vendorAssessments"]!.Type);
+        var document = withDocument["serviceProviderDocuments"]!.Single();
         (await SendAsync(HttpMethod.Delete, $"{Providers}/remove-uploaded-doc/{document["id"]}", bearer)).EnsureSuccessStatusCode();
 
         (await SendAsync(HttpMethod.Post, $"{Providers}/hipaa-documentation", bearer, Form("ServiceProviderId", id, "DocumentType", 0,
             "SourceType", HipaaSourceTypeEnum.UrlLink, "UrlLink", "https://vendor.test/baa", "EffectiveDate", "2026-01-01"))).EnsureSuccessStatusCode();
         var hipaa = (await DataOf(await SendAsync(HttpMethod.Get, $"{Providers}/{id}/hipaa-documentation", bearer)))!.Single();
+        Assert.Equal("Ada Lovelace", (string)hipaa["createdByName"]!);
         (await SendAsync(HttpMethod.Put, $"{Providers}/hipaa-documentation/{hipaa["id"]}", bearer, Form("ServiceProviderId", id, "DocumentType", 0,
             "SourceType", HipaaSourceTypeEnum.TextNoteOnly, "TextNote", "Signed on paper", "EffectiveDate", "2026-01-01"))).EnsureSuccessStatusCode();
         Assert.Equal("Signed on paper", (string)(await DataOf(await SendAsync(HttpMethod.Get, $"{Providers}/hipaa-documentation/{hipaa["id"]}", bearer)))!["textNote"]!);
@@ -161,7 +174,9 @@ public class ServiceProviderTests : IDisposable
             WithFile(Form("ServiceProviderId", id, "ManualRiskLevel", ServiceProviderRiskLevelEnum.Low), "File", "assessment.pdf"))).EnsureSuccessStatusCode();
         Assert.Equal((int)ServiceProviderRiskLevelEnum.Low, (int)(await DataOf(await SendAsync(HttpMethod.Get, $"{Providers}/{id}", bearer)))!["riskLevel"]!);
 
-        var uploaded = (await DataOf(await SendAsync(HttpMethod.Get, $"{Providers}/{id}/risk-assessment", bearer)))!["uploadedAssessments"]!.Single();
+        var assessments = await DataOf(await SendAsync(HttpMethod.Get, $"{Providers}/{id}/risk-assessment", bearer));
+        Assert.Equal(JTokenType.Null, assessments!["assignedAssessments"]!.Type);
+        var uploaded = assessments["uploadedAssessments"]!.Single();
         (await SendAsync(HttpMethod.Put, $"{Providers}/update-vendor-assessment/{uploaded["id"]}", bearer,
             Form("ServiceProviderId", id, "ManualRiskLevel", ServiceProviderRiskLevelEnum.High))).EnsureSuccessStatusCode();
         Assert.Equal((int)ServiceProviderRiskLevelEnum.High, (int)(await DataOf(await SendAsync(HttpMethod.Get, $"{Providers}/{id}", bearer)))!["riskLevel"]!);

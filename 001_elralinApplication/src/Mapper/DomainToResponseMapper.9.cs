@@ -39,10 +39,18 @@ public partial class DomainToResponseMapper : Profile
 
         CreateMap<elralin.Domain.Dtos.ComplianceDashboardKPI_Dto, elralin.Application.Responses.ComplianceDashboardKPIsResponse>();
         CreateMap<elralin.Domain.Entities.ServiceProviderAggregate.ServiceProvider, elralin.Application.Responses.ServiceProviderListResponse>();
-        CreateMap<elralin.Domain.Entities.ServiceProviderAggregate.ServiceProvider, elralin.Application.Responses.ServiceProviderDetailResponse>();
+        CreateMap<elralin.Domain.Entities.ServiceProviderAggregate.ServiceProvider, elralin.Application.Responses.ServiceProviderDetailResponse>()
+            .ForMember(dest => dest.DataSensitivityName, opt => opt.MapFrom(src => src.DataSensitivity.GetDisplayName()))
+            .ForMember(dest => dest.PotentialRecordsExposureName, opt => opt.MapFrom(src => src.PotentialRecordsExposure.GetDisplayName()))
+            .ForMember(dest => dest.AgreementTypeName, opt => opt.MapFrom(src => src.AgreementType.HasValue ? src.AgreementType.Value.GetDisplayName() : null));
         CreateMap<elralin.Domain.Entities.ServiceProviderAggregate.ServiceProviderDocument, elralin.Application.Responses.ServiceProviderDetailDocumentsResponse>();
-        CreateMap<elralin.Domain.Entities.ServiceProviderAggregate.ServiceProviderHipaaDocumentation, elralin.Application.Responses.HipaaDocumentationResponse>();
-        CreateMap<elralin.Domain.Entities.ServiceProviderAggregate.Agreement, elralin.Application.Responses.GetAgreementListResponse>();
+        CreateMap<elralin.Domain.Entities.ServiceProviderAggregate.ServiceProviderHipaaDocumentation, elralin.Application.Responses.HipaaDocumentationResponse>()
+            .ForMember(dest => dest.CreatedByName, opt => opt.MapFrom(src => src.CreatedBy != null ? $"{src.CreatedBy.FirstName} {src.CreatedBy.LastName}" : string.Empty));
+        CreateMap<elralin.Domain.Entities.ServiceProviderAggregate.Agreement, elralin.Application.Responses.GetAgreementListResponse>()
+            .ForMember(dest => dest.ProviderId, opt => opt.MapFrom(src => src.ServiceProviderId))
+            .ForMember(dest => dest.ProviderName, opt => opt.MapFrom(src => src.ProviderCompanyName))
+            .ForMember(dest => dest.ProviderContactName, opt => opt.MapFrom(src => src.ProviderName))
+            .ForMember(dest => dest.CategoryName, opt => opt.MapFrom(src => src.AgreementType.GetDisplayName()));
 
         // The asset type is also read through InventoryTypes, with the same numeric fallback.
         // Hardware and software type names use their display names only when the id has a value;

@@ -61,6 +61,7 @@ public partial class AdminServiceProviderService : IAdminServiceProviderService,
                     a.ServiceProviderId == serviceProviderId
                     && a.AssessmentType == ComplianceAssessmentType.Vendor
                     && a.VendorStatus != VendorRiskAssessmentStatus.NotSent
+                    && a.VendorStatus != VendorRiskAssessmentStatus.Uploaded
                     && !a.IsDeleted)
                 .Include(a => a.ComplianceAssessmentTemplate)
                 .ThenInclude(t => t!.Questions)

@@ -136,6 +136,7 @@ public partial class AdminServiceProviderService : IAdminServiceProviderService,
                 // The uploader is recorded separately from the owning organisation in UserId.
                 serviceProviderDoc.CreatedById = user.Id;
                 serviceProviderDoc.UserId = parentId;
+                serviceProviderDoc.DocumentType = ServiceProviderDocumentTypeEnum.Other;
 
                 var basePath = _configuration[@"FilePaths:ServiceProviderDocs"];
                 // Backslashes are turned into slashes first so that GetFileName also strips

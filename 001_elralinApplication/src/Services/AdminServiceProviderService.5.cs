@@ -108,7 +108,7 @@ namespace elralin.Application.Services
                 {
                     if (request.UploadType == Shared.Enums.ServiceProviderUploadTypeEnum.Upload)
                     {
-                        newAgreement.Status = Shared.Enums.AgreementStatusEnum.Viewed;
+                        newAgreement.Status = Shared.Enums.AgreementStatusEnum.Draft;
                     }
                     else
                     {

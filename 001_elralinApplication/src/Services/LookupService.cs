@@ -464,11 +464,11 @@ namespace elralin.Application.Services
 
                 var parentId = await _extractParent.GetParentIdAsync(userInfo.Id);
 
-                // Builds one entry per compliance role, each with the compliance officers assigned
+                // Builds one entry per compliance role of parentId, each with the officers assigned
                 // to it. GroupJoin acts as a left join, so a role with no matching officers still
                 // appears with an empty UsersList. Only officers whose user is active and is
                 // either the account with id parentId or one of its children are joined.
-                var query = _context.ComplianceRoles
+                var query = _context.ComplianceRoles.Where(cr => cr.UserId == parentId)
                         .GroupJoin(
                             _context.ComplianceOfficers.Where(co => (co.User.ParentId == parentId || co.User.Id == parentId) && co.User.Status == UserStatus.Active),
                             cr => cr.Id,
@@ -522,6 +522,7 @@ namespace elralin.Application.Services
                 // out anyone whose user holds a role named "admin". The Any subquery is translated
                 // to SQL, so the admin filter runs in the database and not in memory.
                 var complianceUsers = await _context.ComplianceOfficers.AsNoTracking()
+                                                .Include(x => x.User)
                                                 .Where(query => (query.User.ParentId == parentId || query.User.Id == parentId) && query.User.Status == UserStatus.Active &&
    !query.User.UserRoles.Any(userRole =>
        userRole.Role.Name == "admin" &&
