@@ -41,7 +41,7 @@ public class CertificateTests : IDisposable
     /// <summary>
     /// A training with a certificate that the user completed, as the training jobs leave it.
     /// </summary>
-    private async Task<(Guid TrainingId, Guid CertificateId)> CompletedTrainingAsync(string email, bool expired = false)
+    private async Task<(Guid TrainingId, Guid CertificateId)> CompletedTrainingAsync(string email, bool expired = false, Guid? signatureId = null)
     {
         using var scope = _factory.Services.CreateScope();
         var context = scope.ServiceProvider.GetRequiredService<DatabaseContext>();
@@ -60,7 +60,7 @@ public class CertificateTests : IDisposable
         var certificate = new AssignedTrainingCertificate
         {
             Title = "Certificate of completion", AssignedTrainingId = assigned.Id, TrainingCertificateId = trainingCertificate.Id,
-            UserId = user.Id, IssueDate = DateTime.UtcNow, ExpirationDate = DateTime.UtcNow.AddDays(365)
+            UserId = user.Id, IssueDate = DateTime.UtcNow, ExpirationDate = DateTime.UtcNow.AddDays(365), SignatureId = signatureId
         };
         context.AddRange(training, trainingCertificate, assigned, certificate);
         await context.SaveChangesAsync();
@@ -92,10 +92,8 @@ public class CertificateTests : IDisposable
         Assert.Equal("Hygiene certificate", (string)certificate["data"]!["certificateTitle"]!);
     }
 
-    [Fact]
-    public async Task An_admin_uploads_lists_and_deletes_a_signature()
+    private async Task<JToken> UploadSignatureAsync(string token)
     {
-        var token = await SignInAsync("admin@clinic.test");
         var upload = new HttpRequestMessage(HttpMethod.Post, "/api/Signatures")
         {
             Content = new MultipartFormDataContent
@@ -107,9 +105,14 @@ public class CertificateTests : IDisposable
         };
         var uploaded = await _accounts.Client.SendAsync(upload);
         Assert.True(uploaded.IsSuccessStatusCode, await uploaded.Content.ReadAsStringAsync());
+        return (await GetAsync("/api/Signatures", token))["data"]!.Single();
+    }
 
-        var signatures = (JArray)(await GetAsync("/api/Signatures", token))["data"]!;
-        var id = (string)signatures.Single()["id"]!;
+    [Fact]
+    public async Task An_admin_uploads_lists_and_deletes_a_signature()
+    {
+        var token = await SignInAsync("admin@clinic.test");
+        var id = (string)(await UploadSignatureAsync(token))["id"]!;
         var delete = new HttpRequestMessage(HttpMethod.Delete, $"/api/Signatures/{id}") { Headers = { Authorization = new AuthenticationHeaderValue("Bearer", token) } };
         Assert.True((await _accounts.Client.SendAsync(delete)).IsSuccessStatusCode);
         await GetAsync("/api/Signatures", token, HttpStatusCode.NotFound);
@@ -119,14 +122,19 @@ public class CertificateTests : IDisposable
     public async Task A_user_lists_a_completed_trainings_certificate_and_gets_a_pdf_link()
     {
         var token = await SignInAsync("nurse@clinic.test");
-        var (_, certificateId) = await CompletedTrainingAsync("nurse@clinic.test");
+        var signature = await UploadSignatureAsync(token);
+        var (_, certificateId) = await CompletedTrainingAsync("nurse@clinic.test", signatureId: (Guid)signature["id"]!);
 
         var list = await GetAsync("/api/NewUserCertificates/GetUserCertificates?PageNumber=1&PageSize=10", token);
         Assert.Equal(1, (int)list["data"]!["totalCount"]!);
+        var item = list["data"]!["items"]!.Single();
+        Assert.Equal((certificateId, "Hand hygiene Certificate", "ACTIVE"), ((Guid)item["certificateId"]!, (string)item["certificateTitle"]!, (string)item["status"]!));
+        Assert.NotNull((string?)item["issuedAt"]);
 
         var link = await GetAsync($"/api/NewUserCertificates/GetUserCertificateLink?assignedTrainingCertificatId={certificateId}", token);
         var pdf = await _accounts.Client.GetByteArrayAsync(new Uri((string)link["data"]!["certificateLink"]!).PathAndQuery);
         Assert.Equal("%PDF"u8.ToArray(), pdf[..4]);
+        Assert.Equal((string)signature["path"]!, (string)(await GetAsync("/api/Signatures", token))["data"]!.Single()["path"]!);
     }
 
     [Fact]
@@ -151,6 +159,7 @@ public class CertificateTests : IDisposable
         await CompletedTrainingAsync("nurse@clinic.test", expired: true);
 
         await GetAsync("/api/NewUserCertificates/GetUserCertificates?TabStatusFilterBy=Active", token, HttpStatusCode.NotFound);
-        Assert.Equal(1, (int)(await GetAsync("/api/NewUserCertificates/GetUserCertificates?TabStatusFilterBy=Expired", token))["data"]!["totalCount"]!);
+        var expired = (await GetAsync("/api/NewUserCertificates/GetUserCertificates?TabStatusFilterBy=Expired", token))["data"]!;
+        Assert.Equal((1, "EXPIRED"), ((int)expired["totalCount"]!, (string)expired["items"]!.Single()["status"]!));
     }
 }

@@ -211,6 +211,7 @@ public class UserTrainingTests : IDisposable
         await Accounts.DataAsync(await SendAsync(HttpMethod.Post, "/api/user/trainings/hippa-policies/mark-training-as-completed", member,
             new MultipartFormDataContent { { new StringContent(trainingId.ToString()), "TrainingId" } }));
         Assert.Equal(TrainingProgressStatus.Completed, Seed(context => context.AssignedTrainings.Single(a => a.Id == assignedId).ProgressStatus));
+        Assert.Single(Directory.GetFiles(_factory.MailFolder, "*.eml"), path => MimeKit.MimeMessage.Load(path).Subject == "Policy Completed");
         var certificate = await SendAsync(HttpMethod.Get, $"/api/user/trainings/hippa-policies/download-certificate/{trainingId}", member);
         Assert.Equal(System.Net.HttpStatusCode.Conflict, certificate.StatusCode);
     }

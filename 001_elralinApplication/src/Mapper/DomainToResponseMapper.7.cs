@@ -65,38 +65,23 @@ public partial class DomainToResponseMapper : Profile
         // Without an issued certificate, the transaction id is Guid.Empty rather than null.
         // Consumers must treat the empty Guid as "no certificate".
         CreateMap<AssignedTraining, GarroReningCertificateListResponse>()
-            .ForMember(dest => dest.CertificateId, opt => opt.MapFrom(src => src.AssignedTrainingCertificate != null ? src.AssignedTrainingCertificate.Id : Guid.Empty));
-
-        // As in the older certificate list, TrainingId here carries the assignment's Id, not the
-        // training's Id.
-        CreateMap<AssignedTraining, GarroReningCertificateListResponse>()
-            .ForMember(dest => dest.TrainingId, opt => opt.MapFrom(src => src.Id));
-
-        // A blank or missing training title falls back to "Certificate". Otherwise the title is
-        // trimmed and suffixed, so "  Fire Safety " becomes "Fire Safety Certificate".
-        CreateMap<AssignedTraining, GarroReningCertificateListResponse>()
+            .ForMember(dest => dest.CertificateId, opt => opt.MapFrom(src => src.AssignedTrainingCertificate != null ? src.AssignedTrainingCertificate.Id : Guid.Empty))
+            // As in the older certificate list, TrainingId here carries the assignment's Id, not the
+            // training's Id.
+            .ForMember(dest => dest.TrainingId, opt => opt.MapFrom(src => src.Id))
+            // A blank or missing training title falls back to "Certificate". Otherwise the title is
+            // trimmed and suffixed, so "  Fire Safety " becomes "Fire Safety Certificate".
             .ForMember(dest => dest.CertificateTitle, opt => opt.MapFrom(src => src.Training == null || string.IsNullOrWhiteSpace(src.Training.Title)
                 ? "Certificate"
-                : src.Training.Title.Trim() + " Certificate"));
-
-
-        // Category is sent as its enum name, not its number. A null Training gives a null category
-        // here, because AutoMapper guards null references inside MapFrom expressions.
-        CreateMap<AssignedTraining, GarroReningCertificateListResponse>()
-            .ForMember(dest => dest.IssuingCourseItem, opt => opt.MapFrom(src => src.Training.Category.ToString()));
-
-        // Map IssuedDate from AssignedTrainingCertificate.IssueDate
-        CreateMap<AssignedTraining, GarroReningCertificateListResponse>()
+                : src.Training.Title.Trim() + " Certificate"))
+            // Category is sent as its enum name, not its number. A null Training gives a null category
+            // here, because AutoMapper guards null references inside MapFrom expressions.
+            .ForMember(dest => dest.IssuingCourseItem, opt => opt.MapFrom(src => src.Training.Category.ToString()))
+            // Map IssuedDate from AssignedTrainingCertificate.IssueDate
             .ForMember(dest => dest.IssuedAt, opt => opt.MapFrom(src => src.AssignedTrainingCertificate != null && src.AssignedTrainingCertificate.IssueDate.HasValue
                 ? src.AssignedTrainingCertificate.IssueDate.Value.ToString()
-                : null));
-
-        // Map AssignedTrainingCertificateId from AssignedTrainingCertificate.Id
-        CreateMap<AssignedTraining, GarroReningCertificateListResponse>()
-            .ForMember(dest => dest.CertificateId, opt => opt.MapFrom(src => src.AssignedTrainingCertificate != null ? src.AssignedTrainingCertificate.Id : Guid.Empty));
-
-        // Map IsCertificateAttestationDownloadEnabled from Training
-        CreateMap<AssignedTraining, GarroReningCertificateListResponse>()
+                : null))
+            // Map IsCertificateAttestationDownloadEnabled from Training
             .ForMember(dest => dest.IsCertAttestationDownloadEnabled, opt => opt.MapFrom(src => src.Training != null && src.Training.IsCertificateAttestationDownloadEnabled));
     }
 }

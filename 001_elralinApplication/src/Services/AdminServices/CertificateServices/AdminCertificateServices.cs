@@ -789,7 +789,6 @@ public class AdminCertificateServices(
                  dynamic signatureUrlResponse = await _fileStorage.GetFileUrlAsync(certificate?.Signature?.Path, 30);
                     if (signatureUrlResponse.Status == 200)
                     {
-                        certificate.Signature.Path = signatureUrlResponse.Location;
                         signatureUrl = signatureUrlResponse.Location;
                     }
             }

@@ -200,12 +200,6 @@ public partial class UserTrainingService : IUserTrainingService, IAppService
             }
 
 
-            if (!_completionStrategy.RequiresAttestationOnCompletion(type))
-            {
-                var noAssessmentToken = new Token(string.Empty, string.Empty, _dateTimeService.Now, _dateTimeService.Now.AddDays(1), TokenTypeEnum.AccountVerification);
-                assignedTraining.AddDomainEvent(new TrainingCompleted(assignedTraining, noAssessmentToken));
-            }
-
             await _context.SaveChangesAsync();
             await _dashboardRepository.NotifyDashboardUpdateAsync();
 
