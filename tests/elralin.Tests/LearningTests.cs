@@ -40,7 +40,9 @@ public class LearningTests : IDisposable
     [Fact]
     public async Task A_user_lists_opens_and_answers_an_assigned_knowledge_assessment_and_reads_the_result()
     {
-        var (token, assessmentId) = await AssignedAssessmentAsync("kate@clinic.test");
+        var (token, assessmentId) = await AssignedAssessmentAsync("kate@clinic.test", maxAttempts: 2);
+        await FailAsync(token, assessmentId);
+        Assert.Single((await GetDataAsync("/api/user/knowledge-assessments?pageNumber=1&pageSize=10&status=InProgress", token))["items"]!);
 
         var list = await GetDataAsync("/api/user/knowledge-assessments?pageNumber=1&pageSize=10", token);
         Assert.Contains(list["items"]!, item => (string)item["title"]! == "HIPAA basics");
@@ -90,8 +92,9 @@ public class LearningTests : IDisposable
 
         var list = await GetDataAsync("/api/user/learning-paths?pageNumber=1&pageSize=10", token);
         Assert.Contains(list["items"]!, item => (Guid)item["id"]! == pathId);
-        var detail = await GetDataAsync($"/api/user/learning-paths/{pathId}?pageNumber=1&pageSize=10", token);
+        var detail = await GetDataAsync($"/api/user/learning-paths/{pathId}", token);
         Assert.Equal("New starters", (string)detail["title"]!);
+        Assert.Equal("Privacy rule", (string)detail["trainings"]!["items"]!.Single()["title"]!);
         await _accounts.MailAsync("leo@clinic.test", "Assigned New Learning Path");
     }
 

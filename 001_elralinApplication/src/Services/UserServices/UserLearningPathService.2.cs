@@ -187,11 +187,11 @@ namespace elralin.Application.Services.UserServices
           }
         }
         int totalCount = query.Count<UserLearningPathTrainingDetailResponse>();
-        // Paging is zero-based: the skip is PageNumber times PageSize, so page 0 with size 10
-        // returns rows 1 to 10 and page 2 returns rows 21 to 30. Ordering by Sequence before Skip
+        // Paging is one-based: page 1 with size 10 returns rows 1 to 10 and page 3 returns rows
+        // 21 to 30. Ordering by Sequence before Skip
         // and Take keeps the final assessment as the last row of the last page. The total count is
         // taken after filtering but before paging.
-        PagedResult<UserLearningPathTrainingDetailResponse> pagedTrainings = new PagedResult<UserLearningPathTrainingDetailResponse>(query.OrderBy<UserLearningPathTrainingDetailResponse, int>((Expression<Func<UserLearningPathTrainingDetailResponse, int>>) (item => item.Sequence)).Skip<UserLearningPathTrainingDetailResponse>(request.PageNumber * request.PageSize).Take<UserLearningPathTrainingDetailResponse>(request.PageSize).ToList<UserLearningPathTrainingDetailResponse>(), totalCount, request.PageNumber, request.PageSize);
+        PagedResult<UserLearningPathTrainingDetailResponse> pagedTrainings = new PagedResult<UserLearningPathTrainingDetailResponse>(query.OrderBy<UserLearningPathTrainingDetailResponse, int>((Expression<Func<UserLearningPathTrainingDetailResponse, int>>) (item => item.Sequence)).Skip<UserLearningPathTrainingDetailResponse>((request.PageNumber - 1) * request.PageSize).Take<UserLearningPathTrainingDetailResponse>(request.PageSize).ToList<UserLearningPathTrainingDetailResponse>(), totalCount, request.PageNumber, request.PageSize);
         // The overall status is computed from every row, including the final assessment. Search
         // and paging do not change it.
         string overallStatus = this.CalculateOverallStatus(trainingDetails);

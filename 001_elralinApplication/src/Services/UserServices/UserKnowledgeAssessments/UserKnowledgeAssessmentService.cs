@@ -393,7 +393,7 @@ namespace elralin.Application.Services.UserServices.UserKnowledgeAssessments
                     Score = newScores.Sum(x => x.Score),
                     TimeTaken = (assignedAssessment.CompletedAt.Value - assignedAssessment.StartedAt.Value).FormatTimeTaken(),
                     Status = newScores.Sum(x => x.Score) * 100 / (assignedAssessment.TotalScore == 0? 1 : assignedAssessment.TotalScore) >= assignedAssessment.PassingPercentage ? AssessmentStatusEnum.Pass : AssessmentStatusEnum.Fail,
-                    Attempt = assignedAssessment.CurrentAttemptCount + 1,
+                    Attempt = assignedAssessment.AssignedAssessmentAttempts.Count + 1,
                     CreatedAt = _dateTimeService.Now,
                     AssessmentResults = newScores,
                     AssignedAssessment = assignedAssessment
@@ -405,13 +405,13 @@ namespace elralin.Application.Services.UserServices.UserKnowledgeAssessments
                     assignedAssessment.ProgressStatus = TrainingProgressStatus.Completed;
                 }
                 else if (assessmentAttempt.Status == AssessmentStatusEnum.Fail &&
-                         assignedAssessment.MaxAttemptCount <= assignedAssessment.AssignedAssessmentAttempts.Count + 1)
+                         assignedAssessment.MaxAttemptCount <= assignedAssessment.AssignedAssessmentAttempts.Count)
                 {
                     assignedAssessment.ProgressStatus = TrainingProgressStatus.Failed;
                 }
                 
                 else if (assessmentAttempt.Status == AssessmentStatusEnum.Fail &&
-                         assignedAssessment.MaxAttemptCount > assignedAssessment.AssignedAssessmentAttempts.Count + 1)
+                         assignedAssessment.MaxAttemptCount > assignedAssessment.AssignedAssessmentAttempts.Count)
                 {
                     assignedAssessment.ProgressStatus = TrainingProgressStatus.InProgress;
                 }
