@@ -65,12 +65,12 @@ public class IncidentTests : IDisposable
         return form;
     }
 
-    private async Task<Guid> ReportAsync(string title = "Fax sent to wrong number")
+    private async Task<Guid> ReportAsync(string title = "Fax sent to wrong number", string route = "report-incident")
     {
         var form = WithFile(Form(("IncidentType", "Privacy"), ("DateOfIncident", "2026-12-01T09:30:00Z"), ("Title", title),
             ("Category", "ErroneousReleaseOfInformationByFaxPhoneOrEmail"), ("IncidentDetail", "Lab results faxed to a pharmacy.")),
             "SupportiveDocuments", "fax-log.txt");
-        var reported = await SendAsync(HttpMethod.Post, "/api/Incidents/report-incident", form);
+        var reported = await SendAsync(HttpMethod.Post, $"/api/Incidents/{route}", form);
         Assert.True(reported.StatusCode == HttpStatusCode.Created, await reported.Content.ReadAsStringAsync());
         var list = await Accounts.DataAsync(await GetAsync("/api/Incidents/get-incidents-by-filter?PageNumber=1&PageSize=10"));
         return (Guid)list["items"]!.First(i => (string)i["title"]! == title)["id"]!;
@@ -117,6 +117,7 @@ public class IncidentTests : IDisposable
 
         var open = await Accounts.DataAsync(await GetAsync("/api/Incidents/get-incidents-by-filter?Status=Open&QueryType=Title&SearchQuery=fax"));
         Assert.Equal(1, (int)open["totalCount"]!);
+        var listedTime = (string)open["items"]![0]!["dateAndTimeOfIncidentTime"]!;
         Assert.Equal(HttpStatusCode.NotFound, (await GetAsync("/api/Incidents/get-incidents-by-filter?Status=Closed")).StatusCode);
         Assert.Equal(id, (Guid)(await OkAsync(GetAsync("/api/Incidents/get-all-incidents"))).Single()["id"]!);
         Assert.Equal("Ada Lovelace", (string)(await OkAsync(GetAsync($"/api/Incidents/get-incident-by-id?id={id}")))["reportedBy"]!);
@@ -124,6 +125,7 @@ public class IncidentTests : IDisposable
         var detail = await Accounts.DataAsync(await GetAsync($"/api/Incidents/get-incident-detail/{id}"));
         Assert.Equal("Fax sent to wrong number", (string)detail["title"]!);
         Assert.Equal("fax-log.txt", (string)detail["supportiveDocumentUrls"]![0]!["fileName"]!);
+        Assert.Equal((string)detail["dateAndTimeOfIncidentTime"]!, listedTime);
     }
 
     [Fact]
@@ -155,6 +157,7 @@ public class IncidentTests : IDisposable
         await SignUpAsync("joan@clinic.test");
         var id = await PendingReviewAsync();
         Assert.Equal("PendingComplianceReview", (string)(await IncidentAsync(id))["statusDisplayName"]!);
+        Assert.Contains(await OkAsync(GetAsync("/api/Incidents/get-incident-notifications")), n => (string)n["title"]! == "Incident Pending Compliance Review");
 
         var assessment = await OkAsync(GetAsync($"/api/Incidents/{id}/get-breach-assessment"));
         Assert.Equal("PHI reached a pharmacy.", (string)assessment["justification"]!);
@@ -177,6 +180,19 @@ public class IncidentTests : IDisposable
             Form(("Result", "NotABreach"), ("RevisionReason", "The fax reached our own pharmacy."), ("FinalOutcome", "Not a breach."))));
 
         Assert.Equal("Closed", (string)(await IncidentAsync(id))["statusDisplayName"]!);
+    }
+
+    [Fact]
+    public async Task A_created_incident_is_investigated_and_a_final_breach_stays_open_for_its_notifications()
+    {
+        await SignUpAsync("katherine@clinic.test");
+        var id = await ReportAsync(route: "create-Incident");
+
+        await OkAsync(PostAsync($"/api/Incidents/{id}/begin-investigation"));
+        await OkAsync(PostAsync($"/api/Incidents/{id}/submit-breach-assessment", Form(("Result", "Breach"), ("IsInitialDetermination", "false"),
+            ("Justification", "PHI reached a pharmacy."), ("DiscoveryDate", "2026-12-02"), ("BreachSizeClassification", "FewerThan500"))));
+
+        Assert.Equal("Breach", (string)(await IncidentAsync(id))["statusDisplayName"]!);
     }
 
     [Fact]
@@ -237,6 +253,7 @@ public class IncidentTests : IDisposable
         var history = await OkAsync(GetAsync($"/api/Incidents/{id}/history"));
         Assert.Equal((int)BreachAssessmentResultEnum.NotABreach, (int)history["finalDetermination"]!["result"]!);
         Assert.Contains(history["historyEntries"]!, e => (int)e["entryType"]! == (int)IncidentHistoryEntryTypeEnum.InvestigationStarted);
+        Assert.Contains(history["historyEntries"]!, e => (int)e["entryType"]! == (int)IncidentHistoryEntryTypeEnum.DeterminationConfirmed);
     }
 
     [Fact]

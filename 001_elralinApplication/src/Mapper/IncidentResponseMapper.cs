@@ -29,7 +29,7 @@ public class IncidentResponseMapper : Profile
                 src.InvestigatorUser != null
                     ? $"{src.InvestigatorUser.FirstName ?? ""} {src.InvestigatorUser.LastName ?? ""}".Trim()
                     : string.Empty))
-            .ForMember(dest => dest.DateAndTimeOfIncident, opt => opt.MapFrom(src => src.DateAndTimeOfIncident.Date))
+            .ForMember(dest => dest.DateAndTimeOfIncident, opt => opt.MapFrom(src => src.DateAndTimeOfIncident))
             .ForMember(dest => dest.TimeOfIncident, opt => opt.MapFrom(src => src.DateAndTimeOfIncident.TimeOfDay.ToString("hh\\:mm")));
 
         CreateMap<IncidentCategory, IncidentCategoryResponse>()

@@ -74,7 +74,7 @@ namespace elralin.Application.Services
                     InvestigatorUserId = assignedInvestigatorId,
                     ReportedByUserId = user.Id,
                     Title = request.Title,
-                    Status = IncidentStatusEnum.InProgress,
+                    Status = IncidentStatusEnum.Open,
                     UserId = parentId
                 };
 

@@ -244,12 +244,17 @@ public partial class IncidentService : IIncidentService, IAppService
                 _context.BreachAssessments.Add(breachAssessment);
             }
 
-            // The discovery date and size class are overwritten only by a compliance officer's
-            // final confirmed breach. Missing values keep whatever is stored.
+            // A compliance officer's final confirmed breach sets the final determination and
+            // overwrites the discovery date and size class. Missing values keep whatever is stored.
             if (request.Result == BreachAssessmentResultEnum.Breach
                 && !request.IsInitialDetermination
                 && isCurrentComplianceOfficer)
             {
+                incident.FinalDeterminationResult = request.Result;
+                incident.FinalDeterminationNarrative = request.FinalReasoning;
+                incident.FinalDeterminationDate = DateTime.UtcNow;
+                incident.FinalDeterminerId = user.Id;
+
                 if (request.DiscoveryDate.HasValue)
                 {
                     incident.DiscoveryDate = request.DiscoveryDate.Value;

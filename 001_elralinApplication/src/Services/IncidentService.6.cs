@@ -529,8 +529,9 @@ namespace elralin.Application.Services
             try
             {
                 var userInfo = _currentUser.GetCurrentUser();
-                var notifications = await _context.IncidentNotifications
-                    .Where(n => n.UserId == userInfo.Id && !n.IsDeleted)
+                var notifications = await _context.SystemNotifications
+                    .Include(n => n.Deliveries)
+                    .Where(n => n.UserId == userInfo.Id && n.Module == NotificationModuleEnum.IncidentManagement && !n.IsDeleted)
                     .OrderByDescending(n => n.CreatedAt)
                     .ToListAsync();
 
@@ -539,13 +540,12 @@ namespace elralin.Application.Services
                     Id = n.Id,
                     Title = n.Title,
                     Description = n.Description,
-                    Type = n.Type,
                     Priority = n.Priority,
-                    IsRead = n.IsRead,
+                    IsRead = n.Deliveries.Any(d => d.ReadAt != null),
                     CreatedAt = n.CreatedAt,
-                    IncidentNumber = n.IncidentNumber ?? string.Empty,
-                    IncidentId = n.IncidentId,
-                    Labels = n.GetLabels()
+                    IncidentNumber = n.AssociatedItemTitle ?? string.Empty,
+                    IncidentId = n.AssociatedItemId,
+                    Labels = n.LabelsJson == null ? [] : System.Text.Json.JsonSerializer.Deserialize<List<string>>(n.LabelsJson)!
                 }).ToList());
             }
             catch (Exception ex)

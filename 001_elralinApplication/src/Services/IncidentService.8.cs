@@ -356,12 +356,12 @@ namespace elralin.Application.Services
             }
             else
             {
-                // Only overrides whose payload text contains "Action":"Confirmed" count as
+                // Only review entries whose payload text contains "Action":"Confirmed" count as
                 // confirmations. This is a plain substring test, so a payload serialised with
                 // spaces after the colon or with the property under another name will not match,
                 // and no confirmed entry is produced.
                 var confirmLog = auditLogs
-                    .Where(log => log.Action == IncidentActionEnum.DeterminationChanged &&
+                    .Where(log => log.Action == IncidentActionEnum.ComplianceOfficerReview &&
                                   !string.IsNullOrWhiteSpace(log.PayloadJson) &&
                                   log.PayloadJson.Contains("\"Action\":\"Confirmed\"", StringComparison.OrdinalIgnoreCase))
                     .OrderByDescending(log => log.Timestamp)
