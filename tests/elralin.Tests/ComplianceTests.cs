@@ -7,9 +7,13 @@ using Newtonsoft.Json.Linq;
 using elralin.Application.Services.ComplianceServices;
 using elralin.Domain.Entities.ComplianceManagement.ComplianceAssessment;
 using elralin.Domain.Entities.ComplianceManagement.HIPPA_Compliance;
+using elralin.Domain.Entities.ComplianceManagement.Incident;
+using elralin.Domain.Entities.RelationshipEntitiesAggregate;
+using elralin.Domain.Entities.TrainingAggregate;
 using elralin.Infrastructure.Data.Context;
 using elralin.Infrastructure.Services;
 using elralin.Shared.Enums.ComplianceManagement;
+using elralin.Shared.Enums.Training;
 
 namespace elralin.Tests;
 
@@ -253,6 +257,19 @@ public class ComplianceTests : IDisposable
             db.Assets.AddRange(
                 new Asset { UserId = parentId, Name = "Laptop", AssetTypeId = (int)InventoryTypes.HardwareInventory, RiskLevel = RiskLevel.High },
                 new Asset { UserId = parentId, Name = "EHR", AssetTypeId = (int)InventoryTypes.SoftwareInventory, SystemOwnershipType = SystemOwnershipTypeEnum.Vendor, HipaaAgreementStatus = HipaaAgreementStatusEnum.RequiredMissing });
+            Incident Incident(IncidentTypeEnum type, IncidentStatusEnum status) => new() { UserId = parentId, Title = "Lost laptop", IncidentDetail = "Lost", IncidentType = type, Status = status };
+            var breach = Incident(IncidentTypeEnum.NotSure, IncidentStatusEnum.PendingComplianceReview);
+            db.Incidents.AddRange(breach, Incident(IncidentTypeEnum.Privacy, IncidentStatusEnum.Open), Incident(IncidentTypeEnum.Security, IncidentStatusEnum.Investigating));
+            db.IncidentDeadlines.Add(new IncidentDeadline { IncidentId = breach.Id, UserId = parentId, DeadlineDate = DateTime.UtcNow.AddDays(-1) });
+            db.BreachNotificationSettings.AddRange(
+                new BreachNotificationSetting { IncidentId = breach.Id, UserId = parentId, RegulatoryContext = "HHS", InternalDeadline = DateTime.UtcNow.AddDays(-1) },
+                new BreachNotificationSetting { IncidentId = breach.Id, UserId = parentId, RegulatoryContext = "Media", InternalDeadline = DateTime.UtcNow.AddDays(9) });
+            AssignedTraining Assigned(TrainingCategoryEnum category, TrainingProgressStatus progress, AttestationStatusEnum attestation = AttestationStatusEnum.Pending) =>
+                new() { Training = new Training { Title = "HIPAA", Category = category, UserId = parentId }, AssignedToId = parentId, AssignedById = parentId, ProgressStatus = progress, AttestationStatus = attestation };
+            var course = Assigned(TrainingCategoryEnum.HippaCourses, TrainingProgressStatus.Completed);
+            db.AssignedTrainings.AddRange(course, Assigned(TrainingCategoryEnum.HippaCourses, TrainingProgressStatus.Pending), Assigned(TrainingCategoryEnum.HippaPolicies, TrainingProgressStatus.Pending),
+                Assigned(TrainingCategoryEnum.HippaProcedures, TrainingProgressStatus.Completed, AttestationStatusEnum.ReAttestationRequired));
+            db.AssignedTrainingCertificates.Add(new AssignedTrainingCertificate { AssignedTraining = course, UserId = parentId, IssueDate = DateTime.UtcNow.AddYears(-2), ExpirationDate = DateTime.UtcNow.AddYears(-1) });
             await db.SaveChangesAsync();
         }
 
@@ -264,6 +281,11 @@ public class ComplianceTests : IDisposable
         Assert.Equal(1, (int)figures["overdueRemediations"]!);
         Assert.Equal(1, (int)figures["totalHighRiskHardwareAssets"]!);
         Assert.Equal(1, (int)figures["softwareSystemVendorsMissingHipaaAgreement"]!);
+        int[] Figures(params string[] names) => names.Select(n => (int)figures[n]!).ToArray();
+        Assert.Equal([2, 1, 1, 2, 1], Figures("assignedPolicies", "policiesPendingCompletion", "policiesPendingReAttestation", "assignedHipaaCourses", "coursesPendingCompletion"));
+        Assert.Equal([1, 1, 1, 1], Figures("usersWithPendingPolicyAttestations", "usersWithPendingPolicyReAttestations", "usersWithPendingHipaaCourses", "usersWithExpiredHipaaCertifications"));
+        Assert.Equal([1, 1, 1, 1, 2, 1], Figures("incidentsPendingPrivacyInvestigation", "incidentsPendingSecurityInvestigation", "incidentsPendingComplianceReview",
+            "overdueIncidentActions", "breachNotificationsPending", "overdueBreachNotifications"));
     }
 
     [Fact]

@@ -13,6 +13,7 @@ using elralin.Infrastructure.Data.Context;
 using elralin.Shared.Enums;
 using elralin.Shared.Enums.Training;
 using elralin.Shared.Enums.User;
+using ServiceProvider = elralin.Domain.Entities.ServiceProviderAggregate.ServiceProvider;
 
 namespace elralin.Tests;
 
@@ -178,16 +179,24 @@ public class OrganizationTests : IDisposable
         var (token, adminId) = await AdminAsync("ada@clinic.test");
         var (otherToken, _) = await AdminAsync("eve@other.test");
         var training = new Training { Title = "Hand hygiene", Category = TrainingCategoryEnum.Company, UserId = adminId };
+        ServiceProvider Provider(ServiceProviderRiskLevelEnum risk, bool associate) =>
+            new() { Name = "Vendor", Email = "it@vendor.test", FirstName = "Vera", RiskLevel = risk, IsBusinessAssociate = associate, UserId = adminId };
+        var (assessed, removed) = (Provider(ServiceProviderRiskLevelEnum.High, true), Provider(ServiceProviderRiskLevelEnum.High, true));
         await SeedAsync(context =>
         {
             context.Trainings.Add(training);
             context.AssignedTrainings.Add(new AssignedTraining { TrainingId = training.Id, AssignedToId = adminId, AssignedById = adminId, ProgressStatus = TrainingProgressStatus.Pending });
+            context.ServiceProviders.AddRange(assessed, removed, Provider(ServiceProviderRiskLevelEnum.Low, false));
         });
+        Assert.True((await SendAsync(HttpMethod.Post, "/api/service-provider/assign-risk-assessment", token, new { serviceProviderId = assessed.Id, recipientEmail = "it@vendor.test" })).IsSuccessStatusCode);
+        Assert.True((await SendAsync(HttpMethod.Delete, $"/api/service-provider/{removed.Id}", token)).IsSuccessStatusCode);
 
         var figures = await GetDataAsync("/api/Dashboard", token);
         Assert.Equal(1, (int)figures["assignedCompanyTrainings"]!);
         Assert.Equal(1, (int)figures["pendingCompanyTrainings"]!);
         Assert.Equal(1, (int)figures["usersWithPendingCompanyTrainings"]!);
+        Assert.Equal([1, 1], new[] { "serviceProvidersWithHighRisk", "missingBAAs" }.Select(f => (int)figures[f]!));
+        Assert.Equal([1, 1], new[] { "assignedVendorAssessments", "missingVendorAssessments" }.Select(f => (int)figures[f]!));
         Assert.Equal(0, (int)(await GetDataAsync("/api/Dashboard", otherToken))["assignedCompanyTrainings"]!);
     }
 

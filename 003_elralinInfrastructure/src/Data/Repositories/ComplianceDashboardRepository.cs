@@ -6,6 +6,7 @@ using Microsoft.EntityFrameworkCore;
 using elralin.Domain.Entities.ComplianceManagement.HIPPA_Compliance;
 using elralin.Infrastructure.SignalRHub;
 using elralin.Shared.Enums.ComplianceManagement;
+using elralin.Shared.Enums.Training;
 
 
 namespace elralin.Infrastructure.Data.Repositories;
@@ -23,8 +24,9 @@ public partial class ComplianceDashboardRepository : IComplianceDashboardReposit
 
     /// <summary>
     /// Fills the figures the current model holds for the parent account: roadmap steps, officers,
-    /// risk assessments and their open high-risk gaps, remediations, assets, service providers and
-    /// incidents. Figures with no source in the model stay 0.
+    /// risk assessments and their open high-risk gaps, remediations, HIPAA trainings and their
+    /// certificates, assets, service providers, incidents, their deadlines and breach notifications.
+    /// The compliance badge figures have no source in the model and stay 0.
     /// </summary>
     public async Task<ComplianceDashboardKPI_Dto> GetComplianceDashboardDataAsync(Guid parentId)
     {
@@ -73,10 +75,33 @@ public partial class ComplianceDashboardRepository : IComplianceDashboardReposit
             .Select(s => new { s.IsBusinessAssociate, HasHipaaDocumentation = s.HipaaDocumentations.Any(d => !d.IsDeleted) })
             .ToListAsync();
 
-        var incidentStatuses = await _context.Incidents
+        var incidents = await _context.Incidents
             .Where(i => i.UserId == parentId && !i.IsDeleted)
-            .Select(i => i.Status)
+            .Select(i => new { i.Status, i.IncidentType })
             .ToListAsync();
+        int PendingInvestigation(IncidentTypeEnum type) => incidents.Count(i => i.IncidentType == type
+            && (i.Status == IncidentStatusEnum.Open || i.Status == IncidentStatusEnum.Investigating));
+
+        var pendingBreachNotifications = await _context.BreachNotificationSettings
+            .Where(n => n.UserId == parentId && !n.IsDeleted && !n.IsNotApplicable && n.Status == BreachNotificationStatusEnum.Pending)
+            .Select(n => n.InternalDeadline)
+            .ToListAsync();
+
+        // HIPAA policies and procedures count as policies, as on the admin dashboard.
+        TrainingCategoryEnum[] hipaaCategories = [TrainingCategoryEnum.HippaCourses, TrainingCategoryEnum.HippaPolicies, TrainingCategoryEnum.HippaProcedures];
+        var userIds = _context.Users.Where(u => u.Id == parentId || u.ParentId == parentId).Select(u => u.Id);
+        var hipaaTrainings = await _context.AssignedTrainings
+            .Where(at => userIds.Contains(at.AssignedToId) && hipaaCategories.Contains(at.Training.Category))
+            .Select(at => new
+            {
+                at.AssignedToId,
+                IsCourse = at.Training.Category == TrainingCategoryEnum.HippaCourses,
+                Pending = at.ProgressStatus != TrainingProgressStatus.Completed,
+                ReAttestation = at.AttestationStatus == AttestationStatusEnum.ReAttestationRequired
+            })
+            .ToListAsync();
+        var policies = hipaaTrainings.Where(t => !t.IsCourse).ToList();
+        var courses = hipaaTrainings.Where(t => t.IsCourse).ToList();
 
         return new ComplianceDashboardKPI_Dto
         {
@@ -99,8 +124,26 @@ public partial class ComplianceDashboardRepository : IComplianceDashboardReposit
             SoftwareSystemVendorsMissingHipaaAgreement = vendorSystems.Count(a => a.HipaaAgreementStatus == HipaaAgreementStatusEnum.RequiredMissing),
             TotalServiceProviders = serviceProviders.Count,
             ServiceProvidersMissingHipaaAgreement = serviceProviders.Count(s => s.IsBusinessAssociate && !s.HasHipaaDocumentation),
-            OpenIncidents = incidentStatuses.Count(s => s == IncidentStatusEnum.Open),
-            IncidentsUnderInvestigation = incidentStatuses.Count(s => s == IncidentStatusEnum.Investigating)
+            OpenIncidents = incidents.Count(i => i.Status == IncidentStatusEnum.Open),
+            IncidentsUnderInvestigation = incidents.Count(i => i.Status == IncidentStatusEnum.Investigating),
+            IncidentsPendingPrivacyInvestigation = PendingInvestigation(IncidentTypeEnum.Privacy),
+            IncidentsPendingSecurityInvestigation = PendingInvestigation(IncidentTypeEnum.Security),
+            IncidentsPendingComplianceReview = incidents.Count(i => i.Status == IncidentStatusEnum.PendingComplianceReview),
+            OverdueIncidentActions = await _context.IncidentDeadlines
+                .CountAsync(d => d.UserId == parentId && !d.IsDeleted && !d.IsCompleted && d.DeadlineDate < now),
+            BreachNotificationsPending = pendingBreachNotifications.Count,
+            OverdueBreachNotifications = pendingBreachNotifications.Count(d => d < now),
+            AssignedPolicies = policies.Count,
+            PoliciesPendingCompletion = policies.Count(t => t.Pending),
+            PoliciesPendingReAttestation = policies.Count(t => t.ReAttestation),
+            AssignedHipaaCourses = courses.Count,
+            CoursesPendingCompletion = courses.Count(t => t.Pending),
+            UsersWithPendingPolicyAttestations = policies.Where(t => t.Pending).Select(t => t.AssignedToId).Distinct().Count(),
+            UsersWithPendingPolicyReAttestations = policies.Where(t => t.ReAttestation).Select(t => t.AssignedToId).Distinct().Count(),
+            UsersWithPendingHipaaCourses = courses.Where(t => t.Pending).Select(t => t.AssignedToId).Distinct().Count(),
+            UsersWithExpiredHipaaCertifications = await _context.AssignedTrainingCertificates
+                .Where(c => userIds.Contains(c.UserId) && c.AssignedTraining.Training.Category == TrainingCategoryEnum.HippaCourses && c.ExpirationDate <= now)
+                .Select(c => c.UserId).Distinct().CountAsync()
         };
     }
 

@@ -7,15 +7,16 @@ using elralin.Infrastructure.Data.Context;
 using elralin.Infrastructure.Data.Repositories.Common;
 using elralin.Infrastructure.SignalRHub;
 using elralin.Shared.Enums;
+using elralin.Shared.Enums.ComplianceManagement;
 using elralin.Shared.Enums.Training;
 
 namespace elralin.Infrastructure.Data.Repositories;
 
 /// <summary>
 /// The admin dashboard's figures for one organisation (the parent user and the users under it),
-/// counted from assigned trainings, assessments, learning paths, certificates, retake requests
-/// and service providers. Figures the model holds nothing for (revoked certificates, pending
-/// learning paths, vendor assessments) stay 0.
+/// counted from assigned trainings, assessments, learning paths, certificates, retake requests,
+/// service providers and their vendor assessments. Figures the model holds nothing for (revoked
+/// certificates, pending learning paths, overdue vendor assessments) stay 0.
 /// </summary>
 public class DashboardRepository(DatabaseContext context, IHubContext<DashboardHub> hub)
     : EfRepository<User>(context), IDashboardRepository
@@ -55,12 +56,16 @@ public class DashboardRepository(DatabaseContext context, IHubContext<DashboardH
         var expired = certificates.Where(c => c.ExpirationDate != null && c.ExpirationDate <= now).ToList();
 
         var serviceProviders = await context.ServiceProviders
-            .Where(sp => sp.UserId == parentId)
+            .Where(sp => sp.UserId == parentId && !sp.IsDeleted)
             .Select(sp => new { sp.Id, sp.RiskLevel, sp.IsBusinessAssociate })
             .ToListAsync();
         var withAgreement = await context.Agreements
-            .Where(a => a.UserId == parentId)
+            .Where(a => a.UserId == parentId && !a.IsDeleted)
             .Select(a => a.ServiceProviderId)
+            .ToListAsync();
+        var vendorAssessed = await context.ComplianceAssessmentInstances
+            .Where(i => i.UserId == parentId && !i.IsDeleted && i.AssessmentType == ComplianceAssessmentType.Vendor)
+            .Select(i => i.ServiceProviderId)
             .ToListAsync();
 
         return new DashboardKPI_Dto
@@ -95,6 +100,8 @@ public class DashboardRepository(DatabaseContext context, IHubContext<DashboardH
             ExpiredCertifications = expired.Count,
             PendingRetakeRequests = await context.RetakeTrainingAssesments
                 .CountAsync(r => r.Status == RetakeStatus.Pending && r.UserId != null && userIds.Contains(r.UserId.Value)),
+            AssignedVendorAssessments = vendorAssessed.Count,
+            MissingVendorAssessments = serviceProviders.Count(sp => !vendorAssessed.Contains(sp.Id)),
             ServiceProvidersWithHighRisk = serviceProviders.Count(sp => sp.RiskLevel == ServiceProviderRiskLevelEnum.High),
             MissingBAAs = serviceProviders.Count(sp => sp.IsBusinessAssociate && !withAgreement.Contains(sp.Id))
         };
