@@ -68,9 +68,9 @@ public class AgreementAssignedEventHandler : INotificationHandler<AgreementAssig
         string emailBody =
             await _templateLoader.LoadAsync("Agreement", "agreement.html", cancellationToken);
 
-        // Recipient email, service provider id and agreement id are inserted unescaped into the
+        // Recipient email (URL-escaped), service provider id and agreement id are inserted into the
         // query string; the whole URL is HTML-encoded later when placed in the template.
-        string finalUrl = $"{frontendUrl}/public/service-provider-view-agreement?email={to}&sp={spid}&agreementId={agreementId}";
+        string finalUrl = $"{frontendUrl}/public/service-provider-view-agreement?email={Uri.EscapeDataString(to)}&sp={spid}&agreementId={agreementId}";
 
         // Get the sender's information from the agreement
         var senderUserId = @event.Agreement.UserId;
