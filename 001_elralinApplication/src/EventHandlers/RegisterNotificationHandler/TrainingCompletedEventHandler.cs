@@ -86,7 +86,7 @@ public class TrainingCompletedEventHandler : INotificationHandler<TrainingComple
         template = template.Replace("{CompletionType}", completionType);
         template = template.Replace("{ButtonLabel}", buttonLabel);
         template = template.Replace("{trainingUrl}", trainingUrl);
-        while (template.Contains("{TrainingTitle}"))
+        if (template.Contains("{TrainingTitle}"))
         {
             // Training is dereferenced here without a null check, although the category and the
             // course title both allow it to be null.
