@@ -41,7 +41,7 @@ public class TrainingUpdatedEventHandler : INotificationHandler<TrainingUpdated>
         // The file is read on every event, so template edits take effect without a restart.
         var htmlBody = await File.ReadAllTextAsync(filePath, cancellationToken);
 
-        while (htmlBody.Contains("{training_name}"))
+        if (htmlBody.Contains("{training_name}"))
         {
             // Title is HTML-encoded because it comes from user data; the null-forgiving operator
             // assumes Training is set whenever the template uses this placeholder.
@@ -54,7 +54,7 @@ public class TrainingUpdatedEventHandler : INotificationHandler<TrainingUpdated>
             htmlBody = htmlBody.Replace("{frontendUrl}", $"{frontendUrl}/user-mode/trainings/company");
         }
 
-        while (htmlBody.Contains("{updatedBy}"))
+        if (htmlBody.Contains("{updatedBy}"))
         {
             htmlBody = htmlBody.Replace("{updatedBy}", WebUtility.HtmlEncode(updatedBy));
         }
