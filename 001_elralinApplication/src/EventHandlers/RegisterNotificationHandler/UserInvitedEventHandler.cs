@@ -61,7 +61,7 @@ public class UserInvitedEventHandler : INotificationHandler<UserInvited>
             // HTML-encoded.
             templateContent = templateContent.Replace("{InvitationToken}", @event.Token.Access);
         }
-        while (templateContent.Contains("{UserName}"))
+        if (templateContent.Contains("{UserName}"))
         {
             templateContent = templateContent.Replace("{UserName}", WebUtility.HtmlEncode(receiverName));
         }
@@ -69,7 +69,7 @@ public class UserInvitedEventHandler : INotificationHandler<UserInvited>
         {
             templateContent = templateContent.Replace("{frontendUrl}", frontendUrl);
         }
-        while (templateContent.Contains("{senderName}"))
+        if (templateContent.Contains("{senderName}"))
         {
             templateContent = templateContent.Replace("{senderName}", WebUtility.HtmlEncode(senderName));
         }
