@@ -40,7 +40,7 @@ public class VerificationEmailEventHandler : INotificationHandler<UserVerificati
         var frontendUrl = _env.IsDevelopment() ? frontendUrlDev : frontendUrlProd;
 
         var templatecontent = await _templateLoader.LoadAsync("Register", "AccountVerification.html", cancellationToken);
-        while (templatecontent.Contains("{UserName}"))
+        if (templatecontent.Contains("{UserName}"))
         {
             templatecontent = templatecontent.Replace("{UserName}", WebUtility.HtmlEncode(userName));
         }
