@@ -50,7 +50,7 @@ namespace elralin.Application.EventHandlers.ResetPasswordHandler
             var body = await _templateLoader.LoadAsync("ResetPassword", "PasswordResetRequest.html", cancellationToken);
             // Each loop runs one Replace, which already removes every match. A value that
             // contained its own token would make the loop spin forever.
-            while (body.Contains("{UserName}")){
+            if (body.Contains("{UserName}")){
                 body = body.Replace("{UserName}", userName);
 
             }
