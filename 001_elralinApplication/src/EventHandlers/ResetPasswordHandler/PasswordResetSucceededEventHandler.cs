@@ -48,9 +48,9 @@ namespace elralin.Application.EventHandlers.ResetPasswordHandler
             var frontendUrl = _env.IsDevelopment() ? localFrontendUrl : prodFrontendUrl;
 
             var body = await _templateLoader.LoadAsync("ResetPassword", "PasswordResetSuccess.html", cancellationToken);
-            // The encoded name is reused for every match. The loop stops once no "{UserName}"
-            // token remains.
-            while (body.Contains("{UserName}")){
+            // The encoded name is reused for every match. A single pass replaces every "{UserName}"
+            // token present in the template.
+            if (body.Contains("{UserName}")){
                 
                 body = body.Replace("{UserName}", userName);
             }
