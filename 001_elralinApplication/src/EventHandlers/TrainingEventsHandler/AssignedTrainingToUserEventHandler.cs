@@ -270,6 +270,7 @@ public class AssignedTrainingToUserEventHandler : INotificationHandler<AssignedT
         }
         catch (Exception ex)
         {
+            Console.Error.WriteLine($"{nameof(AssignedTrainingToUserEventHandler)} failed: {ex}");
 
 
         }
