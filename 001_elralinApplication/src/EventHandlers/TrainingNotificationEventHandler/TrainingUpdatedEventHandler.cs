@@ -72,16 +72,16 @@ public class TrainingUpdatedEventHandler : INotificationHandler<TrainingUpdated>
         // encoding.
         emailBody = emailBody.Replace("{CategoryLabel}", categoryLabel);
         emailBody = emailBody.Replace("{ButtonLabel}", buttonLabel);
-        // This reads Training.Title without a null check, unlike the category line above, so a
-        // missing training throws here.
-        while (emailBody.Contains("{training_name}"))
-            emailBody = emailBody.Replace("{training_name}", WebUtility.HtmlEncode(@event.AssignedTraining.Training.Title));
+        // This reads Training.Title with a null check, like the category line above, so a
+        // missing training leaves the name blank.
+        if (emailBody.Contains("{training_name}"))
+            emailBody = emailBody.Replace("{training_name}", WebUtility.HtmlEncode(@event.AssignedTraining.Training?.Title));
 
         // Every frontendUrl placeholder becomes the company trainings page, not the site root.
         while (emailBody.Contains("{frontendUrl}"))
             emailBody = emailBody.Replace("{frontendUrl}", frontendUrl+ "/user-mode/trainings/company");
 
-        while (emailBody.Contains("{updatedBy}"))
+        if (emailBody.Contains("{updatedBy}"))
             emailBody = emailBody.Replace("{updatedBy}", WebUtility.HtmlEncode(updatedBy));
 
         await _emailSender.SendEmailAsync(to, subject, emailBody);
