@@ -244,7 +244,7 @@ namespace elralin.Application.Mapper
                                 QuestionaryText = q.AssetQuestionary != null
                                     ? q.AssetQuestionary.QuestionaryText
                                     : null,
-                                QuestionaryType = q.AssetQuestionary.QuestionaryType != null
+                                QuestionaryType = q.AssetQuestionary != null
                                     ? q.AssetQuestionary.QuestionaryType
                                     : null,
                                 Value = q.Value,
@@ -406,9 +406,7 @@ namespace elralin.Application.Mapper
 
             #region Support Ticket
             CreateMap<SupportTicketEmailReportResponse, SupportTicketReportResponse>()
-                .ForMember(src => src.TicketStatus, opt => opt.MapFrom(src => src.TicketStatus));
-
-            CreateMap<SupportTicketEmailReportResponse, SupportTicketReportResponse>()
+                .ForMember(src => src.TicketStatus, opt => opt.MapFrom(src => src.TicketStatus))
                 .ForMember(src => src.TicketPriority, opt => opt.MapFrom(src => src.TicketPriority));
 
             #endregion
