@@ -48,7 +48,7 @@ public class SubmitBreachAssessmentRequestValidator : AbstractValidator<SubmitBr
             .When(x => x.Result == BreachAssessmentResultEnum.Breach && !x.IsInitialDetermination)
             .WithMessage("{PropertyName} is required when submitting a Breach determination (non-initial).")
             .IsInEnum()
-            .When(x => x.BreachSizeClassification.HasValue)
+            .When(x => x.BreachSizeClassification.HasValue, ApplyConditionTo.CurrentValidator)
             .WithMessage("{PropertyName} must be a valid breach size classification.")
             .WithName("Breach Size Classification");
 
