@@ -1,7 +1,7 @@
 using elralin.Domain.Entities.UserAggregate;
 using elralin.Shared.Enums.ComplianceManagement;
+using elralin.Domain.Entities.CertificateAggregate;
 using System;
-using System.Security.Cryptography.Xml;
 
 namespace elralin.Application.Responses.ComplianceManagement.HIPPA_Compliance
 {
