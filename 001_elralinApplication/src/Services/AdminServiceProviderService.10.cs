@@ -161,6 +161,10 @@ public partial class AdminServiceProviderService : IAdminServiceProviderService,
                     newHipaaDoc.FilePath = fullFilePath;
                     newHipaaDoc.FileName = request.File.FileName;
                 }
+                else
+                {
+                    return ApiResult.ResponseServerError("Failed to upload the file. Please try again.");
+                }
             }
             else if (request.SourceType == Shared.Enums.HipaaSourceTypeEnum.UrlLink)
             {
@@ -218,12 +222,6 @@ public partial class AdminServiceProviderService : IAdminServiceProviderService,
             {
                 if (request.File is not null)
                 {
-                    // Delete old file if exists
-                    if (!string.IsNullOrWhiteSpace(hipaaDoc.FilePath))
-                    {
-                        await _fileStorage.DeleteFileAsync(hipaaDoc.FilePath);
-                    }
-
                     var filePath = _configuration["FilePaths:HipaaDocumentation"];
                     if (string.IsNullOrWhiteSpace(filePath))
                     {
@@ -236,8 +234,18 @@ public partial class AdminServiceProviderService : IAdminServiceProviderService,
                     var uploadResult = await _fileStorage.UploadFileAsync(request.File, fullFilePath);
                     if (uploadResult.Status == 200)
                     {
+                        // Delete old file if exists
+                        if (!string.IsNullOrWhiteSpace(hipaaDoc.FilePath))
+                        {
+                            await _fileStorage.DeleteFileAsync(hipaaDoc.FilePath);
+                        }
+
                         hipaaDoc.FilePath = fullFilePath;
                         hipaaDoc.FileName = request.File.FileName;
+                    }
+                    else
+                    {
+                        return ApiResult.ResponseServerError("Failed to upload the file. Please try again.");
                     }
                 }
             }
