@@ -36,7 +36,7 @@ namespace elralin.Application.Services
                 var parentId = await _extractParent.GetParentIdAsync(userInfo.Id);
 
                 var serviceProvider = await _context.ServiceProviders
-                    .FirstOrDefaultAsync(q => q.Id == request.ServiceProviderId && !q.IsDeleted);
+                    .FirstOrDefaultAsync(q => q.Id == request.ServiceProviderId && !q.IsDeleted && q.UserId == parentId);
 
                 if (serviceProvider == null)
                     return ApiResult.ResponseNotFound("No such service provider found against the provided id.");
