@@ -157,6 +157,10 @@ public partial class AdminServiceProviderService : IAdminServiceProviderService,
                     serviceProviderDoc.FileName = docFile.FileName;
                     serviceProviderDoc.FilePath = fullFilePath;
                 }
+                else
+                {
+                    return ApiResult.ResponseServerError("The document could not be uploaded. Please try again.");
+                }
 
                 _context.ServiceProviderDocuments.Add(serviceProviderDoc);
             }
@@ -268,7 +272,7 @@ public partial class AdminServiceProviderService : IAdminServiceProviderService,
             // Newest agreements come first. An explicit order is also needed so that paging with
             // skip and take returns consistent pages across requests.
             var response = await _context.Agreements
-                                    .Where(q => q.UserId == user!.Id)
+                                    .Where(q => q.UserId == parentId)
                                     .Include(q => q.ServiceProvider)
                                     .OrderByDescending(q => q.CreatedAt)
                                     .ToPagedResultAsync(request.PageNumber, request.PageSize);
