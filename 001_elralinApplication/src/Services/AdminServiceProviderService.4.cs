@@ -48,10 +48,10 @@ public partial class AdminServiceProviderService : IAdminServiceProviderService,
                         return ApiResult.ResponseNotFound("No such provider found on the server!");
                     }
 
-                    // The agreement must belong to the calling user; the Organization and
+                    // The agreement must belong to the calling user's parent account; the Organization and
                     // ServiceProvider lookups above do not filter this query, and spId is not
                     // compared with the agreement's provider.
-                    var agreement = await _context.Agreements.Where(q => q.UserId == user!.Id && q.Id == id)
+                    var agreement = await _context.Agreements.Where(q => q.UserId == parentId && q.Id == id)
                         .Include(q => q.ServiceProvider)
                         .FirstOrDefaultAsync();
                     if (agreement is null)
