@@ -94,6 +94,10 @@ namespace elralin.Application.Services
                         {
                             newAgreement.Body = fullFilePath;
                         }
+                        else
+                        {
+                            return ApiResult.ResponseServerError("Unable to upload the agreement file. Please try again.");
+                        }
                     }
                 }                
 
@@ -146,6 +150,10 @@ namespace elralin.Application.Services
                     {
                         newAgreement.SenderSignature = signatureFullFilePath;
                         newAgreement.SenderSignedAt = request.SenderSignedAt;
+                    }
+                    else
+                    {
+                        return ApiResult.ResponseServerError("Unable to upload the sender signature. Please try again.");
                     }
                 }
 
