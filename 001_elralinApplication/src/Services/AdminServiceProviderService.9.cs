@@ -90,11 +90,15 @@ namespace elralin.Application.Services
 
                     var response = await _fileStorage.UploadFileAsync(request.PdfFile, fullFilePath);
                     // Body is updated only when the upload returns 200. A PDF request with no
-                    // file, or a failed upload, keeps the previous Body, and the method still
-                    // reports success.
+                    // file keeps the previous Body, and a failed upload ends the update with an
+                    // error.
                     if (response.Status == 200)
                     {
                         template.Body = fullFilePath;
+                    }
+                    else
+                    {
+                        return ApiResult.ResponseServerError("Failed to upload the PDF file. The template was not updated.");
                     }
                 }
 
