@@ -76,7 +76,7 @@ public class AdminDepartmentService : IAdminDepartmentService, IAppService
                 return ApiResult<DepartmentDetailResponse>.ResponseUnauthorized("There is no active user session found. Please log in to continue.");
 
             var parentId = await _extractParent.GetParentIdAsync(userInfo.Id);
-            var teams = await _context.Teams.Where(t => request.TeamIds.Contains(t.Id)).ToListAsync();
+            var teams = await _context.Teams.Where(t => request.TeamIds.Contains(t.Id) && t.UserId == parentId).ToListAsync();
 
 
             Department newDepartment = new()
@@ -272,8 +272,8 @@ public class AdminDepartmentService : IAdminDepartmentService, IAppService
             }
 
             // get the associated teams and locations for the department
-            var teams = await _context.Teams.Where(t => request.TeamIds.Contains(t.Id)).ToListAsync();
-            var locations = await _context.Locations.Where(l => request.LocationIds.Contains(l.Id)).ToListAsync();
+            var teams = await _context.Teams.Where(t => request.TeamIds.Contains(t.Id) && t.UserId == parentId).ToListAsync();
+            var locations = await _context.Locations.Where(l => request.LocationIds.Contains(l.Id) && l.UserId == parentId).ToListAsync();
             if(department.DepartmentLocations?.Count > 0)
             {
                 _context.DepartmentLocations.RemoveRange(department.DepartmentLocations); // remove existing department locations
