@@ -223,6 +223,17 @@ public partial class AdminLearningPathService : IAdminLearningPathService, IAppS
                 }
             }
 
+            var keptSequenceIds = request.SequenceRequests
+                .Where(s => !string.IsNullOrWhiteSpace(s.Id))
+                .Select(s => Guid.Parse(s.Id))
+                .ToList();
+
+            var droppedSequences = await _context.LearningSequences
+                .Where(q => q.LearningPathId == learningPath.Id && !keptSequenceIds.Contains(q.Id))
+                .ToListAsync();
+
+            _context.LearningSequences.RemoveRange(droppedSequences);
+
             int updatedSequenceIndex = 0;
             foreach (var sequence in request.SequenceRequests)
             {
