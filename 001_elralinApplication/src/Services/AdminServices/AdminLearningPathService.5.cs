@@ -60,6 +60,17 @@ namespace elralin.Application.Services.AdminServices
 
                 if (request.UserIds != null && request.UserIds.Any())
                 {
+                    foreach (var requestedUserId in request.UserIds.Distinct())
+                    {
+                        if (await _extractParent.GetParentIdAsync(requestedUserId) != parentId)
+                        {
+                            return ApiResult.ResponseNotFound("One or more of the provided users were not found in your organization.");
+                        }
+                    }
+                }
+
+                if (request.UserIds != null && request.UserIds.Any())
+                {
                     learningPath.AssigneeType = TrainingAssigneeTypeEnum.User;
                 }
 
@@ -158,6 +169,8 @@ namespace elralin.Application.Services.AdminServices
                     var learningPathWithSequences = await _context.LearningPaths
                             .Include(x => x.Assessment)
                             .ThenInclude(x => x.AssessmentSetting)
+                            .Include(x => x.Assessment)
+                            .ThenInclude(x => x.AssessmentQuestions)
                             .Include(lp => lp.LearningSequences)
                             .ThenInclude(ls => ls.Training)
                             .ThenInclude(t => t.Assessment)
