@@ -348,7 +348,7 @@ namespace elralin.Application.Services.AdminServices
                                 l.PhoneNumber.ToLower().Contains(request.SearchQuery.Trim().ToLower())),
                         Requests.AdminRequests.LocationRequests.LocationQueryType.Status =>
                             query.Where(l => l.Status.ToString().ToLower().Contains(request.SearchQuery.Trim().ToLower()) ||
-                                             ((int)l.Status == 0 && request.SearchQuery.Trim().ToLower().Contains("active")) ||
+                                             ((int)l.Status == 0 && request.SearchQuery.Trim().ToLower().Contains("active") && !request.SearchQuery.Trim().ToLower().Contains("inactive")) ||
                                              ((int)l.Status == 1 && request.SearchQuery.Trim().ToLower().Contains("inactive"))),
                         _ => query
                     };
