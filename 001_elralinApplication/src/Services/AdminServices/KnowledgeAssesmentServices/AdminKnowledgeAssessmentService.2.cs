@@ -194,7 +194,11 @@ namespace elralin.Application.Services.AdminServices.KnowledgeAssesmentServices
 
                 // ✅ CREATE AssignedAssessment records for each user
                 var assignedAssessments = new List<AssignedAssessment>();
-                foreach (var userId in listOfUsersIds)
+                var alreadyAssignedUserIds = await _context.AssignedAssessments
+                    .Where(aa => aa.AssessmentId == assessment.Id)
+                    .Select(aa => aa.UserId)
+                    .ToListAsync();
+                foreach (var userId in listOfUsersIds.Where(u => !alreadyAssignedUserIds.Contains(u)))
                 {
                     var assignedAssessment = new AssignedAssessment
                     {
