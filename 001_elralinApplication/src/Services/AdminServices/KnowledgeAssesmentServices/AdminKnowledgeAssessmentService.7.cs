@@ -77,6 +77,19 @@ namespace elralin.Application.Services.AdminServices.KnowledgeAssesmentServices
                     return ApiResult.ResponseNotFound("No assessment found on the server!");
                 }
 
+                // Validate requested category IDs before any changes are saved
+                if (request.CategoryIds != null && request.CategoryIds.Any())
+                {
+                    var requestedValidCategoryCount = await _context.Categories
+                        .Where(c => request.CategoryIds.Contains(c.Id) && !c.IsDeleted && c.UserId == parentId)
+                        .CountAsync();
+
+                    if (requestedValidCategoryCount != request.CategoryIds.Count)
+                    {
+                        return ApiResult.ResponseBadRequest("One or more category IDs are invalid.");
+                    }
+                }
+
                 // Create Assessment history 
                 var assessmentHistory = new AssessmentHistory
                 {
