@@ -228,6 +228,12 @@ namespace elralin.Application.Services.AdminServices.RoleAndPermission
         {
             try
             {
+                await request.ValidateAsync();
+
+                if (!request.IsValid)
+                {
+                    return ApiResult<TeamDetailResponse>.ResponseBadRequest(new ErrorList(request.ValidationResult.Errors));
+                }
                 var userInfo = _currentUser.GetCurrentUser();
 
                 var doesUserExists = await _context.Users.Where(query => query.Id == userInfo.Id).FirstOrDefaultAsync();
