@@ -92,10 +92,10 @@ public partial class UserService : IUserService, IAppService
             if (checkUser == null)
                 return ApiResult.ResponseUnauthorized("There is no active user session found. Please log in to continue.");
 
-            await _extractParent.GetParentIdAsync(userInfo.Id);
+            var parentId = await _extractParent.GetParentIdAsync(userInfo.Id);
 
             var userToBeRecovered = _context.Users?
-                .FirstOrDefault(query => query.Id == userId);
+                .FirstOrDefault(query => query.Id == userId && query.ParentId == parentId);
             if (userToBeRecovered == null)
                 return ApiResult.ResponseNotFound("No user found on the server!");
 
