@@ -108,7 +108,7 @@ public async Task<ApiResult<ICollection<UserDetailResponse>>> GetAllUsers(bool g
         }
 
         // if the result is successful return the list view(user is successfully fetched from db)
-        return (ICollection<UserDetailResponse>)ApiResult<ApiResult>.ResponseSuccess(userDetails).Value;
+        return ApiResult<ICollection<UserDetailResponse>>.ResponseSuccess(userDetails);
     }
     catch (Exception e)
     {
