@@ -87,6 +87,7 @@ public partial class AdminTrainingService(IUnitOfWork unitOfWork, IMapper mapper
         }
 
         var assigned_trainings = new List<AssignedTraining>();
+        var training_titles = new Dictionary<Guid, string>();
         switch (type)
         {
             case TrainingCategoryEnum.Single:
@@ -103,6 +104,16 @@ public partial class AdminTrainingService(IUnitOfWork unitOfWork, IMapper mapper
 
                 foreach (var trainingId in request.TrainingIds)
                 {
+                    var current_training = await unitOfWork.GetRepository<Training>()
+                        .GetFirstOrDefaultAsync(
+                            include: x => x.Include(x => x.Modules).ThenInclude(x => x.Assessment),
+                            predicate: x => x.Id == trainingId);
+
+                    if (current_training == null)
+                        return ApiResult.Failure(AdminResponse.TrainingNotFound());
+
+                    training_titles[trainingId] = current_training.Title;
+
                     // get assigned training
                     var assigned_training = new AssignedTraining
                     {
@@ -115,7 +126,7 @@ public partial class AdminTrainingService(IUnitOfWork unitOfWork, IMapper mapper
                         UserId = request.UserId
                     };
 
-                    foreach (var module in training.Modules)
+                    foreach (var module in current_training.Modules)
                     {
                         assigned_training.AssignedTrainingModules.Add(new AssignedTrainingModule
                         {
@@ -188,6 +199,13 @@ public partial class AdminTrainingService(IUnitOfWork unitOfWork, IMapper mapper
                                               && x.Deleted == null))
                         return ApiResult.Failure(AdminResponse.TrainingNotFound());
 
+                    var current_training = await unitOfWork.GetRepository<Training>()
+                        .GetFirstOrDefaultAsync(
+                            include: x => x.Include(x => x.Modules).ThenInclude(x => x.Assessment),
+                            predicate: x => x.Id == trainingId);
+
+                    training_titles[trainingId] = current_training.Title;
+
                     //loop through user array
                     foreach (var user_id in userIds)
                     {
@@ -200,7 +218,6 @@ public partial class AdminTrainingService(IUnitOfWork unitOfWork, IMapper mapper
 
                         if (existing_training != null)
                         {
-                            assigned_training_ids.Add(existing_training.Id);
                             continue;
                         }
 
@@ -216,7 +233,7 @@ public partial class AdminTrainingService(IUnitOfWork unitOfWork, IMapper mapper
                             UserId = user_id
                         };
 
-                        foreach (var module in training.Modules)
+                        foreach (var module in current_training.Modules)
                         {
                             assigned_training.AssignedTrainingModules.Add(new AssignedTrainingModule
                             {
@@ -277,7 +294,7 @@ public partial class AdminTrainingService(IUnitOfWork unitOfWork, IMapper mapper
                             Template = "AssignTrainingEmail",
                             Subject = "New Training Assigned",
                             FirstName = assignedUser.Firstname,
-                            PlainText = $"You have been assigned a new training, \"{training.Title}\" with expiration of {assignedTraining.ExpirationDate}",
+                            PlainText = $"You have been assigned a new training, \"{training_titles.GetValueOrDefault(assignedTraining.TrainingId, training.Title)}\" with expiration of {assignedTraining.ExpirationDate}",
                             Token = "",
                             Email = assignedUser.Email,
                             Year = DateTime.Today.Year.ToString()
