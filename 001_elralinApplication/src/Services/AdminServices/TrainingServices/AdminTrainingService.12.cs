@@ -85,8 +85,6 @@ namespace elralin.Application.Services.AdminServices.TrainingServices
                     // only an explicit true links a certificate.
                     if (request?.HasCertificate == true)
                     {
-                        garroRening.TrainingCertificateId = request.TrainingCertificateId;
-
                         var getCertificate = await _context.TrainingCertificates.FirstOrDefaultAsync(q =>
                             q.Id == request.TrainingCertificateId &&
                             q.UserId == parentId);
@@ -95,8 +93,9 @@ namespace elralin.Application.Services.AdminServices.TrainingServices
                         {
                             // The certificate is linked to the new training here but saved only by
                             // a later SaveChangesAsync; if the certificate is not found under
-                            // parentId, it stays unlinked while TrainingCertificateId is still
+                            // parentId, it stays unlinked and TrainingCertificateId is not
                             // set.
+                            garroRening.TrainingCertificateId = request.TrainingCertificateId;
                             getCertificate.TrainingId = garroRening.Id;
                             _context.TrainingCertificates.Update(getCertificate);
                         }
@@ -156,6 +155,8 @@ namespace elralin.Application.Services.AdminServices.TrainingServices
                     savePath = null;
                     
                 }
+
+                await using var transaction = await _context.Database.BeginTransactionAsync();
 
                 _context.Trainings.Add(garroRening);
 
@@ -252,9 +253,9 @@ namespace elralin.Application.Services.AdminServices.TrainingServices
                             if (validateAssessment != null)
                                 return validateAssessment;
                         }
-                        // Saves once per module, so modules processed before a failing attachment
-                        // or assessment are already saved; an early return after that leaves a
-                        // partial training in the database.
+                        // Saves once per module inside the transaction; an early return disposes
+                        // the transaction uncommitted, so no partial training is kept in the
+                        // database.
                         await _context.SaveChangesAsync();
                     }
                 }
@@ -288,6 +289,7 @@ namespace elralin.Application.Services.AdminServices.TrainingServices
                 // The final save covers the training when there are no modules, plus the category
                 // links and any tracked certificate update.
                 await _context.SaveChangesAsync();
+                await transaction.CommitAsync();
 
                 // Reloads the training with its full graph so the history entry can store a
                 // snapshot; the filters mean getTraining can be null if parentId or type do not
