@@ -102,7 +102,7 @@ namespace elralin.Application.Services.AdminServices.TrainingServices
                             break;
 
                         case GetAllTrainingRequestQueryType.CreatedAt:
-                            query = query.Where(r => r.CreatedAt.ToString().Contains(dateSearchTerm.ToString()));
+                            query = query.Where(r => r.CreatedAt >= dateSearchTerm && r.CreatedAt < dateSearchTerm.AddDays(1));
                             break;
 
                         case GetAllTrainingRequestQueryType.TotalModulesCount:
