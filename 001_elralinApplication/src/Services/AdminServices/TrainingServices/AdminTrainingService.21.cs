@@ -49,7 +49,7 @@ namespace elralin.Application.Services.AdminServices.TrainingServices
             var ownerLink = await userRepository.GetUrl(data.Journey.PersonCreated.OrganizationId, data.Journey.PersonCreatedId, data.CreatedBy);
             var owner_imageData = ownerLink.HasValue ? await googleCloudService.ObjectExists(data.OrganizationId, ownerLink.Value) : null;
 
-            var reviewerLink = await userRepository.GetUrl(data.Journey.Reviewer.OrganizationId, data.Journey.ReviewerId, data.CreatedBy);
+            var reviewerLink = data.Journey.Reviewer != null ? await userRepository.GetUrl(data.Journey.Reviewer.OrganizationId, data.Journey.ReviewerId, data.CreatedBy) : default;
             var reviewer_imageData = reviewerLink.HasValue ? await googleCloudService.ObjectExists(data.OrganizationId, reviewerLink.Value) : null;
 
             var linkage = await userRepository.GetUrl(data.Journey.Linkage.OrganizationId, data.Journey.LinkageId, data.CreatedBy);
@@ -132,8 +132,8 @@ namespace elralin.Application.Services.AdminServices.TrainingServices
                     PersonalEmail = data.Journey.PersonCreated.PersonalEmail,
                     MiddleName = data.Journey.PersonCreated.MiddleName,
                     ImageName = ownerLink.HasValue ? data.Journey.PersonCreated.FileCheckSum.FileName : null,
-                    ImageSize = ownerLink.HasValue ? owner_imageData.Size : 0,
-                    ImageType = ownerLink.HasValue ? owner_imageData.ContentType : null,
+                    ImageSize = ownerLink.HasValue ? owner_imageData != null ? owner_imageData.Size : 0 : 0,
+                    ImageType = ownerLink.HasValue ? owner_imageData != null ? owner_imageData.ContentType : null : null,
                 },
                 Review = new
                 {
@@ -146,8 +146,8 @@ namespace elralin.Application.Services.AdminServices.TrainingServices
                     MobileNumber = data.Journey.Reviewer == null ? "" : data.Journey.Reviewer.MobileNumber,
                     PersonalEmail = data.Journey.Reviewer == null ? "" : data.Journey.Reviewer.PersonalEmail,
                     ImageName = reviewerLink.HasValue ? data.Journey.Reviewer.FileCheckSum.FileName : null,
-                    ImageSize = reviewerLink.HasValue ? reviewer_imageData.Size : 0,
-                    ImageType = reviewerLink.HasValue ? reviewer_imageData.ContentType : null,
+                    ImageSize = reviewerLink.HasValue ? reviewer_imageData != null ? reviewer_imageData.Size : 0 : 0,
+                    ImageType = reviewerLink.HasValue ? reviewer_imageData != null ? reviewer_imageData.ContentType : null : null,
                 },
                 LearningTopics = data.Topics != null ? data.Topics.Select(x => new { x.Id, x.Name }) : null,
                 IsActive = data.IsActive,
