@@ -46,6 +46,7 @@ namespace elralin.Application.Services.AdminServices.TrainingServices
         {
             try
             {
+                await using var transaction = await _context.Database.BeginTransactionAsync();
                 var currentAssessment = await _context.Assessments
                     .Where(q => q.Id == assessment.Id)
                     .Include(q => q.AssessmentSetting)
@@ -73,8 +74,8 @@ namespace elralin.Application.Services.AdminServices.TrainingServices
                         currentAssessment.AssessmentSetting.IsShuffle = assessment?.IsShuffle ?? false;
                     }
 
-                    // Title and settings are saved here on their own, so they stay stored even if
-                    // a later question check throws.
+                    // Title and settings are saved here first; a later question check that throws
+                    // rolls them back with the transaction.
                     await _context.SaveChangesAsync();
 
                     // Handle questions updates
@@ -137,8 +138,8 @@ namespace elralin.Application.Services.AdminServices.TrainingServices
                             if (questionRequest.QuestionType == QuestionTypeEnum.MultiOptions)
                             {
                                 var (isValid, errMsg) = ValidateMultiOptionsQuestion(questionRequest.AcceptedAnswerLabels, labelsFromRequest, questionRequest.Title);
-                                // Throwing here stops the loop, so kept questions handled earlier
-                                // are already saved and later ones are not.
+                                // Throwing here stops the loop and rolls back every change made
+                                // so far.
                                 if (!isValid) throw new InvalidOperationException(errMsg);
                             }
                             if (questionRequest.QuestionType == QuestionTypeEnum.MultiCorrectOptions)
@@ -252,8 +253,8 @@ namespace elralin.Application.Services.AdminServices.TrainingServices
                                 }
 
                                 // Saving once per new question stores it together with its
-                                // options. A later question that fails its check leaves the
-                                // earlier ones saved.
+                                // options. A later question that fails its check rolls back the
+                                // earlier ones.
                                 await _context.SaveChangesAsync();
                             }
                         }
@@ -298,6 +299,7 @@ namespace elralin.Application.Services.AdminServices.TrainingServices
                 // When no assessment was found, there are no pending changes for this call to
                 // save.
                 await _context.SaveChangesAsync();
+                await transaction.CommitAsync();
             }
             catch (Exception ex)
             {
