@@ -155,12 +155,16 @@ namespace elralin.Application.Services.AdminServices.TrainingServices
                         await trainingModuleRepository.DeleteRangeAsync(modules);
                     break;
 
-                // The Git branch deletes modules but keeps the existing category links. The
-                // request's categories are added on top of them, so duplicates can result.
+                // The Git branch deletes the existing category links and modules before the
+                // request's categories and modules are re-added.
                 case TrainingCategoryEnum.Git:
                     if (!permission.Can_Update_Git)
                     {
                         return ApiResult.Failure("You do not have the permission required to update a git.");
+                    }
+                    foreach (var tc in training.Training_Category)
+                    {
+                        await trainingCategoryRepository.DeleteAsync(tc);
                     }
                     var gitModules = await trainingModuleRepository.FindByConditionAsync(x => x.Training_Id == id);
                     if (gitModules != null)
@@ -415,7 +419,7 @@ namespace elralin.Application.Services.AdminServices.TrainingServices
         // and, unless the type is Custom, assigns the training to every student.
         public async Task<ApiResult<Guid>> PublishTraining(Guid userId, Guid trainingId, List<Guid> trainingCategories)
         {
-            var training = await trainingRepository.FindAsync(trainingId);
+            var training = await trainingRepository.Include(x => x.Training_modules).Where(x => x.Id == trainingId).FirstOrDefaultAsync();
             if (training == null) return ApiResult<Guid>.Failure($"Unable to find the training you are trying to publish.");
             var user = await userrepository.FindAsync(userId);
             if (user == null)
@@ -508,12 +512,12 @@ namespace elralin.Application.Services.AdminServices.TrainingServices
             // though Custom trainings are not auto-assigned.
             await serviceResolver.Resolve<INotificationDataService>().NotificationDelivery(notification, students.Select(x => x.Id).ToList());
             var assignedTrainingList = new List<AssignedTraining>();
+            var existingUserIds = await assignedTrainingRepository.Where(x => x.Training_Id == training.Id).Select(x => x.User_Id).ToListAsync();
             foreach (var student in students)
             {
                 // Custom trainings are announced but not auto-assigned. Every other type creates
-                // one assignment per student, with no check for an existing assignment, so
-                // republishing duplicates them.
-                if (training.Training_Type != TrainingTypeEunm.Custom)
+                // one assignment per student who does not already have one for this training.
+                if (training.Training_Type != TrainingTypeEunm.Custom && !existingUserIds.Contains(student.Id))
                 {
                     var assignedTraining = new AssignedTraining
                     {
@@ -529,9 +533,8 @@ namespace elralin.Application.Services.AdminServices.TrainingServices
 
             if (training.Training_Type != TrainingTypeEunm.Custom)
             {
-                // FindAsync does not load modules, so this loop runs only if Training_modules is
-                // already populated on the tracked entity. Otherwise no per-module rows get
-                // created.
+                // The training is loaded with its modules, so each newly assigned student gets
+                // one row per module.
                 foreach (var item in training.Training_modules ?? new List<TrainingModule>())
                 {
                     List<AssignedTrainingModule> assignedModules = new List<AssignedTrainingModule>();
