@@ -455,10 +455,11 @@ namespace elralin.Application.Services.AdminServices.TrainingServices
                                     var generatedFilePath = Path.Combine(path!, customFileName);
 
                                     dynamic trainingCoverImage = await _fileStorage.UploadBase64FileAsync(attachRequest.ContentFileBase64, generatedFilePath);
-                                    if (trainingCoverImage.Status == 200)
+                                    if (trainingCoverImage.Status != 200)
                                     {
-                                        newAttachment.ContentPath = generatedFilePath;
+                                        return ApiResult.ResponseBadRequest("Failed to upload main attachment, Please try again!");
                                     }
+                                    newAttachment.ContentPath = generatedFilePath;
 
                                     generatedFilePath = null;
                                 }
