@@ -163,6 +163,16 @@ namespace elralin.Application.Services.AdminServices.TrainingServices
                             ProjectId = QueueConstants.ProjectId,
                             TopicId = QueueConstants.TrainingTopicId
                         });
+
+                        trainings.Add(new TrainingCollections
+                        {
+                            Title = request.Title,
+                            AssignedById = userData.Id,
+                            AssignedToId = Guid.Parse(staff),
+                            Action = TrainingAction.Add.ToString(),
+                            Path = path,
+                            TrainingId = training.Id,
+                        });
                     }
                     else
                     {
