@@ -67,11 +67,11 @@ public partial class AdminTrainingService : IAdminTrainingService, IAppService
                 {
                     // Only CprTyping and Simple categories carry a certificate. Other categories
                     // fall through to the attestation branch, or get neither.
-                    garroRening.TrainingCertificateId = request.TrainingCertificateId;
                     var existingCertificate = await _context.TrainingCertificates
                         .FirstOrDefaultAsync(q => q.Id == request.TrainingCertificateId && q.UserId == parentId);
                     if (existingCertificate != null)
                     {
+                        garroRening.TrainingCertificateId = request.TrainingCertificateId;
                         // This reads garroRening.Id before the training has been added or saved,
                         // so the certificate gets whatever Id the entity holds at construction.
                         existingCertificate.TrainingId = garroRening.Id;
@@ -122,6 +122,8 @@ public partial class AdminTrainingService : IAdminTrainingService, IAppService
                 staffCertificationFileName = null;
             }
 
+
+            await using var transaction = await _context.Database.BeginTransactionAsync();
 
             _context.Trainings.Add(garroRening);
 
@@ -194,9 +196,8 @@ public partial class AdminTrainingService : IAdminTrainingService, IAppService
                                 true,
                                 false);
 
-                            // A non-null result means the upload failed. Modules from earlier
-                            // iterations were already committed by SaveChangesAsync, so returning
-                            // here leaves them stored.
+                            // A non-null result means the upload failed. Returning here leaves
+                            // the transaction uncommitted, so earlier saves are rolled back.
                             if (uploadMainAttachmentStatus is not null)
                                 return uploadMainAttachmentStatus; // failed
 
@@ -239,8 +240,8 @@ public partial class AdminTrainingService : IAdminTrainingService, IAppService
                         }
 
 
-                        // Each module is committed separately. A later module's failure does not
-                        // roll back earlier ones.
+                        // Each module is saved within the shared transaction. A later module's
+                        // failure rolls back earlier ones.
                         await _context.SaveChangesAsync();
 
                     }
@@ -250,6 +251,7 @@ public partial class AdminTrainingService : IAdminTrainingService, IAppService
             // With no modules the loop never saves, and this call is what persists the training
             // and the certificate link.
             await _context.SaveChangesAsync();
+            await transaction.CommitAsync();
 
             if (request.IsDraft)
                 return ApiResult.ResponseSuccess($"Your training '{request.Title}' has been saved as draft successfully!");
@@ -268,9 +270,8 @@ public partial class AdminTrainingService : IAdminTrainingService, IAppService
         catch (Exception ex)
         {
             _logger.LogError(ex, "UploadTrainingAsync failed for Type {Type}: {Message}", type, ex.Message);
-            // The inner exception message is preferred because EF Core wraps database errors, for
-            // example in DbUpdateException.
-            return ApiResult.ResponseServerError(ex.InnerException?.Message ?? ex.Message);
+            // Details are logged above; the client receives a general message.
+            return ApiResult.ResponseServerError("An unexpected error occurred while uploading the training. Please try again.");
         }
     }
 }
