@@ -340,7 +340,7 @@ namespace elralin.Application.Services.AdminServices.TrainingServices
                                         // no module matches, AssessmentHistoryId is null.
                                         Guid? assessmentId = addedTrainingHistory.Modules
                                             .FirstOrDefault(x => x.SourceModuleId == assignedModule.TrainingModuleId)
-                                            ?.ModuleAssessment.Id;
+                                            ?.ModuleAssessment?.Id;
                                         var assignedAssessmentHistory = new AssignedAssessmentHistory
                                         {
                                             SourceAssignedAssessmentId = assignedAssessment.Id,
