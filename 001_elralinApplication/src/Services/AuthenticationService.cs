@@ -308,6 +308,8 @@ namespace elralin.Application.Services
                 // together with the user.
                 newUser.Setting = settings;
 
+                await using var transaction = await _applicationDbContext.Database.BeginTransactionAsync();
+
                 _applicationDbContext.Users.Add(newUser);
                 // Save first to generate the User GUID.
                 await _applicationDbContext.SaveChangesAsync();
@@ -655,6 +657,7 @@ namespace elralin.Application.Services
                 // This save writes the officer roles, permissions, role mappings, the user-role
                 // link, the organization and the roadmap in one batch.
                 await _applicationDbContext.SaveChangesAsync();
+                await transaction.CommitAsync();
 
                 // Registration returns a message, not tokens. The new user is not active until
                 // verified, so AuthenticateAsync's IsActive check refuses login until then.
