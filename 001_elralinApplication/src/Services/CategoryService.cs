@@ -84,16 +84,26 @@ namespace elralin.Application.Services
                 // empty term or the None type returns every live category of the parent.
                 if (!string.IsNullOrEmpty(request.SearchQuery) && request.QueryType != GetCategoriesRequestQueryType.All)
                 {
-                    // CreatedAt matches a whole calendar day when the query parses as a date;
-                    // otherwise it falls back to a substring match on the stored timestamp text.
-                    // Any other query type leaves the query unfiltered.
+                    // CreatedAt matches a whole calendar day in the caller's timezone when the query
+                    // parses as a date; otherwise it falls back to a substring match on the stored
+                    // timestamp text. Any other query type leaves the query unfiltered.
+                    var searchTimezone = _jwtToken.ExtractTimezone();
+                    DateTime dayStartUtc = default, dayEndUtc = default;
+                    var isDateSearch = DateTime.TryParse(request.SearchQuery, out var searchDate);
+                    if (isDateSearch)
+                    {
+                        var probe = DateTime.SpecifyKind(searchDate.Date.AddHours(12), DateTimeKind.Utc);
+                        var offset = _timezoneHelper.ConvertToLocalTime(probe, searchTimezone) - probe;
+                        dayStartUtc = DateTime.SpecifyKind(searchDate.Date - offset, DateTimeKind.Utc);
+                        dayEndUtc = dayStartUtc.AddDays(1);
+                    }
                     query = request.QueryType switch
                     {
                         GetCategoriesRequestQueryType.CategoryName => query.Where(c => c.Name.Contains(request.SearchQuery)),
                         GetCategoriesRequestQueryType.CreatedBy => query.Where(c => c.CreatedBy != null &&
                             (c.CreatedBy.FirstName + " " + c.CreatedBy.LastName).Contains(request.SearchQuery)),
-                        GetCategoriesRequestQueryType.CreatedAt when DateTime.TryParse(request.SearchQuery, out var searchDate) =>
-                            query.Where(c => c.CreatedAt.Date == searchDate.Date),
+                        GetCategoriesRequestQueryType.CreatedAt when isDateSearch =>
+                            query.Where(c => c.CreatedAt >= dayStartUtc && c.CreatedAt < dayEndUtc),
                         GetCategoriesRequestQueryType.CreatedAt => query.Where(c => c.CreatedAt.ToString().Contains(request.SearchQuery)),
                         _ => query
                     };
