@@ -94,9 +94,8 @@ public class PolicyCategoryService : IPolicyCategoryService, IAppService
 			// Every method logs with the same template, so the stack trace in ex, not the message,
 			// tells which operation failed.
 			_logger.LogError(ex, "Error in PolicyCategoryService: {Message}", ex.Message);
-			// The innermost message seen is one level deep. For a failed save this is usually the
-			// database provider's message, which is returned to the caller as it stands.
-			return ApiResult.ResponseServerError(ex.InnerException?.Message ?? ex.Message);
+			// The details stay in the log above; the caller receives a generic message.
+			return ApiResult.ResponseServerError("An unexpected error occurred while processing the request.");
 		}
     }
 
@@ -119,7 +118,7 @@ public class PolicyCategoryService : IPolicyCategoryService, IAppService
 		catch (Exception ex)
 		{
 			_logger.LogError(ex, "Error in PolicyCategoryService: {Message}", ex.Message);
-			return ApiResult.ResponseServerError(ex.InnerException?.Message ?? ex.Message);
+			return ApiResult.ResponseServerError("An unexpected error occurred while processing the request.");
 		}
     }
 
@@ -168,7 +167,7 @@ public class PolicyCategoryService : IPolicyCategoryService, IAppService
 		catch (Exception ex)
 		{
 			_logger.LogError(ex, "Error in PolicyCategoryService: {Message}", ex.Message);
-			return ApiResult.ResponseServerError(ex.InnerException?.Message ?? ex.Message);
+			return ApiResult.ResponseServerError("An unexpected error occurred while processing the request.");
 		}
 	}
 
@@ -208,7 +207,7 @@ public class PolicyCategoryService : IPolicyCategoryService, IAppService
 		catch (Exception ex)
 		{
 			_logger.LogError(ex, "Error in PolicyCategoryService: {Message}", ex.Message);
-			return ApiResult.ResponseServerError(ex.InnerException?.Message ?? ex.Message);
+			return ApiResult.ResponseServerError("An unexpected error occurred while processing the request.");
 		}
     }
 
@@ -244,7 +243,7 @@ public class PolicyCategoryService : IPolicyCategoryService, IAppService
 		catch (Exception ex)
 		{
 			_logger.LogError(ex, "Error in PolicyCategoryService: {Message}", ex.Message);
-			return ApiResult.ResponseServerError(ex.InnerException?.Message ?? ex.Message);
+			return ApiResult.ResponseServerError("An unexpected error occurred while processing the request.");
 		}
     }
 
@@ -274,7 +273,7 @@ public class PolicyCategoryService : IPolicyCategoryService, IAppService
 		catch (Exception ex)
 		{
 			_logger.LogError(ex, "Error in PolicyCategoryService: {Message}", ex.Message);
-			return ApiResult.ResponseServerError(ex.InnerException?.Message ?? ex.Message);
+			return ApiResult.ResponseServerError("An unexpected error occurred while processing the request.");
 		}
     }
 }
