@@ -21,10 +21,13 @@ public partial class PolicyService : IPolicyService, IAppService
     {
         try
         {
-            if (await GetActiveUserAsync() is null)
+            var activeUser = await GetActiveUserAsync();
+            if (activeUser is null)
                 return ApiResult.ResponseUnauthorized("No active user session.");
 
-            var existing = await _context.Policies.FirstOrDefaultAsync(p => p.Id == id);
+            Guid parentId = await _extractParent.GetParentIdAsync(activeUser.Id);
+
+            var existing = await _context.Policies.FirstOrDefaultAsync(p => p.Id == id && p.UserId == parentId);
             if (existing == null)
                 return ApiResult.ResponseNotFound("Policy not found.");
 
