@@ -223,12 +223,15 @@ public class PolicyTypeService : IPolicyTypeService, IAppService
                 return ApiResult.ResponseUnauthorized("No active user session.");
             }
 
+            var parentId = await _extractParent.GetParentIdAsync(user.Id);
+
             var policyType = new PolicyType
             {
                 CreatedAt = DateTime.UtcNow,
                 UpdatedAt = DateTime.UtcNow,
                 Type = request.Type,
                 CreatedById = user.Id,
+                UserId = parentId,
             };
 
             _context.PolicyTypes.Add(policyType);
