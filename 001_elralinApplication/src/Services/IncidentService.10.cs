@@ -730,7 +730,7 @@ namespace elralin.Application.Services
                     if (!string.IsNullOrEmpty(bList.ToValue))
                     {
                         sl += "<br><b><u> Heading : </u></b><br>";
-                        sl += bList.ToValue + "<br>";
+                        sl += System.Net.WebUtility.HtmlEncode(bList.ToValue) + "<br>";
                     }
 
                 }
@@ -784,7 +784,7 @@ namespace elralin.Application.Services
                     if (!string.IsNullOrEmpty(iList.ToValue))
                     {
                         sl += "<br><b><u> Heading : </u></b><br>";
-                        sl += iList.ToValue + "<br>";
+                        sl += System.Net.WebUtility.HtmlEncode(iList.ToValue) + "<br>";
                     }
                 }
             }
@@ -827,15 +827,15 @@ namespace elralin.Application.Services
                 var secondaryInvestigator = new List<string>();
                 foreach (var item in assigneeChanges)
                 {
-                    if (item.FromUser.Role == UserRoleEnum.RegionalRiskManager.ToString())
+                    if (item.FromUser?.Role == UserRoleEnum.RegionalRiskManager.ToString())
                     {
-                        inc.Add($" - From : {item.FromUser.FirstName + " " + item.FromUser.LastName} Role:({item.FromUser.Role})-" +
-                            $" To: {item.ToUser.FirstName + " " + item.ToUser.LastName} Role:({item.ToUser.Role}) at:({item.FormattedTimestamp})");
+                        inc.Add($" - From : {item.FromUser?.FirstName + " " + item.FromUser?.LastName} Role:({item.FromUser?.Role})-" +
+                            $" To: {item.ToUser?.FirstName + " " + item.ToUser?.LastName} Role:({item.ToUser?.Role}) at:({item.FormattedTimestamp})");
                     }
                     else
                     {
-                        secondaryInvestigator.Add($" - From : {item.FromUser.FirstName + " " + item.FromUser.LastName} Role:({item.FromUser.Role})-" +
-                         $" To: {item.ToUser.FirstName + " " + item.ToUser.LastName} Role:({item.ToUser.Role}) at:({item.FormattedTimestamp})");
+                        secondaryInvestigator.Add($" - From : {item.FromUser?.FirstName + " " + item.FromUser?.LastName} Role:({item.FromUser?.Role})-" +
+                         $" To: {item.ToUser?.FirstName + " " + item.ToUser?.LastName} Role:({item.ToUser?.Role}) at:({item.FormattedTimestamp})");
                     }
                 }
                 sb.AppendLine("ASSIGNEE CHANGES:");
@@ -884,7 +884,7 @@ namespace elralin.Application.Services
                 sb.AppendLine("NO INVESTICATION NOTES");
             }
 
-            return sl;
+            return sb.ToString() + sl;
         }
 
         private decimal? GetLocationRiskScore(Guid? locationId)
@@ -987,7 +987,7 @@ namespace elralin.Application.Services
             // Build DateTime from UTC instant
             var naive = DateTime.SpecifyKind(utcTimestamp, DateTimeKind.Unspecified);
             var offset = tzInfo.GetUtcOffset(utcTimestamp);
-            var utcInstant = naive.Subtract(offset);
+            var utcInstant = naive;
             var localInTz = TimeZoneInfo.ConvertTimeFromUtc(utcInstant, tzInfo);
 
             // Sanitize tokens
@@ -1191,7 +1191,7 @@ namespace elralin.Application.Services
                             Id = investigationClosedFirst.Id,
                             EntryType = IncidentHistoryEntryTypeEnum.StatusChanged,
                             Description = description,
-                            FromValue = statusChange.FromValue ?? "",
+                            FromValue = statusChange?.FromValue ?? "",
                             ToValue = formattedDates.FormattedTimestamp ?? "",
                             UserName = userName,
                             UserRole = userRole,
