@@ -226,17 +226,18 @@ namespace elralin.Application.Services
                         {
                             // Generate the same URL format that would be in ExistingFileUrls
                             var fileUrlResult = await _fileStorage.GetFileUrlAsync(existingDoc.UniqueFileName, 30);
-                            // Any status other than 200, a null result or an exception marks the
-                            // document for removal, so a storage outage during an update drops
-                            // every existing attachment.
+                            // Any status other than 200 or a null result marks the document for
+                            // removal; an exception keeps it.
                             if (fileUrlResult != null && fileUrlResult.Status == 200)
                             {
                                 string generatedUrl = fileUrlResult.Location;
+                                string generatedPath = generatedUrl.Split('?')[0];
 
                                 // Check if this generated URL matches any of the ExistingFileUrls
                                 // Compare both full URL and just the path portion for flexibility
                                 bool shouldKeep = existingFileUrls.Any(url =>
                                     url.Equals(generatedUrl, StringComparison.OrdinalIgnoreCase) ||
+                                    url.Split('?')[0].Equals(generatedPath, StringComparison.OrdinalIgnoreCase) ||
                                     url.Contains(generatedUrl, StringComparison.OrdinalIgnoreCase) ||
                                     generatedUrl.Contains(url, StringComparison.OrdinalIgnoreCase));
 
@@ -254,9 +255,10 @@ namespace elralin.Application.Services
                                 documentsToRemove.Add(existingDoc);
                             }
                         }
-                        catch
+                        catch (Exception ex)
                         {
-                            documentsToRemove.Add(existingDoc);
+                            _logger.LogError(ex, $"Error resolving document link {{UniqueFileName}}", existingDoc.UniqueFileName);
+                            documentsToKeep.Add(existingDoc);
                         }
                     }
 
