@@ -47,16 +47,15 @@ namespace elralin.Application.Services
             }
 
             // The assessment lookup is filtered by the parent user id, which scopes it to the
-            // caller's organisation. The incident lookup below has no such filter, so an incident
-            // from another organisation is still found and falls through to the placeholder rather
-            // than a not-found.
+            // caller's organisation. The incident lookup below uses the same filter, so an incident
+            // from another organisation is not found.
             var parentId = await _extractParent.GetParentIdAsync(userInfo.Id);
 
             // Soft-deleted incidents are excluded. The investigator is loaded so the placeholder
             // can show the investigator's name as the assessor.
             var incident = await _context.Incidents
                 .Include(i => i.InvestigatorUser)
-                .FirstOrDefaultAsync(i => i.Id == incidentId && !i.IsDeleted);
+                .FirstOrDefaultAsync(i => i.Id == incidentId && !i.IsDeleted && i.UserId == parentId);
 
             if (incident is null)
             {
