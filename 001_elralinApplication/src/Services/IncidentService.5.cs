@@ -597,9 +597,9 @@ public partial class IncidentService : IIncidentService, IAppService
                     if (complianceOfficerAssignment.User is null)
                         continue;
                     
-                    // The placeholder is filled per officer on the shared body; officers with no
-                    // first or last name get an empty string after Trim.
-                    emailBody = emailBody.Replace("{UserName}", ($"{complianceOfficerAssignment.User?.FirstName} {complianceOfficerAssignment.User?.LastName}").Trim());
+                    // The placeholder is filled per officer on a copy of the shared body; officers
+                    // with no first or last name get an empty string after Trim.
+                    var officerEmailBody = emailBody.Replace("{UserName}", ($"{complianceOfficerAssignment.User?.FirstName} {complianceOfficerAssignment.User?.LastName}").Trim());
                     await _systemNotificationService.CreateNotificationAsync(
                         new CreateSystemNotificationRequest
                         {
@@ -617,12 +617,8 @@ public partial class IncidentService : IIncidentService, IAppService
                             AssociatedItemTitle = incident.IncidentNumber ?? incident.Title,
                             Labels = new List<string> { "Incident", "Compliance Review" },
                             EmailSubject =$"Incident {incident.IncidentNumber} Pending Compliance Review",
-                            EmailBody =emailBody
+                            EmailBody =officerEmailBody
                         });
-                    // The name is swapped back to the "{UserName}" placeholder so the next
-                    // officer's email gets their own name. If a name also appears elsewhere in the
-                    // template text, that text is swapped too.
-                    emailBody = emailBody.Replace(($"{complianceOfficerAssignment.User?.FirstName} {complianceOfficerAssignment.User?.LastName}").Trim(), "{UserName}");
                 }
             }
         }
