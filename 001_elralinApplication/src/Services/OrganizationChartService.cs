@@ -277,13 +277,15 @@ namespace elralin.Application.Services
                     }
                 }
 
-                // Valid users are saved even when others failed. The collected errors are not
-                // returned, and both branches below give the same chart.
+                // Valid users are saved even when others failed. The collected errors are
+                // returned in the message, with the chart, so the caller learns which users were
+                // not added.
                 await _context.SaveChangesAsync();
 
                 if (errors.Any())
                 {
-                    return await GetOrganizationChartAsync();
+                    var chart = await GetOrganizationChartAsync();
+                    return chart.IsSuccess ? ApiResult.ResponseSuccess(chart.Value!, string.Join(" ", errors)) : chart;
                 }
 
                 return await GetOrganizationChartAsync();
