@@ -158,7 +158,7 @@ namespace elralin.Application.Services
 
                 // Check existing assignments by permission name
                 var existingAssignments = role.RolePermissions
-                    .Where(rp => rp.Permission != null)
+                    .Where(rp => rp.Permission != null && !obsolete.Contains(rp.Permission))
                     .Select(rp => rp.Permission.Name)
                     .ToHashSet(StringComparer.OrdinalIgnoreCase);
 
