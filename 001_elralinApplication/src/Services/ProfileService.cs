@@ -387,6 +387,11 @@ namespace elralin.Application.Services
                     return ApiResult.ResponseNotFound("User not found");
                 }
 
+                if (!await IsSameOrganizationAsync(user))
+                {
+                    return ApiResult.ResponseNotFound("User not found");
+                }
+
                 user.Is2FaEnabled = request.IsMfa;
                 var users = await _context.Users
                     .Where(query => query.ParentId == user.Id)
@@ -425,6 +430,11 @@ namespace elralin.Application.Services
                     return ApiResult.ResponseNotFound("User not found");
                 }
 
+                if (!await IsSameOrganizationAsync(user))
+                {
+                    return ApiResult.ResponseNotFound("User not found");
+                }
+
                 user.IsAdmin2FaConfigured = true;
                 await _context.SaveChangesAsync();
 
@@ -450,6 +460,10 @@ namespace elralin.Application.Services
             {
                 var user = await _context.Users.Where(x => x.Id.Equals(Guid.Parse(request.userId))).FirstOrDefaultAsync();
                 if (user is null)
+                {
+                    return ApiResult.ResponseNotFound("User not found");
+                }
+                if (!await IsSameOrganizationAsync(user))
                 {
                     return ApiResult.ResponseNotFound("User not found");
                 }
@@ -492,6 +506,14 @@ namespace elralin.Application.Services
                 if (usersList == null)
                 {
                     return ApiResult.ResponseNotFound("User not found");
+                }
+
+                foreach (var user in usersList)
+                {
+                    if (!await IsSameOrganizationAsync(user))
+                    {
+                        return ApiResult.ResponseNotFound("User not found");
+                    }
                 }
 
                 foreach (var user in usersList)
@@ -738,6 +760,17 @@ namespace elralin.Application.Services
                 _logger.LogError(ex, "Error in ProfileService: {Message}", ex.Message);
                 return ApiResult.ResponseServerError(ex.InnerException?.Message ?? ex.Message);
             }
+        }
+
+        private async Task<bool> IsSameOrganizationAsync(User target)
+        {
+            var ctx = _currentUser.GetCurrentUser();
+            if (ctx == null || ctx.Id == Guid.Empty)
+                return false;
+            var requestingUser = await _context.Users.FirstOrDefaultAsync(u => u.Id == ctx.Id);
+            if (requestingUser == null)
+                return false;
+            return (requestingUser.ParentId ?? requestingUser.Id) == (target.ParentId ?? target.Id);
         }
 
         private string FormatTimeout(int hours, int minutes)
