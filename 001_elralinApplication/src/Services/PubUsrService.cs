@@ -210,6 +210,12 @@ public class PubUsrService : IPubUsrService, IAppService
                 {
                     agreement.ProviderSignature = finalDocFilePath;
                 }
+                else
+                {
+                    string errorMessage = signatureUpload.Message?.ToString() ?? "Unknown error";
+                    _logger.LogError("Failed to upload public user signature: {Message}", errorMessage);
+                    return ApiResult.ResponseServerError("Failed to upload signature: " + errorMessage);
+                }
                 
                 // Generate PDF with signatures embedded
                 try
@@ -268,9 +274,9 @@ public class PubUsrService : IPubUsrService, IAppService
             if (!string.IsNullOrEmpty(agreement.SenderSignature))
             {
                 htmlContent.AppendLine("<div class='signature-block'>");
-                htmlContent.AppendLine($"<div class='signature-label'>Sender: {agreement.SenderName ?? "N/A"}</div>");
+                htmlContent.AppendLine($"<div class='signature-label'>Sender: {System.Net.WebUtility.HtmlEncode(agreement.SenderName ?? "N/A")}</div>");
                 if (!string.IsNullOrEmpty(agreement.SenderCompanyName))
-                    htmlContent.AppendLine($"<div>{agreement.SenderCompanyName}</div>");
+                    htmlContent.AppendLine($"<div>{System.Net.WebUtility.HtmlEncode(agreement.SenderCompanyName)}</div>");
                 if (agreement.SenderSignedAt.HasValue)
                     htmlContent.AppendLine($"<div>Signed at: {agreement.SenderSignedAt.Value:MM/dd/yyyy HH:mm}</div>");
                 
@@ -287,9 +293,9 @@ public class PubUsrService : IPubUsrService, IAppService
             if (!string.IsNullOrEmpty(agreement.ProviderSignature))
             {
                 htmlContent.AppendLine("<div class='signature-block'>");
-                htmlContent.AppendLine($"<div class='signature-label'>Provider: {agreement.ProviderName ?? "N/A"}</div>");
+                htmlContent.AppendLine($"<div class='signature-label'>Provider: {System.Net.WebUtility.HtmlEncode(agreement.ProviderName ?? "N/A")}</div>");
                 if (!string.IsNullOrEmpty(agreement.ProviderCompanyName))
-                    htmlContent.AppendLine($"<div>{agreement.ProviderCompanyName}</div>");
+                    htmlContent.AppendLine($"<div>{System.Net.WebUtility.HtmlEncode(agreement.ProviderCompanyName)}</div>");
                 if (agreement.ProviderSignedAt.HasValue)
                     htmlContent.AppendLine($"<div>Signed at: {agreement.ProviderSignedAt.Value:MM/dd/yyyy HH:mm}</div>");
                 
