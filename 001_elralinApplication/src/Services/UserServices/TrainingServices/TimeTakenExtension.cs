@@ -70,8 +70,8 @@ namespace elralin.Application.Services.UserServices.TrainingServices
             var totalTime = TimeSpan.FromSeconds(totalSeconds);
             var formattedParts = new List<string>();
 
-            if (totalTime.Hours > 0)
-                formattedParts.Add($"{totalTime.Hours} hr{(totalTime.Hours > 1 ? "s" : "")}");
+            if ((int)totalTime.TotalHours > 0)
+                formattedParts.Add($"{(int)totalTime.TotalHours} hr{((int)totalTime.TotalHours > 1 ? "s" : "")}");
             if (totalTime.Minutes > 0)
                 formattedParts.Add($"{totalTime.Minutes} min{(totalTime.Minutes > 1 ? "s" : "")}");
             if (totalTime.Seconds > 0)
