@@ -61,6 +61,10 @@ namespace elralin.Application.Services.UserServices.TrainingServices
                         orgLogoPath = orgMedia.FilePath;
                 }
 
+                var allowedHosts = new HashSet<string>(StringComparer.OrdinalIgnoreCase) { "assets.example" };
+                if (orgLogoPath != null && Uri.TryCreate(orgLogoPath, UriKind.Absolute, out var logoUri))
+                    allowedHosts.Add(logoUri.Host);
+
                 var orgName = WebUtility.HtmlEncode(organization?.Name ?? "Organization");
 
                 var htmlContent = new StringBuilder();
@@ -121,6 +125,9 @@ namespace elralin.Application.Services.UserServices.TrainingServices
                     {
                         htmlContent.AppendLine("<div class='signature-section'>");
                         htmlContent.AppendLine("<div class='signature-label'>Signature:</div>");
+                        string signatureRaw = signatureUrl.Location.ToString();
+                        if (Uri.TryCreate(signatureRaw, UriKind.Absolute, out var signatureUri))
+                            allowedHosts.Add(signatureUri.Host);
                         string signatureLocation = WebUtility.HtmlEncode(signatureUrl.Location.ToString());
                         htmlContent.AppendLine($"<img src='{signatureLocation}' class='signature-image' alt='Signature' />");
                         htmlContent.AppendLine("</div>");
@@ -184,6 +191,18 @@ namespace elralin.Application.Services.UserServices.TrainingServices
                 try
                 {
                     using var page = await browser.NewPageAsync();
+                    await page.SetJavaScriptEnabledAsync(false);
+                    await page.SetRequestInterceptionAsync(true);
+                    page.Request += async (sender, e) =>
+                    {
+                        if (!e.Request.IsNavigationRequest
+                            && Uri.TryCreate(e.Request.Url, UriKind.Absolute, out var reqUri)
+                            && (reqUri.Scheme == Uri.UriSchemeHttps || reqUri.Scheme == Uri.UriSchemeHttp)
+                            && allowedHosts.Contains(reqUri.Host))
+                            await e.Request.ContinueAsync();
+                        else
+                            await e.Request.AbortAsync();
+                    };
                     await page.SetContentAsync(htmlContent.ToString());
                     await page.WaitForNetworkIdleAsync();
 
