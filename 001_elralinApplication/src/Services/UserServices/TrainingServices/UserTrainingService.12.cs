@@ -413,6 +413,7 @@ namespace elralin.Application.Services.UserServices.TrainingServices
                         {
                             var defaultModuleAssessment = defaultModule.ModuleAssessment;
                             var assignedAssessment = await _context.AssignedAssessments
+                                .Include(x => x.AssignedAssessmentAttempts)
                                 .FirstOrDefaultAsync(q => q.AssessmentId == defaultModuleAssessment.Id && q.UserId == userInfo.Id);
                             var lastAttempt = assignedAssessment?.AssignedAssessmentAttempts.OrderByDescending(x => x.CreatedAt).FirstOrDefault();
 
@@ -427,13 +428,14 @@ namespace elralin.Application.Services.UserServices.TrainingServices
                             defaultModuleAssessmentItem.CanCopy = training.TrainingType == TrainingTypeSimpleAdvncEnum.Simple ? defaultModule.CanCopy : assignedTraining.Training.CanCopy;
                             defaultModuleAssessmentItem.CanReadAloud = training.TrainingType == TrainingTypeSimpleAdvncEnum.Simple ? defaultModule.CanReadAloud : assignedTraining.Training.CanReadAloud;
                             defaultModuleAssessmentItem.HasWatermark = training.TrainingType == TrainingTypeSimpleAdvncEnum.Simple ? defaultModule.HasWatermark : assignedTraining.Training.HasWatermark;
-                            defaultModuleAssessmentItem.RetakeDelay = assignedAssessment.RetakeDelay;
+                            if (assignedAssessment != null)
+                                defaultModuleAssessmentItem.RetakeDelay = assignedAssessment.RetakeDelay;
                             // Unlike the self-assigned branch, this value is the raw attempt time
                             // with no time-zone conversion, and it is null when there is no
                             // attempt.
                             defaultModuleAssessmentItem.LastAttemptedAt = lastAttempt?.CreatedAt.ToString();
 
-                            if (assignedAssessment.ProgressStatus == TrainingProgressStatus.Completed)
+                            if (assignedAssessment != null && assignedAssessment.ProgressStatus == TrainingProgressStatus.Completed)
                             {
                                 defaultModuleAssessmentItem.AssessmentStatus = assignedAssessment.AssessmentStatus;
                                 defaultModuleAssessmentItem.TotalScore = assignedAssessment.TotalScore;
