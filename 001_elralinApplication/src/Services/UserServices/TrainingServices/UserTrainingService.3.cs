@@ -148,9 +148,9 @@ public partial class UserTrainingService : IUserTrainingService, IAppService
                 return ApiResult.ResponseNotFound("No such assigned module found on the server!");
             }
 
-            // Only the module's own StartedAt decides the conflict. The parent assignment is not
-            // checked, so starting a second module still succeeds and sets the assignment's
-            // StartedAt and status again.
+            // Only the module's own StartedAt decides the conflict. Starting a second module still
+            // succeeds; it keeps the assignment's first StartedAt and does not reopen a completed
+            // assignment.
             if (module.StartedAt.HasValue)
             {
                 return ApiResult.ResponseConflict("The training has already been started.");
@@ -158,8 +158,9 @@ public partial class UserTrainingService : IUserTrainingService, IAppService
 
             // The assignment time comes from _dateTimeService while the module time below is taken
             // from DateTime.UtcNow, so the two values may not agree.
-            assignedTraining.StartedAt = _dateTimeService.Now;
-            assignedTraining.ProgressStatus = TrainingProgressStatus.InProgress;
+            assignedTraining.StartedAt ??= _dateTimeService.Now;
+            if (assignedTraining.ProgressStatus != TrainingProgressStatus.Completed)
+                assignedTraining.ProgressStatus = TrainingProgressStatus.InProgress;
             // Both entities are saved in one SaveChangesAsync call, so the assignment and module
             // changes are written together or not at all.
             _context.AssignedTrainings.Update(assignedTraining);
