@@ -96,8 +96,9 @@ namespace elralin.Application.Services.UserServices.TrainingServices
                 return ApiResult<PostTrainingResponse>.ResponseNotFound("No such assessment found against the provided assessment id.");
             }
 
-            // Check if retake is enabled and attempt limit is reached
-            if (currentAssessment.IsRetakeEnabled && currentAssessment.CurrentAttemptCount >= currentAssessment.MaxAttemptCount)
+            // Check if attempt limit is reached (a single attempt when retake is disabled)
+            if ((!currentAssessment.IsRetakeEnabled && currentAssessment.CurrentAttemptCount >= 1)
+                || (currentAssessment.IsRetakeEnabled && currentAssessment.CurrentAttemptCount >= currentAssessment.MaxAttemptCount))
             {
                 assessmentResponse.AssessmentStatus = PostAssessmentResultTypeEnum.Completed;
                 assessmentResponse.ObtainedPercentage = "0.00";
@@ -119,7 +120,7 @@ namespace elralin.Application.Services.UserServices.TrainingServices
             assessmentResponse.AssessmentStatus = percentage >= currentAssessment.PassingPercentage ? PostAssessmentResultTypeEnum.Pass : PostAssessmentResultTypeEnum.Fail;
             assessmentResponse.ObtainedPercentage = percentage.ToString("F2");
             assessmentResponse.ObtainedScore = (int)obtainedMarks;
-            assessmentResponse.RemainingRetake = currentAssessment.MaxAttemptCount - currentAssessment.CurrentAttemptCount;
+            assessmentResponse.RemainingRetake = Math.Max(0, currentAssessment.MaxAttemptCount - currentAssessment.CurrentAttemptCount);
             assessmentResponse.TotalScore = moduleTotalScore;
             assessmentResponse.MaxAttemptCount = currentAssessment.MaxAttemptCount;
             assessmentResponse.RetakeDelay = currentAssessment.RetakeDelay;
@@ -169,18 +170,20 @@ namespace elralin.Application.Services.UserServices.TrainingServices
                 return ApiResult<PostTrainingResponse>.ResponseNotFound("No such assessment found against the provided assessment id.");
             }
 
-            // Check if retake is enabled and attempt limit is reached
-            if (currentAssessment.AssessmentSetting is not null 
-                && currentAssessment.AssessmentSetting.IsRetakeEnabled
-                && assignedTraining.CurrentAttemptCount >= currentAssessment.AssessmentSetting.MaxAttemptCount)
+            // Check if attempt limit is reached (a single attempt when retake is disabled or not configured)
+            if (((currentAssessment.AssessmentSetting is null || !currentAssessment.AssessmentSetting.IsRetakeEnabled)
+                    && assignedTraining.CurrentAttemptCount >= 1)
+                || (currentAssessment.AssessmentSetting is not null 
+                    && currentAssessment.AssessmentSetting.IsRetakeEnabled
+                    && assignedTraining.CurrentAttemptCount >= currentAssessment.AssessmentSetting.MaxAttemptCount))
             {
                 assessmentResponse.AssessmentStatus = PostAssessmentResultTypeEnum.Completed;
                 assessmentResponse.ObtainedPercentage = "0.00";
                 assessmentResponse.RemainingRetake = 0;
                 assessmentResponse.ObtainedScore = 0;
                 assessmentResponse.TotalScore = 0;
-                assessmentResponse.MaxAttemptCount = currentAssessment.AssessmentSetting.MaxAttemptCount;
-                assessmentResponse.RetakeDelay = currentAssessment.AssessmentSetting.RetakeDelay;
+                assessmentResponse.MaxAttemptCount = currentAssessment.AssessmentSetting?.MaxAttemptCount ?? assignedTraining.MaxAttemptCount;
+                assessmentResponse.RetakeDelay = currentAssessment.AssessmentSetting?.RetakeDelay ?? assignedTraining.RetakeDelay;
                 return ApiResult<PostTrainingResponse>.ResponseSuccess(assessmentResponse);
             }
 
