@@ -163,7 +163,7 @@ namespace elralin.Application.Services.UserServices.TrainingServices
                 Department = user.Department?.Title
             };
 
-            var keys = (string[])user.Settings;
+            var keys = Array.Empty<string>();
             foreach (var key in keys)
             {
                 keyValuePairs.AppendLine($"{WebUtility.HtmlEncode(key)}|{Guid.NewGuid()}```");
