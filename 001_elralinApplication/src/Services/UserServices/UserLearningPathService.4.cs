@@ -187,7 +187,7 @@ public partial class UserLearningPathService : IUserLearningPathService, IAppSer
                                     && aa.UserId == userId
                                     && !aa.IsDeleted
                                     && (aa.ProgressStatus == TrainingProgressStatus.Completed
-                                        || aa.ProgressStatus == TrainingProgressStatus.NotStarted))
+                                        || aa.ProgressStatus == TrainingProgressStatus.InProgress))
                             )
                         ),
                     LearningPathStatusFilterEnum.InProgress => query
@@ -377,11 +377,11 @@ public partial class UserLearningPathService : IUserLearningPathService, IAppSer
                     || (learningPath.AssessmentId.HasValue && assessmentStatus == TrainingProgressStatus.Completed);
 
                 // When the path has an assessment and no assigned assessment row is found, its
-                // status defaults to NotStarted. That default alone makes hasInProgressActivity
-                // true for any path that has an assessment.
+                // status defaults to NotStarted. That default does not count as in-progress
+                // activity.
                 var hasInProgressActivity =
                     (learningPath.Sequences?.Any(q => q.ProgressStatus == TrainingProgressStatus.InProgress) ?? false)
-                    || (learningPath.AssessmentId.HasValue && assessmentStatus == TrainingProgressStatus.NotStarted);
+                    || (learningPath.AssessmentId.HasValue && assessmentStatus == TrainingProgressStatus.InProgress);
 
                 // A path counts as completed only if it has at least one sequence, every
                 // sequence's training is Completed, and its assessment is either absent or
@@ -393,7 +393,7 @@ public partial class UserLearningPathService : IUserLearningPathService, IAppSer
                     && (!learningPath.AssessmentId.HasValue || assessmentStatus == TrainingProgressStatus.Completed);
 
                 // Completion takes precedence over activity. Otherwise, any completed or
-                // in-progress training, or an assessment that is completed or not started, makes
+                // in-progress training, or an assessment that is completed or in progress, makes
                 // the path InProgress. A path with no sequences and no assessment stays
                 // NotStarted.
                 learningPath.Status = isCompleted
