@@ -202,11 +202,12 @@ namespace elralin.Application.Services.UserServices
                     // For training retakes: check for existing pending request for this training
                     var trainingIdForCheck = trainingIdParsed!.Value;
                     // A training retake counts as a duplicate when a pending training request
-                    // points at an assigned training for the same TrainingId. The AssignedTraining
-                    // null guard excludes rows without one.
+                    // points at an assigned training for the same TrainingId and the same caller.
+                    // The AssignedTraining null guard excludes rows without one.
                     checkQuery = checkQuery.Where(q => 
                         q.Type == RetakeType.Training && 
                         q.AssignedTraining != null && 
+                        q.AssignedTraining.AssignedToId == userInfo.Id &&
                         q.AssignedTraining.TrainingId == trainingIdForCheck);
                 }
                 else if (request.Type == RetakeType.Assessment)
@@ -238,6 +239,7 @@ namespace elralin.Application.Services.UserServices
                         retakeRecordQuery = retakeRecordQuery.Where(q => 
                             q.Type == RetakeType.Training && 
                             q.AssignedTraining != null && 
+                            q.AssignedTraining.AssignedToId == userInfo.Id &&
                             q.AssignedTraining.TrainingId == trainingIdParsed!.Value);
                         break;
                     case RetakeType.Assessment:
@@ -298,16 +300,6 @@ namespace elralin.Application.Services.UserServices
                     .OrderByDescending(t => t.CreatedAt)
                     .FirstOrDefaultAsync();
                 
-                // If no token found, get the latest token overall (fallback)
-                if (latestToken == null)
-                {
-                    // If the caller has no token at all, this falls back to the newest token of
-                    // any user.
-                    latestToken = await _context.Tokens
-                        .OrderByDescending(t => t.CreatedAt)
-                        .FirstOrDefaultAsync();
-                }
-                
                 // Create and add a RetakeRequest event
                 if (latestToken != null)
                 {
@@ -315,7 +307,7 @@ namespace elralin.Application.Services.UserServices
                 }
                 else
                 {
-                    // When no token exists anywhere, no RetakeRequest event is added, despite the
+                    // When the caller has no token, no RetakeRequest event is added, despite the
                     // log wording. The request is still saved and the call still returns Created.
                     _logger.LogWarning("No token found for user {UserId} when creating retake request. Creating event without token.", userInfo.Id);
                 }
@@ -460,10 +452,9 @@ namespace elralin.Application.Services.UserServices
                     var rqt = getAllUserRetakeRequests.Items.FirstOrDefault(r => r.Id == item.Id);
                     if (rqt != null)
                     {
-                        // The displayed type is inferred from whether a training is linked, not
-                        // from the stored Type. An Assessment retake that also carries an
-                        // AssignedTrainingId is therefore shown as "Training".
-                        item.Type = rqt.AssignedTraining != null || rqt.AssignedTrainingId != null 
+                        // The displayed type follows the stored Type, so an Assessment retake
+                        // that also carries an AssignedTrainingId is shown as "Assessment".
+                        item.Type = rqt.Type == RetakeType.Training
                             ? "Training" 
                             : "Assessment";
 
