@@ -187,12 +187,11 @@ namespace elralin.Infrastructure.BackgroundServices
                     .Where(d => 
                     {
                         // Deadlines are compared by calendar date only, so the time of day is
-                        // ignored. A deadline due today gives 0 and lands in neither list: it is
-                        // not approaching (needs > 0) and not overdue (needs < today). For
+                        // ignored. A deadline due today gives 0 and counts as approaching. For
                         // example, with today 10 March, a deadline on 11 March gives 1, one on 9
                         // April gives 30 and one on 10 April gives 31, which is excluded.
                         var daysUntilDeadline = (d.DeadlineDate.Date - today.Date).Days;
-                        return daysUntilDeadline > 0 && daysUntilDeadline <= 30;
+                        return daysUntilDeadline >= 0 && daysUntilDeadline <= 30;
                     })
                     .ToList();
 
@@ -381,7 +380,7 @@ namespace elralin.Infrastructure.BackgroundServices
             foreach (var deadline in deadlines)
             {
                 // This recomputes the days left from the current time rather than the run's
-                // "today". Because approaching deadlines always have at least 1 day left, the
+                // "today". Because approaching deadlines never have negative days left, the
                 // "Overdue" text applies only to the overdue list.
                 var daysRemaining = (deadline.DeadlineDate.Date - DateTime.UtcNow.Date).Days;
                 var statusText = daysRemaining < 0 ? "Overdue" : $"{daysRemaining} days remaining";
