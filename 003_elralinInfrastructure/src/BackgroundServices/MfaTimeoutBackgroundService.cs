@@ -206,6 +206,7 @@ public class MfaTimeoutBackgroundService : IHostedService, IDisposable
                 catch (Exception ex)
                 {
                     _logger.LogError(ex, "Error processing MFA timeout for user {UserId}", user.Id);
+                    context.ChangeTracker.Clear();
                 }
             }
 
