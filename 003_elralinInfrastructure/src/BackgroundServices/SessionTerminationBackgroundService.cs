@@ -125,8 +125,8 @@ public class SessionTerminationBackgroundService : IHostedService, IDisposable
                     // Convert UTC to user's local time
                     var localTime = timezoneHelper.ConvertToLocalTime(utcNow, userTimezone);
 
-                    // Check if it's 00:00-00:01 in user's timezone (within 1 minute window)
-                    if (localTime.Hour == 0 && localTime.Minute < 1)
+                    // Check if it's within the 00:00 hour in user's timezone (ticks are hourly, so this matches once a day)
+                    if (localTime.Hour == 0)
                     {
                         var currentTime = dateTimeService.Now;
 
