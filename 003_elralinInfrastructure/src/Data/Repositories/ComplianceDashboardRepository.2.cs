@@ -76,7 +76,7 @@ public partial class ComplianceDashboardRepository(AppDbContext dbContext, ITena
                                   .Where(at => at.TenantId == tenantId)
                                   .Select(x => new
                                   {
-                                      TotalAssignments = counts.Values.Sum(c => c.AssignedTraining),
+                                      TotalAssignments = counts.Values.Sum(c => c.AllTraining),
                                       CompletionRate = CalculateCompletionRate(counts),
                                       OverdueCount = 0,
                                       PendingAttestations = counts.Values.Sum(c => c.PendingSignature),
@@ -150,12 +150,12 @@ public partial class ComplianceDashboardRepository(AppDbContext dbContext, ITena
                 )
             );
 
-            // TotalAssignments sums only NotStarted rows, not all rows. For example, two users
-            // with 3 and 2 NotStarted rows give 5.
+            // TotalAssignments sums all rows whatever their progress. For example, two users
+            // with 3 and 2 rows give 5.
             var metrics = new
                 {
                     TotalUsers = counts.Count,
-                    TotalAssignments = counts.Values.Sum(c => c.AssignedTraining),
+                    TotalAssignments = counts.Values.Sum(c => c.AllTraining),
                     CompletionRate = CalculateCompletionRate(counts),
                     OverdueCount = 0,
                     PendingAttestations = counts.Values.Sum(c => c.PendingSignature),
