@@ -6,7 +6,7 @@ using elralin.Infrastructure.Data;
 
 namespace elralin.Infrastructure.Data.Repositories
 {
-    public class DashboardRepository
+    public partial class DashboardRepository
         : GenericRepository<User>,
           IDashboardRepository
     {
