@@ -121,11 +121,11 @@ public partial class DashboardRepository : IDashboardRepository
 
         // Percentage of the organisation's business associates whose UpdatedVersion equals the
         // Version of the first BAA policy row, rounded to two places, so 3 matching out of 8 gives
-        // 37.5. priorityBAA is dereferenced for every row once spBAA is non-empty.
+        // 37.5. With no BAA policy row, no associate counts as matching.
         double spBaaComp = (spBAA.Count == 0)
             ? 0
             : Math.Round(
-                Convert.ToDouble(spBAA.Count(x => x.UpdatedVersion == priorityBAA.Version))
+                Convert.ToDouble(spBAA.Count(x => priorityBAA != null && x.UpdatedVersion == priorityBAA.Version))
                 / Convert.ToDouble(spBAA.Count)
                 * 100, 2);
 
