@@ -143,11 +143,10 @@ public class VendorAssessmentController : ControllerBase
             };
             return ApiResult.ResponseSuccess(response).ToActionResult();
         }
-        catch (Exception ex)
+        catch (Exception)
         {
-            // The inner exception message is preferred because it usually holds the underlying
-            // database error text.
-            return ApiResult.ResponseServerError(ex.InnerException?.Message ?? ex.Message).ToActionResult();
+            // A generic message is returned so that internal error details are not sent to the caller.
+            return ApiResult.ResponseServerError("An unexpected error occurred.").ToActionResult();
         }
     }
 
@@ -362,9 +361,9 @@ public class VendorAssessmentController : ControllerBase
             };
             return ApiResult.ResponseSuccess(response).ToActionResult();
         }
-        catch (Exception ex)
+        catch (Exception)
         {
-            return ApiResult.ResponseServerError(ex.InnerException?.Message ?? ex.Message).ToActionResult();
+            return ApiResult.ResponseServerError("An unexpected error occurred.").ToActionResult();
         }
     }
 
@@ -436,9 +435,9 @@ public class VendorAssessmentController : ControllerBase
             var response = await _complianceAssessmentService.SubmitAssessmentAsync(submitRequest);
             return response.ToActionResult();
         }
-        catch (Exception ex)
+        catch (Exception)
         {
-            return ApiResult.ResponseServerError(ex.InnerException?.Message ?? ex.Message).ToActionResult();
+            return ApiResult.ResponseServerError("An unexpected error occurred.").ToActionResult();
         }
     }
 
