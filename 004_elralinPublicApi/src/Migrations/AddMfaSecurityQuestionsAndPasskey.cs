@@ -131,7 +131,21 @@ namespace elralin.PublicApi.Migrations
             // must be gone before MfaEnabled is removed from Users.
             migrationBuilder.Sql("IF EXISTS (SELECT 1 FROM INFORMATION_SCHEMA.TABLES WHERE TABLE_NAME = 'PasskeyCredentials') DROP TABLE [PasskeyCredentials]");
             migrationBuilder.Sql("IF EXISTS (SELECT 1 FROM INFORMATION_SCHEMA.TABLES WHERE TABLE_NAME = 'SecurityQuestions') DROP TABLE [SecurityQuestions]");
-            // Dropping this column discards every user's stored MFA flag.
+            // Dropping this column discards every user's stored MFA flag. Its default constraint
+            // was named by the server when Up added the column, so it is looked up and removed first.
+            migrationBuilder.Sql("""
+                DECLARE @df sysname;
+                SELECT @df = dc.name
+                FROM sys.default_constraints dc
+                JOIN sys.columns c
+                    ON c.object_id = dc.parent_object_id AND c.column_id = dc.parent_column_id
+                WHERE dc.parent_object_id = OBJECT_ID(N'[Users]') AND c.name = N'MfaEnabled';
+                IF @df IS NOT NULL
+                BEGIN
+                    DECLARE @sql nvarchar(max) = N'ALTER TABLE [Users] DROP CONSTRAINT ' + QUOTENAME(@df);
+                    EXEC sp_executesql @sql;
+                END
+                """);
             migrationBuilder.Sql("IF EXISTS (SELECT 1 FROM INFORMATION_SCHEMA.COLUMNS WHERE TABLE_NAME = 'Users' AND COLUMN_NAME = 'MfaEnabled') ALTER TABLE [Users] DROP COLUMN [MfaEnabled]");
         }
     }
