@@ -10,6 +10,22 @@ namespace elralin.PublicApi.Migrations
         /// <inheritdoc />
         protected override void Up(MigrationBuilder migrationBuilder)
         {
+            migrationBuilder.DropForeignKey(
+                name: "FK_LearningPathCategories_Categories_CategoryId",
+                table: "LearningPathCategories");
+
+            migrationBuilder.DropForeignKey(
+                name: "FK_LearningPathCategories_LearningPaths_LearningPathId",
+                table: "LearningPathCategories");
+
+            migrationBuilder.DropForeignKey(
+                name: "FK_TrainingCategories_Categories_CategoryId",
+                table: "TrainingCategories");
+
+            migrationBuilder.DropForeignKey(
+                name: "FK_TrainingCategories_Trainings_TrainingId",
+                table: "TrainingCategories");
+
             // The old key must be dropped first; a table cannot hold two primary keys, and the
             // replacement reuses this constraint name.
             migrationBuilder.DropPrimaryKey(
@@ -76,6 +92,22 @@ namespace elralin.PublicApi.Migrations
         /// <inheritdoc />
         protected override void Down(MigrationBuilder migrationBuilder)
         {
+            migrationBuilder.DropForeignKey(
+                name: "FK_LearningPathCategories_Categories_CategoryId",
+                table: "LearningPathCategories");
+
+            migrationBuilder.DropForeignKey(
+                name: "FK_LearningPathCategories_LearningPaths_LearningPathId",
+                table: "LearningPathCategories");
+
+            migrationBuilder.DropForeignKey(
+                name: "FK_TrainingCategories_Categories_CategoryId",
+                table: "TrainingCategories");
+
+            migrationBuilder.DropForeignKey(
+                name: "FK_TrainingCategories_Trainings_TrainingId",
+                table: "TrainingCategories");
+
             // Down puts back the category-first key order; the rows themselves are untouched in
             // both directions.
             migrationBuilder.DropPrimaryKey(
