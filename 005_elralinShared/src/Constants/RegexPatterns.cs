@@ -9,7 +9,7 @@ namespace elralin.Shared.Constants
         /// </summary>
         public static readonly Regex EmailRegexPattern = EmailRegexPatternAttr();
 
-        [GeneratedRegex(@"^([0-9a-zA-Z]([\+\-_\.][0-9a-zA-Z]+)*)+@(([0-9a-zA-Z][-\w]*[0-9a-zA-Z]*\.)+[a-zA-Z0-9]{2,17})$", RegexOptions.IgnoreCase | RegexOptions.Compiled | RegexOptions.CultureInvariant)]
+        [GeneratedRegex(@"^([0-9a-zA-Z]([\+\-_\.]?[0-9a-zA-Z])*)@(([0-9a-zA-Z][-\w]*[0-9a-zA-Z]*\.)+[a-zA-Z0-9]{2,17})$", RegexOptions.IgnoreCase | RegexOptions.Compiled | RegexOptions.CultureInvariant)]
         private static partial Regex EmailRegexPatternAttr();
     }
 }
