@@ -28,9 +28,9 @@ public class AccountVerifiedEventHandler : INotificationHandler<AccountVerified>
         var to = @event.User.Email.Address;
         var body = await _templateLoader.LoadAsync("Login", "AccountVerified.html", cancellationToken);
 
-        // Replace clears every match in one pass, so the loop body runs once unless the encoded
+        // Replace clears every match in one pass, so one check is enough even when the encoded
         // name itself contains the token.
-        while (body.Contains("{{userName}}")){
+        if (body.Contains("{{userName}}")){
             
             body = body.Replace("{{userName}}", WebUtility.HtmlEncode($"{@event.User.FirstName} {@event.User.LastName}".Trim()));
         }
