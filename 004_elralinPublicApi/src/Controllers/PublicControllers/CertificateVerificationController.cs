@@ -84,11 +84,10 @@ public class CertificateVerificationController : ControllerBase
 
             return ApiResult.ResponseSuccess(verificationResponse).ToActionResult();
         }
-        catch (Exception ex)
+        catch (Exception)
         {
-            // The inner exception message is preferred, since it usually carries the underlying
-            // database error.
-            return ApiResult.ResponseServerError(ex.InnerException?.Message ?? ex.Message).ToActionResult();
+            // A generic message is returned so that internal error details are not sent to the caller.
+            return ApiResult.ResponseServerError("An unexpected error occurred.").ToActionResult();
         }
     }
 
@@ -157,9 +156,9 @@ public class CertificateVerificationController : ControllerBase
 
             return File(pdfBytes, "application/pdf", fileName);
         }
-        catch (Exception ex)
+        catch (Exception)
         {
-            return ApiResult.ResponseServerError(ex.InnerException?.Message ?? ex.Message).ToActionResult();
+            return ApiResult.ResponseServerError("An unexpected error occurred.").ToActionResult();
         }
     }
 } 
