@@ -172,6 +172,7 @@ public class SessionTerminationBackgroundService : IHostedService, IDisposable
                     // Errors are caught per user so one bad record or timezone does not stop the
                     // others.
                     _logger.LogError(ex, "Error processing session termination for user {UserId}", user.Id);
+                    dbContext.ChangeTracker.Clear();
                 }
             }
 
