@@ -576,7 +576,7 @@ public class ComplianceAssessmentService : IComplianceAssessmentService
         catch (Exception ex)
         {
             _logger.LogError(ex, "Error in ComplianceAssessmentService: {Message}", ex.Message);
-            return ApiResult.ResponseServerError(ex.InnerException?.Message ?? ex.Message);
+            return ApiResult.ResponseServerError("An unexpected error occurred.");
         }
     }
 
