@@ -18,8 +18,8 @@ namespace elralin.Application.Services
     public partial class AdminServiceProviderService : IAdminServiceProviderService, IAppService
     {
         /// <summary>
-        /// Updates an existing agreement owned by the current user; a non-draft save also marks it
-        /// assigned and may queue an assignment event.
+        /// Updates an existing agreement owned by the current user's parent account; a non-draft
+        /// save also marks it assigned and may queue an assignment event.
         /// </summary>
         public async Task<ApiResult> UpdateAgreementAsync(UpdateAgreementRequest request)
         {
@@ -47,9 +47,9 @@ namespace elralin.Application.Services
                 var provider = await _context.ServiceProviders.Where(q => q.Id == request.ServiceProviderId).FirstOrDefaultAsync();
                 if (provider == null) return ApiResult.ResponseNotFound("No such provider found on the server!");
 
-                // Agreements are looked up by the caller's own user id, not the parent id, so
-                // users under the same parent cannot edit each other's agreements.
-                var agreement = await _context.Agreements.Where(q => q.UserId == user.Id && q.Id == request.Id).Include(q => q.ServiceProvider).FirstOrDefaultAsync();
+                // Agreements are owned by the organisation's parent id, so they are looked up by
+                // the parent id rather than the caller's own user id.
+                var agreement = await _context.Agreements.Where(q => q.UserId == parentId && q.Id == request.Id).Include(q => q.ServiceProvider).FirstOrDefaultAsync();
 
                 if (agreement == null) return ApiResult.ResponseNotFound("No such agreement found on the server!");
 
@@ -163,9 +163,9 @@ namespace elralin.Application.Services
                 // PARENT ID
                 var parentId = await _extractParent.GetParentIdAsync(userInfo.Id);
 
-                // Same ownership rule as the update: only agreements the current user created can
-                // be deleted.
-                var agreement = await _context.Agreements.Where(q => q.UserId == user.Id && q.Id == id).Include(q => q.ServiceProvider).FirstOrDefaultAsync();
+                // Same ownership rule as the update: agreements are owned by the organisation's
+                // parent id.
+                var agreement = await _context.Agreements.Where(q => q.UserId == parentId && q.Id == id).Include(q => q.ServiceProvider).FirstOrDefaultAsync();
                 if (agreement == null) return ApiResult.ResponseNotFound("No such agreement found on the server!");
 
                 _context.Agreements.Remove(agreement);
@@ -203,7 +203,7 @@ namespace elralin.Application.Services
                 var parentId = await _extractParent.GetParentIdAsync(userInfo.Id);
 
                 var agreement = await _context.Agreements
-                .Where(q => q.UserId == user.Id && q.Id == id)
+                .Where(q => q.UserId == parentId && q.Id == id)
                 .Include(q => q.ServiceProvider).FirstOrDefaultAsync();
                 if (agreement == null) return ApiResult.ResponseNotFound("No such agreement found on the server!");
 
