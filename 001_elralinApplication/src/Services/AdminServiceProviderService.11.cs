@@ -220,11 +220,6 @@ public partial class AdminServiceProviderService : IAdminServiceProviderService,
 
             if (request.File is not null)
             {
-                if (!string.IsNullOrWhiteSpace(vendorAssessmentDoc.FilePath))
-                {
-                    await _fileStorage.DeleteFileAsync(vendorAssessmentDoc.FilePath);
-                }
-                
                 var folder = _configuration["FilePaths:VendorAssessments"];
                 if (string.IsNullOrWhiteSpace(folder))
                 {
@@ -253,10 +248,19 @@ public partial class AdminServiceProviderService : IAdminServiceProviderService,
                 var uploaded = await _fileStorage.UploadFileAsync(request.File, fullFilePath);
                 if (uploaded.Status == 200)
                 {
+                    if (!string.IsNullOrWhiteSpace(vendorAssessmentDoc.FilePath))
+                    {
+                        await _fileStorage.DeleteFileAsync(vendorAssessmentDoc.FilePath);
+                    }
+
                     vendorAssessmentDoc.FilePath = fullFilePath;
                     vendorAssessmentDoc.FileName = request.File.FileName;
                     vendorAssessmentDoc.FileType = Path.GetExtension(request.File.FileName);
                     vendorAssessmentDoc.UpdatedAt = DateTime.UtcNow;
+                }
+                else
+                {
+                    return ApiResult.ResponseServerError("Failed to upload the file. Please try again.");
                 }
             }
 

@@ -253,6 +253,10 @@ public partial class AdminServiceProviderService : IAdminServiceProviderService,
                     {
                         newAgreement.Body = fullFilePath;
                     }
+                    else
+                    {
+                        return ApiResult.ResponseServerError("Failed to upload the file. Please try again.");
+                    }
                 }
                 newAgreement.Status = Shared.Enums.AgreementStatusEnum.Completed;
             }

@@ -69,9 +69,16 @@ namespace elralin.Application.Services
                     var fileName = $"{Guid.NewGuid()}_{Path.GetFileName(request.PdfFile.FileName)}";
                     var fullFilePath = Path.Combine(agreementFolder!, fileName);
                     var result = await _fileStorage.UploadFileAsync(request.PdfFile, fullFilePath);
-                    // Body only changes when the upload reports status 200; a failed upload keeps
-                    // the previous body instead of failing the request.
-                    if (result.Status == 200) agreement.Body = fullFilePath;
+                    // Body only changes when the upload reports status 200; a failed upload fails
+                    // the request and nothing is saved.
+                    if (result.Status == 200)
+                    {
+                        agreement.Body = fullFilePath;
+                    }
+                    else
+                    {
+                        return ApiResult.ResponseServerError("Failed to upload the file. Please try again.");
+                    }
                 }
 
                 agreement.ServiceProviderId = request.ServiceProviderId;
@@ -112,12 +119,16 @@ namespace elralin.Application.Services
                     var fileName = $"{Guid.NewGuid()}_{Path.GetFileName(request.SenderSignature.FileName)}";
                     var fullFilePath = Path.Combine(agreementFolder!, fileName);
                     var result = await _fileStorage.UploadFileAsync(request.SenderSignature, fullFilePath);
-                    // As with the PDF, a failed signature upload leaves the earlier signature and
-                    // time in place and still saves the rest.
+                    // As with the PDF, a failed signature upload fails the request and nothing is
+                    // saved.
                     if (result.Status == 200)
                     {
                         agreement.SenderSignature = fullFilePath;
                         agreement.SenderSignedAt = request.SenderSignedAt;
+                    }
+                    else
+                    {
+                        return ApiResult.ResponseServerError("Failed to upload the file. Please try again.");
                     }
                 }
                 else

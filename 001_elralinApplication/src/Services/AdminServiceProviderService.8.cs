@@ -181,10 +181,14 @@ namespace elralin.Application.Services
 
                     var uploadResponse = await _fileStorage.UploadFileAsync(request.PdfFile, fullFilePath);
 
-                    // If the upload fails the template is still saved, with Body left unset.
+                    // If the upload fails the request fails and no template is saved.
                     if (uploadResponse.Status == 200)
                     {
                         template.Body = fullFilePath;
+                    }
+                    else
+                    {
+                        return ApiResult.ResponseServerError("Failed to upload the file. Please try again.");
                     }
                 }
 
@@ -202,6 +206,10 @@ namespace elralin.Application.Services
                         // The signed date is only recorded together with a successfully stored
                         // signature, so a date never exists without its file.
                         template.SenderSignedAt = request.SenderSignedAt;
+                    }
+                    else
+                    {
+                        return ApiResult.ResponseServerError("Failed to upload the file. Please try again.");
                     }
                 }
 
