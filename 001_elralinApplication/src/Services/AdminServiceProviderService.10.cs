@@ -119,14 +119,14 @@ public partial class AdminServiceProviderService : IAdminServiceProviderService,
             if (user is null)
                 return ApiResult.ResponseUnauthorized("There is no active user session found. Please log in to continue.");
 
+            var parentId = await _extractParent.GetParentIdAsync(userInfo.Id);
+
             var serviceProviderExists = await _context.ServiceProviders
-                .Where(q => q.Id == request.ServiceProviderId && !q.IsDeleted)
+                .Where(q => q.Id == request.ServiceProviderId && !q.IsDeleted && q.UserId == parentId)
                 .FirstOrDefaultAsync();
 
             if (serviceProviderExists is null)
                 return ApiResult.ResponseNotFound("No such service provider found against the provided id.");
-
-            var parentId = await _extractParent.GetParentIdAsync(userInfo.Id);
 
             var newHipaaDoc = new ServiceProviderHipaaDocumentation
             {

@@ -70,7 +70,7 @@ public partial class AdminServiceProviderService : IAdminServiceProviderService,
 
             var serviceProvider =
                 await _context.ServiceProviders.FirstOrDefaultAsync(q =>
-                    q.Id == request.ServiceProviderId && !q.IsDeleted);
+                    q.Id == request.ServiceProviderId && !q.IsDeleted && q.UserId == parentId);
 
             if (serviceProvider == null)
             {
@@ -211,8 +211,10 @@ public partial class AdminServiceProviderService : IAdminServiceProviderService,
                 return ApiResult.ResponseNotFound("No such vendor assessment document found against the provided id.");
             }
 
+            var parentId = await _extractParent.GetParentIdAsync(userInfo.Id);
+
             var serviceProvider = await _context.ServiceProviders.FirstOrDefaultAsync(q =>
-                q.Id == request.ServiceProviderId && !q.IsDeleted);
+                q.Id == request.ServiceProviderId && !q.IsDeleted && q.UserId == parentId);
             if (serviceProvider == null)
             {
                 return ApiResult.ResponseNotFound("No such service provider found against the provided id.");

@@ -35,7 +35,7 @@ namespace elralin.Application.Services
 
                 var parentId = await _extractParent.GetParentIdAsync(userInfo.Id);
 
-                var provider = await _context.ServiceProviders.Where(q => q.Id == request.ServiceProviderId).FirstOrDefaultAsync();
+                var provider = await _context.ServiceProviders.Where(q => q.Id == request.ServiceProviderId && q.UserId == parentId).FirstOrDefaultAsync();
 
                 if (provider == null)
                 {
