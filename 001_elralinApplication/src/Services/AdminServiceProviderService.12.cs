@@ -183,13 +183,13 @@ public partial class AdminServiceProviderService : IAdminServiceProviderService,
                 return ApiResult.ResponseUnauthorized("There is no active user session found. Please log in to continue.");
             }
 
-            var serviceProvider = (await _context.ServiceProviders.Where(q => q.Id == serviceProviderId).FirstOrDefaultAsync());
+            var parentId = await _extractParent.GetParentIdAsync(userInfo.Id);
+            var serviceProvider = (await _context.ServiceProviders.Where(q => q.Id == serviceProviderId && q.UserId == parentId).FirstOrDefaultAsync());
             if (serviceProvider == null)
             {
                 return ApiResult.ResponseNotFound("No service provider found with the provided ID.");
             }
 
-            var parentId = await _extractParent.GetParentIdAsync(userInfo.Id);
             var organization = (await _context.Organizations.Where(query => query.UserId == parentId).FirstOrDefaultAsync());
             if (organization == null)
             {

@@ -44,7 +44,7 @@ namespace elralin.Application.Services
                     .Where(query => query.UserId == parentId).FirstOrDefaultAsync();
                 if (organization == null) return ApiResult.ResponseNotFound("Please add an organization first before assigning any agreement!");
 
-                var provider = await _context.ServiceProviders.Where(q => q.Id == request.ServiceProviderId).FirstOrDefaultAsync();
+                var provider = await _context.ServiceProviders.Where(q => q.Id == request.ServiceProviderId && q.UserId == parentId).FirstOrDefaultAsync();
                 if (provider == null) return ApiResult.ResponseNotFound("No such provider found on the server!");
 
                 // Agreements are owned by the organisation's parent id, so they are looked up by
