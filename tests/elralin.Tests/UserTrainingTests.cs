@@ -136,7 +136,7 @@ public class UserTrainingTests : IDisposable
     [InlineData(TrainingCategoryEnum.Procedures)]
     public async Task A_member_takes_the_assessment_completes_the_training_downloads_its_pdfs_and_retakes_it_when_expired(TrainingCategoryEnum category)
     {
-        var (member, trainingId, assignedId) = await AssignedAsync(category, "Hand-off");
+        var (member, trainingId, assignedId) = await AssignedAsync(category, "Hand-off", ("Modules[0].Assessment.IsRetakeEnabled", "true"));
         var area = Area(category);
         var detail = await Accounts.DataAsync(await SendAsync(HttpMethod.Get, $"/api/user/trainings/{area}/{trainingId}", member));
         var moduleId = (string)detail["modules"]![0]!["id"]!;
@@ -207,9 +207,15 @@ public class UserTrainingTests : IDisposable
     public async Task A_member_marks_a_training_completed_and_a_policy_has_no_certificate_to_download()
     {
         var (member, trainingId, assignedId) = await AssignedAsync(TrainingCategoryEnum.HippaPolicies, "Minimum necessary");
+        var detail = await Accounts.DataAsync(await SendAsync(HttpMethod.Get, $"/api/user/trainings/hippa-policies/{trainingId}", member));
+        await PostAnswerAsync("hippa-policies", member, trainingId, detail["assessments"]![0]!, "B");
+        var second = await PostAnswerAsync("hippa-policies", member, trainingId, detail["assessments"]![0]!, "A");
+        Assert.Equal((3, 0), ((int)second["assessmentStatus"]!, (int)second["remainingRetake"]!));
 
         await Accounts.DataAsync(await SendAsync(HttpMethod.Post, "/api/user/trainings/hippa-policies/mark-training-as-completed", member,
             new MultipartFormDataContent { { new StringContent(trainingId.ToString()), "TrainingId" } }));
+        await Accounts.DataAsync(await SendAsync(HttpMethod.Post, "/api/user/trainings/hippa-policies/start-assessment", member,
+            JsonContent.Create(new { trainingId, moduleId = (string)detail["modules"]![0]!["id"]! })));
         Assert.Equal(TrainingProgressStatus.Completed, Seed(context => context.AssignedTrainings.Single(a => a.Id == assignedId).ProgressStatus));
         Assert.Single(Directory.GetFiles(_factory.MailFolder, "*.eml"), path => MimeKit.MimeMessage.Load(path).Subject == "Policy Completed");
         var certificate = await SendAsync(HttpMethod.Get, $"/api/user/trainings/hippa-policies/download-certificate/{trainingId}", member);
