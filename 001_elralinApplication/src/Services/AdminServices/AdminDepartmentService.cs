@@ -163,10 +163,17 @@ public class AdminDepartmentService : IAdminDepartmentService, IAppService
 
             if (!string.IsNullOrEmpty(request.SearchQuery) && request.QueryType != default)
             {
-                DateTime dateSearchTerm = default(DateTime);
+                DateTime dateSearchTerm = default(DateTime), dayStartUtc = default(DateTime);
                 if (request.QueryType == GetDepartmentListRequestQueryType.CreatedAt)
                 {
                     dateSearchTerm = DateTime.TryParse(request.SearchQuery, out var parsedDate) ? parsedDate.Date : default(DateTime);
+                    if (dateSearchTerm != default(DateTime))
+                    {
+                        // The listing shows CreatedAt in the user's timezone, so the date names that local day.
+                        var probe = DateTime.SpecifyKind(dateSearchTerm.AddHours(12), DateTimeKind.Utc);
+                        var offset = _timezoneHelper.ConvertToLocalTime(probe, userTimezone ?? "America/Los_Angeles") - probe;
+                        dayStartUtc = DateTime.SpecifyKind(dateSearchTerm - offset, DateTimeKind.Utc);
+                    }
                 }
 
                 query = request.QueryType switch
@@ -174,7 +181,7 @@ public class AdminDepartmentService : IAdminDepartmentService, IAppService
                     GetDepartmentListRequestQueryType.Department => query.Where(d => d.Name.Contains(request.SearchQuery)),
                     GetDepartmentListRequestQueryType.Teams => query.Where(d => d.DepartmentTeams != null && d.DepartmentTeams.Any(dt => dt.Team != null && dt.Team.Name.Contains(request.SearchQuery))),
                     GetDepartmentListRequestQueryType.CreatedBy => query.Where(d => d.CreatedBy != null && ((d.CreatedBy.FirstName + " " + d.CreatedBy.LastName).Contains(request.SearchQuery))),
-                    GetDepartmentListRequestQueryType.CreatedAt => dateSearchTerm != default(DateTime).Date ? query.Where(d => d.CreatedAt.Date == dateSearchTerm) : query.Where(d => d.CreatedAt.ToString().Contains(request.SearchQuery)),
+                    GetDepartmentListRequestQueryType.CreatedAt => dateSearchTerm != default(DateTime).Date ? query.Where(d => d.CreatedAt >= dayStartUtc && d.CreatedAt < dayStartUtc.AddDays(1)) : query.Where(d => d.CreatedAt.ToString().Contains(request.SearchQuery)),
                     _ => query
                 };
             }
