@@ -58,6 +58,14 @@ namespace elralin.Application.Services.AdminServices.TrainingServices
                     // Only the date part is kept, so any time typed into the search is dropped
                     // before matching.
                     dateSearchTerm = dateSearchTerm.Date;
+                    // The listing shows CreatedAt in the user's timezone, so a parsed date names
+                    // that local day; it is moved to the UTC instant at which that day starts.
+                    if (dateSearchTerm != default)
+                    {
+                        var probe = DateTime.SpecifyKind(dateSearchTerm.AddHours(12), DateTimeKind.Utc);
+                        var offset = _timezoneHelper.ConvertToLocalTime(probe, timezone) - probe;
+                        dateSearchTerm = DateTime.SpecifyKind(dateSearchTerm - offset, DateTimeKind.Utc);
+                    }
                 }
                 // A linked-assessment search runs even with empty text. In that case it returns
                 // every training that has an assessment, while the other query types skip
