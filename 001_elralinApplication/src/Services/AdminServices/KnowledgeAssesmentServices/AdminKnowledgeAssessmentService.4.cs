@@ -70,6 +70,14 @@ namespace elralin.Application.Services.AdminServices.KnowledgeAssesmentServices
                 DateTime dateSearchTerm = request.QueryType == KnowledgeAssessmentsQueryType.CreatedAt
                     ? (DateTime.TryParse(request.SearchQuery, out var searchDate) ? searchDate : default(DateTime)).Date
                     : default(DateTime);
+                // The listing shows CreatedAt in the user's timezone, so a parsed date names that
+                // local day; it is moved to the UTC instant at which that day starts.
+                if (dateSearchTerm != default(DateTime))
+                {
+                    var probe = DateTime.SpecifyKind(dateSearchTerm.AddHours(12), DateTimeKind.Utc);
+                    var offset = _timezoneHelper.ConvertToLocalTime(probe, userTimezone) - probe;
+                    dateSearchTerm = DateTime.SpecifyKind(dateSearchTerm - offset, DateTimeKind.Utc);
+                }
 
                 // An empty search or the None query type leaves the set unfiltered. A query type
                 // with no case below is also ignored.
@@ -85,10 +93,8 @@ namespace elralin.Application.Services.AdminServices.KnowledgeAssesmentServices
                             assessments = assessments.Where(r => r.CreatedBy.FirstName.Contains(request.SearchQuery));
                             break;
                         case KnowledgeAssessmentsQueryType.CreatedAt:
-                            // Compares the stored CreatedAt value's date, before any time zone
-                            // conversion, so the day matched may differ from the day shown to the
-                            // user.
-                            assessments = assessments.Where(r => r.CreatedAt.Date == dateSearchTerm);
+                            // Matches the whole day in the user's timezone, the day shown to the user.
+                            assessments = assessments.Where(r => r.CreatedAt >= dateSearchTerm && r.CreatedAt < dateSearchTerm.AddDays(1));
                             break;
                     }
                 }
