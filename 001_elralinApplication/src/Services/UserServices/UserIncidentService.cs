@@ -102,10 +102,14 @@ public class UserIncidentService : IUserIncidentService, IAppService
                 if (request.QueryType == GetUserIncidentsQueryType.SubmittedAt &&
                     DateTime.TryParse(request.SearchQuery, out var dateSearchTerm))
                 {
-                    // Matches a whole calendar day: from midnight of the parsed date up to, but
-                    // not including, the next midnight.
-                    var endOfDay = dateSearchTerm.Date.AddDays(1);
-                    queryable = queryable.Where(i => i.CreatedAt >= dateSearchTerm.Date && i.CreatedAt < endOfDay);
+                    // Matches a whole calendar day in the user's timezone, as the listing shows
+                    // dates: from local midnight of the parsed date up to, but not including, the
+                    // next local midnight.
+                    var probe = DateTime.SpecifyKind(dateSearchTerm.Date.AddHours(12), DateTimeKind.Utc);
+                    var offset = _timezoneHelper.ConvertToLocalTime(probe, _jwtToken.ExtractTimezone()) - probe;
+                    var startOfDay = DateTime.SpecifyKind(dateSearchTerm.Date - offset, DateTimeKind.Utc);
+                    var endOfDay = startOfDay.AddDays(1);
+                    queryable = queryable.Where(i => i.CreatedAt >= startOfDay && i.CreatedAt < endOfDay);
                 }
                 else if (request.QueryType != GetUserIncidentsQueryType.SubmittedAt)
                 {
