@@ -134,6 +134,14 @@ public partial class UserTrainingService : IUserTrainingService, IAppService
             var dateSearchTerm = request.QueryType == GetAllUserTrainingRequestQueryType.AssignedAt
                 ? DateTime.TryParse(request.SearchQuery, out var parsedDate) ? parsedDate.Date : default
                 : default;
+            // The listing shows AssignedAt in the user's timezone, so a parsed date names that
+            // local day; it is moved to the UTC instant at which that day starts.
+            if (dateSearchTerm != default)
+            {
+                var probe = DateTime.SpecifyKind(dateSearchTerm.AddHours(12), DateTimeKind.Utc);
+                var offset = _timezoneHelper.ConvertToLocalTime(probe, userTimezone) - probe;
+                dateSearchTerm = DateTime.SpecifyKind(dateSearchTerm - offset, DateTimeKind.Utc);
+            }
             
             if (!string.IsNullOrEmpty(request.SearchQuery) && request.QueryType != GetAllUserTrainingRequestQueryType.All)
             {
@@ -148,10 +156,10 @@ public partial class UserTrainingService : IUserTrainingService, IAppService
                             r.Training.CreatedBy.FirstName.Contains(request.SearchQuery));
                         break;
                     case GetAllUserTrainingRequestQueryType.AssignedAt:
-                        // Both sides are compared by calendar date only, so a search of 2024-03-05
-                        // matches any assignment made that day whatever its time.
+                        // The whole local day is matched, so a search of 2024-03-05 matches any
+                        // assignment made that day in the user's timezone whatever its time.
                         assignedTrainings = assignedTrainings.Where(r =>
-                            r.AssignedAt.HasValue && r.AssignedAt.Value.Date == dateSearchTerm);
+                            r.AssignedAt.HasValue && r.AssignedAt.Value >= dateSearchTerm && r.AssignedAt.Value < dateSearchTerm.AddDays(1));
                         break;
                     case GetAllUserTrainingRequestQueryType.Status:
                         assignedTrainings = assignedTrainings.Where(r =>
