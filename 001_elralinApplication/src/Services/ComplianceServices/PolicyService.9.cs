@@ -96,9 +96,12 @@ namespace elralin.Application.Services.ComplianceServices
                     if (!string.IsNullOrEmpty(request.SearchQuery) && DateTime.TryParse(request.SearchQuery, out var parsedDate))
                     {
                         // The parsed time of day is dropped, so the filter covers the whole
-                        // calendar day. For example, "2024-03-05 14:30" gives the range from 00:00
-                        // on the 5th up to, but not including, 00:00 on the 6th.
-                        var startDate = parsedDate.Date;
+                        // calendar day in the user's timezone, as the listing shows it. For
+                        // example, "2024-03-05 14:30" gives the range from local 00:00 on the 5th
+                        // up to, but not including, local 00:00 on the 6th.
+                        var probe = DateTime.SpecifyKind(parsedDate.Date.AddHours(12), DateTimeKind.Utc);
+                        var offset = _timezoneHelper.ConvertToLocalTime(probe, _jwtToken.ExtractTimezone() ?? "America/Los_Angeles") - probe;
+                        var startDate = DateTime.SpecifyKind(parsedDate.Date - offset, DateTimeKind.Utc);
                         var endDate = startDate.AddDays(1);
 
                         // The end bound is exclusive, so a policy created exactly at midnight
