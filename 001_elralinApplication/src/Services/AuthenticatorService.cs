@@ -3,7 +3,9 @@ using Microsoft.Extensions.Logging;
 using elralin.Application.Interfaces;
 using elralin.Application.Requests;
 using elralin.Application.Responses;
+using elralin.Domain.Entities.UserAggregate;
 using elralin.Infrastructure.Data.Context;
+using elralin.Infrastructure.Security.CurrentUserExtract;
 using elralin.Shared.Abstractions;
 using elralin.Shared.Result;
 using System;
@@ -16,11 +18,13 @@ namespace elralin.Application.Services
     {
         private readonly DatabaseContext _context;
         private readonly ILogger<AuthenticatorService> _logger;
+        private readonly ICurrentUserProvider _currentUser;
 
-        public AuthenticatorService(DatabaseContext context, ILogger<AuthenticatorService> logger)
+        public AuthenticatorService(DatabaseContext context, ILogger<AuthenticatorService> logger, ICurrentUserProvider currentUser)
         {
             _context = context;
             _logger = logger;
+            _currentUser = currentUser;
         }
 
         public async Task<ApiResult<MfaAuthenticatorTokenResponse>> GetAuthenticatorKeyAsync(ProfileUserIdRequest request)
@@ -66,6 +70,11 @@ namespace elralin.Application.Services
                 {
                     return ApiResult.ResponseNotFound("User not found");
                 }
+
+                if (!await IsSameOrganizationAsync(user))
+                {
+                    return ApiResult.ResponseNotFound("User not found");
+                }
                 
                 user.AuthenticatorKey = request.Token;
                 user.AuthenticatorType = Shared.Enums.AuthenticatorTypeEnum.Google;
@@ -94,6 +103,11 @@ namespace elralin.Application.Services
                     return ApiResult.ResponseNotFound("User not found");
                 }
 
+                if (!await IsSameOrganizationAsync(user))
+                {
+                    return ApiResult.ResponseNotFound("User not found");
+                }
+
                 user.AuthenticatorKey = null;
                 user.AuthenticatorType = Shared.Enums.AuthenticatorTypeEnum.Google;
                 user.IsTwoFactorEnabled = false;
@@ -107,6 +121,17 @@ namespace elralin.Application.Services
                 _logger.LogError(ex, "Error in AuthenticatorService: {Message}", ex.Message);
                 return ApiResult.ResponseServerError(ex.InnerException?.Message ?? ex.Message);
             }
+        }
+
+        private async Task<bool> IsSameOrganizationAsync(User target)
+        {
+            var ctx = _currentUser.GetCurrentUser();
+            if (ctx == null || ctx.Id == Guid.Empty)
+                return false;
+            var requestingUser = await _context.Users.FirstOrDefaultAsync(u => u.Id == ctx.Id);
+            if (requestingUser == null)
+                return false;
+            return (requestingUser.ParentId ?? requestingUser.Id) == (target.ParentId ?? target.Id);
         }
     }
 }
