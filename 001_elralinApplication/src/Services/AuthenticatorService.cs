@@ -34,7 +34,7 @@ namespace elralin.Application.Services
                 var user = await _context.Users
                     .Where(x => x.Id.Equals(Guid.Parse(request.userId)))
                     .FirstOrDefaultAsync();
-                if (user is null)
+                if (user is null || !await IsSameOrganizationAsync(user))
                 {
                     return ApiResult<MfaAuthenticatorTokenResponse>.ResponseNotFound("User not found");
                 }
