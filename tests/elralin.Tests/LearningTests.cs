@@ -8,6 +8,7 @@ using elralin.Application.Requests.AdminRequests.KnowledgeAssessmentCreate;
 using elralin.Application.Requests.AdminRequests.LearningPathRequests;
 using elralin.Application.Requests.AdminRequests.RetakeRequests;
 using elralin.Domain.Entities.LearningPathAggregate;
+using elralin.Domain.Entities.RelationshipEntitiesAggregate;
 using elralin.Domain.Entities.TrainingAggregate;
 using elralin.Infrastructure.Data.Context;
 using elralin.Infrastructure.Reminders.BackgroundServices;
@@ -68,13 +69,15 @@ public class LearningTests : IDisposable
     {
         var token = (string)(await _accounts.SignUpAsync("leo@clinic.test"))["accessToken"]!;
         var userId = UserId(token);
-        var trainingId = await WithDatabaseAsync(async context =>
+        var (trainingId, droppedId) = await WithDatabaseAsync(async context =>
         {
             var training = new Training { Title = "Privacy rule", Category = TrainingCategoryEnum.Policies, UserId = userId };
-            context.Trainings.Add(training);
+            var dropped = new Training { Title = "Security rule", Category = TrainingCategoryEnum.Policies, UserId = userId };
+            context.Trainings.AddRange(training, dropped);
             await context.SaveChangesAsync();
-            return training.Id;
+            return (training.Id, dropped.Id);
         });
+        var assessmentId = await CreateAndAssignAsync(token, "HIPAA basics", 1);
         var pathId = await AsUserAsync(token, async services =>
         {
             var paths = services.GetRequiredService<IAdminLearningPathService>();
@@ -83,18 +86,31 @@ public class LearningTests : IDisposable
                 Title = "New starters",
                 VisibilityStatus = LearningPathVisibilityStatusEnum.Published,
                 CategoryIds = [],
-                SequenceRequests = [new LearningPathSequenceRequest { Category = TrainingCategoryEnum.Policies, TrainingId = trainingId.ToString() }]
+                SequenceRequests = [new LearningPathSequenceRequest { Category = TrainingCategoryEnum.Policies, TrainingId = trainingId.ToString() },
+                    new LearningPathSequenceRequest { Category = TrainingCategoryEnum.Policies, TrainingId = droppedId.ToString() }]
             })).IsSuccess);
-            var id = services.GetRequiredService<DatabaseContext>().LearningPaths.Single(path => path.Title == "New starters").Id;
-            Assert.True((await paths.AssignAsync(new AssignLearningPathRequest { LearningPathId = id, UserIds = [userId] })).IsSuccess);
-            return id;
+            var context = services.GetRequiredService<DatabaseContext>();
+            var path = context.LearningPaths.Single(path => path.Title == "New starters");
+            var kept = context.LearningSequences.Single(sequence => sequence.LearningPathId == path.Id && sequence.TrainingId == trainingId);
+            Assert.True((await paths.UpdateAsync(path.Id, new UpdateLearningPathRequest
+            {
+                Title = "New starters",
+                VisibilityStatus = LearningPathVisibilityStatusEnum.Published,
+                SequenceRequests = [new UpdateLearningPathSequenceRequest { Id = kept.Id.ToString(), Category = TrainingCategoryEnum.Policies, TrainingId = trainingId.ToString() }]
+            })).IsSuccess);
+            path.AssessmentId = assessmentId;
+            await context.SaveChangesAsync();
+            Assert.True((await paths.AssignAsync(new AssignLearningPathRequest { LearningPathId = path.Id, UserIds = [userId] })).IsSuccess);
+            return path.Id;
         });
 
         var list = await GetDataAsync("/api/user/learning-paths?pageNumber=1&pageSize=10", token);
         Assert.Contains(list["items"]!, item => (Guid)item["id"]! == pathId);
+        var pending = await GetDataAsync("/api/user/learning-paths?pageNumber=1&pageSize=10&status=Pending", token);
+        Assert.Contains(pending["items"]!, item => (Guid)item["id"]! == pathId);
         var detail = await GetDataAsync($"/api/user/learning-paths/{pathId}", token);
         Assert.Equal("New starters", (string)detail["title"]!);
-        Assert.Equal("Privacy rule", (string)detail["trainings"]!["items"]!.Single()["title"]!);
+        Assert.Equal("Privacy rule", (string)detail["trainings"]!["items"]!.Single(item => !(bool)item["isFinalAssessment"]!)["title"]!);
         await _accounts.MailAsync("leo@clinic.test", "Assigned New Learning Path");
     }
 
@@ -121,6 +137,29 @@ public class LearningTests : IDisposable
         Assert.True(approved.IsSuccess, approved.Message);
         await MailContainingAsync("rita@clinic.test", "Your retake request for &quot;HIPAA basics&quot; has been approved.");
         Assert.Equal(HttpStatusCode.OK, (await SendAsync(HttpMethod.Get, $"/api/user/knowledge-assessments/{assessmentId}", token)).StatusCode);
+    }
+
+    [Fact]
+    public async Task Two_employees_of_one_admin_each_request_a_retake_of_the_same_training()
+    {
+        var adminId = UserId((string)(await _accounts.SignUpAsync("hana@clinic.test"))["accessToken"]!);
+        var tokens = new[] { (string)(await _accounts.SignUpAsync("omar@clinic.test"))["accessToken"]!, (string)(await _accounts.SignUpAsync("pia@clinic.test"))["accessToken"]! };
+        var trainingId = await WithDatabaseAsync(async context =>
+        {
+            var training = new Training { Title = "Privacy rule", Category = TrainingCategoryEnum.Policies, UserId = adminId };
+            context.Trainings.Add(training);
+            foreach (var token in tokens)
+            {
+                (await context.Users.SingleAsync(user => user.Id == UserId(token))).ParentId = adminId;
+                context.AssignedTrainings.Add(new AssignedTraining { TrainingId = training.Id, AssignedToId = UserId(token), AssignedById = adminId });
+            }
+            await context.SaveChangesAsync();
+            return training.Id;
+        });
+
+        foreach (var token in tokens)
+            Assert.Equal(HttpStatusCode.Created, (await SendAsync(HttpMethod.Post, "/api/UserRetake", token,
+                new { requestReason = "Please", type = RetakeType.Training, trainingId })).StatusCode);
     }
 
     [Fact]
