@@ -189,6 +189,8 @@ public class IncidentTests : IDisposable
         var id = await ReportAsync(route: "create-Incident");
 
         await OkAsync(PostAsync($"/api/Incidents/{id}/begin-investigation"));
+        Assert.Equal(HttpStatusCode.BadRequest, (await PostAsync($"/api/Incidents/{id}/submit-breach-assessment", Form(("Result", "Breach"),
+            ("IsInitialDetermination", "false"), ("Justification", "PHI reached a pharmacy."), ("DiscoveryDate", "2026-12-02")))).StatusCode);
         await OkAsync(PostAsync($"/api/Incidents/{id}/submit-breach-assessment", Form(("Result", "Breach"), ("IsInitialDetermination", "false"),
             ("Justification", "PHI reached a pharmacy."), ("DiscoveryDate", "2026-12-02"), ("BreachSizeClassification", "FewerThan500"))));
 

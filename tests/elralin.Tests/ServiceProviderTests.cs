@@ -2,7 +2,10 @@ using System.Net;
 using System.Net.Http.Headers;
 using System.Net.Http.Json;
 using System.Text.RegularExpressions;
+using System.Web;
+using Microsoft.Extensions.DependencyInjection;
 using Newtonsoft.Json.Linq;
+using elralin.Infrastructure.Data.Context;
 using elralin.Shared.Enums;
 using elralin.Shared.Enums.ComplianceManagement;
 
@@ -119,8 +122,9 @@ public class ServiceProviderTests : IDisposable
 
         (await SendAsync(HttpMethod.Post, "/api/Agreement", bearer, Form("Title", "BAA 2026", "Type", AgreementTypeEnum.BusinessAssociateAgreement,
             "ServiceProviderId", provider["id"]!, "Body", "<p>Terms</p>", "UploadType", ServiceProviderUploadTypeEnum.Create,
-            "RecipientEmail", "legal@vendor.test", "IsDraft", "false"))).EnsureSuccessStatusCode();
-        await _accounts.MailAsync("legal@vendor.test", "HIPAA Agreement");
+            "RecipientEmail", "legal+baa@vendor.test", "IsDraft", "false"))).EnsureSuccessStatusCode();
+        var link = WebUtility.HtmlDecode(Regex.Match(await _accounts.MailAsync("legal+baa@vendor.test", "HIPAA Agreement"), "href=\"([^\"]+)\"").Groups[1].Value);
+        Assert.Equal("legal+baa@vendor.test", HttpUtility.ParseQueryString(link.Split('?')[1])["email"]);
 
         var agreements = await DataOf(await SendAsync(HttpMethod.Get, "/api/Agreement?pageNumber=1&pageSize=10", bearer));
         var agreement = agreements!["items"]!.Single();
@@ -130,6 +134,15 @@ public class ServiceProviderTests : IDisposable
             "ServiceProviderId", provider["id"]!, "Body", "<p>New terms</p>", "UploadType", ServiceProviderUploadTypeEnum.Create, "IsDraft", "true"))).EnsureSuccessStatusCode();
         var read = await DataOf(await SendAsync(HttpMethod.Get, $"/api/Agreement/{agreement["id"]}/service-provider/{provider["id"]}", bearer));
         Assert.Equal("BAA 2026 v2", (string)read!["title"]!);
+        var member = (string)(await _accounts.SignUpAsync("clerk@clinic.test"))["accessToken"]!;
+        using (var scope = _factory.Services.CreateScope())
+        {
+            var context = scope.ServiceProvider.GetRequiredService<DatabaseContext>();
+            context.Users.Single(u => u.Email.Address == "clerk@clinic.test").ParentId = context.Users.Single(u => u.Email.Address == "baa@clinic.test").Id;
+            await context.SaveChangesAsync();
+        }
+        Assert.Equal((string)agreement["id"]!, (string)(await DataOf(await SendAsync(HttpMethod.Get, "/api/Agreement?pageNumber=1&pageSize=10", member)))!["items"]!.Single()["id"]!);
+        Assert.Equal(HttpStatusCode.OK, (await SendAsync(HttpMethod.Get, $"/api/Agreement/{agreement["id"]}/service-provider/{provider["id"]}", member)).StatusCode);
         (await SendAsync(HttpMethod.Post, $"/api/Agreement/{agreement["id"]}/resend", bearer)).EnsureSuccessStatusCode();
         await _accounts.MailAsync("contact@vendor.test", "HIPAA Agreement");
 

@@ -126,6 +126,10 @@ public class TrainingTests : IDisposable
         await Accounts.DataAsync(await SendAsync(HttpMethod.Post, $"/api/trainings/{area}/upload", token, upload));
         var list = await Accounts.DataAsync(await SendAsync(HttpMethod.Get, $"/api/trainings/{area}?PageNumber=1&PageSize=10", token));
         Assert.Equal(2, (int)list["totalCount"]!);
+        // Midday UTC falls on the same calendar day in UTC and in the user's timezone, so the date search finds it either way.
+        var createdAt = Seed(context => context.Trainings.Single(t => t.Id == Guid.Parse(id)).CreatedAt = DateTime.UtcNow.Date.AddHours(12));
+        var byDate = await Accounts.DataAsync(await SendAsync(HttpMethod.Get, $"/api/trainings/{area}?PageNumber=1&PageSize=10&QueryType=CreatedAt&SearchQuery={createdAt:yyyy-MM-dd}", token));
+        Assert.Contains(byDate["items"]!, item => (string)item["id"]! == id);
 
         var detail = await Accounts.DataAsync(await SendAsync(HttpMethod.Get, $"/api/trainings/{area}/{id}", token));
         var module = detail["modules"]!.Single();
