@@ -225,7 +225,9 @@ public partial class UserLearningPathService : IUserLearningPathService, IAppSer
                                     && _context.AssignedAssessments.Any(aa =>
                                         aa.AssessmentId == lp.AssessmentId.Value
                                         && aa.UserId == userId
-                                        && !aa.IsDeleted)
+                                        && !aa.IsDeleted
+                                        && (aa.ProgressStatus == TrainingProgressStatus.InProgress
+                                            || aa.ProgressStatus == TrainingProgressStatus.Completed))
                                 )
                             )
                         ),
