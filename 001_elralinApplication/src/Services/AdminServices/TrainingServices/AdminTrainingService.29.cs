@@ -102,13 +102,12 @@ namespace elralin.Application.Services.AdminServices.TrainingServices
 
                 if (request!.HasCertificate == true)
                 {
-                    training.TrainingCertificateId = request!.TrainingCertificateId;
-
                     var preCert = await _context.TrainingCertificates
                         .FirstOrDefaultAsync(q => q.Id == request.TrainingCertificateId && q.UserId == parentId);
 
                     if (preCert != null)
                     {
+                        training.TrainingCertificateId = request!.TrainingCertificateId;
                         preCert.TrainingId = training.Id;
                         _context.TrainingCertificates.Update(preCert);
                     }
