@@ -78,6 +78,19 @@ namespace elralin.Application.Services.AdminServices.TrainingServices
                 if (training == null)
                     return ApiResult.ResponseNotFound("No training found on the server!");
 
+                // Validate requested category IDs before any changes are saved
+                if (request.CategoryIds != null && request.CategoryIds.Any())
+                {
+                    var requestedValidCategoryCount = await _context.Categories
+                        .Where(c => request.CategoryIds.Contains(c.Id) && !c.IsDeleted)
+                        .CountAsync();
+
+                    if (requestedValidCategoryCount != request.CategoryIds.Count)
+                    {
+                        return ApiResult.ResponseBadRequest("One or more category IDs are invalid.");
+                    }
+                }
+
                 var previousVersion = training.Version;
 
                 //Only the training that are still in draft can be scheduled. Note: Training that were publish earlier and scheduled will be blocked from re-scheduled since it's already published.
