@@ -46,6 +46,17 @@ public partial class AdminTrainingService : IAdminTrainingService, IAppService
             if (training == null) return ApiResult.ResponseNotFound($"No such {typeName} found on the server!");
 
             if (request.UserIds != null && request.UserIds.Any())
+            {
+                foreach (var requestedUserId in request.UserIds.Distinct())
+                {
+                    if (await _extractParent.GetParentIdAsync(requestedUserId) != parentId)
+                    {
+                        return ApiResult.ResponseNotFound("One or more of the provided users were not found in your organization.");
+                    }
+                }
+            }
+
+            if (request.UserIds != null && request.UserIds.Any())
                 training.AssigneeType = TrainingAssigneeTypeEnum.User;
             else if (request.TeamIds != null && request.TeamIds.Any())
                 training.AssigneeType = TrainingAssigneeTypeEnum.Team;
