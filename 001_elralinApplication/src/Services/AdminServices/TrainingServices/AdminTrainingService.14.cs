@@ -87,6 +87,10 @@ public partial class AdminTrainingService : IAdminTrainingService, IAppService
                     orgLogoUrl = logo.FilePath;
             }
 
+            var allowedHosts = new HashSet<string>(StringComparer.OrdinalIgnoreCase) { "assets.example" };
+            if (orgLogoUrl is not null && Uri.TryCreate(orgLogoUrl, UriKind.Absolute, out var logoUri))
+                allowedHosts.Add(logoUri.Host);
+
             // "Organization" stands in for the name only in the header. The {{organization_name}}
             // placeholder resolves to an empty string in that case.
             var orgName = WebUtility.HtmlEncode(ownerOrg?.Name ?? "Organization");
@@ -134,6 +138,9 @@ public partial class AdminTrainingService : IAdminTrainingService, IAppService
                 {
                     html.AppendLine("<div class='signature-section'>");
                     html.AppendLine("<div class='signature-label'>Signature:</div>");
+                    string signatureRaw = sigUrl.Location.ToString();
+                    if (Uri.TryCreate(signatureRaw, UriKind.Absolute, out var signatureUri))
+                        allowedHosts.Add(signatureUri.Host);
                     string sigLocation = WebUtility.HtmlEncode(sigUrl.Location.ToString());
                     html.AppendLine($"<img src='{sigLocation}' class='signature-image' alt='Signature' />");
                     html.AppendLine("</div>");
@@ -204,6 +211,18 @@ public partial class AdminTrainingService : IAdminTrainingService, IAppService
             using (browser)
             using (var page = await browser!.NewPageAsync())
             {
+                await page.SetJavaScriptEnabledAsync(false);
+                await page.SetRequestInterceptionAsync(true);
+                page.Request += async (sender, e) =>
+                {
+                    if (!e.Request.IsNavigationRequest
+                        && Uri.TryCreate(e.Request.Url, UriKind.Absolute, out var reqUri)
+                        && (reqUri.Scheme == Uri.UriSchemeHttps || reqUri.Scheme == Uri.UriSchemeHttp)
+                        && allowedHosts.Contains(reqUri.Host))
+                        await e.Request.ContinueAsync();
+                    else
+                        await e.Request.AbortAsync();
+                };
                 await page.SetContentAsync(html.ToString());
                 // Waiting for network idle lets the remote logo and signature images load before
                 // printing. Without it they may be missing from the PDF.
