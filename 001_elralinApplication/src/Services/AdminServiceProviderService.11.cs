@@ -70,7 +70,7 @@ public partial class AdminServiceProviderService : IAdminServiceProviderService,
 
             var serviceProvider =
                 await _context.ServiceProviders.FirstOrDefaultAsync(q =>
-                    q.Id == request.ServiceProviderId && !q.IsDeleted);
+                    q.Id == request.ServiceProviderId && !q.IsDeleted && q.UserId == parentId);
 
             if (serviceProvider == null)
             {
@@ -211,8 +211,10 @@ public partial class AdminServiceProviderService : IAdminServiceProviderService,
                 return ApiResult.ResponseNotFound("No such vendor assessment document found against the provided id.");
             }
 
+            var parentId = await _extractParent.GetParentIdAsync(userInfo.Id);
+
             var serviceProvider = await _context.ServiceProviders.FirstOrDefaultAsync(q =>
-                q.Id == request.ServiceProviderId && !q.IsDeleted);
+                q.Id == request.ServiceProviderId && !q.IsDeleted && q.UserId == parentId);
             if (serviceProvider == null)
             {
                 return ApiResult.ResponseNotFound("No such service provider found against the provided id.");
@@ -220,11 +222,6 @@ public partial class AdminServiceProviderService : IAdminServiceProviderService,
 
             if (request.File is not null)
             {
-                if (!string.IsNullOrWhiteSpace(vendorAssessmentDoc.FilePath))
-                {
-                    await _fileStorage.DeleteFileAsync(vendorAssessmentDoc.FilePath);
-                }
-                
                 var folder = _configuration["FilePaths:VendorAssessments"];
                 if (string.IsNullOrWhiteSpace(folder))
                 {
@@ -253,10 +250,19 @@ public partial class AdminServiceProviderService : IAdminServiceProviderService,
                 var uploaded = await _fileStorage.UploadFileAsync(request.File, fullFilePath);
                 if (uploaded.Status == 200)
                 {
+                    if (!string.IsNullOrWhiteSpace(vendorAssessmentDoc.FilePath))
+                    {
+                        await _fileStorage.DeleteFileAsync(vendorAssessmentDoc.FilePath);
+                    }
+
                     vendorAssessmentDoc.FilePath = fullFilePath;
                     vendorAssessmentDoc.FileName = request.File.FileName;
                     vendorAssessmentDoc.FileType = Path.GetExtension(request.File.FileName);
                     vendorAssessmentDoc.UpdatedAt = DateTime.UtcNow;
+                }
+                else
+                {
+                    return ApiResult.ResponseServerError("Failed to upload the file. Please try again.");
                 }
             }
 

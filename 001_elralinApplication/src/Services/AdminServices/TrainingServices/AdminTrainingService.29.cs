@@ -78,6 +78,19 @@ namespace elralin.Application.Services.AdminServices.TrainingServices
                 if (training == null)
                     return ApiResult.ResponseNotFound("No training found on the server!");
 
+                // Validate requested category IDs before any changes are saved
+                if (request.CategoryIds != null && request.CategoryIds.Any())
+                {
+                    var requestedValidCategoryCount = await _context.Categories
+                        .Where(c => request.CategoryIds.Contains(c.Id) && !c.IsDeleted)
+                        .CountAsync();
+
+                    if (requestedValidCategoryCount != request.CategoryIds.Count)
+                    {
+                        return ApiResult.ResponseBadRequest("One or more category IDs are invalid.");
+                    }
+                }
+
                 var previousVersion = training.Version;
 
                 //Only the training that are still in draft can be scheduled. Note: Training that were publish earlier and scheduled will be blocked from re-scheduled since it's already published.
@@ -102,13 +115,12 @@ namespace elralin.Application.Services.AdminServices.TrainingServices
 
                 if (request!.HasCertificate == true)
                 {
-                    training.TrainingCertificateId = request!.TrainingCertificateId;
-
                     var preCert = await _context.TrainingCertificates
                         .FirstOrDefaultAsync(q => q.Id == request.TrainingCertificateId && q.UserId == parentId);
 
                     if (preCert != null)
                     {
+                        training.TrainingCertificateId = request!.TrainingCertificateId;
                         preCert.TrainingId = training.Id;
                         _context.TrainingCertificates.Update(preCert);
                     }
@@ -455,10 +467,11 @@ namespace elralin.Application.Services.AdminServices.TrainingServices
                                     var generatedFilePath = Path.Combine(path!, customFileName);
 
                                     dynamic trainingCoverImage = await _fileStorage.UploadBase64FileAsync(attachRequest.ContentFileBase64, generatedFilePath);
-                                    if (trainingCoverImage.Status == 200)
+                                    if (trainingCoverImage.Status != 200)
                                     {
-                                        newAttachment.ContentPath = generatedFilePath;
+                                        return ApiResult.ResponseBadRequest("Failed to upload main attachment, Please try again!");
                                     }
+                                    newAttachment.ContentPath = generatedFilePath;
 
                                     generatedFilePath = null;
                                 }
