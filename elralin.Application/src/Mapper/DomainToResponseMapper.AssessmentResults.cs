@@ -18,7 +18,7 @@ namespace elralin.Application.Mapper;
 /// </summary>
 public partial class DomainToResponseMapper : Profile
 {
-    private void ConfigureMaps6()
+    private void ConfigureAssessmentResultMaps()
     {
 
         // History snapshot mapping. Categories and Users are ignored, so they stay at their

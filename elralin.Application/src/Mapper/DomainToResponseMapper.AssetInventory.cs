@@ -58,7 +58,7 @@ namespace elralin.Application.Mapper
     public partial class DomainToResponseMapper : Profile
     {
        
-        private void ConfigureMaps10()
+        private void ConfigureAssetInventoryMaps()
         {
             #region Asset Inventory
             

@@ -14,7 +14,7 @@ using System.Linq.Expressions;
 namespace elralin.Application.Mapper;
 public partial class DomainToResponseMapper : Profile
 {
-    private void ConfigureMaps9()
+    private void ConfigureComplianceMaps()
     {
         // This name is not trimmed, so a null last name leaves a trailing space.
         CreateMap<IncidentCategory, IncidentCategoryResponse>()

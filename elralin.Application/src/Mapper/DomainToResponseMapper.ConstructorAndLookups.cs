@@ -32,13 +32,13 @@ public partial class DomainToResponseMapper : Profile
     /// </summary>
     public DomainToResponseMapper()
     {
-        ConfigureMaps2();
-        ConfigureMaps3();
-        ConfigureMaps5();
-        ConfigureMaps7();
-        ConfigureMaps8();
-        ConfigureMaps9();
-        ConfigureMaps6();
+        ConfigureOrganizationMaps();
+        ConfigureTrainingMaps();
+        ConfigureKnowledgeAssessmentMaps();
+        ConfigureUserLearningMaps();
+        ConfigureIncidentAndRetakeMaps();
+        ConfigureComplianceMaps();
+        ConfigureAssessmentResultMaps();
 
         // Certificates: a training's certificate settings, read back for editing.
         CreateMap<TrainingCertificate, TrainingCertificateResponse>()

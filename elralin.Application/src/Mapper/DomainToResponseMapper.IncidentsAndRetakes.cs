@@ -21,7 +21,7 @@ namespace elralin.Application.Mapper
         /// Maps stored domain records to client response shapes. The maps are defined once in this
         /// constructor when the profile is registered.
         /// </summary>
-        private void ConfigureMaps8()
+        private void ConfigureIncidentAndRetakeMaps()
         {
 
             #region Compliance Management

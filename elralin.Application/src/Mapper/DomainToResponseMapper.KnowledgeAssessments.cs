@@ -17,7 +17,7 @@ public partial class DomainToResponseMapper : Profile
     /// listed here by matching names, so renaming a response property silently changes what is
     /// mapped.
     /// </summary>
-    private void ConfigureMaps5()
+    private void ConfigureKnowledgeAssessmentMaps()
     {
         // TrainingName joins the display names of the categories of non-deleted linked trainings,
         // de-duplicated, e.g. two trainings in one category and one in another give "A, B". With

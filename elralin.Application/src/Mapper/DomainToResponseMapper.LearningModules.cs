@@ -50,7 +50,7 @@ namespace elralin.Application.Mapper
     /// </summary>
     public partial class DomainToResponseMapper : Profile
     {
-        private void ConfigureMaps4()
+        private void ConfigureLearningModuleMaps()
         {
 
             // The response carries only the ids of the modules behind each content entry, not the

@@ -24,7 +24,7 @@ namespace elralin.Application.Mapper;
 public partial class DomainToResponseMapper : Profile
 {
 
-    private void ConfigureMaps2()
+    private void ConfigureOrganizationMaps()
     {
 
         // User and its Email must be loaded. In in-memory mapping, a null User or Email throws

@@ -48,7 +48,7 @@ namespace elralin.Application.Mapper
     /// </summary>
     public partial class DomainToResponseMapper : AutoMapper.Profile
     {
-        private void ConfigureMaps12()
+        private void ConfigureTenantAndDeviceMaps()
         {
             #region Tenant
             CreateMap<Tenant, TenantResponse>();

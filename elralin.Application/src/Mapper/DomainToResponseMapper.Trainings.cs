@@ -24,7 +24,7 @@ namespace elralin.Application.Mapper
         /// property on either side silently stops being copied unless the configuration is
         /// validated.
         /// </summary>
-        private void ConfigureMaps3()
+        private void ConfigureTrainingMaps()
         {
 
 

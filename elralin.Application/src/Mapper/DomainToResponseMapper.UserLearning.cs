@@ -21,7 +21,7 @@ public partial class DomainToResponseMapper : Profile
     /// All maps are registered when the profile is built. A member added to a response type must be
     /// mapped or ignored here.
     /// </summary>
-    private void ConfigureMaps7()
+    private void ConfigureUserLearningMaps()
     {
         // Learning Path mappings for employee list
         CreateMap<LearningPath, UserLearningPathListResponse>()

@@ -35,7 +35,7 @@ namespace elralin.Application.Mapper
         /// Exposure (Less than 10k records estimated), Safeguards Adjustment (0), Operational
         /// Impact (3)".
         /// </summary>
-        private void ConfigureMaps11()
+        private void ConfigureVendorAndAssetMaps()
         {
 
             // Detail Response mapping

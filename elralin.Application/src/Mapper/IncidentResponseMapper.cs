@@ -6,10 +6,8 @@ using elralin.Shared.Extensions;
 namespace elralin.Application.Mapper;
 
 /// <summary>
-/// The incident maps of DomainToResponseMapper.8.cs (#region Incident) and DomainToResponseMapper.9.cs,
-/// pointed at the current IncidentResponse, while the DomainToResponseMapper pieces are not yet
-/// joined into one built class. When they are, these maps belong in its constructor and this
-/// profile goes.
+/// The incident maps of DomainToResponseMapper.IncidentsAndRetakes.cs (#region Incident) and
+/// DomainToResponseMapper.Compliance.cs, pointed at the current IncidentResponse.
 /// </summary>
 public class IncidentResponseMapper : Profile
 {
