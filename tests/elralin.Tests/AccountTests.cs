@@ -60,6 +60,7 @@ public class AccountTests : IDisposable
 
         Assert.Equal(HttpStatusCode.OK, (await _accounts.PostAsync("/api/auth/forgot-password", new { email = "joan@clinic.test" })).StatusCode);
         var code = Accounts.Code(await _accounts.MailAsync("joan@clinic.test", "Password Reset Request"), "Reset code");
+        Assert.Equal(HttpStatusCode.BadRequest, (await _accounts.PostAsync("/api/auth/reset-password", new { token = code, newPassword = "abcde", confirmPassword = "abcde" })).StatusCode);
         var reset = await _accounts.PostAsync("/api/auth/reset-password", new { token = code, newPassword = "N3w!Secret", confirmPassword = "N3w!Secret" });
 
         Assert.Equal(HttpStatusCode.OK, reset.StatusCode);

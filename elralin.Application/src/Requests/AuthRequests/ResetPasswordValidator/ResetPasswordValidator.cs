@@ -26,13 +26,15 @@ public class ResetPasswordRequestValidator : AbstractValidator<ResetPasswordRequ
             .NotEmpty()
             .WithMessage("{PropertyName} is required.");
         
-        // The minimum here is 5 and no complexity pattern applies, unlike registration and login,
-        // which require 6 characters and a character-class pattern.
+        // As at registration, the new password needs 6 to 36 characters with a lowercase letter,
+        // an uppercase letter, a digit and a character outside those sets.
         RuleFor(req => req.NewPassword)
             .NotEmpty()
             .WithMessage("{PropertyName} is required")
-            .MinimumLength(5)
+            .MinimumLength(6)
             .WithMessage("{PropertyName} length must be at least {MinLength} characters.")
+            .Matches(@"^(?=.*[a-z])(?=.*[A-Z])(?=.*\d)(?=.*[^\da-zA-Z]).{6,36}$")
+            .WithMessage("{PropertyName} must contain at least one uppercase letter,one lower case, one number, and one special character.")
             .WithName("new password");
 
         // Equal compares against NewPassword exactly (ordinal), so a difference in case is a
