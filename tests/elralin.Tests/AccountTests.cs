@@ -1,4 +1,9 @@
 using System.Net;
+using Microsoft.EntityFrameworkCore;
+using Microsoft.Extensions.DependencyInjection;
+using elralin.Infrastructure.Data.Context;
+using elralin.Shared.Enums;
+using elralin.Shared.Enums.User;
 
 namespace elralin.Tests;
 
@@ -66,6 +71,40 @@ public class AccountTests : IDisposable
         Assert.Equal(HttpStatusCode.OK, reset.StatusCode);
         Assert.Equal(HttpStatusCode.OK, (await _accounts.LogInAsync("joan@clinic.test", "N3w!Secret")).StatusCode);
         Assert.NotEqual(HttpStatusCode.OK, (await _accounts.LogInAsync("joan@clinic.test")).StatusCode);
+    }
+
+    [Fact]
+    public async Task A_deactivated_account_stays_inactive_after_a_new_verification_link_or_a_password_reset()
+    {
+        await _accounts.SignUpAsync("rose@clinic.test");
+        Guid userId;
+        using (var scope = _factory.Services.CreateScope())
+        {
+            // Deactivated, as the organisation's admin does with the user's status switch.
+            var context = scope.ServiceProvider.GetRequiredService<DatabaseContext>();
+            var user = await context.Users.SingleAsync(u => u.Email.Address == "rose@clinic.test");
+            (user.Status, userId) = (UserStatus.InActive, user.Id);
+            await context.SaveChangesAsync();
+        }
+
+        Assert.Equal(HttpStatusCode.OK, (await _accounts.PostAsync("/api/auth/resend-account-verification-email", new { email = "rose@clinic.test" })).StatusCode);
+        string link;
+        using (var scope = _factory.Services.CreateScope())
+            link = await scope.ServiceProvider.GetRequiredService<DatabaseContext>().Tokens
+                .Where(t => t.UserId == userId && t.TokenType == TokenTypeEnum.Account && t.RevokedAt == null).Select(t => t.Access).SingleAsync();
+        Assert.Equal(HttpStatusCode.Forbidden, (await _accounts.PostAsync("/api/auth/verify-account", new { token = link })).StatusCode);
+
+        Assert.Equal(HttpStatusCode.OK, (await _accounts.PostAsync("/api/auth/forgot-password", new { email = "rose@clinic.test" })).StatusCode);
+        var code = Accounts.Code(await _accounts.MailAsync("rose@clinic.test", "Password Reset Request"), "Reset code");
+        Assert.Equal(HttpStatusCode.OK, (await _accounts.PostAsync("/api/auth/reset-password", new { token = code, newPassword = "N3w!Secret", confirmPassword = "N3w!Secret" })).StatusCode);
+        Assert.Equal(HttpStatusCode.Forbidden, (await _accounts.LogInAsync("rose@clinic.test", "N3w!Secret")).StatusCode);
+
+        // An account never verified is still activated by a password reset.
+        (await _accounts.RegisterAsync("lily@clinic.test")).EnsureSuccessStatusCode();
+        Assert.Equal(HttpStatusCode.OK, (await _accounts.PostAsync("/api/auth/forgot-password", new { email = "lily@clinic.test" })).StatusCode);
+        code = Accounts.Code(await _accounts.MailAsync("lily@clinic.test", "Password Reset Request"), "Reset code");
+        Assert.Equal(HttpStatusCode.OK, (await _accounts.PostAsync("/api/auth/reset-password", new { token = code, newPassword = "N3w!Secret", confirmPassword = "N3w!Secret" })).StatusCode);
+        Assert.Equal(HttpStatusCode.OK, (await _accounts.LogInAsync("lily@clinic.test", "N3w!Secret")).StatusCode);
     }
 
     [Fact]

@@ -738,6 +738,9 @@ namespace elralin.Application.Services
                 if (userInfo.Status == UserStatus.Active)
                     return ApiResult.ResponseConflict("Your account has already been verified.");
 
+                if (userInfo.Status is UserStatus.InActive or UserStatus.Suspended or UserStatus.Locked)
+                    return ApiResult.ResponseForbidden("Your account has been deactivated. Please contact your administrator.");
+
                 userInfo.Status = UserStatus.Active;
                 userInfo.AddDomainEvent(new AccountVerified(userInfo));
                 userInfo.AddDomainEvent(new UserRegistered(userInfo));
@@ -827,9 +830,11 @@ namespace elralin.Application.Services
                     return ApiResult.ResponseUnprocessableEntity("The new password cannot be the same as the current password. Please choose a different one.");
 
                 userInfo.SetHashedPassword(hashService.Hash(request.NewPassword));
-                // A successful reset also activates the account. An unverified user who resets
-                // their password can log in without using the verification link.
-                userInfo.Status = UserStatus.Active;
+                // A successful reset also activates an account that was not deactivated. An
+                // unverified user who resets their password can log in without using the
+                // verification link.
+                if (userInfo.Status is not (UserStatus.InActive or UserStatus.Suspended or UserStatus.Locked))
+                    userInfo.Status = UserStatus.Active;
                 userInfo.AddDomainEvent(new PasswordResetSucceeded(userInfo));
 
                 // The reset token is revoked in the same save as the new password hash, so the
