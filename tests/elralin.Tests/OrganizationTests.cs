@@ -1,9 +1,15 @@
+using System.IdentityModel.Tokens.Jwt;
 using System.Net;
 using System.Net.Http.Headers;
 using System.Net.Http.Json;
+using System.Security.Claims;
+using Microsoft.AspNetCore.Http;
 using Microsoft.EntityFrameworkCore;
 using Microsoft.Extensions.DependencyInjection;
 using Newtonsoft.Json.Linq;
+using elralin.Application.Interfaces.AdminInterfaces.RoleAndPermission;
+using elralin.Application.Requests.RoleAndPermissionRequests;
+using elralin.Domain.Entities.OrganizationAggregate;
 using elralin.Domain.Entities.RelationshipEntitiesAggregate;
 using elralin.Domain.Entities.SystemNotifications;
 using elralin.Domain.Entities.TrainingAggregate;
@@ -13,6 +19,7 @@ using elralin.Infrastructure.Data.Context;
 using elralin.Shared.Enums;
 using elralin.Shared.Enums.Training;
 using elralin.Shared.Enums.User;
+using elralin.Shared.Result;
 using ServiceProvider = elralin.Domain.Entities.ServiceProviderAggregate.ServiceProvider;
 
 namespace elralin.Tests;
@@ -74,6 +81,55 @@ public class OrganizationTests : IDisposable
 
     private static User Member(Guid parentId, string email) =>
         new() { FirstName = "Bob", LastName = "Stone", Email = new Email(email), ParentId = parentId, Status = UserStatus.Active };
+
+    /// <summary>
+    /// Runs the user service in a scope whose current user is the one the access token names; the
+    /// user management job has no routes.
+    /// </summary>
+    private async Task<T> AsUserAsync<T>(string token, Func<IUserService, Task<T>> work)
+    {
+        using var scope = _factory.Services.CreateScope();
+        var claims = new JwtSecurityTokenHandler().ReadJwtToken(token).Claims.Select(claim => new Claim(
+            JwtSecurityTokenHandler.DefaultInboundClaimTypeMap.TryGetValue(claim.Type, out var type) ? type : claim.Type, claim.Value));
+        scope.ServiceProvider.GetRequiredService<IHttpContextAccessor>().HttpContext = new DefaultHttpContext
+        {
+            User = new ClaimsPrincipal(new ClaimsIdentity(claims, "Bearer")),
+            RequestServices = scope.ServiceProvider
+        };
+        return await work(scope.ServiceProvider.GetRequiredService<IUserService>());
+    }
+
+    [Fact]
+    public async Task An_admin_gives_its_users_its_own_departments_and_locations_only()
+    {
+        var (token, adminId) = await AdminAsync("ada@clinic.test");
+        var (_, otherId) = await AdminAsync("eve@other.test");
+        var roleId = await AdminRoleIdAsync(adminId);
+        var member = Member(adminId, "bob@clinic.test");
+        var department = new Department { Name = "Records", UserId = adminId, CreatedAt = DateTime.UtcNow };
+        var foreignDepartment = new Department { Name = "Records", UserId = otherId, CreatedAt = DateTime.UtcNow };
+        var foreignLocation = new Location { Name = "South clinic", UserId = otherId, OrganizationId = Guid.NewGuid(), CreatedAt = DateTime.UtcNow };
+        await SeedAsync(context => context.AddRange(member, department, foreignDepartment, foreignLocation));
+        UpdateUserRequest Update(Guid departmentId, params Guid[] locationIds) => new()
+        {
+            FirstName = "Bob", Email = "bob@clinic.test", RoleId = roleId.ToString(),
+            Departments = [new() { DepartmentId = departmentId.ToString() }],
+            Locations = locationIds.Select(id => new UpdateUserLocationRequest { LocationId = id.ToString() }).ToList()
+        };
+
+        var refused = await AsUserAsync(token, async users => new IApiResult[]
+        {
+            await users.UpdateUserAsync(member.Id, Update(foreignDepartment.Id)),
+            await users.UpdateUserAsync(member.Id, Update(department.Id, foreignLocation.Id))
+        });
+        Assert.Equal([ResultStatus.BadRequest, ResultStatus.BadRequest], refused.Select(result => result.Status));
+        Assert.Equal(ResultStatus.Ok, (await AsUserAsync(token, users => users.UpdateUserAsync(member.Id, Update(department.Id)))).Status);
+
+        using var scope = _factory.Services.CreateScope();
+        var context = scope.ServiceProvider.GetRequiredService<DatabaseContext>();
+        Assert.Equal([department.Id], await context.UserDepartments.Where(ud => ud.UserId == member.Id).Select(ud => ud.DepartmentId).ToListAsync());
+        Assert.Empty(await context.UserLocations.Where(ul => ul.UserId == member.Id).ToListAsync());
+    }
 
     [Fact]
     public async Task An_admin_sets_the_ceo_and_builds_the_organization_chart()

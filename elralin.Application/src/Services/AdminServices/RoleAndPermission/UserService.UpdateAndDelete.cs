@@ -94,6 +94,44 @@ public partial class UserService : IUserService, IAppService
                         "One or more provided team ID(s) are invalid, Please provide a valid team id inorder to create a new user.");
                 }
             }
+
+            // Validate departments if provided
+            if (request.Departments != null)
+            {
+                var departmentGuids = request.Departments
+                    .Select(d => Guid.TryParse(d.DepartmentId, out var guid) ? guid : Guid.Empty)
+                    .Where(guid => guid != Guid.Empty)
+                    .ToList();
+
+                var validDepartments = await _context.Departments
+                    .Where(d => departmentGuids.Contains(d.Id) && d.UserId == parentId)
+                    .ToListAsync();
+
+                if (validDepartments.Count != request.Departments.Count)
+                {
+                    return ApiResult.ResponseBadRequest(
+                        "One or more provided department ID(s) are invalid, Please provide a valid department id inorder to create a new user.");
+                }
+            }
+
+            // Validate locations if provided
+            if (request.Locations != null)
+            {
+                var locationGuids = request.Locations
+                    .Select(l => Guid.TryParse(l.LocationId, out var guid) ? guid : Guid.Empty)
+                    .Where(guid => guid != Guid.Empty)
+                    .ToList();
+
+                var validLocations = await _context.Locations
+                    .Where(l => locationGuids.Contains(l.Id) && l.UserId == parentId)
+                    .ToListAsync();
+
+                if (validLocations.Count != request.Locations.Count)
+                {
+                    return ApiResult.ResponseBadRequest(
+                        "One or more provided location ID(s) are invalid, Please provide a valid location id inorder to create a new user.");
+                }
+            }
             
            
 
