@@ -100,11 +100,11 @@ public class OrganizationTests : IDisposable
     }
 
     [Fact]
-    public async Task An_admin_gives_its_users_its_own_departments_and_locations_only()
+    public async Task An_admin_gives_its_users_its_own_departments_locations_and_roles_only()
     {
         var (token, adminId) = await AdminAsync("ada@clinic.test");
         var (_, otherId) = await AdminAsync("eve@other.test");
-        var roleId = await AdminRoleIdAsync(adminId);
+        var (roleId, foreignRoleId) = (await AdminRoleIdAsync(adminId), await AdminRoleIdAsync(otherId));
         var member = Member(adminId, "bob@clinic.test");
         var department = new Department { Name = "Records", UserId = adminId, CreatedAt = DateTime.UtcNow };
         var foreignDepartment = new Department { Name = "Records", UserId = otherId, CreatedAt = DateTime.UtcNow };
@@ -120,15 +120,17 @@ public class OrganizationTests : IDisposable
         var refused = await AsUserAsync(token, async users => new IApiResult[]
         {
             await users.UpdateUserAsync(member.Id, Update(foreignDepartment.Id)),
-            await users.UpdateUserAsync(member.Id, Update(department.Id, foreignLocation.Id))
+            await users.UpdateUserAsync(member.Id, Update(department.Id, foreignLocation.Id)),
+            await users.UpdateUserRole(new UpdateUserRoleRequest { UserIdList = [member.Id], RoleId = foreignRoleId })
         });
-        Assert.Equal([ResultStatus.BadRequest, ResultStatus.BadRequest], refused.Select(result => result.Status));
+        Assert.Equal([ResultStatus.BadRequest, ResultStatus.BadRequest, ResultStatus.Conflict], refused.Select(result => result.Status));
         Assert.Equal(ResultStatus.Ok, (await AsUserAsync(token, users => users.UpdateUserAsync(member.Id, Update(department.Id)))).Status);
 
         using var scope = _factory.Services.CreateScope();
         var context = scope.ServiceProvider.GetRequiredService<DatabaseContext>();
         Assert.Equal([department.Id], await context.UserDepartments.Where(ud => ud.UserId == member.Id).Select(ud => ud.DepartmentId).ToListAsync());
         Assert.Empty(await context.UserLocations.Where(ul => ul.UserId == member.Id).ToListAsync());
+        Assert.Equal([roleId], await context.UserRoles.Where(ur => ur.UserId == member.Id).Select(ur => ur.RoleId).ToListAsync());
     }
 
     [Fact]

@@ -221,6 +221,12 @@ public partial class UserService : IUserService, IAppService
 
             var parentId = await _extractParent.GetParentIdAsync(userInfo.Id);
 
+            var role = await _context.Roles.FirstOrDefaultAsync(query => query.Id == request.RoleId && query.UserId == parentId);
+            if (role == null)
+            {
+                return ApiResult.ResponseConflict($"No role found against the provided role id '{request.RoleId}'");
+            }
+
             foreach (var userId in request.UserIdList)
             {
                 var belongsToOrganisation = await _context.Users
