@@ -8,8 +8,7 @@ using System.Threading.Tasks;
 namespace elralin.Application.EventHandlers.RegisterNotificationHandler;
 
 /// <summary>
-/// Handles TwoFAEnabled by sending the 2FAEnabled template unchanged. TwoFA_DisabledEventHandler is
-/// registered for the same event.
+/// Handles TwoFAEnabled by sending the 2FAEnabled template unchanged.
 /// </summary>
 public class TwoFA_EnableEventHandler : INotificationHandler<TwoFAEnabled>
 {
