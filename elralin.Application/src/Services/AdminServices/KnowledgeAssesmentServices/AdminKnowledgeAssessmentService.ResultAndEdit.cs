@@ -38,7 +38,7 @@ public partial class AdminKnowledgeAssessmentService : IAdminKnowledgeAssessment
             var assignedAssessment = await _context.AssignedAssessmentAttempts
                 .Include(q => q.AssessmentResults)
                     .ThenInclude(x => x.AssessmentQuestion)
-                .Where(q => q.Id == id)
+                .Where(q => q.Id == id && q.AssignedAssessment.Assessment.UserId == parentId)
                 .FirstOrDefaultAsync();
 
             if (assignedAssessment is null)
