@@ -39,7 +39,7 @@ namespace elralin.Application.Services.AdminServices.KnowledgeAssesmentServices
 
                 //✅ STEP 2: Get Assessment with settings and questions
                 var assessment = await _context.Assessments
-                    .Where(q => q.Id == request.AssessmentId)
+                    .Where(q => q.Id == request.AssessmentId && q.UserId == parentId)
                     .Include(q => q.AssessmentSetting)
                     .Include(q => q.AssessmentQuestions)
                     .FirstOrDefaultAsync();
