@@ -262,6 +262,36 @@ public class LearningTests : IDisposable
         Assert.Equal(10, detail.Value!.Single().KnowledgeAssessmentDetailResponse.TotalScore);
     }
 
+    [Fact]
+    public async Task An_admin_of_another_organisation_can_neither_read_assign_nor_link_an_assessment()
+    {
+        var (token, assessmentId) = await AssignedAssessmentAsync("uma@clinic.test");
+        await FailAsync(token, assessmentId);
+        var other = (string)(await _accounts.SignUpAsync("vic@clinic.test"))["accessToken"]!;
+        var otherAssessmentId = await CreateAndAssignAsync(other, "Security awareness", 1);
+        var trainingId = await WithDatabaseAsync(async context =>
+        {
+            var training = new Training { Title = "Privacy rule", Category = TrainingCategoryEnum.Policies, UserId = UserId(token), AssessmentId = assessmentId };
+            context.Trainings.Add(training);
+            await context.SaveChangesAsync();
+            return training.Id;
+        });
+        var attemptId = await WithDatabaseAsync(context => context.AssignedAssessmentAttempts.Select(attempt => attempt.Id).SingleAsync());
+        var own = await AsUserAsync(token, services => services.GetRequiredService<IAdminKnowledgeAssessmentService>().GetAssessmentResultByAttemptId(attemptId));
+        Assert.True(own.IsSuccess, own.Message);
+
+        var (result, assigned, linked) = await AsUserAsync(other, async services =>
+        {
+            var assessments = services.GetRequiredService<IAdminKnowledgeAssessmentService>();
+            await assessments.LinkWithTrainingAsync(new LinkWithTrainingRequest { AssessmentId = otherAssessmentId, Trainings = [new() { TrainingId = trainingId }] });
+            return (await assessments.GetAssessmentResultByAttemptId(attemptId),
+                await assessments.AssignAssessmentAsync(new AssignAssessmentRequest { AssessmentId = assessmentId, UserIds = [UserId(other)] }),
+                await assessments.LinkWithTrainingAsync(new LinkWithTrainingRequest { AssessmentId = assessmentId, Trainings = [] }));
+        });
+        Assert.Equal((ResultStatus.NotFound, ResultStatus.NotFound, ResultStatus.NotFound), (result.Status, assigned.Status, linked.Status));
+        Assert.Equal(assessmentId, await WithDatabaseAsync(context => context.Trainings.Where(training => training.Id == trainingId).Select(training => training.AssessmentId).SingleAsync()));
+    }
+
     /// <summary>
     /// Signs up an admin who assigns themself a one-question assessment (10 points, pass at 50%).
     /// </summary>

@@ -39,7 +39,7 @@ namespace elralin.Application.Services.AdminServices.KnowledgeAssesmentServices
                 var extractParent = await _extractParent.GetParentIdAsync(userInfo.Id);
 
                 var getAssessment = await _context.Assessments
-                    .Where(q => q.Id == request.AssessmentId)
+                    .Where(q => q.Id == request.AssessmentId && q.UserId == extractParent)
                     .FirstOrDefaultAsync();
 
                 if (getAssessment == null)
@@ -69,7 +69,7 @@ namespace elralin.Application.Services.AdminServices.KnowledgeAssesmentServices
 
                 foreach (var training in request.Trainings)
                 {
-                    var trainingObj = await _context.Trainings.Where(q => q.Id == training.TrainingId).FirstOrDefaultAsync();
+                    var trainingObj = await _context.Trainings.Where(q => q.Id == training.TrainingId && q.UserId == extractParent).FirstOrDefaultAsync();
                     if (trainingObj != null)
                     {
                         trainingObj.AssessmentId = getAssessment.Id;
@@ -111,7 +111,7 @@ namespace elralin.Application.Services.AdminServices.KnowledgeAssesmentServices
 
 
                 var getAssessment = await _context.Assessments
-                    .Where(q => q.Id == request.AssessmentId)
+                    .Where(q => q.Id == request.AssessmentId && q.UserId == extractParent)
                     .FirstOrDefaultAsync();
 
                 if (getAssessment == null)
@@ -121,7 +121,7 @@ namespace elralin.Application.Services.AdminServices.KnowledgeAssesmentServices
 
                 foreach (var training in request.Trainings)
                 {
-                    var trainingObj = await _context.Trainings.Where(q => q.Id == training.TrainingId).FirstOrDefaultAsync();
+                    var trainingObj = await _context.Trainings.Where(q => q.Id == training.TrainingId && q.UserId == extractParent).FirstOrDefaultAsync();
                     if (trainingObj != null)
                     {
                         trainingObj.AssessmentId = null;
@@ -164,7 +164,7 @@ namespace elralin.Application.Services.AdminServices.KnowledgeAssesmentServices
 
 
                 var getAssessment = await _context.Assessments
-                    .Where(q => q.Id == request.AssessmentId)
+                    .Where(q => q.Id == request.AssessmentId && q.UserId == extractParent)
                     .FirstOrDefaultAsync();
 
                 if (getAssessment == null)
@@ -194,7 +194,7 @@ namespace elralin.Application.Services.AdminServices.KnowledgeAssesmentServices
 
                 foreach (var lid in request.LearningIds)
                 {
-                    var learningPath = await _context.LearningPaths.Where(q => q.Id == lid.LearningPathId).FirstOrDefaultAsync();
+                    var learningPath = await _context.LearningPaths.Where(q => q.Id == lid.LearningPathId && q.UserId == extractParent).FirstOrDefaultAsync();
                     if (learningPath != null)
                     {
                         learningPath.AssessmentId = request.AssessmentId;
