@@ -263,6 +263,24 @@ public class LearningTests : IDisposable
     }
 
     [Fact]
+    public async Task Each_question_of_the_assessment_is_scored_once_and_a_question_of_another_assessment_not_at_all()
+    {
+        var (token, assessmentId) = await AssignedAssessmentAsync("una@clinic.test");
+        var otherId = await CreateAndAssignAsync(token, "Security awareness", 1);
+        var question = (await GetDataAsync($"/api/user/knowledge-assessments/{assessmentId}", token))["assessmentQuestions"]![0]!;
+        var other = (await GetDataAsync($"/api/user/knowledge-assessments/{otherId}", token))["assessmentQuestions"]![0]!;
+        var answers = new[] { question, question, other }.Select(q => new
+        {
+            questionId = (Guid)q["id"]!,
+            answerId = (string)q["questionAnswers"]!.Single(answer => (string)answer["label"]! == "A")["id"]!
+        });
+
+        var submitted = await SendDataAsync(HttpMethod.Post, "/api/user/knowledge-assessments", token, new { assessmentId, assessmentQuestions = answers });
+        Assert.Equal((10, 10), ((int)submitted["score"]!, (int)submitted["totalScore"]!));
+        Assert.Single((await GetDataAsync($"/api/user/knowledge-assessments/{assessmentId}/result", token))["assessmentResults"]!);
+    }
+
+    [Fact]
     public async Task An_admin_of_another_organisation_can_neither_read_assign_nor_link_an_assessment()
     {
         var (token, assessmentId) = await AssignedAssessmentAsync("uma@clinic.test");

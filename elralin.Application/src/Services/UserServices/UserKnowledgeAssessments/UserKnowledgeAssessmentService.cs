@@ -450,7 +450,7 @@ namespace elralin.Application.Services.UserServices.UserKnowledgeAssessments
             var assessment = _context.Assessments.Where(x => x.Id == request.AssessmentId)
                 .Include(x => x.AssessmentQuestions).ThenInclude(x => x.QuestionAnswers)
                 .FirstOrDefault();
-            foreach (var question in request.AssessmentQuestions)
+            foreach (var question in request.AssessmentQuestions.Where(q => assessment.AssessmentQuestions.Any(x => x.Id == q.QuestionId)).DistinctBy(q => q.QuestionId))
             {
                 var respectiveQuestion = assessment.AssessmentQuestions.Where(x => x.Id == question.QuestionId).FirstOrDefault()!;
                 var isCorrect = respectiveQuestion.CorrectAnswer == question.AnswerText 
