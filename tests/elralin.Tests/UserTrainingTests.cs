@@ -172,6 +172,26 @@ public class UserTrainingTests : IDisposable
         Assert.NotEqual(TrainingProgressStatus.Completed, Seed(context => context.AssignedTrainings.Single(a => a.Id == assignedId).ProgressStatus));
     }
 
+    [Fact]
+    public async Task A_question_of_another_training_is_not_scored_in_a_module_assessment()
+    {
+        var (member, trainingId, _) = await AssignedAsync(TrainingCategoryEnum.Policies, "Hand-off");
+        var (otherMember, otherTrainingId, _) = await AssignedAsync(TrainingCategoryEnum.Procedures, "Breach response");
+        var assessment = (await Accounts.DataAsync(await SendAsync(HttpMethod.Get, $"/api/user/trainings/policies/{trainingId}", member)))["assessments"]![0]!;
+        var other = (await Accounts.DataAsync(await SendAsync(HttpMethod.Get, $"/api/user/trainings/procedures/{otherTrainingId}", otherMember)))["assessments"]![0]!["questions"]![0]!;
+        var questions = new[] { (assessment["questions"]![0]!, "B"), (other, "A") }.Select(pair => new
+        {
+            id = (string)pair.Item1["id"]!,
+            answerIds = new[] { (string)pair.Item1["answers"]!.Single(a => (string)a["label"]! == pair.Item2)["id"]! }
+        });
+
+        var posted = await Accounts.DataAsync(await SendAsync(HttpMethod.Post, "/api/user/trainings/policies/post-assessment", member, JsonContent.Create(new
+        {
+            trainingId, assessmentId = (string)assessment["assignedAssessmentId"]!, timeTaken = "60", assessmentType = "module", questions
+        })));
+        Assert.Equal((1, 0), ((int)posted["assessmentStatus"]!, (int)posted["obtainedScore"]!));
+    }
+
     private async Task MarkModuleAsync(string area, string member, Guid trainingId, string moduleId) =>
         await Accounts.DataAsync(await SendAsync(HttpMethod.Post, $"/api/user/trainings/{area}/mark-module-as-completed", member, new MultipartFormDataContent
         {

@@ -113,7 +113,7 @@ namespace elralin.Application.Services.UserServices.TrainingServices
             // Increment attempt count and calculate score
             currentAssessment.CurrentAttemptCount++;
             var moduleTotalScore = currentAssessment.TotalScore;
-            var obtainedMarks = await CalculateObtainedMarksForQuestionsAsync(request.Questions);
+            var obtainedMarks = await CalculateObtainedMarksForQuestionsAsync(currentAssessment.AssessmentId, request.Questions);
             var percentage = (obtainedMarks / moduleTotalScore) * 100;
 
             // Populate response
@@ -190,7 +190,7 @@ namespace elralin.Application.Services.UserServices.TrainingServices
             // Increment attempt count and calculate score
             assignedTraining.CurrentAttemptCount++;
             var moduleTotalScore = assignedTraining.TotalScore;
-            var obtainedMarks = await CalculateObtainedMarksForQuestionsAsync(request.Questions);
+            var obtainedMarks = await CalculateObtainedMarksForQuestionsAsync(currentAssessment.Id, request.Questions);
             var percentage = (obtainedMarks / moduleTotalScore) * 100;
 
             // Populate response
@@ -224,7 +224,7 @@ namespace elralin.Application.Services.UserServices.TrainingServices
         /// Calculates the total obtained marks for all assessment questions based on user answers.
         /// Handles single, multiple, and various other question types.
         /// </summary>
-        private async Task<double> CalculateObtainedMarksForQuestionsAsync(ICollection<PostTrainingQuestion> questions)
+        private async Task<double> CalculateObtainedMarksForQuestionsAsync(Guid assessmentId, ICollection<PostTrainingQuestion> questions)
         {
             if (questions is null || !questions.Any())
             {
@@ -238,7 +238,7 @@ namespace elralin.Application.Services.UserServices.TrainingServices
                 // Fetch the question along with its answers
                 var assessmentQuestion = await _context.AssessmentQuestions
                     .Include(q => q.QuestionAnswers)
-                    .Where(q => q.Id == question.Id)
+                    .Where(q => q.Id == question.Id && q.AssessmentId == assessmentId)
                     .FirstOrDefaultAsync();
 
                 if (assessmentQuestion is null)
