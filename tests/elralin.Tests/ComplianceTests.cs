@@ -1,9 +1,13 @@
+using System.IdentityModel.Tokens.Jwt;
 using System.Net;
 using System.Net.Http.Headers;
 using System.Net.Http.Json;
+using System.Security.Claims;
+using Microsoft.AspNetCore.Http;
 using Microsoft.EntityFrameworkCore;
 using Microsoft.Extensions.DependencyInjection;
 using Newtonsoft.Json.Linq;
+using elralin.Application.Interfaces;
 using elralin.Application.Services.ComplianceServices;
 using elralin.Domain.Entities.ComplianceManagement.ComplianceAssessment;
 using elralin.Domain.Entities.ComplianceManagement.HIPPA_Compliance;
@@ -12,6 +16,7 @@ using elralin.Domain.Entities.RelationshipEntitiesAggregate;
 using elralin.Domain.Entities.TrainingAggregate;
 using elralin.Infrastructure.Data.Context;
 using elralin.Infrastructure.Services;
+using elralin.Shared.Enums;
 using elralin.Shared.Enums.ComplianceManagement;
 using elralin.Shared.Enums.Training;
 
@@ -165,6 +170,33 @@ public class ComplianceTests : IDisposable
         Assert.True((bool)list[0]["isRemediationCreated"]!);
         Assert.False((bool)list[1]["isRemediationCreated"]!);
         Assert.Equal((int)ComplianceRemediationRiskWeight.High, (int)list[1]["hhsRiskWeight"]!);
+
+        var other = await AdminAsync("other-gaps@clinic.test");
+        await WithSignedInUserAsync(other, async services =>
+        {
+            var remediations = services.GetRequiredService<IComplianceRemediationService>();
+            foreach (var gap in gaps)
+                Assert.Equal(ResultStatus.NotFound, (await remediations.CreateRemediationItemAsync(new() { InstanceId = Guid.Parse(id), QuestionId = (Guid)gap["questionId"]!, Title = "Gap", Description = "Gap" })).Status);
+            return 0;
+        });
+        Assert.Equal(ResultStatus.Ok, (await WithSignedInUserAsync(bearer, s => s.GetRequiredService<IComplianceRemediationService>().CreateRemediationItemAsync(
+            new() { InstanceId = Guid.Parse(id), QuestionId = (Guid)gaps[1]["questionId"]!, Title = "Gap", Description = "Gap" }))).Status);
+    }
+
+    /// <summary>
+    /// Runs service work in a scope whose current user is the one the access token names.
+    /// </summary>
+    private async Task<T> WithSignedInUserAsync<T>(string token, Func<IServiceProvider, Task<T>> work)
+    {
+        using var scope = _factory.Services.CreateScope();
+        var claims = new JwtSecurityTokenHandler().ReadJwtToken(token).Claims.Select(claim => new Claim(
+            JwtSecurityTokenHandler.DefaultInboundClaimTypeMap.TryGetValue(claim.Type, out var type) ? type : claim.Type, claim.Value));
+        scope.ServiceProvider.GetRequiredService<IHttpContextAccessor>().HttpContext = new DefaultHttpContext
+        {
+            User = new ClaimsPrincipal(new ClaimsIdentity(claims, "Bearer")),
+            RequestServices = scope.ServiceProvider
+        };
+        return await work(scope.ServiceProvider);
     }
 
     [Fact]

@@ -102,7 +102,7 @@ public class ComplianceRemediationService : IComplianceRemediationService, IAppS
             // Verify the instance exists
             var instance = await _context.ComplianceAssessmentInstances
                 .Include(i => i.ComplianceAssessmentTemplate)
-                .FirstOrDefaultAsync(i => i.Id == request.InstanceId && !i.IsDeleted);
+                .FirstOrDefaultAsync(i => i.Id == request.InstanceId && i.UserId == parentId && !i.IsDeleted);
 
             if (instance is null)
             {
