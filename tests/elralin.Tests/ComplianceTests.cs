@@ -171,10 +171,13 @@ public class ComplianceTests : IDisposable
         Assert.False((bool)list[1]["isRemediationCreated"]!);
         Assert.Equal((int)ComplianceRemediationRiskWeight.High, (int)list[1]["hhsRiskWeight"]!);
 
+        var answerId = (Guid)gaps[0]["answerId"]!;
+        Assert.Equal(questionId, (await WithSignedInUserAsync(bearer, s => s.GetRequiredService<IComplianceRemediationService>().GetRemediationPreFillFromGapAsync(answerId))).Value!.QuestionId);
         var other = await AdminAsync("other-gaps@clinic.test");
         await WithSignedInUserAsync(other, async services =>
         {
             var remediations = services.GetRequiredService<IComplianceRemediationService>();
+            Assert.Equal(ResultStatus.NotFound, (await remediations.GetRemediationPreFillFromGapAsync(answerId)).Status);
             foreach (var gap in gaps)
                 Assert.Equal(ResultStatus.NotFound, (await remediations.CreateRemediationItemAsync(new() { InstanceId = Guid.Parse(id), QuestionId = (Guid)gap["questionId"]!, Title = "Gap", Description = "Gap" })).Status);
             return 0;

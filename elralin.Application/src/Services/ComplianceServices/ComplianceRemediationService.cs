@@ -658,11 +658,13 @@ public class ComplianceRemediationService : IComplianceRemediationService, IAppS
             if (user is null)
                 return ApiResult<RemediationPreFillResponse>.ResponseUnauthorized("No active user session.");
 
+            var parentId = await GetParentIdAsync(user.Id);
+
             var answer = await _context.ComplianceAssessmentAnswers
                 .Include(a => a.ComplianceAssessmentQuestion)
                 .Include(a => a.ComplianceAssessmentInstance)
                     .ThenInclude(i => i.ComplianceAssessmentTemplate)
-                .FirstOrDefaultAsync(a => a.Id == answerId && !a.IsDeleted);
+                .FirstOrDefaultAsync(a => a.Id == answerId && a.ComplianceAssessmentInstance.UserId == parentId && !a.IsDeleted);
 
             if (answer is null)
                 return ApiResult<RemediationPreFillResponse>.ResponseNotFound("Answer not found.");
