@@ -8,6 +8,7 @@ using Microsoft.EntityFrameworkCore;
 using Microsoft.Extensions.DependencyInjection;
 using Newtonsoft.Json.Linq;
 using elralin.Application.Interfaces;
+using elralin.Application.Requests.ComplianceManagement.HIPPA_Compliance;
 using elralin.Application.Services.ComplianceServices;
 using elralin.Domain.Entities.ComplianceManagement.ComplianceAssessment;
 using elralin.Domain.Entities.ComplianceManagement.HIPPA_Compliance;
@@ -349,6 +350,30 @@ public class ComplianceTests : IDisposable
         (await SendAsync(HttpMethod.Delete, $"/api/Inventories/delete-inventory?id={id}", bearer)).EnsureSuccessStatusCode();
         Assert.Equal(HttpStatusCode.NotFound, (await SendAsync(HttpMethod.Get, $"/api/Inventories/get-inventory-by-id?id={id}", bearer)).StatusCode);
         Assert.Equal(HttpStatusCode.NotFound, (await SendAsync(HttpMethod.Get, $"/api/Inventories/get-inventory-by-id?id={id}", await AdminAsync("other@clinic.test"))).StatusCode);
+    }
+
+    [Fact]
+    public async Task A_software_assets_HIPAA_agreement_is_kept_apart_from_its_attachments()
+    {
+        var bearer = await AdminAsync("asset@clinic.test");
+        static IFormFile File(string name) => new FormFile(new MemoryStream("%PDF-1.4"u8.ToArray()), 0, 8, "file", name) { Headers = new HeaderDictionary(), ContentType = "application/pdf" };
+        await WithSignedInUserAsync(bearer, async services =>
+        {
+            var assets = services.GetRequiredService<IAssetService>();
+            Assert.Equal(ResultStatus.Ok, (await assets.CreateAsync(new CreateAssetRequest
+            {
+                AssetName = "EHR", AssetType = InventoryTypes.SoftwareInventory, SoftwareSystemType = SoftwareSystemTypeEnum.EhrPracticeManagement,
+                HostingEnvironment = HostingEnvironmentEnum.CloudHosted, SystemOwnershipType = SystemOwnershipTypeEnum.Vendor,
+                EstimatedRecords = EstimatedRecordsEnum.LessThan500, Attachments = [File("manual.pdf"), File("contract.pdf")]
+            })).Status);
+            var assetId = services.GetRequiredService<DatabaseContext>().Assets.Single(a => a.Name == "EHR").Id;
+            Assert.Equal(ResultStatus.NotFound, (await assets.GetHipaaAgreementAsync(assetId)).Status);
+
+            Assert.Equal(ResultStatus.Ok, (await assets.AddHipaaAgreementAsync(new AddHipaaAgreementRequest { AssetId = assetId, AgreementFile = File("baa.pdf") })).Status);
+            Assert.Equal("baa.pdf", (await assets.GetHipaaAgreementAsync(assetId)).Value!.FileName);
+            Assert.Equal(3, services.GetRequiredService<DatabaseContext>().MediaAttachments.Count(m => m.MediaAttachmentableId == assetId));
+            return 0;
+        });
     }
 
     [Fact]

@@ -405,15 +405,15 @@ public class AssetService : IAssetService, IAppService
                 return ApiResult.ResponseNotModified("Asset not created.");
             }
 
-            // Attachments: one per index, starting at 1
+            // Attachments: one per index, starting at 2 (index 1 holds the HIPAA agreement)
             if (request.Attachments != null && request.Attachments.Any())
             {
-                // Request list position = index: item 1 -> index 1, item 2 -> index 2, item 3 -> index 3
-                var index = 1;
+                // Request list position = index: item 1 -> index 2, item 2 -> index 3, item 3 -> index 4
+                var index = 2;
                 foreach (var attachment in request.Attachments)
                 {
                     // Skipped files do not consume an index. Example: uploads [a, empty, b] are
-                    // stored at indexes 1 and 2.
+                    // stored at indexes 2 and 3.
                     if (attachment == null || attachment.Length <= 0) continue;
                     await _mediaAttachmentService.UploadOrReplaceAsync<Asset>(
                         asset.Id,
@@ -618,8 +618,9 @@ public class AssetService : IAssetService, IAppService
             {
                 // New files go after the highest kept index so that they do not overwrite a kept
                 // file through UploadOrReplaceAsync. Example: kept indexes 1 and 4 mean new files
-                // start at 5. If none are kept, numbering starts at 1.
-                var nextIndex = remainingAttachments.Count > 0 ? remainingAttachments.Max(a => a.Index) + 1 : 1;
+                // start at 5. If none are kept, numbering starts at 2, after the HIPAA agreement's
+                // index 1.
+                var nextIndex = remainingAttachments.Count > 0 ? remainingAttachments.Max(a => a.Index) + 1 : 2;
 
                 foreach (var attachment in request.Attachments)
                 {
