@@ -9,6 +9,7 @@ using Microsoft.Extensions.DependencyInjection;
 using Newtonsoft.Json.Linq;
 using elralin.Application.Interfaces;
 using elralin.Application.Requests.ComplianceManagement.HIPPA_Compliance;
+using elralin.Application.Requests.ComplianceManagement.HIPPA_Compliance.Policy;
 using elralin.Application.Services.ComplianceServices;
 using elralin.Domain.Entities.ComplianceManagement.ComplianceAssessment;
 using elralin.Domain.Entities.ComplianceManagement.HIPPA_Compliance;
@@ -372,6 +373,32 @@ public class ComplianceTests : IDisposable
             Assert.Equal(ResultStatus.Ok, (await assets.AddHipaaAgreementAsync(new AddHipaaAgreementRequest { AssetId = assetId, AgreementFile = File("baa.pdf") })).Status);
             Assert.Equal("baa.pdf", (await assets.GetHipaaAgreementAsync(assetId)).Value!.FileName);
             Assert.Equal(3, services.GetRequiredService<DatabaseContext>().MediaAttachments.Count(m => m.MediaAttachmentableId == assetId));
+            return 0;
+        });
+    }
+
+    [Fact]
+    public async Task A_team_and_department_whose_members_all_review_a_policy_in_one_request_are_marked_reviewed()
+    {
+        var bearer = await AdminAsync("policy@clinic.test");
+        var (policyId, team, department) = (Guid.NewGuid(), new PolicyTeam(), new PolicyDepartment());
+        Guid[] users = [Guid.NewGuid(), Guid.NewGuid()];
+        using (var scope = _factory.Services.CreateScope())
+        {
+            var db = scope.ServiceProvider.GetRequiredService<DatabaseContext>();
+            (team.PolicyId, department.PolicyId) = (policyId, policyId);
+            db.AddRange(team, department);
+            db.PolicyUsers.AddRange(users.Select(u => new PolicyUser { PolicyId = policyId, UserId = u, PolicyTeamId = team.Id, PolicyDepartmentId = department.Id }));
+            await db.SaveChangesAsync();
+        }
+
+        await WithSignedInUserAsync(bearer, async services =>
+        {
+            Assert.Equal(ResultStatus.Ok, (await services.GetRequiredService<IPolicyService>().UpdatePolicyUserAsync(
+                new UpdatePolicyUserRequest { PolicyId = policyId, UserIdList = users, ReviewedAt = DateTime.UtcNow.AddMinutes(-1) })).Status);
+            var db = services.GetRequiredService<DatabaseContext>();
+            Assert.Equal(PolicyStatus.Reviewed, (await db.PolicyTeams.AsNoTracking().SingleAsync(t => t.Id == team.Id)).Status);
+            Assert.Equal(PolicyStatus.Reviewed, (await db.PolicyDepartments.AsNoTracking().SingleAsync(d => d.Id == department.Id)).Status);
             return 0;
         });
     }

@@ -246,7 +246,7 @@ public partial class PolicyService : IPolicyService, IAppService
 
                 if (policyUser.PolicyTeamId != null)
                 {
-                    var existingTeamsUser = await _context.PolicyUsers.Where(p => p.PolicyTeamId == policyUser.PolicyTeamId && p.UserId != policyUser.UserId && p.Status == PolicyStatus.PendingReview).ToListAsync();
+                    var existingTeamsUser = await _context.PolicyUsers.Where(p => p.PolicyTeamId == policyUser.PolicyTeamId && !request.UserIdList.Contains(p.UserId) && p.Status == PolicyStatus.PendingReview).ToListAsync();
                     if (existingTeamsUser != null && !existingTeamsUser.Any())
                     {
                         var team = await _context.PolicyTeams.FirstOrDefaultAsync(p => p.Id == policyUser.PolicyTeamId);
@@ -256,7 +256,7 @@ public partial class PolicyService : IPolicyService, IAppService
                 }
                 if (policyUser.PolicyDepartmentId != null)
                 {
-                    var existingDepartmentsUser = await _context.PolicyUsers.Where(p => p.PolicyDepartmentId == policyUser.PolicyDepartmentId && p.UserId != policyUser.UserId && p.Status == PolicyStatus.PendingReview).ToListAsync();
+                    var existingDepartmentsUser = await _context.PolicyUsers.Where(p => p.PolicyDepartmentId == policyUser.PolicyDepartmentId && !request.UserIdList.Contains(p.UserId) && p.Status == PolicyStatus.PendingReview).ToListAsync();
                     if (existingDepartmentsUser != null && !existingDepartmentsUser.Any())
                     {
                         var department = await _context.PolicyDepartments.FirstOrDefaultAsync(p => p.Id == policyUser.PolicyDepartmentId);
