@@ -1,5 +1,7 @@
 using System.Net;
 using System.Net.Http.Headers;
+using System.Text;
+using System.Text.RegularExpressions;
 using Microsoft.EntityFrameworkCore;
 using Microsoft.Extensions.DependencyInjection;
 using Newtonsoft.Json.Linq;
@@ -135,7 +137,17 @@ public class CertificateTests : IDisposable
         var pdf = await _accounts.Client.GetByteArrayAsync(new Uri((string)link["data"]!["certificateLink"]!).PathAndQuery);
         Assert.Equal("%PDF"u8.ToArray(), pdf[..4]);
         Assert.Equal((string)signature["path"]!, (string)(await GetAsync("/api/Signatures", token))["data"]!.Single()["path"]!);
+
+        var publicDownload = new HttpRequestMessage(HttpMethod.Get, $"/api/public/certificates/download/{certificateId}") { Headers = { Host = "certificates.clinic.test" } };
+        Assert.True((await _accounts.Client.SendAsync(publicDownload)).IsSuccessStatusCode);
+        link = await GetAsync($"/api/NewUserCertificates/GetUserCertificateLink?assignedTrainingCertificatId={certificateId}", token);
+        var stored = await _accounts.Client.GetByteArrayAsync(new Uri((string)link["data"]!["certificateLink"]!).PathAndQuery);
+        Assert.NotEmpty(Images(pdf));
+        Assert.Equal(Images(pdf), Images(stored));
     }
+
+    private static string[] Images(byte[] pdf) =>
+        Regex.Matches(Encoding.Latin1.GetString(pdf), @"/Subtype\s*/Image.*?stream\r?\n(.*?)endstream", RegexOptions.Singleline).Select(m => m.Groups[1].Value).ToArray();
 
     [Fact]
     public async Task Anyone_verifies_and_downloads_a_certificate_by_id_and_an_unknown_id_is_refused()

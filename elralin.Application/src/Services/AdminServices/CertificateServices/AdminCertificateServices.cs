@@ -762,12 +762,9 @@ public class AdminCertificateServices(
             // certificate again overwrites the same bucket object instead of adding a new one.
             string fileName = $"cert-{certificate.Id}.pdf";
 
-            // The verification host comes from the current request when there is one. Background
-            // calls fall back to the FrontEnd:URL setting and then to a fixed host. A PDF rendered
-            // from a request therefore carries that request's scheme and host in its QR code.
-            var baseUrl = _httpContextAccessor.HttpContext?.Request != null
-                ? $"{_httpContextAccessor.HttpContext.Request.Scheme}://{_httpContextAccessor.HttpContext.Request.Host}"
-                : _configuration["FrontEnd:URL"] ?? "https://elralin.com";
+            // The verification host comes from the FrontEnd:URL setting and then a fixed host,
+            // never from the request, so the stored PDF's QR code does not depend on who asked.
+            var baseUrl = _configuration["FrontEnd:URL"] ?? "https://elralin.com";
 
             var verificationUrl = $"{baseUrl}/api/public/certificates/verify/{certificate.Id}";
 
