@@ -144,6 +144,16 @@ public class CertificateTests : IDisposable
         var stored = await _accounts.Client.GetByteArrayAsync(new Uri((string)link["data"]!["certificateLink"]!).PathAndQuery);
         Assert.NotEmpty(Images(pdf));
         Assert.Equal(Images(pdf), Images(stored));
+
+        using (var scope = _factory.Services.CreateScope())
+        {
+            var context = scope.ServiceProvider.GetRequiredService<DatabaseContext>();
+            var nurse = await context.Users.SingleAsync(u => u.Email.Address == "nurse@clinic.test");
+            context.RolePermissions.RemoveRange(context.RolePermissions.Where(rp => rp.Role.UserId == nurse.Id && rp.Permission.Name == "my-certificates.download"));
+            await context.SaveChangesAsync();
+        }
+        await GetAsync("/api/NewUserCertificates/GetUserCertificates?PageNumber=1&PageSize=10", token);
+        await GetAsync($"/api/NewUserCertificates/GetUserCertificateLink?assignedTrainingCertificatId={certificateId}", token, HttpStatusCode.Forbidden);
     }
 
     private static string[] Images(byte[] pdf) =>

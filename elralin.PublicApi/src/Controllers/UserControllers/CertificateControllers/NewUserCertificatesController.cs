@@ -43,7 +43,7 @@ public class NewUserCertificatesController : ControllerBase
     [Produces("application/json")]
     [ProducesResponseType(typeof(ApiResponse<List<elralin.Application.Responses.CertificateResponses.CertificateListResponse>>), StatusCodes.Status200OK)]
     [ProducesResponseType(typeof(ApiResponse), StatusCodes.Status500InternalServerError)]
-    [HasPermission("my-certificates.view")]
+    [HasPermission("my-certificates.download")]
     public async Task<IActionResult> GetUserCertificateLink(Guid assignedTrainingCertificatId)
     {
         // The service builds the link for this assigned-training certificate; this action only
