@@ -138,11 +138,16 @@ public class ServiceProviderTests : IDisposable
         using (var scope = _factory.Services.CreateScope())
         {
             var context = scope.ServiceProvider.GetRequiredService<DatabaseContext>();
-            context.Users.Single(u => u.Email.Address == "clerk@clinic.test").ParentId = context.Users.Single(u => u.Email.Address == "baa@clinic.test").Id;
+            var clerk = context.Users.Single(u => u.Email.Address == "clerk@clinic.test");
+            clerk.ParentId = context.Users.Single(u => u.Email.Address == "baa@clinic.test").Id;
+            context.RolePermissions.RemoveRange(context.RolePermissions.Where(rp => rp.Role.UserId == clerk.Id && rp.Permission.Type == PermissionType.Admin));
             await context.SaveChangesAsync();
         }
         Assert.Equal((string)agreement["id"]!, (string)(await DataOf(await SendAsync(HttpMethod.Get, "/api/Agreement?pageNumber=1&pageSize=10", member)))!["items"]!.Single()["id"]!);
         Assert.Equal(HttpStatusCode.OK, (await SendAsync(HttpMethod.Get, $"/api/Agreement/{agreement["id"]}/service-provider/{provider["id"]}", member)).StatusCode);
+        Assert.Equal(HttpStatusCode.Forbidden, (await SendAsync(HttpMethod.Post, "/api/Agreement/categories", member, JsonContent.Create(new { title = "NDA" }))).StatusCode);
+        foreach (var path in new[] { $"/api/Agreement/{agreement["id"]}", $"/api/Agreement/templates/{template["id"]}", $"/api/Agreement/categories/{category["id"]}" })
+            Assert.Equal(HttpStatusCode.Forbidden, (await SendAsync(HttpMethod.Delete, path, member)).StatusCode);
         (await SendAsync(HttpMethod.Post, $"/api/Agreement/{agreement["id"]}/resend", bearer)).EnsureSuccessStatusCode();
         await _accounts.MailAsync("contact@vendor.test", "HIPAA Agreement");
 

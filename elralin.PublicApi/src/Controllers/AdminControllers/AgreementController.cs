@@ -4,6 +4,7 @@ using elralin.Application.Requests;
 using elralin.Application.Services;
 using elralin.PublicApi.Extensions;
 using elralin.PublicApi.Models;
+using elralin.PublicApi.ValidationAttributes;
 
 namespace elralin.PublicApi.Controllers.AdminControllers
 {
@@ -55,6 +56,7 @@ namespace elralin.PublicApi.Controllers.AdminControllers
         [Consumes("multipart/form-data")]
         [Produces("application/json")]
         [ProducesResponseType(typeof(ApiResponse), 201)]
+        [HasPermission("ComplianceProgram.HIPACompliance.ServiceProviderManagement.Create")]
         public async Task<IActionResult> CreateAgreementAsync([FromForm] CreateAgreementRequest request)
         {
             var result = await _service.CreateAgreementAsync(request);
@@ -65,6 +67,7 @@ namespace elralin.PublicApi.Controllers.AdminControllers
         [Consumes("multipart/form-data")]
         [Produces("application/json")]
         [ProducesResponseType(typeof(ApiResponse), 201)]
+        [HasPermission("ComplianceProgram.HIPACompliance.ServiceProviderManagement.Update")]
         public async Task<IActionResult> UpdateAgreementAsync(Guid id, [FromForm] UpdateAgreementRequest request)
         {
             // Form binding can yield null. This check returns 400 before the route id is written
@@ -83,6 +86,7 @@ namespace elralin.PublicApi.Controllers.AdminControllers
         [HttpDelete("{id:guid}")]
         [Produces("application/json")]
         [ProducesResponseType(typeof(ApiResponse), 204)]
+        [HasPermission("ComplianceProgram.HIPACompliance.ServiceProviderManagement.Delete")]
         public async Task<IActionResult> DeleteAgreementAsync(Guid id)
         {
             var result = await _service.DeleteAgreementAsync(id);
@@ -113,6 +117,7 @@ namespace elralin.PublicApi.Controllers.AdminControllers
 
         [HttpPost("categories")]
         [Produces("application/json")]
+        [HasPermission("ComplianceProgram.HIPACompliance.ServiceProviderManagement.Create")]
         public async Task<IActionResult> CreateCategoryAsync([FromBody] CreateCategoryRequest request)
         {
             var result = await _service.CreateCategoryAsync(request);
@@ -121,6 +126,7 @@ namespace elralin.PublicApi.Controllers.AdminControllers
 
         [HttpPut("categories/{id:guid}")]
         [Produces("application/json")]
+        [HasPermission("ComplianceProgram.HIPACompliance.ServiceProviderManagement.Update")]
         public async Task<IActionResult> UpdateCategoryAsync(Guid id,[FromBody] UpdateCategoryRequest request)
         {
             if (request is null)
@@ -136,6 +142,7 @@ namespace elralin.PublicApi.Controllers.AdminControllers
 
         [HttpDelete("categories/{id:guid}")]
         [Produces("application/json")]
+        [HasPermission("ComplianceProgram.HIPACompliance.ServiceProviderManagement.Delete")]
         public async Task<IActionResult> DeleteCategoryAsync(Guid id)
         {
             var result = await _service.DeleteCategoryAsync(id);
@@ -160,6 +167,7 @@ namespace elralin.PublicApi.Controllers.AdminControllers
         [HttpPost("templates")]
         [Consumes("multipart/form-data")]
         [Produces("application/json")]
+        [HasPermission("ComplianceProgram.HIPACompliance.ServiceProviderManagement.Create")]
         public async Task<IActionResult> CreateTemplateAsync([FromForm] CreateTemplateRequest request)
         {
             var result = await _service.CreateTemplateAsync(request);
@@ -169,6 +177,7 @@ namespace elralin.PublicApi.Controllers.AdminControllers
         [HttpPut("templates/{id:guid}")]
         [Consumes("multipart/form-data")]
         [Produces("application/json")]
+        [HasPermission("ComplianceProgram.HIPACompliance.ServiceProviderManagement.Update")]
         public async Task<IActionResult> UpdateTemplateAsync(Guid id, [FromForm] UpdateTemplateRequest request)
         {
             // Returns 400 for a missing form before the id is assigned, which would otherwise
@@ -185,6 +194,7 @@ namespace elralin.PublicApi.Controllers.AdminControllers
 
         [HttpDelete("templates/{id:guid}")]
         [Produces("application/json")]
+        [HasPermission("ComplianceProgram.HIPACompliance.ServiceProviderManagement.Delete")]
         public async Task<IActionResult> DeleteTemplateAsync(Guid id)
         {
             var result = await _service.DeleteTemplateAsync(id);
