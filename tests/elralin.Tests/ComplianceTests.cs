@@ -348,6 +348,19 @@ public class ComplianceTests : IDisposable
         Assert.Equal("Billing suite", (string)updated["name"]!);
         Assert.Equal("Low", (string)updated["riskLevelName"]!);
 
+        var clerk = await AdminAsync("clerk@clinic.test");
+        using (var scope = _factory.Services.CreateScope())
+        {
+            var context = scope.ServiceProvider.GetRequiredService<DatabaseContext>();
+            var member = context.Users.Single(u => u.Email.Address == "clerk@clinic.test");
+            member.ParentId = context.Users.Single(u => u.Email.Address == "inventory@clinic.test").Id;
+            context.RolePermissions.RemoveRange(context.RolePermissions.Where(rp => rp.Role.UserId == member.Id && rp.Permission.Type == elralin.Shared.Enums.PermissionType.Admin));
+            await context.SaveChangesAsync();
+        }
+        Assert.Equal(HttpStatusCode.Forbidden, (await SendAsync(HttpMethod.Post, "/api/Inventories/create-inventory", clerk, JsonContent.Create(new { name = "Fax", inventoryType = InventoryTypes.HardwareInventory }))).StatusCode);
+        Assert.Equal(HttpStatusCode.Forbidden, (await SendAsync(HttpMethod.Put, "/api/Inventories/update-inventory", clerk, JsonContent.Create(new { id, name = "Fax" }))).StatusCode);
+        Assert.Equal(HttpStatusCode.Forbidden, (await SendAsync(HttpMethod.Delete, $"/api/Inventories/delete-inventory?id={id}", clerk)).StatusCode);
+
         (await SendAsync(HttpMethod.Delete, $"/api/Inventories/delete-inventory?id={id}", bearer)).EnsureSuccessStatusCode();
         Assert.Equal(HttpStatusCode.NotFound, (await SendAsync(HttpMethod.Get, $"/api/Inventories/get-inventory-by-id?id={id}", bearer)).StatusCode);
         Assert.Equal(HttpStatusCode.NotFound, (await SendAsync(HttpMethod.Get, $"/api/Inventories/get-inventory-by-id?id={id}", await AdminAsync("other@clinic.test"))).StatusCode);

@@ -5,13 +5,14 @@ using elralin.Application.Requests.ComplianceManagement.HIPPA_Compliance;
 using elralin.Application.Responses.ComplianceManagement.HIPPA_Compliance;
 using elralin.PublicApi.Extensions;
 using elralin.PublicApi.Models;
+using elralin.PublicApi.ValidationAttributes;
 using elralin.Shared.Responses;
 
 namespace elralin.PublicApi.Controllers;
 
 /// <summary>
-/// Every action here requires only an authenticated user; unlike the certificate controllers, no
-/// per-action permission attribute restricts reads, edits or deletes.
+/// Every action here requires an authenticated user; creating, updating and deleting also need the
+/// matching asset management permission, while reads need none.
 /// </summary>
 [ApiController]
 [Route("api/[controller]")]
@@ -61,6 +62,7 @@ public class InventoriesController : ControllerBase
 
     [HttpPost("create-inventory")]
     [Produces("application/json")]
+    [HasPermission("ComplianceProgram.HIPACompliance.AssetManagement.Create")]
     public async Task<IActionResult> Create([FromBody] CreateInventoryRequest request)
     {
         var result = await _inventoryService.CreateAsync(request);
@@ -69,6 +71,7 @@ public class InventoriesController : ControllerBase
 
     [HttpPut("update-inventory")]
     [Produces("application/json")]
+    [HasPermission("ComplianceProgram.HIPACompliance.AssetManagement.Update")]
     public async Task<IActionResult> Update([FromBody] UpdateInventoryRequest request)
     {
         var result = await _inventoryService.UpdateAsync(request);
@@ -81,6 +84,7 @@ public class InventoriesController : ControllerBase
     /// </summary>
     [HttpDelete("delete-inventory")]
     [Produces("application/json")]
+    [HasPermission("ComplianceProgram.HIPACompliance.AssetManagement.Delete")]
     public async Task<IActionResult> Delete(Guid id)
     {
         var result = await _inventoryService.DeleteAsync(id);

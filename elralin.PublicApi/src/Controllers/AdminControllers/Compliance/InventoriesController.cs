@@ -3,6 +3,7 @@ using Microsoft.AspNetCore.Mvc;
 using elralin.Application.Interfaces;
 using elralin.Application.Requests.ComplianceManagement.HIPPA_Compliance;
 using elralin.PublicApi.Extensions;
+using elralin.PublicApi.ValidationAttributes;
 
 namespace elralin.PublicApi.Controllers.AdminControllers.Compliance
 {
@@ -47,6 +48,7 @@ namespace elralin.PublicApi.Controllers.AdminControllers.Compliance
 
         [HttpPost("create-inventory")]
         [Produces("application/json")]
+        [HasPermission("ComplianceProgram.HIPACompliance.AssetManagement.Create")]
         public async Task<IActionResult> Create([FromBody] CreateInventoryRequest request)
         {
             var inventory = await _inventoryService.CreateAsync(request);
@@ -55,6 +57,7 @@ namespace elralin.PublicApi.Controllers.AdminControllers.Compliance
 
         [HttpPut("update-inventory")]
         [Produces("application/json")]
+        [HasPermission("ComplianceProgram.HIPACompliance.AssetManagement.Update")]
         public async Task<IActionResult> Update([FromBody] UpdateInventoryRequest request)
         {
             var result = await _inventoryService.UpdateAsync(request);
@@ -63,6 +66,7 @@ namespace elralin.PublicApi.Controllers.AdminControllers.Compliance
 
         [HttpDelete("delete-inventory")]
         [Produces("application/json")]
+        [HasPermission("ComplianceProgram.HIPACompliance.AssetManagement.Delete")]
         public async Task<IActionResult> Delete(Guid id)
         {
             var result = await _inventoryService.DeleteAsync(id);
