@@ -115,14 +115,17 @@ public class ServiceProviderTests : IDisposable
         (await SendAsync(HttpMethod.Post, "/api/Agreement/categories", bearer, JsonContent.Create(new { title = "BAA" }))).EnsureSuccessStatusCode();
         var category = (await DataOf(await SendAsync(HttpMethod.Get, "/api/Agreement/categories", bearer)))!.Single();
 
-        (await SendAsync(HttpMethod.Post, "/api/Agreement/templates", bearer, Form("Title", "Standard BAA", "Body", "<p>Terms</p>",
-            "Type", ServiceProviderUploadTypeEnum.Create, "ServiceProviderCategoryId", category["id"]!))).EnsureSuccessStatusCode();
+        (await SendAsync(HttpMethod.Post, "/api/Agreement/templates", bearer, WithFile(Form("Title", "Standard BAA", "Body", "<p>Terms</p>",
+            "Type", ServiceProviderUploadTypeEnum.Create, "ServiceProviderCategoryId", category["id"]!, "SenderSignedAt", "2026-01-05T10:00:00Z"), "SenderSignature", "signature.png"))).EnsureSuccessStatusCode();
         var template = (await DataOf(await SendAsync(HttpMethod.Get, "/api/Agreement/templates", bearer)))!.Single();
         Assert.Equal("Standard BAA", (string)template["title"]!);
+        (await SendAsync(HttpMethod.Put, $"/api/Agreement/templates/{template["id"]}", bearer, Form("Title", "Standard BAA v2", "Body", "<p>Terms</p>",
+            "Type", ServiceProviderUploadTypeEnum.Create, "ServiceProviderCategoryId", category["id"]!))).EnsureSuccessStatusCode();
+        Assert.NotEqual(JTokenType.Null, (await DataOf(await SendAsync(HttpMethod.Get, $"/api/Agreement/templates/{template["id"]}", bearer)))!["signatureUrl"]!.Type);
 
-        (await SendAsync(HttpMethod.Post, "/api/Agreement", bearer, Form("Title", "BAA 2026", "Type", AgreementTypeEnum.BusinessAssociateAgreement,
+        (await SendAsync(HttpMethod.Post, "/api/Agreement", bearer, WithFile(Form("Title", "BAA 2026", "Type", AgreementTypeEnum.BusinessAssociateAgreement,
             "ServiceProviderId", provider["id"]!, "Body", "<p>Terms</p>", "UploadType", ServiceProviderUploadTypeEnum.Create,
-            "RecipientEmail", "legal+baa@vendor.test", "IsDraft", "false"))).EnsureSuccessStatusCode();
+            "RecipientEmail", "legal+baa@vendor.test", "IsDraft", "false", "SenderSignedAt", "2026-01-05T10:00:00Z"), "SenderSignature", "signature.png"))).EnsureSuccessStatusCode();
         var link = WebUtility.HtmlDecode(Regex.Match(await _accounts.MailAsync("legal+baa@vendor.test", "HIPAA Agreement"), "href=\"([^\"]+)\"").Groups[1].Value);
         Assert.Equal("legal+baa@vendor.test", HttpUtility.ParseQueryString(link.Split('?')[1])["email"]);
 
@@ -134,6 +137,8 @@ public class ServiceProviderTests : IDisposable
             "ServiceProviderId", provider["id"]!, "Body", "<p>New terms</p>", "UploadType", ServiceProviderUploadTypeEnum.Create, "IsDraft", "true"))).EnsureSuccessStatusCode();
         var read = await DataOf(await SendAsync(HttpMethod.Get, $"/api/Agreement/{agreement["id"]}/service-provider/{provider["id"]}", bearer));
         Assert.Equal("BAA 2026 v2", (string)read!["title"]!);
+        Assert.NotEqual(JTokenType.Null, read["senderSignature"]!.Type);
+        Assert.NotEqual(JTokenType.Null, read["senderSignedAt"]!.Type);
         var member = (string)(await _accounts.SignUpAsync("clerk@clinic.test"))["accessToken"]!;
         using (var scope = _factory.Services.CreateScope())
         {

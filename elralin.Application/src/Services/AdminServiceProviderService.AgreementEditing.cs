@@ -131,14 +131,6 @@ namespace elralin.Application.Services
                         return ApiResult.ResponseServerError("Failed to upload the file. Please try again.");
                     }
                 }
-                else
-                {
-                    // With no new signature in the request, any stored signature and its signing
-                    // time are cleared, so an update without a signature file unsigns the
-                    // agreement.
-                    agreement.SenderSignature = null;
-                    agreement.SenderSignedAt = null;
-                }
 
                 // Save before notifying so the dashboard update reflects the committed agreement.
                 await _context.SaveChangesAsync();

@@ -102,8 +102,7 @@ namespace elralin.Application.Services
                     }
                 }
 
-                // A request without a signature file clears any stored signature and signed time.
-                // Callers must resend the signature on every update to keep it.
+                // A request without a signature file keeps any stored signature and signed time.
                 if (request.SenderSignature != null)
                 {
                     var fileUploadPath = _configuration["FilePaths:Signature"];
@@ -118,11 +117,6 @@ namespace elralin.Application.Services
                         template.SenderSignature = fullFilePath;
                         template.SenderSignedAt = request.SenderSignedAt;
                     }
-                }
-                else
-                {
-                    template.SenderSignature = null;
-                    template.SenderSignedAt = null;
                 }
 
                 // The sender name always becomes the editing user, whoever signed before. Trim
