@@ -89,6 +89,13 @@ public class ServiceProviderTests : IDisposable
             Provider("Cloud Billing", DataSensitivityEnum.HighlySensitiveEPHI, EstimatedRecordsEnum.LessThan500))).EnsureSuccessStatusCode();
         var detail = await DataOf(await SendAsync(HttpMethod.Get, $"{Providers}/{provider["id"]}", bearer));
         Assert.Equal((int)ServiceProviderRiskLevelEnum.Medium, (int)detail!["riskLevel"]!);
+
+        foreach (var (records, level) in new[] { (EstimatedRecordsEnum.LessThan500, ServiceProviderRiskLevelEnum.Low), (EstimatedRecordsEnum.FiveHundredOrMore, ServiceProviderRiskLevelEnum.High) })
+        {
+            (await SendAsync(HttpMethod.Put, $"{Providers}/{provider["id"]}", bearer,
+                Provider("Cloud Billing", DataSensitivityEnum.StandardEPHI, records))).EnsureSuccessStatusCode();
+            Assert.Equal((int)level, (int)(await DataOf(await SendAsync(HttpMethod.Get, $"{Providers}/{provider["id"]}", bearer)))!["riskLevel"]!);
+        }
     }
 
     [Fact]

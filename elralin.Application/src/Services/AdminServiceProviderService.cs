@@ -111,11 +111,11 @@ namespace elralin.Application.Services
                 // this method.
                 if (potentialRecordsExposure == EstimatedRecordsEnum.LessThan500)
                 {
-                    return ServiceProviderRiskLevelEnum.High;
+                    return ServiceProviderRiskLevelEnum.Low;
                 }
                 else // MoreThan100
                 {
-                    return ServiceProviderRiskLevelEnum.Low;
+                    return ServiceProviderRiskLevelEnum.High;
                 }
             }
         }
