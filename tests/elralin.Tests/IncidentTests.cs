@@ -171,6 +171,29 @@ public class IncidentTests : IDisposable
     }
 
     [Fact]
+    public async Task An_officer_record_whose_role_belongs_to_another_organisation_neither_reviews_confirms_nor_revises()
+    {
+        await SignUpAsync("ida@other.test");
+        var otherAdminId = _adminId;
+        await SignUpAsync("alice@clinic.test");
+        var id = await PendingReviewAsync();
+        using (var scope = _factory.Services.CreateScope())
+        {
+            var context = scope.ServiceProvider.GetRequiredService<DatabaseContext>();
+            var officer = await context.ComplianceOfficers.SingleAsync(co => co.ComplianceUserId == _adminId);
+            officer.ComplianceRoleId = (await context.ComplianceRoles.SingleAsync(r => r.UserId == otherAdminId && r.Name == "Compliance Officer")).Id;
+            await context.SaveChangesAsync();
+        }
+
+        Assert.Equal(HttpStatusCode.Forbidden, (await JsonAsync(HttpMethod.Post, $"/api/Incidents/{id}/compliance-review", new { reviewComments = "Reviewed." })).StatusCode);
+        Assert.Equal(HttpStatusCode.Forbidden, (await PostAsync($"/api/Incidents/{id}/confirm-determination",
+            Form(("FinalOutcome", "Breach confirmed."), ("DiscoveryDate", "2026-12-02"), ("BreachSizeClassification", "FewerThan500")))).StatusCode);
+        Assert.Equal(HttpStatusCode.Forbidden, (await PostAsync($"/api/Incidents/{id}/revise-determination",
+            Form(("Result", "NotABreach"), ("RevisionReason", "The fax reached our own pharmacy."), ("FinalOutcome", "Not a breach.")))).StatusCode);
+        Assert.Equal("PendingComplianceReview", (string)(await IncidentAsync(id))["statusDisplayName"]!);
+    }
+
+    [Fact]
     public async Task A_revised_determination_of_not_a_breach_closes_the_incident()
     {
         await SignUpAsync("mary@clinic.test");

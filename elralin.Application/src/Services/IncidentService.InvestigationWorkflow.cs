@@ -180,10 +180,11 @@ namespace elralin.Application.Services
                     .Include(co => co.ComplianceRole)
                     .Include(co => co.User)
                     .Where(co => co.ComplianceUserId == user.Id &&
-                                (co.User.ParentId == parentId || (co.User.Parent == null || co.User.Id == user.Id)) &&
-                                co.ComplianceRole != null)
+                                (co.User.ParentId == parentId || (co.User.Parent == null && co.User.Id == user.Id)) &&
+                                co.ComplianceRole != null && co.ComplianceRole.UserId == parentId &&
+                                (co.OfficerType == ComplianceOfficerTypeEnum.Primary || co.OfficerType == ComplianceOfficerTypeEnum.Secondary))
                     .ToListAsync())
-                    .Any(co => co.ComplianceRole.Name.ToLower().Contains("compliance"));
+                    .Any(co => co.ComplianceRole.Name == "Compliance Officer");
 
                 if (!isCO)
                 {
@@ -241,10 +242,11 @@ namespace elralin.Application.Services
                     .Include(co => co.ComplianceRole)
                     .Include(co => co.User)
                     .Where(co => co.ComplianceUserId == user.Id &&
-                                (co.User.ParentId == parentId || (co.User.Parent == null || co.User.Id == user.Id)) &&
-                                co.ComplianceRole != null)
+                                (co.User.ParentId == parentId || (co.User.Parent == null && co.User.Id == user.Id)) &&
+                                co.ComplianceRole != null && co.ComplianceRole.UserId == parentId &&
+                                (co.OfficerType == ComplianceOfficerTypeEnum.Primary || co.OfficerType == ComplianceOfficerTypeEnum.Secondary))
                     .ToListAsync())
-                    .Any(co => co.ComplianceRole.Name.ToLower().Contains("compliance"));
+                    .Any(co => co.ComplianceRole.Name == "Compliance Officer");
 
                 if (!isCO)
                 {

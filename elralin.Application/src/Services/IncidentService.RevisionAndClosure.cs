@@ -80,15 +80,14 @@ namespace elralin.Application.Services
                     .Include(co => co.ComplianceRole)
                     .Include(co => co.User)
                     .Where(co => co.ComplianceUserId == user.Id 
-                        && (co.User.ParentId == parentId || co.User.Parent == null || co.User.Id == user.Id)
-                        && co.ComplianceRole != null)
+                        && (co.User.ParentId == parentId || (co.User.Parent == null && co.User.Id == user.Id))
+                        && co.ComplianceRole != null && co.ComplianceRole.UserId == parentId
+                        && (co.OfficerType == ComplianceOfficerTypeEnum.Primary || co.OfficerType == ComplianceOfficerTypeEnum.Secondary))
                     .ToListAsync();
 
-                // The role match is a case-insensitive substring test on the role name. Any role
-                // whose name contains "compliance" qualifies, and when several match, whichever
-                // the query returns first is used.
+                // The officer's role must be this organisation's "Compliance Officer" role.
                 var complianceOfficer = complianceOfficers
-                    .FirstOrDefault(co => co.ComplianceRole.Name.ToLower().Contains("compliance"));
+                    .FirstOrDefault(co => co.ComplianceRole.Name == "Compliance Officer");
 
                 if (complianceOfficer == null)
                     return ApiResult.ResponseForbidden("Only Compliance Officers can revise determinations.");
