@@ -1,4 +1,7 @@
+using System.Reflection;
+using System.Text.RegularExpressions;
 using elralin.Application.Services;
+using elralin.Domain.Entities.ComplianceManagement.Incident;
 using elralin.Infrastructure.Data.Context;
 using elralin.Shared.Enums.ComplianceManagement;
 using Microsoft.EntityFrameworkCore;
@@ -51,6 +54,20 @@ public class IncidentRuleTests : IDisposable
         if (affected is > 0)
             Assert.Equal(affected < 500 ? new DateTime(2027, 3, 1) : determined.AddDays(60),
                 created.Single(d => d.DeadlineType == DeadlineTypeEnum.OcrNotification).DeadlineDate);
+    }
+
+    [Fact]
+    public async Task The_evidence_report_closes_the_section_and_tables_of_each_breach_assessment()
+    {
+        using var scope = _factory.Services.CreateScope();
+        var pack = scope.ServiceProvider.GetRequiredService<IncidentEvidencePackService>();
+        var incident = new Incident { BreachAssessments = [new BreachAssessment(), new BreachAssessment()] };
+
+        var html = await (Task<string>)typeof(IncidentEvidencePackService)
+            .GetMethod("GenerateEvidencePackHtmlAsync", BindingFlags.NonPublic | BindingFlags.Instance)!.Invoke(pack, [incident])!;
+
+        Assert.Equal(Regex.Matches(html, "<table>").Count, Regex.Matches(html, "</table>").Count);
+        Assert.Equal(Regex.Matches(html, "<div").Count, Regex.Matches(html, "</div>").Count);
     }
 
     [Fact]

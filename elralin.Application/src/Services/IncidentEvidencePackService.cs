@@ -458,8 +458,8 @@ public class IncidentEvidencePackService : IAppService
                 sb.AppendLine($"<tr><td>Recipient Confirmed Compliance</td><td>{assessment.Factor4RecipientConfirmedCompliance}</td></tr>");
                 if (!string.IsNullOrEmpty(assessment.Factor4Notes))
                     sb.AppendLine($"<tr><td>Notes</td><td>{HtmlText(assessment.Factor4Notes)}</td></tr>");
+                sb.AppendLine("</table></div>");
             }
-            sb.AppendLine("</table></div>");
         }
 
         // Determination History Section
