@@ -1,6 +1,10 @@
+using System.IdentityModel.Tokens.Jwt;
 using System.Net.Http.Headers;
 using System.Net.Http.Json;
+using System.Security.Claims;
 using System.Text.RegularExpressions;
+using Microsoft.AspNetCore.Http;
+using Microsoft.Extensions.DependencyInjection;
 using MimeKit;
 using Newtonsoft.Json.Linq;
 
@@ -82,4 +86,25 @@ public sealed class Accounts(ProgramFactory factory)
 
     public static string Code(string html, string label) =>
         Regex.Match(html, $@"{label}: ([^\s<]+)").Groups[1].Value;
+
+    /// <summary>
+    /// Runs service work in a scope whose current user is the one the access token names.
+    /// </summary>
+    public async Task<T> AsUserAsync<T>(string token, Func<IServiceProvider, Task<T>> work)
+    {
+        using var scope = factory.Services.CreateScope();
+        scope.ServiceProvider.GetRequiredService<IHttpContextAccessor>().HttpContext = new DefaultHttpContext
+        {
+            User = new ClaimsPrincipal(new ClaimsIdentity(Claims(token), "Bearer")),
+            RequestServices = scope.ServiceProvider
+        };
+        return await work(scope.ServiceProvider);
+    }
+
+    /// <summary>
+    /// The token's claims as the program's bearer authentication reads them.
+    /// </summary>
+    public static IEnumerable<Claim> Claims(string token) =>
+        new JwtSecurityTokenHandler().ReadJwtToken(token).Claims.Select(claim => new Claim(
+            JwtSecurityTokenHandler.DefaultInboundClaimTypeMap.TryGetValue(claim.Type, out var type) ? type : claim.Type, claim.Value));
 }

@@ -1,8 +1,6 @@
-using System.IdentityModel.Tokens.Jwt;
 using System.Net;
 using System.Net.Http.Headers;
 using System.Net.Http.Json;
-using System.Security.Claims;
 using Microsoft.AspNetCore.Http;
 using Microsoft.EntityFrameworkCore;
 using Microsoft.Extensions.DependencyInjection;
@@ -174,9 +172,9 @@ public class ComplianceTests : IDisposable
         Assert.Equal((int)ComplianceRemediationRiskWeight.High, (int)list[1]["hhsRiskWeight"]!);
 
         var answerId = (Guid)gaps[0]["answerId"]!;
-        Assert.Equal(questionId, (await WithSignedInUserAsync(bearer, s => s.GetRequiredService<IComplianceRemediationService>().GetRemediationPreFillFromGapAsync(answerId))).Value!.QuestionId);
+        Assert.Equal(questionId, (await _accounts.AsUserAsync(bearer, s => s.GetRequiredService<IComplianceRemediationService>().GetRemediationPreFillFromGapAsync(answerId))).Value!.QuestionId);
         var other = await AdminAsync("other-gaps@clinic.test");
-        await WithSignedInUserAsync(other, async services =>
+        await _accounts.AsUserAsync(other, async services =>
         {
             var remediations = services.GetRequiredService<IComplianceRemediationService>();
             Assert.Equal(ResultStatus.NotFound, (await remediations.GetRemediationPreFillFromGapAsync(answerId)).Status);
@@ -184,24 +182,8 @@ public class ComplianceTests : IDisposable
                 Assert.Equal(ResultStatus.NotFound, (await remediations.CreateRemediationItemAsync(new() { InstanceId = Guid.Parse(id), QuestionId = (Guid)gap["questionId"]!, Title = "Gap", Description = "Gap" })).Status);
             return 0;
         });
-        Assert.Equal(ResultStatus.Ok, (await WithSignedInUserAsync(bearer, s => s.GetRequiredService<IComplianceRemediationService>().CreateRemediationItemAsync(
+        Assert.Equal(ResultStatus.Ok, (await _accounts.AsUserAsync(bearer, s => s.GetRequiredService<IComplianceRemediationService>().CreateRemediationItemAsync(
             new() { InstanceId = Guid.Parse(id), QuestionId = (Guid)gaps[1]["questionId"]!, Title = "Gap", Description = "Gap" }))).Status);
-    }
-
-    /// <summary>
-    /// Runs service work in a scope whose current user is the one the access token names.
-    /// </summary>
-    private async Task<T> WithSignedInUserAsync<T>(string token, Func<IServiceProvider, Task<T>> work)
-    {
-        using var scope = _factory.Services.CreateScope();
-        var claims = new JwtSecurityTokenHandler().ReadJwtToken(token).Claims.Select(claim => new Claim(
-            JwtSecurityTokenHandler.DefaultInboundClaimTypeMap.TryGetValue(claim.Type, out var type) ? type : claim.Type, claim.Value));
-        scope.ServiceProvider.GetRequiredService<IHttpContextAccessor>().HttpContext = new DefaultHttpContext
-        {
-            User = new ClaimsPrincipal(new ClaimsIdentity(claims, "Bearer")),
-            RequestServices = scope.ServiceProvider
-        };
-        return await work(scope.ServiceProvider);
     }
 
     [Fact]
@@ -371,7 +353,7 @@ public class ComplianceTests : IDisposable
     {
         var bearer = await AdminAsync("asset@clinic.test");
         static IFormFile File(string name) => new FormFile(new MemoryStream("%PDF-1.4"u8.ToArray()), 0, 8, "file", name) { Headers = new HeaderDictionary(), ContentType = "application/pdf" };
-        await WithSignedInUserAsync(bearer, async services =>
+        await _accounts.AsUserAsync(bearer, async services =>
         {
             var assets = services.GetRequiredService<IAssetService>();
             Assert.Equal(ResultStatus.Ok, (await assets.CreateAsync(new CreateAssetRequest
@@ -405,7 +387,7 @@ public class ComplianceTests : IDisposable
             await db.SaveChangesAsync();
         }
 
-        await WithSignedInUserAsync(bearer, async services =>
+        await _accounts.AsUserAsync(bearer, async services =>
         {
             Assert.Equal(ResultStatus.Ok, (await services.GetRequiredService<IPolicyService>().UpdatePolicyUserAsync(
                 new UpdatePolicyUserRequest { PolicyId = policyId, UserIdList = users, ReviewedAt = DateTime.UtcNow.AddMinutes(-1) })).Status);

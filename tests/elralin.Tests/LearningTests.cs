@@ -1,4 +1,3 @@
-using System.IdentityModel.Tokens.Jwt;
 using System.Net;
 using System.Net.Http.Headers;
 using System.Security.Claims;
@@ -15,7 +14,6 @@ using elralin.Infrastructure.Reminders.BackgroundServices;
 using elralin.Shared.Enums;
 using elralin.Shared.Enums.Training;
 using elralin.Shared.Result;
-using Microsoft.AspNetCore.Http;
 using Microsoft.EntityFrameworkCore;
 using Microsoft.Extensions.DependencyInjection;
 using Microsoft.Extensions.Hosting;
@@ -78,7 +76,7 @@ public class LearningTests : IDisposable
             return (training.Id, dropped.Id);
         });
         var assessmentId = await CreateAndAssignAsync(token, "HIPAA basics", 1);
-        var pathId = await AsUserAsync(token, async services =>
+        var pathId = await _accounts.AsUserAsync(token, async services =>
         {
             var paths = services.GetRequiredService<IAdminLearningPathService>();
             Assert.True((await paths.CreateAsync(new CreateLearningPathRequest
@@ -132,7 +130,7 @@ public class LearningTests : IDisposable
         var requests = await GetDataAsync("/api/UserRetake?pageNumber=1&pageSize=10", token);
         var requestId = (Guid)requests["items"]!.Single()["id"]!;
 
-        var approved = await AsUserAsync(admin, services => services.GetRequiredService<IAdminRetakeRequestService>()
+        var approved = await _accounts.AsUserAsync(admin, services => services.GetRequiredService<IAdminRetakeRequestService>()
             .ApproveAsync(new ApproveRetakeRequest { Id = requestId, Reason = "Granted" }));
         Assert.True(approved.IsSuccess, approved.Message);
         await MailContainingAsync("rita@clinic.test", "Your retake request for &quot;HIPAA basics&quot; has been approved.");
@@ -172,12 +170,12 @@ public class LearningTests : IDisposable
         Assert.Equal(HttpStatusCode.Conflict, (await SendAsync(HttpMethod.Post, "/api/UserRetake", token, retake)).StatusCode);
         var requestId = (Guid)(await GetDataAsync("/api/UserRetake?pageNumber=1&pageSize=10", token))["items"]!.Single()["id"]!;
 
-        var early = await AsUserAsync(token, services => services.GetRequiredService<IAdminRetakeRequestService>()
+        var early = await _accounts.AsUserAsync(token, services => services.GetRequiredService<IAdminRetakeRequestService>()
             .ApproveAsync(new ApproveRetakeRequest { Id = requestId, Reason = "Too soon" }));
         Assert.Equal(ResultStatus.BadRequest, early.Status);
         Assert.Contains("1 attempt(s) left", early.Message);
 
-        var declined = await AsUserAsync(token, services => services.GetRequiredService<IAdminRetakeRequestService>()
+        var declined = await _accounts.AsUserAsync(token, services => services.GetRequiredService<IAdminRetakeRequestService>()
             .DenyAsync(new DenyRetakeRequest { Id = requestId, Reason = "No" }));
         Assert.True(declined.IsSuccess, declined.Message);
         await MailContainingAsync("sam@clinic.test", "Your retake request for &quot;HIPAA basics&quot; has been declined.");
@@ -224,7 +222,7 @@ public class LearningTests : IDisposable
         var (token, dueId) = await AssignedAssessmentAsync("ada@clinic.test");
         var notDueId = await CreateAndAssignAsync(token, "Security awareness", 1);
         foreach (var id in new[] { dueId, notDueId })
-            Assert.True((await AsUserAsync(token, services => services.GetRequiredService<IAdminReminderService>().UpdateReminderSettingAsync(new()
+            Assert.True((await _accounts.AsUserAsync(token, services => services.GetRequiredService<IAdminReminderService>().UpdateReminderSettingAsync(new()
             {
                 ReminderType = ReminderTypeEnum.KnowledgeAssessment,
                 AssessmentId = id,
@@ -247,7 +245,7 @@ public class LearningTests : IDisposable
     {
         var (token, assessmentId) = await AssignedAssessmentAsync("lena@clinic.test");
 
-        var (list, detail) = await AsUserAsync(token, async services =>
+        var (list, detail) = await _accounts.AsUserAsync(token, async services =>
         {
             var assessments = services.GetRequiredService<IAdminKnowledgeAssessmentService>();
             return (await assessments.GetAllAsync(new GetKnowledgeAssessmentsRequest { PageNumber = 1, PageSize = 10 }),
@@ -295,10 +293,10 @@ public class LearningTests : IDisposable
             return training.Id;
         });
         var attemptId = await WithDatabaseAsync(context => context.AssignedAssessmentAttempts.Select(attempt => attempt.Id).SingleAsync());
-        var own = await AsUserAsync(token, services => services.GetRequiredService<IAdminKnowledgeAssessmentService>().GetAssessmentResultByAttemptId(attemptId));
+        var own = await _accounts.AsUserAsync(token, services => services.GetRequiredService<IAdminKnowledgeAssessmentService>().GetAssessmentResultByAttemptId(attemptId));
         Assert.True(own.IsSuccess, own.Message);
 
-        var (result, assigned, linked) = await AsUserAsync(other, async services =>
+        var (result, assigned, linked) = await _accounts.AsUserAsync(other, async services =>
         {
             var assessments = services.GetRequiredService<IAdminKnowledgeAssessmentService>();
             await assessments.LinkWithTrainingAsync(new LinkWithTrainingRequest { AssessmentId = otherAssessmentId, Trainings = [new() { TrainingId = trainingId }] });
@@ -319,7 +317,7 @@ public class LearningTests : IDisposable
         return (token, await CreateAndAssignAsync(token, "HIPAA basics", maxAttempts));
     }
 
-    private Task<Guid> CreateAndAssignAsync(string token, string title, int maxAttempts, Guid? assignee = null) => AsUserAsync(token, async services =>
+    private Task<Guid> CreateAndAssignAsync(string token, string title, int maxAttempts, Guid? assignee = null) => _accounts.AsUserAsync(token, async services =>
     {
         var assessments = services.GetRequiredService<IAdminKnowledgeAssessmentService>();
         Assert.True((await assessments.CreateAsync(new CreateKnowledgeAssessmentRequest
@@ -401,29 +399,8 @@ public class LearningTests : IDisposable
         return await work(scope.ServiceProvider.GetRequiredService<DatabaseContext>());
     }
 
-    /// <summary>
-    /// Runs service work in a scope whose current user is the one the access token names.
-    /// </summary>
-    private async Task<T> AsUserAsync<T>(string token, Func<IServiceProvider, Task<T>> work)
-    {
-        using var scope = _factory.Services.CreateScope();
-        scope.ServiceProvider.GetRequiredService<IHttpContextAccessor>().HttpContext = new DefaultHttpContext
-        {
-            User = new ClaimsPrincipal(new ClaimsIdentity(Claims(token), "Bearer")),
-            RequestServices = scope.ServiceProvider
-        };
-        return await work(scope.ServiceProvider);
-    }
-
     private static Guid UserId(string token) =>
-        Guid.Parse(Claims(token).First(claim => claim.Type == ClaimTypes.NameIdentifier).Value);
-
-    /// <summary>
-    /// The token's claims as the program's bearer authentication reads them.
-    /// </summary>
-    private static IEnumerable<Claim> Claims(string token) =>
-        new JwtSecurityTokenHandler().ReadJwtToken(token).Claims.Select(claim => new Claim(
-            JwtSecurityTokenHandler.DefaultInboundClaimTypeMap.TryGetValue(claim.Type, out var type) ? type : claim.Type, claim.Value));
+        Guid.Parse(Accounts.Claims(token).First(claim => claim.Type == ClaimTypes.NameIdentifier).Value);
 
     private Task<HttpResponseMessage> SendAsync(HttpMethod method, string path, string token, object? body = null)
     {

@@ -1,9 +1,6 @@
-using System.IdentityModel.Tokens.Jwt;
 using System.Net;
 using System.Net.Http.Headers;
 using System.Net.Http.Json;
-using System.Security.Claims;
-using Microsoft.AspNetCore.Http;
 using Microsoft.EntityFrameworkCore;
 using Microsoft.Extensions.DependencyInjection;
 using Newtonsoft.Json.Linq;
@@ -83,21 +80,10 @@ public class OrganizationTests : IDisposable
         new() { FirstName = "Bob", LastName = "Stone", Email = new Email(email), ParentId = parentId, Status = UserStatus.Active };
 
     /// <summary>
-    /// Runs the user service in a scope whose current user is the one the access token names; the
-    /// user management job has no routes.
+    /// Runs the user service as the user the access token names; the user management job has no routes.
     /// </summary>
-    private async Task<T> AsUserAsync<T>(string token, Func<IUserService, Task<T>> work)
-    {
-        using var scope = _factory.Services.CreateScope();
-        var claims = new JwtSecurityTokenHandler().ReadJwtToken(token).Claims.Select(claim => new Claim(
-            JwtSecurityTokenHandler.DefaultInboundClaimTypeMap.TryGetValue(claim.Type, out var type) ? type : claim.Type, claim.Value));
-        scope.ServiceProvider.GetRequiredService<IHttpContextAccessor>().HttpContext = new DefaultHttpContext
-        {
-            User = new ClaimsPrincipal(new ClaimsIdentity(claims, "Bearer")),
-            RequestServices = scope.ServiceProvider
-        };
-        return await work(scope.ServiceProvider.GetRequiredService<IUserService>());
-    }
+    private Task<T> AsUserAsync<T>(string token, Func<IUserService, Task<T>> work) =>
+        _accounts.AsUserAsync(token, services => work(services.GetRequiredService<IUserService>()));
 
     [Fact]
     public async Task An_admin_gives_its_users_its_own_departments_locations_and_roles_only()
