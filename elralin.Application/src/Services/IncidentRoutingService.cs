@@ -167,9 +167,9 @@ public class IncidentRoutingService : IAppService
     {
         var role = complianceRoles.FirstOrDefault(cr => string.Equals(cr.Name, roleName, StringComparison.OrdinalIgnoreCase));
         if (role == null) return new List<User>();
-        return await _context.ComplianceOfficers.Include(co => co.User)
+        return (await _context.ComplianceOfficers.Include(co => co.User)
             .Where(co => co.ComplianceRoleId == role.Id && (co.User.ParentId == parentId || co.User.Parent == null || co.User.Id == parentId) && co.User.Status == UserStatus.Active)
-            .OrderBy(co => co.OfficerType == ComplianceOfficerTypeEnum.Primary ? 0 : 1).ThenBy(co => co.CreatedAt).Select(co => co.User).Distinct().ToListAsync();
+            .OrderBy(co => co.OfficerType == ComplianceOfficerTypeEnum.Primary ? 0 : 1).ThenBy(co => co.CreatedAt).Select(co => co.User).ToListAsync()).Distinct().ToList();
     }
 
     /// <summary>
