@@ -113,15 +113,16 @@ public class UserIncidentService : IUserIncidentService, IAppService
                 }
                 else if (request.QueryType != GetUserIncidentsQueryType.SubmittedAt)
                 {
-                    // These comparisons use ToString, ToDisplayName and StringComparison, so how
-                    // they run depends on what the EF Core provider can translate.
+                    // Categories whose name or display name holds the search are found before the
+                    // query, so the provider only compares values it can translate.
+                    var categories = Enum.GetValues<IncidentCategoryEnum>().Where(c =>
+                        c.ToString().Contains(search, StringComparison.OrdinalIgnoreCase) ||
+                        EnumExtensions.GetDisplayName(c).Contains(search, StringComparison.OrdinalIgnoreCase)).ToList();
                     queryable = request.QueryType switch
                     {
-                        GetUserIncidentsQueryType.Category => queryable.Where(i =>
-                            i.Category!.ToString().Contains(search, StringComparison.OrdinalIgnoreCase) ||
-                            EnumExtensions.GetDisplayName((Enum)i.Category!).Contains(search, StringComparison.OrdinalIgnoreCase)),
-                        GetUserIncidentsQueryType.ReferenceId => queryable.Where(i => i.IncidentNumber != null && i.IncidentNumber.Contains(search, StringComparison.OrdinalIgnoreCase)),
-                        GetUserIncidentsQueryType.Title => queryable.Where(i => i.Title != null && i.Title.Contains(search, StringComparison.OrdinalIgnoreCase)),
+                        GetUserIncidentsQueryType.Category => queryable.Where(i => categories.Contains(i.Category)),
+                        GetUserIncidentsQueryType.ReferenceId => queryable.Where(i => i.IncidentNumber != null && i.IncidentNumber.ToLower().Contains(search.ToLower())),
+                        GetUserIncidentsQueryType.Title => queryable.Where(i => i.Title != null && i.Title.ToLower().Contains(search.ToLower())),
                         _ => queryable
                     };
                 }
