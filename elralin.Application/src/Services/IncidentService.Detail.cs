@@ -205,13 +205,13 @@ public partial class IncidentService : IIncidentService, IAppService
                         // Extract original filename from UniqueFileName by removing GUID prefix
                         string displayFileName = doc.FileName ?? Path.GetFileName(doc.UniqueFileName ?? string.Empty);
 
-                        // If filename has GUID prefix pattern, remove it
-                        if (!string.IsNullOrEmpty(displayFileName) && displayFileName.Contains("_"))
+                        // If filename has GUID prefix pattern, remove it; a stored FileName is the
+                        // original name and is shown as it is.
+                        if (doc.FileName == null && !string.IsNullOrEmpty(displayFileName) && displayFileName.Contains("_"))
                         {
                             // Everything before the first underscore is dropped and later
                             // underscores are kept, e.g. "abc_my_report.pdf" becomes
-                            // "my_report.pdf". This also runs when FileName was stored, so a real
-                            // name like "q1_summary.pdf" shows as "summary.pdf".
+                            // "my_report.pdf".
                             var parts = displayFileName.Split('_');
                             if (parts.Length > 1)
                             {
