@@ -12,6 +12,8 @@ using elralin.Shared.Enums.User;
 using Microsoft.Extensions.DependencyInjection;
 using Microsoft.Extensions.Hosting;
 using Newtonsoft.Json.Linq;
+using elralin.Application.Interfaces.UserInterfaces;
+using elralin.Shared.Enums;
 
 namespace elralin.Tests;
 
@@ -69,7 +71,7 @@ public class IncidentTests : IDisposable
     {
         var form = WithFile(Form(("IncidentType", "Privacy"), ("DateOfIncident", "2026-12-01T09:30:00Z"), ("Title", title),
             ("Category", "ErroneousReleaseOfInformationByFaxPhoneOrEmail"), ("IncidentDetail", "Lab results faxed to a pharmacy.")),
-            "SupportiveDocuments", "fax-log.txt");
+            "SupportiveDocuments", "fax_log.txt");
         var reported = await SendAsync(HttpMethod.Post, $"/api/Incidents/{route}", form);
         Assert.True(reported.StatusCode == HttpStatusCode.Created, await reported.Content.ReadAsStringAsync());
         var list = await Accounts.DataAsync(await GetAsync("/api/Incidents/get-incidents-by-filter?PageNumber=1&PageSize=10"));
@@ -124,8 +126,15 @@ public class IncidentTests : IDisposable
 
         var detail = await Accounts.DataAsync(await GetAsync($"/api/Incidents/get-incident-detail/{id}"));
         Assert.Equal("Fax sent to wrong number", (string)detail["title"]!);
-        Assert.Equal("fax-log.txt", (string)detail["supportiveDocumentUrls"]![0]!["fileName"]!);
+        Assert.Equal("fax_log.txt", (string)detail["supportiveDocumentUrls"]![0]!["fileName"]!);
         Assert.Equal((string)detail["dateAndTimeOfIncidentTime"]!, listedTime);
+
+        Assert.Equal(ResultStatus.Ok, (await _accounts.AsUserAsync(_token, s => s.GetRequiredService<IUserIncidentService>().UpdateUserIncidentAsync(id, new()
+        {
+            IncidentType = IncidentTypeEnum.Privacy, DateOfIncident = DateTime.UtcNow.AddDays(-1), Title = "Fax sent to the wrong pharmacy",
+            Category = IncidentCategoryEnum.ErroneousReleaseOfInformationByFaxPhoneOrEmail, IncidentDetail = "Lab results faxed."
+        }))).Status);
+        Assert.Single((await IncidentAsync(id))["supportiveDocumentUrls"]!);
     }
 
     [Fact]

@@ -660,7 +660,7 @@ public class UserIncidentService : IUserIncidentService, IAppService
             _context.Incidents.Update(incident);
             await _context.SaveChangesAsync();
 
-            // Replace-all strategy: delete all existing ComplianceDocuments so no orphan files remain
+            // Replace-all strategy: when a new file is attached, delete all existing ComplianceDocuments so no orphan files remain
             var existingDocuments = await _context.ComplianceDocuments
                 .Where(d => d.IncidentId == incident.Id && d.EntityType == Shared.Enums.ComplianceManagement.EntityTypeEnum.Incident && !d.IsDeleted && d.UserId == parentId)
                 .ToListAsync();
@@ -668,7 +668,7 @@ public class UserIncidentService : IUserIncidentService, IAppService
             var hasNewDocuments = request.SupportiveDocuments != null &&
                                   request.SupportiveDocuments.Any(f => f.Length > 0);
 
-            if (existingDocuments.Any())
+            if (hasNewDocuments && existingDocuments.Any())
             {
                 foreach (var doc in existingDocuments)
                 {
