@@ -25,7 +25,7 @@ namespace elralin.PublicApi.Migrations
                 """);
 
             // ON DELETE CASCADE removes a user's security questions when that user is deleted.
-            // Creating this table needs the Users table to exist with a bigint Id.
+            // Creating this table needs the Users table to exist with a uniqueidentifier Id.
             migrationBuilder.Sql("""
                 IF NOT EXISTS (
                     SELECT 1 FROM INFORMATION_SCHEMA.TABLES
@@ -33,7 +33,7 @@ namespace elralin.PublicApi.Migrations
                 )
                 CREATE TABLE [SecurityQuestions] (
                     [Id]          bigint         NOT NULL IDENTITY(1,1),
-                    [UserId]      bigint         NOT NULL,
+                    [UserId]      uniqueidentifier NOT NULL,
                     [QuestionKey] nvarchar(64)   NOT NULL,
                     [IsCustom]    bit            NOT NULL DEFAULT CAST(0 AS bit),
                     [CreatedDate] datetimeoffset NOT NULL DEFAULT SYSDATETIMEOFFSET(),
@@ -68,7 +68,7 @@ namespace elralin.PublicApi.Migrations
                 )
                 CREATE TABLE [PasskeyCredentials] (
                     [Id]              bigint         NOT NULL IDENTITY(1,1),
-                    [UserId]          bigint         NOT NULL,
+                    [UserId]          uniqueidentifier NOT NULL,
                     [CredentialId]    nvarchar(512)  NOT NULL,
                     [PublicKeyBlob]   nvarchar(max)  NOT NULL,
                     [SignatureCounter] bigint        NOT NULL DEFAULT 0,
