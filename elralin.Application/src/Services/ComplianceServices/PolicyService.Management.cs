@@ -59,17 +59,18 @@ namespace elralin.Application.Services.ComplianceServices
                 var timeFormat = _jwtToken.ExtractTimeFormat();
                 SetPolicyCreatedAtFormatted([response], timeZone, dateFormat, timeFormat);
                 await SetFilesPaths([response]);
-                // The sender and provider fields come from the calling user and the current UTC
-                // time, not from the stored ComplianceSignature. Both parties get the caller's
-                // organization name, or an empty string when the caller owns none.
-                response.SenderCompany = user.OwnedOrganization != null ? user.OwnedOrganization.Name : string.Empty;
+                // The sender and provider fields come from the stored ComplianceSignature; where it
+                // holds none, from the calling user and the current UTC time. Both parties then get
+                // the caller's organization name, or an empty string when the caller owns none.
+                var signature = policy.ComplianceSignature;
+                response.SenderCompany = signature?.SenderCompany ?? (user.OwnedOrganization != null ? user.OwnedOrganization.Name : string.Empty);
                 // Trim keeps a lone first or last name from carrying a stray space. With both
                 // names empty the result is an empty string.
-                response.SenderName = (user.FirstName + " " + user.LastName).Trim();
-                response.SentAt = DateTime.UtcNow;
-                response.ProviderCompany = user.OwnedOrganization != null ? user.OwnedOrganization.Name : string.Empty;
-                response.ProviderName = (user.FirstName + " " + user.LastName).Trim();
-                response.ProvidedAt = DateTime.UtcNow;
+                response.SenderName = signature?.SenderName ?? (user.FirstName + " " + user.LastName).Trim();
+                response.SentAt = signature?.SentAt ?? DateTime.UtcNow;
+                response.ProviderCompany = signature?.ProviderCompany ?? (user.OwnedOrganization != null ? user.OwnedOrganization.Name : string.Empty);
+                response.ProviderName = signature?.ProviderName ?? (user.FirstName + " " + user.LastName).Trim();
+                response.ProvidedAt = signature?.ProvidedAt ?? DateTime.UtcNow;
                 return ApiResult.ResponseSuccess(response);
             }
             catch (Exception ex)
