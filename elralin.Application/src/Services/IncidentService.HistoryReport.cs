@@ -107,6 +107,7 @@ namespace elralin.Application.Services
 
             // 0. Investigation Started - Based on investigator assignment
             var investigationStart = await CreateInvestigationStartEntry(entry.Incident, auditLogs, entry.Parent.Id, userTimezone, userDateFormat, userTimeFormat);
+            if (investigationStart != null) incidentHistoryEntryResponses.Add(investigationStart);
 
             // 1. Incident Reported - Based on actual creation time
             var reportStart = await GetRootReportCreation(
