@@ -168,10 +168,11 @@ public partial class DashboardRepository : IDashboardRepository
             .Where(x => x.ParentId == parentId)
             .ToListAsync();
 
-        // Counts every provider of this parent whose user was created at least 7 days ago. User
-        // status is not consulted here.
+        // Counts providers of this parent whose user was created at least 7 days ago and is still
+        // Registered, as the expired count below reads it.
         var pendingRegistration = pendingRegistrationUsers.Count(x =>
-            x.User.CreatedDate <= DateTime.UtcNow.AddDays(-7));
+            x.User.CreatedDate <= DateTime.UtcNow.AddDays(-7) &&
+            x.User.UserStatusLookup == UserStatusLookup.Registered);
 
         // Counts invitations whose token was last updated at least 7 days ago while the user is
         // still Registered. The null check on UpdatedDate comes after the date comparison, but a
