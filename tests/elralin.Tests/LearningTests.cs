@@ -109,6 +109,12 @@ public class LearningTests : IDisposable
         var detail = await GetDataAsync($"/api/user/learning-paths/{pathId}", token);
         Assert.Equal("New starters", (string)detail["title"]!);
         Assert.Equal("Privacy rule", (string)detail["trainings"]!["items"]!.Single(item => !(bool)item["isFinalAssessment"]!)["title"]!);
+        await WithDatabaseAsync(async context =>
+        {
+            await context.AssignedTrainings.Where(assigned => assigned.TrainingId == trainingId).ForEachAsync(assigned => assigned.ProgressStatus = TrainingProgressStatus.Completed);
+            return await context.SaveChangesAsync();
+        });
+        Assert.Equal("IN PROGRESS", (string)(await GetDataAsync($"/api/user/learning-paths/{pathId}", token))["overallStatus"]!);
         await _accounts.MailAsync("leo@clinic.test", "Assigned New Learning Path");
     }
 

@@ -68,10 +68,8 @@ namespace elralin.Application.Services.UserServices
             if (items.All(item => item.Status == "COMPLETED"))
                 return "COMPLETED";
             
-            // A set with some completed items and the rest not started, and none in progress,
-            // falls through to NOT STARTED; partial completion alone does not count as in
-            // progress.
-            if (items.Any(item => item.Status == "IN PROGRESS"))
+            // A set with some completed items (but not all) also counts as in progress.
+            if (items.Any(item => item.Status == "IN PROGRESS" || item.Status == "COMPLETED"))
                 return "IN PROGRESS";
             
             return "NOT STARTED";
