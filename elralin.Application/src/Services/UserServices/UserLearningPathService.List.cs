@@ -128,6 +128,10 @@ public partial class UserLearningPathService : IUserLearningPathService, IAppSer
                 // The id is copied into a local so the expression tree captures a plain value,
                 // which EF Core sends as a parameter.
                 var userId = userInfo.Id;
+                // Categories without attestation are worked out here, as the metadata lookup
+                // cannot be translated to SQL.
+                var nonAttestationCategories = Enum.GetValues<TrainingCategoryEnum>()
+                    .Where(c => !_metadataFactory.GetMetadata(c).SupportsAttestation).ToList();
 
                 // Each branch builds correlated subqueries against AssignedTrainings and
                 // AssignedAssessments for this user. They are translated to SQL and filter rows
@@ -251,7 +255,7 @@ public partial class UserLearningPathService : IUserLearningPathService, IAppSer
                             )
                             // Has a completed, expired training whose category does not support attestation
                             && lp.LearningSequences.Any(ls =>
-                                !_metadataFactory.GetMetadata(ls.Training.Category).SupportsAttestation &&
+                                nonAttestationCategories.Contains(ls.Training.Category) &&
                                 _context.AssignedTrainings.Any(at =>
                                     at.TrainingId == ls.TrainingId
                                     && at.AssignedToId == userId
