@@ -237,6 +237,18 @@ public class LearningTests : IDisposable
             }))).IsSuccess);
         await AssignedAgoAsync(dueId, TimeSpan.FromMinutes(70));
         await AssignedAgoAsync(notDueId, TimeSpan.FromHours(3));
+        var userId = UserId(token);
+        var pathId = await WithDatabaseAsync(async context =>
+        {
+            var training = new Training { Title = "Privacy rule", Category = TrainingCategoryEnum.Policies, UserId = userId };
+            var path = new LearningPath { Title = "Done path", UserId = userId, CreatedById = userId, AssigneeType = TrainingAssigneeTypeEnum.User, LearningSequences = [new LearningSequence { Training = training }],
+                UserLearnings = [new UserLearning { UserId = userId, CreatedAt = DateTime.UtcNow.AddMinutes(-70) }] };
+            context.AddRange(path, new AssignedTraining { Training = training, AssignedToId = userId, AssignedById = userId, ProgressStatus = TrainingProgressStatus.Completed });
+            await context.SaveChangesAsync();
+            return path.Id;
+        });
+        Assert.True((await _accounts.AsUserAsync(token, services => services.GetRequiredService<IAdminReminderService>().UpdateReminderSettingAsync(new()
+            { ReminderType = ReminderTypeEnum.LearningPath, LearningPathId = pathId, Description = "After an hour", ReminderSettings = [new() { Index = 0, ReminderType = ReminderTimeEnum.AfterHour }] }))).IsSuccess);
 
         await RunRemindersAsync();
         await _accounts.MailAsync("ada@clinic.test", "Reminder: Pending Knowledge Assessment");
@@ -244,6 +256,7 @@ public class LearningTests : IDisposable
             .Where(message => message.Subject == "Reminder: Pending Knowledge Assessment").ToList();
         Assert.Single(reminders);
         Assert.Contains("HIPAA basics", reminders[0].HtmlBody);
+        await Assert.ThrowsAsync<Xunit.Sdk.XunitException>(() => _accounts.MailAsync("ada@clinic.test", "Reminder: Pending Learning Path"));
     }
 
     [Fact]

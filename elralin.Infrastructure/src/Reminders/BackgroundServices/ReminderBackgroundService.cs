@@ -253,13 +253,31 @@ namespace elralin.Infrastructure.Reminders.BackgroundServices
                 if (reminder.LearningPathId == null || reminder.ReminderSettings == null || !reminder.ReminderSettings.Any())
                     continue;
 
-                // Unlike the other two kinds, rows are not filtered by progress status, and
-                // CreatedAt stands in for the assignment time.
+                // Users who completed the path (all its trainings and, if set, its assessment) are
+                // skipped, and CreatedAt stands in for the assignment time.
                 var userLearnings = await context.UserLearnings
                     .Include(ul => ul.User)
                         .ThenInclude(u => u.Setting)
                     .Include(ul => ul.LearningPath)
-                    .Where(ul => ul.LearningPathId == reminder.LearningPathId!.Value)
+                    .Where(ul => ul.LearningPathId == reminder.LearningPathId!.Value
+                        && !(
+                            ul.LearningPath.LearningSequences != null
+                            && ul.LearningPath.LearningSequences.Count > 0
+                            && ul.LearningPath.LearningSequences.All(ls =>
+                                context.AssignedTrainings.Any(at =>
+                                    at.TrainingId == ls.TrainingId
+                                    && at.AssignedToId == ul.UserId
+                                    && !at.IsDeleted
+                                    && at.ProgressStatus == TrainingProgressStatus.Completed))
+                            && (
+                                !ul.LearningPath.AssessmentId.HasValue
+                                || context.AssignedAssessments.Any(aa =>
+                                    aa.AssessmentId == ul.LearningPath.AssessmentId.Value
+                                    && aa.UserId == ul.UserId
+                                    && !aa.IsDeleted
+                                    && aa.ProgressStatus == TrainingProgressStatus.Completed)
+                            )
+                        ))
                     .ToListAsync();
 
                 foreach (var userLearning in userLearnings)
