@@ -94,6 +94,20 @@ public class TrainingTests : IDisposable
         AuthenticatorKey = "", ParentId = adminId, EmailVerifiedAt = DateTime.UtcNow, CreatedAt = DateTime.UtcNow
     };
 
+    /// <summary>
+    /// Fails the member's one assessment of the training and adds a second module whose assessment they passed.
+    /// </summary>
+    private void PassOneFailOne(Guid trainingId, Guid userId) => Seed(context =>
+    {
+        var module = context.AssignedTrainingModules.Include(m => m.AssignedAssessments)
+            .Single(m => m.AssignedTraining.TrainingId == trainingId && m.AssignedTraining.AssignedToId == userId);
+        var failed = module.AssignedAssessments!.Single();
+        failed.AssessmentStatus = elralin.Shared.Enums.Training.AssessmentStatusEnum.Fail;
+        context.AssignedTrainingModules.Add(new AssignedTrainingModule { AssignedTrainingId = module.AssignedTrainingId, TrainingModuleId = module.TrainingModuleId,
+            AssignedAssessments = [new AssignedAssessment { AssessmentId = failed.AssessmentId, UserId = userId, TimeTaken = "", AssessmentStatus = elralin.Shared.Enums.Training.AssessmentStatusEnum.Pass }] });
+        return module;
+    });
+
     private async Task<int> MailCountAsync(string to, string subject)
     {
         await Task.Delay(300);
@@ -194,23 +208,38 @@ public class TrainingTests : IDisposable
     [Fact]
     public async Task A_course_shows_each_assignees_assessment_and_has_no_attestation()
     {
-        var (token, id, _) = await AssignedAsync("hippa-courses", "Phishing");
+        var (token, id, members) = await AssignedAsync("hippa-courses", "Phishing");
 
         var assessments = await Accounts.DataAsync(await SendAsync(HttpMethod.Get, $"/api/trainings/hippa-courses/{id}/assessments?PageNumber=1&PageSize=10", token));
         var rows = assessments["items"]![0]!["simpleAssessments"]!;
         Assert.Equal(4, rows.Count());
         Assert.All(rows, row => Assert.Equal(("Not Attempted", 10), ((string)row["status"]!, (int)row["totalScore"]!)));
+
+        PassOneFailOne(id, members[0].Id);
+        assessments = await Accounts.DataAsync(await SendAsync(HttpMethod.Get, $"/api/trainings/hippa-courses/{id}/assessments?PageNumber=1&PageSize=10", token));
+        Assert.Equal("Fail", (string)assessments["items"]![0]!["simpleAssessments"]![0]!["status"]!);
+        Seed(context => context.Trainings.Single(t => t.Id == id).TrainingType = elralin.Shared.Enums.TrainingTypeSimpleAdvncEnum.Advanced);
+        assessments = await Accounts.DataAsync(await SendAsync(HttpMethod.Get, $"/api/trainings/hippa-courses/{id}/assessments?PageNumber=1&PageSize=10", token));
+        Assert.Equal("Fail", (string)assessments["items"]![0]!["advanceAssessments"]![0]!["status"]!);
         Assert.Equal(HttpStatusCode.Forbidden, (await SendAsync(HttpMethod.Get, $"/api/trainings/hippa-courses/attestation/{id}?PageNumber=1&PageSize=10", token)).StatusCode);
     }
 
     [Fact]
     public async Task A_procedure_shows_versioned_assessments_attestation_results_and_an_attestation_pdf()
     {
-        var (token, id, _) = await AssignedAsync("procedures", "Hand-off");
+        var (token, id, members) = await AssignedAsync("procedures", "Hand-off");
 
         var assessments = await Accounts.DataAsync(await SendAsync(HttpMethod.Get, $"/api/trainings/procedures/{id}/versionedAssessments?PageNumber=1&PageSize=10", token));
         var version = assessments["items"]![0]!["simpleAssessmentWithVersion"]![0]!;
         Assert.Equal(("v1.0", 4), ((string)version["version"]!, version["simpleAssessments"]!.Count()));
+
+        PassOneFailOne(id, members[0].Id);
+        async Task<JToken> AnnAsync(string list, string rows) => (await Accounts.DataAsync(await SendAsync(HttpMethod.Get, $"/api/trainings/procedures/{id}/versionedAssessments?PageNumber=1&PageSize=10", token)))
+            ["items"]![0]![list]![0]![rows]!.Single(row => ((string)row["traineeName"]!).StartsWith("ann"));
+        Assert.Equal("Fail", (string)(await AnnAsync("simpleAssessmentWithVersion", "simpleAssessments"))["status"]!);
+        Seed(context => context.Trainings.Single(t => t.Id == id).TrainingType = elralin.Shared.Enums.TrainingTypeSimpleAdvncEnum.Advanced);
+        var ann = await AnnAsync("advanceAssessmentsWithVersion", "advanceAssessments");
+        Assert.Equal("Fail", (string)ann["status"]!);
 
         var attestations = await Accounts.DataAsync(await SendAsync(HttpMethod.Get, $"/api/trainings/procedures/attestation/{id}?PageNumber=1&PageSize=10", token));
         var first = attestations["items"]![0]!;

@@ -147,9 +147,9 @@ public partial class AdminTrainingService : IAdminTrainingService, IAppService
                                     am.AssignedAssessments != null && am.AssignedAssessments.Any() &&
                                     am.AssignedAssessments.All(aa => aa.AssessmentStatus.ToString() == "Pass"))
                                     ? "Pass"
-                                    : item.AssignedModules.All(am =>
-                                        am.AssignedAssessments != null && am.AssignedAssessments.Any() &&
-                                        am.AssignedAssessments.All(aa => aa.AssessmentStatus.ToString() == "Fail"))
+                                    : item.AssignedModules.Any(am =>
+                                        am.AssignedAssessments != null &&
+                                        am.AssignedAssessments.Any(aa => aa.AssessmentStatus.ToString() == "Fail"))
                                         ? "Fail"
                                         : "Not Attempted",
                                 Attempts = item.AssignedModules.FirstOrDefault()?.AssignedAssessments?
@@ -184,9 +184,9 @@ public partial class AdminTrainingService : IAdminTrainingService, IAppService
                                     am.AssignedAssessments != null && am.AssignedAssessments.Any() &&
                                     am.AssignedAssessments.All(aa => aa.AssessmentStatus.ToString() == "Pass"))
                                     ? "Pass"
-                                    : item.AssignedModules.All(am =>
-                                        am.AssignedAssessments != null && am.AssignedAssessments.Any() &&
-                                        am.AssignedAssessments.All(aa => aa.AssessmentStatus.ToString() == "Fail"))
+                                    : item.AssignedModules.Any(am =>
+                                        am.AssignedAssessments != null &&
+                                        am.AssignedAssessments.Any(aa => aa.AssessmentStatus.ToString() == "Fail"))
                                         ? "Fail"
                                         : "Not Attempted",
                                 Modules = assignedTrainingModules
@@ -283,9 +283,9 @@ public partial class AdminTrainingService : IAdminTrainingService, IAppService
                                     am.AssignedAssessments != null && am.AssignedAssessments.Any() &&
                                     am.AssignedAssessments.All(aa => aa.AssessmentStatus.ToString() == "Pass"))
                                     ? "Pass"
-                                    : item.AssignedModules.All(am =>
-                                        am.AssignedAssessments != null && am.AssignedAssessments.Any() &&
-                                        am.AssignedAssessments.All(aa => aa.AssessmentStatus.ToString() == "Fail"))
+                                    : item.AssignedModules.Any(am =>
+                                        am.AssignedAssessments != null &&
+                                        am.AssignedAssessments.Any(aa => aa.AssessmentStatus.ToString() == "Fail"))
                                         ? "Fail"
                                         : "Not Attempted",
                                 Attempts = item.AssignedModules.FirstOrDefault()?.AssignedAssessments?
@@ -320,9 +320,9 @@ public partial class AdminTrainingService : IAdminTrainingService, IAppService
                                     am.AssignedAssessments != null && am.AssignedAssessments.Any() &&
                                     am.AssignedAssessments.All(aa => aa.AssessmentStatus.ToString() == "Pass"))
                                     ? "Pass"
-                                    : item.AssignedModules.All(am =>
-                                        am.AssignedAssessments != null && am.AssignedAssessments.Any() &&
-                                        am.AssignedAssessments.All(aa => aa.AssessmentStatus.ToString() == "Fail"))
+                                    : item.AssignedModules.Any(am =>
+                                        am.AssignedAssessments != null &&
+                                        am.AssignedAssessments.Any(aa => aa.AssessmentStatus.ToString() == "Fail"))
                                         ? "Fail"
                                         : "Not Attempted",
                                 Modules = item.AssignedModules

@@ -94,7 +94,7 @@ namespace elralin.Application.Services.AdminServices.TrainingServices
                             TotalScore = modules.Sum(am => am.AssignedAssessments?.Sum(aa => aa.TotalScore) ?? 0),
                             Status = modules.All(am => am.AssignedAssessments != null && am.AssignedAssessments.Any() && am.AssignedAssessments.All(aa => aa.AssessmentStatus.ToString() == AssessmentStatusEnum.Pass.ToString()))
                                 ? AssessmentStatusEnum.Pass.ToString()
-                                : modules.All(am => am.AssignedAssessments != null && am.AssignedAssessments.Any() && am.AssignedAssessments.All(aa => aa.AssessmentStatus.ToString() == AssessmentStatusEnum.Fail.ToString()))
+                                : modules.Any(am => am.AssignedAssessments != null && am.AssignedAssessments.Any(aa => aa.AssessmentStatus.ToString() == AssessmentStatusEnum.Fail.ToString()))
                                 ? AssessmentStatusEnum.Fail.ToString()
                                 : "Not Attempted",
                             Attempts = modules.FirstOrDefault()?.AssignedAssessments?
@@ -123,7 +123,7 @@ namespace elralin.Application.Services.AdminServices.TrainingServices
                             TotalScore = modules.Sum(am => am.AssignedAssessments?.Sum(aa => aa.TotalScore) ?? 0),
                             Status = modules.All(am => am.AssignedAssessments != null && am.AssignedAssessments.Any() && am.AssignedAssessments.All(aa => aa.AssessmentStatus.ToString() == AssessmentStatusEnum.Pass.ToString()))
                                 ? AssessmentStatusEnum.Pass.ToString()
-                                : modules.All(am => am.AssignedAssessments != null && am.AssignedAssessments.Any() && am.AssignedAssessments.All(aa => aa.AssessmentStatus.ToString() == AssessmentStatusEnum.Fail.ToString()))
+                                : modules.Any(am => am.AssignedAssessments != null && am.AssignedAssessments.Any(aa => aa.AssessmentStatus.ToString() == AssessmentStatusEnum.Fail.ToString()))
                                 ? AssessmentStatusEnum.Fail.ToString()
                                 : "Not Attempted",
                             Modules = modules.Where(am => am.AssignedAssessments != null && am.AssignedAssessments.Any())
