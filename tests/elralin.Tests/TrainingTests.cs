@@ -240,6 +240,7 @@ public class TrainingTests : IDisposable
         Seed(context => context.Trainings.Single(t => t.Id == id).TrainingType = elralin.Shared.Enums.TrainingTypeSimpleAdvncEnum.Advanced);
         var ann = await AnnAsync("advanceAssessmentsWithVersion", "advanceAssessments");
         Assert.Equal("Fail", (string)ann["status"]!);
+        Assert.Equal(new[] { "Fail", "Pass" }, ann["modules"]!.Select(module => (string)module["status"]!).Order());
 
         var attestations = await Accounts.DataAsync(await SendAsync(HttpMethod.Get, $"/api/trainings/procedures/attestation/{id}?PageNumber=1&PageSize=10", token));
         var first = attestations["items"]![0]!;

@@ -199,11 +199,10 @@ public partial class AdminTrainingService : IAdminTrainingService, IAppService
                                                 am.AssignedAssessments.All(aa =>
                                                     aa.AssessmentStatus.ToString() == "Pass")
                                                     ? "Pass"
-                                                    : item.AssignedModules.All(g =>
-                                                        g.AssignedAssessments != null &&
-                                                        g.AssignedAssessments.Any() &&
-                                                        g.AssignedAssessments.All(aa =>
-                                                            aa.AssessmentStatus.ToString() == "Fail"))
+                                                    : am.AssignedAssessments != null &&
+                                                      am.AssignedAssessments.Any() &&
+                                                      am.AssignedAssessments.All(aa =>
+                                                          aa.AssessmentStatus.ToString() == "Fail")
                                                         ? "Fail"
                                                         : "Not Attempted",
                                             TotalScore = am.AssignedAssessments?.Sum(aa => aa.TotalScore) ?? 0,
@@ -335,11 +334,10 @@ public partial class AdminTrainingService : IAdminTrainingService, IAppService
                                                 am.AssignedAssessments.All(aa =>
                                                     aa.AssessmentStatus.ToString() == "Pass")
                                                     ? "Pass"
-                                                    : item.AssignedModules.All(g =>
-                                                        g.AssignedAssessments != null &&
-                                                        g.AssignedAssessments.Any() &&
-                                                        g.AssignedAssessments.All(aa =>
-                                                            aa.AssessmentStatus.ToString() == "Fail"))
+                                                    : am.AssignedAssessments != null &&
+                                                      am.AssignedAssessments.Any() &&
+                                                      am.AssignedAssessments.All(aa =>
+                                                          aa.AssessmentStatus.ToString() == "Fail")
                                                         ? "Fail"
                                                         : "Not Attempted",
                                             TotalScore = am.AssignedAssessments?.Sum(aa => aa.TotalScore) ?? 0,
