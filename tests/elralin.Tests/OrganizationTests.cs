@@ -112,11 +112,20 @@ public class OrganizationTests : IDisposable
         Assert.Equal([ResultStatus.BadRequest, ResultStatus.BadRequest, ResultStatus.Conflict], refused.Select(result => result.Status));
         Assert.Equal(ResultStatus.Ok, (await AsUserAsync(token, users => users.UpdateUserAsync(member.Id, Update(department.Id)))).Status);
 
+        var quiz = new elralin.Domain.Entities.AssessmentAggregate.Assessment { Title = "Quiz", Description = "Checks", Version = "v1.0", UserId = adminId,
+            AssessmentSetting = new() { PassingPercentage = 80, MaxAttemptCount = 3, RetakeDelay = "2" }, AssessmentQuestions = [new() { Title = "Is PHI protected?", Score = 10 }] };
+        var team = new elralin.Domain.Entities.TeamAggregate.Team { Name = "Ward A", UserId = adminId, CreatedAt = DateTime.UtcNow };
+        var training = new Training { Title = "Hand hygiene", Category = TrainingCategoryEnum.Company, UserId = adminId, Assessment = quiz };
+        await SeedAsync(context => context.AddRange(team, new TeamTraining { Team = team, Training = training }));
+        await AsUserAsync(token, users => users.CreateUserAsync(new CreateUserRequest { FirstName = "Cid", Email = "cid@clinic.test", RoleId = roleId.ToString(), Teams = [new() { TeamId = team.Id.ToString() }] }));
+
         using var scope = _factory.Services.CreateScope();
         var context = scope.ServiceProvider.GetRequiredService<DatabaseContext>();
         Assert.Equal([department.Id], await context.UserDepartments.Where(ud => ud.UserId == member.Id).Select(ud => ud.DepartmentId).ToListAsync());
         Assert.Empty(await context.UserLocations.Where(ul => ul.UserId == member.Id).ToListAsync());
         Assert.Equal([roleId], await context.UserRoles.Where(ur => ur.UserId == member.Id).Select(ur => ur.RoleId).ToListAsync());
+        var assigned = await context.AssignedTrainings.SingleAsync(a => a.TrainingId == training.Id && a.AssignedTo.Email.Address == "cid@clinic.test");
+        Assert.Equal((80.0, 3, "2", 10), (assigned.PassingPercentage, assigned.MaxAttemptCount, assigned.RetakeDelay, assigned.TotalScore));
     }
 
     [Fact]

@@ -186,14 +186,21 @@ public partial class UserService : IUserService, IAppService
                 foreach (var team in request.Teams)
                 {
                     // This reads the team's existing training links, including modules, module
-                    // assessments and their settings, so the per-user assignments below can be
-                    // built without further queries.
+                    // assessments and their settings, and the training's own assessment with its
+                    // settings and questions, so the per-user assignments below can be built
+                    // without further queries.
                     var trainings = await _context.TeamTrainings
                         .Where(tt => tt.TeamId == Guid.Parse(team.TeamId))
                         .Include(x => x.Training)
                         .ThenInclude(x => x.Modules)
                         .ThenInclude(m => m.ModuleAssessment)
                         .ThenInclude(ma => ma.AssessmentSetting)
+                        .Include(x => x.Training)
+                        .ThenInclude(x => x.Assessment)
+                        .ThenInclude(a => a.AssessmentSetting)
+                        .Include(x => x.Training)
+                        .ThenInclude(x => x.Assessment)
+                        .ThenInclude(a => a.AssessmentQuestions)
                         .Select(x => x.Training)
                         .Distinct()
                         .ToListAsync();
@@ -245,6 +252,12 @@ public partial class UserService : IUserService, IAppService
                                       .ThenInclude(x => x.Modules)
                                       .ThenInclude(m => m.ModuleAssessment)
                                       .ThenInclude(ma => ma.AssessmentSetting)
+                                      .Include(x => x.Training)
+                                      .ThenInclude(x => x.Assessment)
+                                      .ThenInclude(a => a.AssessmentSetting)
+                                      .Include(x => x.Training)
+                                      .ThenInclude(x => x.Assessment)
+                                      .ThenInclude(a => a.AssessmentQuestions)
                                       .Select(x => x.Training)
                                       .Distinct()
                                       .ToListAsync();
@@ -287,6 +300,12 @@ public partial class UserService : IUserService, IAppService
                         .ThenInclude(x => x.Modules)
                         .ThenInclude(m => m.ModuleAssessment)
                         .ThenInclude(ma => ma.AssessmentSetting)
+                        .Include(x => x.Training)
+                        .ThenInclude(x => x.Assessment)
+                        .ThenInclude(a => a.AssessmentSetting)
+                        .Include(x => x.Training)
+                        .ThenInclude(x => x.Assessment)
+                        .ThenInclude(a => a.AssessmentQuestions)
                         .Select(x => x.Training)
                         .Distinct()
                         .ToListAsync();
