@@ -4,6 +4,8 @@ using System.Net.Http.Json;
 using Newtonsoft.Json.Linq;
 using elralin.Infrastructure.Data.Context;
 using elralin.Shared.Enums.Training;
+using elralin.Application.Interfaces.UserInterfaces;
+using elralin.Shared.Enums;
 
 namespace elralin.Tests;
 
@@ -206,6 +208,8 @@ public class UserTrainingTests : IDisposable
             ("TrainingType", "Advanced"), ("Modules[0].Assessment.IsRetakeEnabled", "true"), ("Modules[1].Index", "1"), ("Modules[1].Title", "Part two"), ("Modules[1].MainContent", "<p>More.</p>"));
         var detail = await Accounts.DataAsync(await SendAsync(HttpMethod.Get, $"/api/user/trainings/policies/{trainingId}", member));
         var assessment = detail["assessments"]![0]!;
+        Assert.Equal(ResultStatus.NotFound, (await _accounts.AsUserAsync(member, services => services.GetRequiredService<IUserTrainingService>()
+            .TrainingContentsCompletionAsync(TrainingCategoryEnum.Policies, new() { TrainingId = assignedId }))).Status);
 
         await PostAnswerAsync("policies", member, trainingId, assessment, "B");
         await PostAnswerAsync("policies", member, trainingId, assessment, "B");

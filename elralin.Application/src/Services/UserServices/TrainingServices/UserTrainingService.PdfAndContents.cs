@@ -373,7 +373,7 @@ public partial class UserTrainingService : IUserTrainingService, IAppService
             await _extractParent.GetParentIdAsync(userInfo.Id);
 
             var training = await _context.AssignedTrainingModules
-                .Where(q => q.AssignedTraining.AssignedToId == userInfo.Id && q.Status == TrainingProgressStatus.NotStarted
+                .Where(q => q.AssignedTraining.AssignedToId == userInfo.Id && q.AssignedTraining.TrainingId == request.TrainingId && q.Status == TrainingProgressStatus.NotStarted
                 ).ToListAsync();
 
             if (training.Count <= 0)
