@@ -217,10 +217,10 @@ public class TrainingTests : IDisposable
 
         PassOneFailOne(id, members[0].Id);
         assessments = await Accounts.DataAsync(await SendAsync(HttpMethod.Get, $"/api/trainings/hippa-courses/{id}/assessments?PageNumber=1&PageSize=10", token));
-        Assert.Equal("Fail", (string)assessments["items"]![0]!["simpleAssessments"]![0]!["status"]!);
+        Assert.Equal("Fail", (string)assessments["items"]![0]!["simpleAssessments"]!.Single(row => ((string)row["traineeName"]!).StartsWith("ann"))["status"]!);
         Seed(context => context.Trainings.Single(t => t.Id == id).TrainingType = elralin.Shared.Enums.TrainingTypeSimpleAdvncEnum.Advanced);
         assessments = await Accounts.DataAsync(await SendAsync(HttpMethod.Get, $"/api/trainings/hippa-courses/{id}/assessments?PageNumber=1&PageSize=10", token));
-        Assert.Equal("Fail", (string)assessments["items"]![0]!["advanceAssessments"]![0]!["status"]!);
+        Assert.Equal("Fail", (string)assessments["items"]![0]!["advanceAssessments"]!.Single(row => ((string)row["traineeName"]!).StartsWith("ann"))["status"]!);
         Assert.Equal(HttpStatusCode.Forbidden, (await SendAsync(HttpMethod.Get, $"/api/trainings/hippa-courses/attestation/{id}?PageNumber=1&PageSize=10", token)).StatusCode);
     }
 
