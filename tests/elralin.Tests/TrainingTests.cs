@@ -242,9 +242,12 @@ public class TrainingTests : IDisposable
         Assert.Equal("Fail", (string)ann["status"]!);
         Assert.Equal(new[] { "Fail", "Pass" }, ann["modules"]!.Select(module => (string)module["status"]!).Order());
 
+        Seed(context => context.Trainings.Single(t => t.Id == id).AttestationText = "I have read {{policy_title}} for {{department}}.");
         var attestations = await Accounts.DataAsync(await SendAsync(HttpMethod.Get, $"/api/trainings/procedures/attestation/{id}?PageNumber=1&PageSize=10", token));
         var first = attestations["items"]![0]!;
-        Assert.Equal(("Pending", "I have read Hand-off."), ((string)first["status"]!, (string)first["attestationText"]!));
+        Assert.Equal("Pending", (string)first["status"]!);
+        Assert.Equal("I have read Hand-off for Records.", (string)attestations["items"]!.Single(row => ((string)row["traineeName"]!).StartsWith("cid"))["attestationText"]!);
+        Assert.Single((await Accounts.DataAsync(await SendAsync(HttpMethod.Get, $"/api/trainings/procedures/attestation/{id}?PageNumber=2&PageSize=1", token)))["items"]!);
 
         var pdf = await SendAsync(HttpMethod.Get, $"/api/trainings/procedures/attestation/download/{first["assignedTrainingId"]}", token);
         Assert.Equal("application/pdf", pdf.Content.Headers.ContentType!.MediaType);

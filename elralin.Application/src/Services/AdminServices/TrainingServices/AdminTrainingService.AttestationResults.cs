@@ -66,9 +66,9 @@ public partial class AdminTrainingService : IAdminTrainingService, IAppService
             .ThenInclude(x => x.Assessment).Include(x => x.AssignedModules)
             .ThenInclude(x => x.AssignedAssessments).ThenInclude(x => x.AssignedAssessmentAttempts)
             .Include(x => x.AssignedModules).ThenInclude(x => x.TrainingModule)
-            .Include(x => x.AssignedTo).ThenInclude(x => x.UserDepartments)
+            .Include(x => x.AssignedTo).ThenInclude(x => x.UserDepartments).ThenInclude(x => x.Department)
             .Include(x => x.AssignedBy).ThenInclude(x => x.OwnedOrganization)
-            .ToPagedResultAsync(request.PageNumber, request.PageSize / 2);
+            .ToPagedResultAsync(request.PageNumber, request.PageSize);
 
             var getUserHistoricalTrainings = await _context.AssignedTrainingHistories.AsNoTracking()
             .Include(q => q.Training)
@@ -81,10 +81,10 @@ public partial class AdminTrainingService : IAdminTrainingService, IAppService
             .ThenInclude(x => x.Assessment).Include(x => x.AssignedModules)
             .ThenInclude(x => x.AssignedAssessments).ThenInclude(x => x.AssignedAssessmentAttempts)
             .Include(x => x.AssignedModules).ThenInclude(x => x.TrainingModule)
-            .Include(x => x.AssignedTo).ThenInclude(x => x.UserDepartments)
+            .Include(x => x.AssignedTo).ThenInclude(x => x.UserDepartments).ThenInclude(x => x.Department)
             .Include(x => x.AssignedBy).ThenInclude(x => x.OwnedOrganization)
             .Where(x => (int)x.Training.TrainingAuditLog.RevisionType == (int)TrainingRevisionType.Material)
-            .ToPagedResultAsync(request.PageNumber, request.PageSize / 2);
+            .ToPagedResultAsync(1, Math.Max(request.PageNumber, 1) * request.PageSize);
 
 
             if (getUserAssignedTrainings == null || !(getUserAssignedTrainings.Items?.Any() ?? false))
@@ -161,7 +161,11 @@ public partial class AdminTrainingService : IAdminTrainingService, IAppService
                 response.Add(data);
             }
 
-            foreach (var item in getUserHistoricalTrainings.Items)
+            // The historical rows follow the current ones: this page takes those that fall after
+            // the current rows of all pages up to it, as many as the current rows left free.
+            foreach (var item in getUserHistoricalTrainings.Items
+                .Skip(Math.Max(0, (Math.Max(request.PageNumber, 1) - 1) * request.PageSize - getUserAssignedTrainings.TotalCount))
+                .Take(request.PageSize - response.Count))
             {
                 var data = new UserTrainingAssessmentRecordResponse
                 {
