@@ -394,6 +394,13 @@ public class ComplianceTests : IDisposable
             var db = services.GetRequiredService<DatabaseContext>();
             Assert.Equal(PolicyStatus.Reviewed, (await db.PolicyTeams.AsNoTracking().SingleAsync(t => t.Id == team.Id)).Status);
             Assert.Equal(PolicyStatus.Reviewed, (await db.PolicyDepartments.AsNoTracking().SingleAsync(d => d.Id == department.Id)).Status);
+
+            var policies = services.GetRequiredService<IPolicyService>();
+            Assert.Equal(ResultStatus.Ok, (await policies.CreateAsync(new CreatePolicyRequest { PolicyName = "Access", PolicyCategoryId = Guid.NewGuid() })).Status);
+            var created = await db.Policies.AsNoTracking().SingleAsync(p => p.PolicyName == "Access");
+            Assert.Equal(ResultStatus.Ok, (await policies.UpdateAsync(new UpdatePolicyRequest { Id = created.Id, PolicyName = "Access", PolicyCategoryId = created.PolicyCategoryId,
+                PolicyDocument = new FormFile(new MemoryStream("%PDF-1.4"u8.ToArray()), 0, 8, "file", "access.pdf") { Headers = new HeaderDictionary(), ContentType = "application/pdf" } })).Status);
+            Assert.True((await db.Policies.AsNoTracking().SingleAsync(p => p.Id == created.Id)).IsUploadedDocument);
             return 0;
         });
     }

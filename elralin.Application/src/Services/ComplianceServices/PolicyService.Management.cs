@@ -353,6 +353,7 @@ namespace elralin.Application.Services.ComplianceServices
                     (uniqueFileName, originalFileName) = await UploadPolicyAsync(request.PolicyDocument);
                     if (!string.IsNullOrEmpty(uniqueFileName) && !string.IsNullOrEmpty(originalFileName))
                     {
+                        existing.IsUploadedDocument = true;
                         var policyDoc = new ComplianceDocument
                         {
                             CreatedById = user.Id,
