@@ -6,6 +6,7 @@ using Microsoft.EntityFrameworkCore;
 using Microsoft.Extensions.DependencyInjection;
 using Newtonsoft.Json.Linq;
 using elralin.Application.Interfaces;
+using elralin.Application.Requests.ComplianceManagement.ComplianceAssessment;
 using elralin.Application.Requests.ComplianceManagement.HIPPA_Compliance;
 using elralin.Application.Requests.ComplianceManagement.HIPPA_Compliance.Policy;
 using elralin.Application.Services.ComplianceServices;
@@ -184,6 +185,17 @@ public class ComplianceTests : IDisposable
         });
         Assert.Equal(ResultStatus.Ok, (await _accounts.AsUserAsync(bearer, s => s.GetRequiredService<IComplianceRemediationService>().CreateRemediationItemAsync(
             new() { InstanceId = Guid.Parse(id), QuestionId = (Guid)gaps[1]["questionId"]!, Title = "Gap", Description = "Gap" }))).Status);
+
+        await _accounts.AsUserAsync(bearer, async services =>
+        {
+            var db = services.GetRequiredService<DatabaseContext>();
+            var (remediation, adminId) = (await db.ComplianceRemediations.SingleAsync(r => r.Title == "Gap"), (await db.Users.SingleAsync(u => u.Email.Address == "gaps@clinic.test")).Id);
+            foreach (var notes in new[] { "Assigned", "Notes edited" })
+                Assert.Equal(ResultStatus.Ok, (await services.GetRequiredService<IComplianceRemediationService>().UpdateRemediationAsync(new UpdateRemediationRequest
+                    { Id = remediation.Id, Title = "Gap", Description = "Gap", Status = remediation.Status, UserIds = [adminId], Notes = notes })).Status);
+            Assert.Equal(1, await db.SystemNotifications.CountAsync(n => n.UserId == adminId && n.NotificationType == SystemNotificationTypeEnum.RemediationAssigned));
+            return 0;
+        });
     }
 
     [Fact]

@@ -477,13 +477,15 @@ public class ComplianceRemediationService : IComplianceRemediationService, IAppS
             // =======================
             // Build notification recipients
             // =======================
-            var notificationRecipients = (IList<Guid>)(request.UserIds ?? new List<Guid>());
+            // Only the users, teams, departments and locations that this update adds are notified;
+            // the ones that were already assigned had their mail when they were added.
+            var notificationRecipients = (IList<Guid>)(request.UserIds?.Except(oldUserRemediations.Select(ur => ur.UserId)).ToList() ?? new List<Guid>());
 
             if (request.TeamIds != null && request.TeamIds.Any())
             {
                 var teamUserIds = await _context.Teams
                     .Include(x => x.TeamUsers)
-                    .Where(tm => request.TeamIds.Contains(tm.Id))
+                    .Where(tm => request.TeamIds.Contains(tm.Id) && !oldTeamRemediations.Select(tr => tr.TeamId).Contains(tm.Id))
                     .SelectMany(tm => tm.TeamUsers.Select(tu => tu.UserId))
                     .Distinct()
                     .ToListAsync();
@@ -495,7 +497,7 @@ public class ComplianceRemediationService : IComplianceRemediationService, IAppS
             {
                 var deptUserIds = await _context.Departments
                     .Include(x => x.UserDepartments)
-                    .Where(du => request.DepartmentIds.Contains(du.Id))
+                    .Where(du => request.DepartmentIds.Contains(du.Id) && !oldDepartmentRemediations.Select(dr => dr.DepartmentId).Contains(du.Id))
                     .SelectMany(du => du.UserDepartments.Select(ud => ud.UserId))
                     .Distinct()
                     .ToListAsync();
@@ -507,7 +509,7 @@ public class ComplianceRemediationService : IComplianceRemediationService, IAppS
             {
                 var locUserIds = await _context.Locations
                     .Include(x => x.UserLocations)
-                    .Where(lu => request.LocationIds.Contains(lu.Id))
+                    .Where(lu => request.LocationIds.Contains(lu.Id) && !oldLocationRemediations.Select(lr => lr.LocationId).Contains(lu.Id))
                     .SelectMany(lu => lu.UserLocations.Select(ul => ul.UserId))
                     .Distinct()
                     .ToListAsync();
