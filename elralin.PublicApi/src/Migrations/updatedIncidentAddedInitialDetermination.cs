@@ -17,9 +17,10 @@ namespace elralin.PublicApi.Migrations
         /// <inheritdoc />
         protected override void Up(MigrationBuilder migrationBuilder)
         {
-            // This rename and the three that follow keep the stored values and give them the new
-            // column names. Existing rows therefore carry their old answers under the new factor
-            // names. Here, for example, the old mitigation value becomes the safeguards value.
+            // This rename and the three that follow give the stored values the new column names.
+            // Existing rows therefore carry their old answers under the new factor names. Here, for
+            // example, the old mitigation value becomes the safeguards value. Only the not-accessed
+            // answer, whose new question asks the opposite, has its Yes and No swapped.
             migrationBuilder.RenameColumn(
                 name: "Factor4HasMitigationOccurred",
                 table: "BreachAssessments",
@@ -34,6 +35,12 @@ namespace elralin.PublicApi.Migrations
                 name: "Factor3EvidencePHINotAccessed",
                 table: "BreachAssessments",
                 newName: "Factor3EvidencePHIWasViewedOrUnderstood");
+
+            migrationBuilder.Sql(@"
+                UPDATE BreachAssessments
+                SET Factor3EvidencePHIWasViewedOrUnderstood = 1 - Factor3EvidencePHIWasViewedOrUnderstood
+                WHERE Factor3EvidencePHIWasViewedOrUnderstood IN (0, 1); -- Yes = 0, No = 1, Unsure = 2 stays
+            ");
 
             // The old Factor1 column moves to a Factor3 name. Because of that, the new
             // Factor1WasPHIUnreadableOrUnusable column added below causes no name clash. Existing
