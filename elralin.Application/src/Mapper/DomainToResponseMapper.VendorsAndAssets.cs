@@ -259,14 +259,13 @@ namespace elralin.Application.Mapper
             .ForMember(g => g.DocumentId, opt => opt.MapFrom(src => (src.DocumentId)));
 
 
-            // Going forward, ExternalMediaId takes the response's DocumentId. The reverse map then
-            // sets DocumentId from the DTO's ExternalMediaId, so the two ids cross over between
-            // the types.
+            // Going forward, ExternalMediaId takes the response's DocumentId. The reverse map sets
+            // DocumentId from the DTO's DocumentId, as the map from AttachmentDTO above does.
             CreateMap<AssetAttachmentResponse, AttachmentDTO>()
             .ForMember(g => g.Name, opt => opt.MapFrom(src => (src.Name)))
             .ForMember(g => g.ExternalMediaId, opt => opt.MapFrom(src => src.DocumentId))
             .ReverseMap()
-            .ForMember(g => g.DocumentId, opt => opt.MapFrom(src => src.ExternalMediaId));
+            .ForMember(g => g.DocumentId, opt => opt.MapFrom(src => src.DocumentId));
 
 
             CreateMap<WorkforceTrainingAttempt, WorkforceTrainingAttemptResponse>();
@@ -294,10 +293,10 @@ namespace elralin.Application.Mapper
               .ForCtorParam(nameof(DocumentMediaResponseDto.PreviewUrl),
               opt => opt.MapFrom(src => src.GetPreviewUrl(src.DocumentType, src.ContentType)))
               .ForCtorParam(nameof(DocumentMediaResponseDto.Base64Encoded),
-              opt => opt.MapFrom<string>(async (src, ctx) => await ((IMediator)ctx.Items["MediatR"])
-              .Send(new GetDocumentByteRequest(src.Id))))
+              opt => opt.MapFrom<string>((src, ctx) => ((IMediator)ctx.Items["MediatR"])
+              .Send(new GetDocumentByteRequest(src.Id)).GetAwaiter().GetResult()))
               .ForCtorParam(nameof(DocumentMediaResponseDto.DocumentMediaContentUrl),
-              opt => opt.MapFrom<string>(async (src, ctx) =>src.StorageKey));
+              opt => opt.MapFrom<string>((src, ctx) =>src.StorageKey));
 
             // mapping for document media
             CreateMap<DocumentMedia, DocumentMediaDTO>()
@@ -596,16 +595,16 @@ namespace elralin.Application.Mapper
         }
 
         /// <summary>
-        /// Maps operational impact to a score. Medium and High share the score 3, Low gets 5, Other
+        /// Maps operational impact to a score. Low and Medium share the score 3, High gets 5, Other
         /// gets 1, and any value not listed gets 0. The summary prints this number as it stands.
         /// </summary>
         private static int GetOperationalImpactScore(OperationalImpactEnum operationalImpact)
         {
             return operationalImpact switch
             {
-                OperationalImpactEnum.Low => 5,
+                OperationalImpactEnum.Low => 3,
                 OperationalImpactEnum.Medium => 3,
-                OperationalImpactEnum.High => 3,
+                OperationalImpactEnum.High => 5,
                 OperationalImpactEnum.Other => 1,
                 _ => 0
             };
