@@ -115,6 +115,9 @@ public class UserTrainingTests : IDisposable
         var detail = await Accounts.DataAsync(await SendAsync(HttpMethod.Get, $"/api/user/trainings/{area}/{trainingId}", member));
         Assert.Equal("Privacy basics", (string)detail["modules"]!.Single()["title"]!);
         Assert.Equal("Is PHI protected?", (string)detail["assessments"]!.Single()["questions"]![0]!["title"]!);
+        Seed(context => { context.AssignedAssessments.RemoveRange(context.AssignedAssessments.Where(a => a.AssignedTrainingModule.AssignedTrainingId == assignedId)); return 0; });
+        detail = await Accounts.DataAsync(await SendAsync(HttpMethod.Get, $"/api/user/trainings/{area}/{trainingId}", member));
+        Assert.Equal(("Privacy basics", 0), ((string)detail["modules"]!.Single()["title"]!, detail["assessments"]!.Count()));
 
         var analytics = await Accounts.DataAsync(await SendAsync(HttpMethod.Get, $"/api/user/trainings/{area}/analytics", member));
         var suffix = category switch { TrainingCategoryEnum.HippaPolicies => "HippaPolicy", TrainingCategoryEnum.Policies => "Policy", _ => "Procedure" };

@@ -243,9 +243,9 @@ namespace elralin.Application.Services.UserServices.TrainingServices
 
                                 if (assignedAssessment == null)
                                 {
-                                    // A quiz with no row for this learner is left out, and so is
-                                    // the module entry, because the continue jumps past
-                                    // modules.Add.
+                                    // A quiz with no row for this learner is left out; its module
+                                    // is still listed.
+                                    modules.Add(moduleItem);
                                     continue;
                                 }
 
